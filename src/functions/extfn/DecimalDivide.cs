@@ -1,0 +1,56 @@
+using Saxon.Hej.expr;
+using Saxon.Hej.functions;
+using Saxon.Hej.om;
+using Saxon.Hej.trans;
+using Saxon.Hej.value;
+using Saxon.Impl.Helpers;
+using Singulink.Numerics;
+
+namespace Saxon.Eej.functions.extfn
+{
+    /// <summary>
+    /// This class implements DecimalDivide
+    /// </summary>
+    public class DecimalDivide : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            NumericValue va = (NumericValue)arguments[0].head();
+            NumericValue vb = (NumericValue)arguments[1].head();
+            // If either operand is empty the result is the empty sequence, and the scale argument
+            // is never read.
+            if (va == null || vb == null)
+            {
+                return EmptySequence.getInstance();
+            }
+            // The scale is taken from an integer argument and narrowed from long to int.
+            int scale = (int)((IntegerValue)(arguments[2].head())).longValue();
+
+            return divide(va, vb, scale);
+        }
+
+        /// <summary>
+        /// Implementation of division operator, with scale.
+        /// </summary>
+        /// <param name="d1">first operand</param>
+        /// <param name="d2">second operand</param>
+        /// <param name="scale">scale</param>
+        /// <returns>Quotient, rounded to the given scale.</returns>       
+
+        private NumericValue divide(NumericValue d1, NumericValue d2, int scale)
+        {
+            // The division is done to at least 18 decimal places, truncated toward zero, then
+            // rounded to the requested scale. For example, 2 div 3 with scale 2 first gives
+            // 0.666666666666666666, which is then rounded to two places.
+            var quotient = BigDecimal.Divide(d1.getDecimalValue(),
+                d2.getDecimalValue(),
+                scale >= 18 ? scale : 18,
+                RoundingMode.ToZero);
+
+            BigDecimalValue result = new BigDecimalValue(
+                    quotient).round(scale);
+
+            return result;
+        }
+    }        
+}
