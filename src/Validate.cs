@@ -96,6 +96,8 @@ namespace Saxon.Eej
                                         "Limits for correct processing of minOccurs and maxOccurs");
             options.addRecognizedOption("opt",  261,
                                         "Use optimization level 0..10");
+            options.addRecognizedOption("quit",  1,
+                                        "Quit the application on error (default on)");
             options.addRecognizedOption("report",  259,
                                         "Report XML file name for validation error reporting");
             options.addRecognizedOption("s",  263,

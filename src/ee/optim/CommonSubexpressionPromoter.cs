@@ -4,6 +4,7 @@ using Saxon.Eej.ee.stream;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
 using Saxon.Hej.value;

@@ -9,6 +9,7 @@ using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.type;
+using Type = Saxon.Hej.type.Type;
 using Saxon.Hej.value;
 using Saxon.Hej.z;
 using Saxon.Impl.Helpers;

@@ -1,4 +1,5 @@
 using Saxon.Ejava.lang;
+using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;

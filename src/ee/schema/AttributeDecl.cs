@@ -7,6 +7,7 @@ using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
+using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
 using Saxon.Hej.str;
@@ -241,7 +242,7 @@ namespace Saxon.Eej.ee.schema
             // set to VALIDATED.
             if (getFixupStatus() == SchemaValidationStatus.RAW) {
                 setFixupStatus(SchemaValidationStatus.VALIDATING);
-                SchemaType st = PreparedSchema.validateReference(simpleTypeRef, compiler, false);
+                SchemaType st = (SchemaType) PreparedSchema.validateReference(simpleTypeRef, compiler, false);
                 if (st is UserSchemaComponent &&
                         st.getValidationStatus() != SchemaValidationStatus.INVALID &&
                         !((UserSchemaComponent)st).fixup(compiler)) {
@@ -267,7 +268,7 @@ namespace Saxon.Eej.ee.schema
                 return false;
             }
             Boolean ok = true;
-            SchemaType stype = PreparedSchema.validateReference(simpleTypeRef, compiler, false);
+            SchemaType stype = (SchemaType) PreparedSchema.validateReference(simpleTypeRef, compiler, false);
             // An unresolved type returns true here; the failure is left to be reported by the
             // reference check rather than by this declaration.
             if (stype == null) {

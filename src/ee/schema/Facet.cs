@@ -12,6 +12,7 @@ namespace Saxon.Eej.ee.schema {
     /// A constraining facet in a simple type restriction (or simpleContent restriction).
     /// 
     public abstract class Facet {
+        public const int PRESERVE = Saxon.Hej.value.Whitespace.PRESERVE, REPLACE = Saxon.Hej.value.Whitespace.REPLACE, COLLAPSE = Saxon.Hej.value.Whitespace.COLLAPSE;
         /// <summary>
         /// The leading underscore is needed because "fixed" is a C# keyword.
         /// </summary>

@@ -32,6 +32,7 @@ namespace Saxon.Eej.ee.schema
      */
 
     public class SchemaCompiler  {
+        public const int LANGUAGE_XSD_VERSION_10 = 10, LANGUAGE_XSD_VERSION_11 = 11, UNBOUNDED = Particle.UNBOUNDED;
 
         private readonly EnterpriseConfiguration config;
         private PreparedSchema preparedSchema;
@@ -694,7 +695,7 @@ namespace Saxon.Eej.ee.schema
             // which is the essence of a chameleon include.
             gp.put(new StructuredQName("", "", "newTargetNamespace"), 
                    new AnyURIValue(referrer.getXSDSchema().getTargetNamespace()));
-            NodeInfo nodeInfo = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, gp);
+            TreeInfo nodeInfo = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, gp);
             return new SchemaDocument(nodeInfo);
         }
 
@@ -719,7 +720,7 @@ namespace Saxon.Eej.ee.schema
             globalParamValues.put(
                     new StructuredQName("","","overrideElement"),
                     referrer);
-            NodeInfo nodeInfo = overrideTransformer.transform(this, this.pipelineConfiguration, referrer, input, globalParamValues);
+            TreeInfo nodeInfo = overrideTransformer.transform(this, this.pipelineConfiguration, referrer, input, globalParamValues);
             return new SchemaDocument(nodeInfo);
 
         }

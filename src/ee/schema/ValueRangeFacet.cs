@@ -1,3 +1,4 @@
+using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.functions;

@@ -4,6 +4,7 @@ using System.Linq;
 using Saxon.Eej.ee.schema.sdoc;
 using Saxon.Ejava.lang;
 using Saxon.Ejava.util;
+using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
@@ -247,7 +248,7 @@ namespace Saxon.Eej.ee.schema {
             if (parentType != null && disallowsDefinedSiblings)
             {
                 // Gather any permitted children from the parent type, including those of its ancestors
-                IntSet children = new IntHashSet();
+                IntHashSet children = new IntHashSet();
                 try
                 {
                     parentType.gatherAllPermittedChildren(children, true);
@@ -309,7 +310,7 @@ namespace Saxon.Eej.ee.schema {
             if (parentType != null && disallowsDefinedSiblings)
             {
                 // Gather any permitted children from the parent type, including those of its ancestors
-                IntSet children = new IntHashSet();
+                IntHashSet children = new IntHashSet();
                 try
                 {
                     parentType.gatherAllPermittedChildren(children, true);

@@ -1,4 +1,5 @@
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.lib;
 using Saxon.Hej.pattern;

@@ -105,7 +105,7 @@ namespace Saxon.Eej.ee.trans
                 ContextItemStaticInfoEE cisInfo = (ContextItemStaticInfoEE)
                     getConfiguration().makeContextItemStaticInfo(AnyItemType.getInstance(), true);
                 cisInfo.setContainer(aSet);
-                Streamability.Analysis streamability = Streamability.getStreamability(body, cisInfo, reasons);
+                PostureAndSweep streamability = Streamability.getStreamability(body, cisInfo, reasons);
                 // Only a grounded posture passes. Any other posture produces XTSE3430, with each
                 // collected reason on its own indented line.
                 if (streamability.getPosture() != Posture.GROUNDED)

@@ -174,7 +174,7 @@ namespace Saxon.Eej.ee.trans
                 cisInfo.setContextPostureGrounded();
             }
 
-            Streamability.Analysis sa = Streamability.getStreamability(body, cisInfo, reasons);
+            PostureAndSweep sa = Streamability.getStreamability(body, cisInfo, reasons);
             // Streamable only when the body's result is grounded, meaning it cannot contain
             // streamed nodes.
             if (sa.getPosture() == Posture.GROUNDED)

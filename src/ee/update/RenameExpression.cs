@@ -11,6 +11,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.tree.wrapper;
 using Saxon.Hej.type;
+using Type = Saxon.Hej.type.Type;
 using Saxon.Hej.value;
 
 namespace Saxon.Eej.ee.update {

@@ -4,6 +4,7 @@ using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.regex;
 using Saxon.Hej.str;
+using Saxon.Hej.trans;
 using Saxon.Hej.value;
 
 namespace Saxon.Eej.functions.extfn

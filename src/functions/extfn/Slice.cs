@@ -37,7 +37,7 @@ namespace Saxon.Eej.functions.extfn
                             SubsequenceIterator.make(
                                                      arguments[0].iterate(),
                                                      intStart,
-                                                     intStart - 1 + (int)(range.getEnd())));
+                                                     (int)(range.getEnd())));
                     }
                 }
             }

@@ -1,3 +1,4 @@
+using Saxon.Ejava.lang;
 using Saxon.Eej.ee.schema.sdoc;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.flwor;

@@ -411,7 +411,7 @@ public abstract class SchemaElement : ElementImpl {
     /// if no prefix is given and there
     /// is no default namespace defined; if the resulting URI is the schema namespace; if the prefix is not
     /// declared; if the namespace prefix does not denote the target namespace
-    protected internal int getFingerprint(String name, int option) {
+    protected internal int getFingerprint(String name, int option = USE_DEFAULT_NS) {
         StructuredQName namecode = getComponentName(name, option);
         return getNamePool().allocateFingerprint(namecode.getURI(), namecode.getLocalPart());
     }
@@ -428,7 +428,7 @@ public abstract class SchemaElement : ElementImpl {
     /// if no prefix is given and there
     /// is no default namespace defined; if the resulting URI is the schema namespace; if the prefix is not
     /// declared; if the namespace prefix does not denote the target namespace
-    protected internal StructuredQName getComponentName(String name, int option) {
+    protected internal StructuredQName getComponentName(String name, int option = USE_DEFAULT_NS) {
         try {
             XSDSchema catalog = getXSDSchema();
             String[] parts = NameChecker.getQNameParts(Whitespace.trim(name));

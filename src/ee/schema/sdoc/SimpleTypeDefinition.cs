@@ -683,7 +683,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 		{
 			foreach (Facet f in getLocalFacetList())
 			{
-				Type facetClass = f.GetType();
+				System.Type facetClass = f.GetType();
 				if (facetClass.Equals(typeof(MaxExclusiveFacet))
 					|| facetClass.Equals(typeof(MaxInclusiveFacet))
 					|| facetClass.Equals(typeof(MinExclusiveFacet))

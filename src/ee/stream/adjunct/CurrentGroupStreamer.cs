@@ -1,6 +1,7 @@
 using Saxon.Eej.ee.stream;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
+using Saxon.Eej.ee.trans;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;

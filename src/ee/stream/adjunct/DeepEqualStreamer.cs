@@ -1,3 +1,4 @@
+using System;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.expr;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.om;

@@ -17,6 +17,7 @@ using Saxon.Hej.value;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.om;
 using Item = Saxon.Hej.om.Item;
+using Location = Saxon.Hej.s9api.Location;
 
 
 namespace Saxon.Eej.ee.stream.watch

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.value;
+
+namespace Saxon.Eej.ee.stream.feed
+{
+    /// <summary>
+    /// The feed used for an expression that has no streaming implementation of its own: the items of
+    /// the streamed operand (streamed nodes being copied into trees) are kept until the end, and the
+    /// expression is then evaluated in the ordinary way with the kept items standing for its
+    /// consuming operand, which was marked as a ConsumingOperand when the feed maker was made.
+    /// </summary>
+    public class BufferingFeed : GroundedItemFeed
+    {
+        private readonly List<Item> buffer = new List<Item>();
+
+        public BufferingFeed(Expression exp, ItemFeed result, XPathContext context) : base(exp, result, context)
+        {
+        }
+
+        public override void append(Item item)
+        {
+            buffer.Add(item);
+        }
+
+        public override void close()
+        {
+            if (!hasFailed())
+            {
+                Expression exp = getExpression();
+                Operand consuming = null;
+                foreach (Operand o in exp.operands())
+                {
+                    if (o.getChildExpression() is ConsumingOperand)
+                    {
+                        consuming = o;
+                        break;
+                    }
+                }
+                if (consuming == null)
+                {
+                    throw new Saxon.Hej.trans.XPathException("No streamed operand found for " + exp.toShortString());
+                }
+                Expression streamed = consuming.getChildExpression();
+                consuming.setChildExpression(Literal.makeLiteral(SequenceExtent.makeSequenceExtent(buffer), streamed));
+                try
+                {
+                    processItems(exp.iterate(getContext()), getNextOutputter());
+                }
+                catch (Saxon.Hej.trans.XPathException e)
+                {
+                    dynamicError(e);
+                }
+                finally
+                {
+                    consuming.setChildExpression(streamed);
+                }
+            }
+            buffer.Clear();
+            getNextOutputter().close();
+        }
+    }
+}

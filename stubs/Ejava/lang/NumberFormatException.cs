@@ -1,0 +1,25 @@
+// Plain stand-in for the runtime's java.lang.NumberFormatException: only the members that src/ calls.
+namespace Saxon.Ejava.lang
+{
+    /// <summary>
+    /// Thrown when text cannot be read as a number.
+    /// </summary>
+    public class NumberFormatException : IllegalArgumentException
+    {
+        public NumberFormatException()
+        {
+        }
+
+        public NumberFormatException(string message) : base(message)
+        {
+        }
+
+        public NumberFormatException(global::System.Exception cause) : base(cause?.Message, cause)
+        {
+        }
+
+        public NumberFormatException(string message, global::System.Exception cause) : base(message, cause)
+        {
+        }
+    }
+}

@@ -1,0 +1,5 @@
+// Plain stand-in for the runtime namespace Ejavax.xml.transform.sax: src/ imports it but uses none of its types, so
+// it is only declared here, to exist.
+namespace Saxon.Ejavax.xml.transform.sax
+{
+}

@@ -1,0 +1,34 @@
+// Plain stand-in for the core engine's Version: only the members that src/ calls.
+using System;
+
+namespace Saxon.Hej
+{
+    /// <summary>
+    /// Product version information and the platform object. The product's name, version number
+    /// and release dates are known only to the real engine, so those members throw.
+    /// </summary>
+    public static class Version
+    {
+        public static readonly Platform platform = new Platform();
+
+        public static string getProductName()
+        {
+            throw new NotSupportedException("Product name: known only to the full engine, which this stand-in does not contain");
+        }
+
+        public static string getProductVersion()
+        {
+            throw new NotSupportedException("Product version: known only to the full engine, which this stand-in does not contain");
+        }
+
+        public static string getReleaseDate()
+        {
+            throw new NotSupportedException("Release date: known only to the full engine, which this stand-in does not contain");
+        }
+
+        public static string getMajorReleaseDate()
+        {
+            throw new NotSupportedException("Major release date: known only to the full engine, which this stand-in does not contain");
+        }
+    }
+}

@@ -1,0 +1,49 @@
+// Plain stand-in for the core engine's AtomicSequenceConverter class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for the conversion of each atomic item of the operand to a required type.</summary>
+    public class AtomicSequenceConverter : UnaryExpression
+    {
+        private readonly PlainType requiredItemType;
+
+        public AtomicSequenceConverter(Expression sequence, PlainType requiredItemType) : base(sequence)
+        {
+            this.requiredItemType = requiredItemType;
+        }
+
+        public PlainType getRequiredItemType()
+        {
+            return requiredItemType;
+        }
+
+        /// <summary>Chooses the converter at compile time: needs the engine's conversion rules.</summary>
+        public void allocateConverterStatically(Configuration config, bool allowNull)
+        {
+            throw needsEngine("AtomicSequenceConverter.allocateConverterStatically");
+        }
+
+        public override string getExpressionName()
+        {
+            return "convert";
+        }
+    }
+}

@@ -1,0 +1,48 @@
+// Plain stand-in for the core engine's CompareToIntegerConstant class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for a comparison of a numeric operand with an integer constant.</summary>
+    public class CompareToIntegerConstant : CompareToConstant
+    {
+        private readonly long comparand;
+
+        public CompareToIntegerConstant(Expression operand, int op, long comparand) : base(operand)
+        {
+            @operator = op;
+            this.comparand = comparand;
+        }
+
+        public long getComparand()
+        {
+            return comparand;
+        }
+
+        public override Expression getRhsExpression()
+        {
+            return Literal.makeLiteral(new Int64Value(comparand));
+        }
+
+        public override AtomicComparer getAtomicComparer()
+        {
+            return NumericComparer.getInstance();
+        }
+    }
+}

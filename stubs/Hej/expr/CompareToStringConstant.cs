@@ -1,0 +1,49 @@
+// Plain stand-in for the core engine's CompareToStringConstant class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for a comparison of a string operand with a string constant, by codepoints.</summary>
+    public class CompareToStringConstant : CompareToConstant
+    {
+        private readonly UnicodeString comparand;
+
+        public CompareToStringConstant(Expression operand, int op, UnicodeString comparand) : base(operand)
+        {
+            @operator = op;
+            this.comparand = comparand;
+        }
+
+        public UnicodeString getComparand()
+        {
+            return comparand;
+        }
+
+        public override Expression getRhsExpression()
+        {
+            return new StringLiteral(new StringValue(comparand));
+        }
+
+        public override AtomicComparer getAtomicComparer()
+        {
+            return CodepointCollatingComparer.getInstance();
+        }
+    }
+}

@@ -1,0 +1,45 @@
+// Plain stand-in for the core engine's ItemChecker class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for a check that each item of the operand is of a required item type.</summary>
+    public class ItemChecker : UnaryExpression
+    {
+        private readonly ItemType requiredItemType;
+        private readonly RoleDiagnostic role;
+
+        public ItemChecker(Expression sequence, ItemType itemType, RoleDiagnostic role) : base(sequence)
+        {
+            requiredItemType = itemType;
+            this.role = role;
+        }
+
+        public ItemType getRequiredType()
+        {
+            return requiredItemType;
+        }
+
+        public override string getExpressionName()
+        {
+            return "treat";
+        }
+    }
+}

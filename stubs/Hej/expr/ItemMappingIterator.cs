@@ -1,0 +1,58 @@
+// Plain stand-in for the core engine's ItemMappingIterator class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for an iterator that applies an item mapping function to each item of a base
+    /// iterator, dropping the items it maps to null.</summary>
+    public class ItemMappingIterator : SequenceIterator
+    {
+        private readonly SequenceIterator @base;
+        private readonly ItemMappingFunction action;
+
+        public ItemMappingIterator(SequenceIterator @base, ItemMappingFunction action)
+        {
+            this.@base = @base;
+            this.action = action;
+        }
+
+        public Item next()
+        {
+            while (true)
+            {
+                Item nextSource = @base.next();
+                if (nextSource == null)
+                {
+                    return null;
+                }
+                Item curr = action.mapItem(nextSource);
+                if (curr != null)
+                {
+                    return curr;
+                }
+            }
+        }
+
+        public void close()
+        {
+            @base.close();
+        }
+    }
+}

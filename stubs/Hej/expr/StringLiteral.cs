@@ -1,0 +1,44 @@
+// Plain stand-in for the core engine's StringLiteral class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for a literal whose value is a single string.</summary>
+    public class StringLiteral : Literal
+    {
+        public StringLiteral(StringValue value) : base(value)
+        {
+        }
+
+        public StringLiteral(string value) : base(new StringValue(value))
+        {
+        }
+
+        public UnicodeString getString()
+        {
+            return ((StringValue)getGroundedValue()).getUnicodeStringValue();
+        }
+
+        public string stringify()
+        {
+            return ((StringValue)getGroundedValue()).getStringValue();
+        }
+    }
+}

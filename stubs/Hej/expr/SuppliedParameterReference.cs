@@ -1,0 +1,65 @@
+// Plain stand-in for the core engine's SuppliedParameterReference class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr
+{
+    /// <summary>Stand-in for a reference to a parameter value held in a stack frame slot.</summary>
+    public class SuppliedParameterReference : Expression
+    {
+        private readonly int slotNumber;
+
+        public SuppliedParameterReference(int slot)
+        {
+            slotNumber = slot;
+        }
+
+        public int getSlotNumber()
+        {
+            return slotNumber;
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            SuppliedParameterReference r = new SuppliedParameterReference(slotNumber);
+            ExpressionTool.copyLocationInfo(this, r);
+            return r;
+        }
+
+        public override int getImplementationMethod()
+        {
+            return EVALUATE_METHOD | ITERATE_METHOD;
+        }
+
+        public override int getIntrinsicDependencies()
+        {
+            return StaticProperty.DEPENDS_ON_LOCAL_VARIABLES;
+        }
+
+        public override SequenceIterator iterate(XPathContext context)
+        {
+            return context.getStackFrame().getStackFrameValues()[slotNumber].iterate();
+        }
+
+        public override string getExpressionName()
+        {
+            return "supplied";
+        }
+    }
+}

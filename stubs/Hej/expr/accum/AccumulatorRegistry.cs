@@ -1,0 +1,54 @@
+// Plain stand-in for the core engine's AccumulatorRegistry class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.accum
+{
+    /// <summary>Stand-in for the accumulators declared in a package, found by name.</summary>
+    public class AccumulatorRegistry
+    {
+        private readonly Dictionary<StructuredQName, Accumulator> accumulatorsByName = new Dictionary<StructuredQName, Accumulator>();
+
+        public void addAccumulator(Accumulator acc)
+        {
+            if (acc.getAccumulatorName() != null)
+            {
+                accumulatorsByName[acc.getAccumulatorName()] = acc;
+            }
+        }
+
+        public Accumulator getAccumulator(StructuredQName name)
+        {
+            Accumulator acc;
+            return accumulatorsByName.TryGetValue(name, out acc) ? acc : null;
+        }
+
+        public IEnumerable<Accumulator> getAllAccumulators()
+        {
+            return accumulatorsByName.Values;
+        }
+
+        /// <summary>The value of an accumulator for a node of a streamed document; null when the node
+        /// is not streamed (only the streaming subclass answers).</summary>
+        public virtual Sequence getStreamingAccumulatorValue(NodeInfo node, Accumulator accumulator, AccumulatorFn.Phase phase)
+        {
+            return null;
+        }
+    }
+}

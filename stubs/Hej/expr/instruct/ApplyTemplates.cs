@@ -1,0 +1,77 @@
+// Plain stand-in for the core engine's ApplyTemplates class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for xsl:apply-templates: the select expression, the mode and the parameters.</summary>
+    public class ApplyTemplates : Instruction
+    {
+        private readonly Operand selectOp;
+        private readonly Component.M mode;
+        private WithParam[] actualParams = new WithParam[0];
+        private WithParam[] tunnelParams = new WithParam[0];
+
+        public ApplyTemplates(Expression select, Component.M mode)
+        {
+            selectOp = new Operand(this, select, OperandRole.SINGLE_ATOMIC);
+            this.mode = mode;
+        }
+
+        public Expression getSelectExpression()
+        {
+            return selectOp.getChildExpression();
+        }
+
+        /// <summary>The mode to use: the one named, or for mode="#current" the context's current mode.</summary>
+        public Component.M getTargetMode(XPathContext context)
+        {
+            return mode ?? context.getCurrentMode();
+        }
+
+        public WithParam[] getActualParams()
+        {
+            return actualParams;
+        }
+
+        public void setActualParams(WithParam[] parameters)
+        {
+            actualParams = parameters;
+        }
+
+        public WithParam[] getTunnelParams()
+        {
+            return tunnelParams;
+        }
+
+        public void setTunnelParams(WithParam[] parameters)
+        {
+            tunnelParams = parameters;
+        }
+
+        public override IEnumerable<Operand> operands()
+        {
+            return operandList(selectOp);
+        }
+
+        public override string getExpressionName()
+        {
+            return "applyTemplates";
+        }
+    }
+}

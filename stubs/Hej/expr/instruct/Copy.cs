@@ -1,0 +1,36 @@
+// Plain stand-in for the core engine's Copy class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for xsl:copy.</summary>
+    public class Copy : ElementCreator
+    {
+        /// <summary>Copies the given node (a shallow copy, then the content): needs the full engine.</summary>
+        public TailCall processLeavingTail(Outputter output, XPathContext context, Item item)
+        {
+            throw needsEngine("Copy.processLeavingTail");
+        }
+
+        public override string getExpressionName()
+        {
+            return "copy";
+        }
+    }
+}

@@ -1,0 +1,70 @@
+// Plain stand-in for the core engine's DocumentInstr class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for xsl:document and document-node constructors: the content and validation options.</summary>
+    public class DocumentInstr : Instruction
+    {
+        private readonly Operand contentOp;
+        private bool preservingTypes = true;
+        private ParseOptions validationOptions;
+
+        public DocumentInstr(Expression content)
+        {
+            contentOp = new Operand(this, content, OperandRole.SAME_FOCUS_ACTION);
+        }
+
+        public Expression getContentExpression()
+        {
+            return contentOp.getChildExpression();
+        }
+
+        public bool isPreservingTypes()
+        {
+            return preservingTypes;
+        }
+
+        public ParseOptions getValidationOptions()
+        {
+            return validationOptions;
+        }
+
+        public void setValidationOptions(ParseOptions options, bool preservingTypes)
+        {
+            validationOptions = options;
+            this.preservingTypes = preservingTypes;
+        }
+
+        public override IEnumerable<Operand> operands()
+        {
+            return operandList(contentOp);
+        }
+
+        public override bool mayCreateNewNodes()
+        {
+            return true;
+        }
+
+        public override string getExpressionName()
+        {
+            return "doc";
+        }
+    }
+}

@@ -1,0 +1,47 @@
+// Plain stand-in for the core engine's FixedElement class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for a literal result element or xsl:element instruction whose name is known statically.</summary>
+    public class FixedElement : ElementCreator
+    {
+        private readonly NodeName elementName;
+
+        public FixedElement(NodeName elementName)
+        {
+            this.elementName = elementName;
+        }
+
+        public NodeName getFixedElementName()
+        {
+            return elementName;
+        }
+
+        public override NodeName getElementName(XPathContext context, NodeInfo copiedNode)
+        {
+            return elementName;
+        }
+
+        public override string getExpressionName()
+        {
+            return "elem";
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Plain stand-in for the core engine's NumberInstruction class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for the numbering part of xsl:number: select, level and the count and from patterns.</summary>
+    public class NumberInstruction : Expression
+    {
+        public const int SINGLE = 0;
+        public const int MULTI = 1;
+        public const int ANY = 2;
+        public const int SIMPLE = 3;
+
+        private readonly Operand selectOp;
+        private readonly int level;
+        private readonly Pattern count;
+        private readonly Pattern from;
+
+        public NumberInstruction(Expression select, int level, Pattern count, Pattern from)
+        {
+            selectOp = new Operand(this, select, OperandRole.NAVIGATE);
+            this.level = level;
+            this.count = count;
+            this.from = from;
+        }
+
+        public Expression getSelect()
+        {
+            return selectOp.getChildExpression();
+        }
+
+        public int getLevel()
+        {
+            return level;
+        }
+
+        public Pattern getCount()
+        {
+            return count;
+        }
+
+        public Pattern getFrom()
+        {
+            return from;
+        }
+
+        public override IEnumerable<Operand> operands()
+        {
+            return operandList(selectOp);
+        }
+
+        public override string getExpressionName()
+        {
+            return "xsl:number";
+        }
+    }
+}

@@ -1,0 +1,31 @@
+// Plain stand-in for the core engine's ResultDocument class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for xsl:result-document.</summary>
+    public class ResultDocument : Instruction
+    {
+        /// <summary>Reads serialization parameters from an output element into the properties: needs the full engine.</summary>
+        public static void processXslOutputElement(NodeInfo element, Saxon.Ejava.util.Properties props, XPathContext c)
+        {
+            throw new NotSupportedException("ResultDocument.processXslOutputElement: needs the full engine, which this stand-in does not contain");
+        }
+    }
+}

@@ -1,0 +1,91 @@
+// Plain stand-in for the core engine's UserFunctionParameter class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for a parameter of a user-defined function: name, required type, slot and streamability.</summary>
+    public class UserFunctionParameter : LocalBinding
+    {
+        private StructuredQName parameterName;
+        private SequenceType requiredType;
+        private int slotNumber = -999;
+        private bool indexed;
+        private FunctionStreamability functionStreamability = FunctionStreamability.UNCLASSIFIED;
+
+        public StructuredQName getVariableQName()
+        {
+            return parameterName;
+        }
+
+        public void setVariableQName(StructuredQName name)
+        {
+            parameterName = name;
+        }
+
+        public SequenceType getRequiredType()
+        {
+            return requiredType;
+        }
+
+        public void setRequiredType(SequenceType type)
+        {
+            requiredType = type;
+        }
+
+        public int getLocalSlotNumber()
+        {
+            return slotNumber;
+        }
+
+        public void setSlotNumber(int slot)
+        {
+            slotNumber = slot;
+        }
+
+        public bool isGlobal()
+        {
+            return false;
+        }
+
+        public bool isAssignable()
+        {
+            return false;
+        }
+
+        public void setIndexedVariable()
+        {
+            indexed = true;
+        }
+
+        public bool isIndexedVariable()
+        {
+            return indexed;
+        }
+
+        public FunctionStreamability getFunctionStreamability()
+        {
+            return functionStreamability;
+        }
+
+        public Sequence evaluateVariable(XPathContext context)
+        {
+            return context.getStackFrame().getStackFrameValues()[slotNumber];
+        }
+    }
+}

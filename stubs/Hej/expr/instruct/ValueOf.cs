@@ -1,0 +1,56 @@
+// Plain stand-in for the core engine's ValueOf class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.instruct
+{
+    /// <summary>Stand-in for xsl:value-of and text node constructors.</summary>
+    public class ValueOf : Instruction
+    {
+        private readonly Operand selectOp;
+        private readonly bool disableEscaping;
+        private readonly bool noNodeIfEmpty;
+
+        public ValueOf(Expression select, bool disable, bool noNodeIfEmpty)
+        {
+            selectOp = new Operand(this, select, OperandRole.SINGLE_ATOMIC);
+            disableEscaping = disable;
+            this.noNodeIfEmpty = noNodeIfEmpty;
+        }
+
+        public Expression getSelect()
+        {
+            return selectOp.getChildExpression();
+        }
+
+        public override IEnumerable<Operand> operands()
+        {
+            return operandList(selectOp);
+        }
+
+        public override bool mayCreateNewNodes()
+        {
+            return true;
+        }
+
+        public override string getExpressionName()
+        {
+            return "valueOf";
+        }
+    }
+}

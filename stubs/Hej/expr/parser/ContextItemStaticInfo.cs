@@ -1,0 +1,68 @@
+// Plain stand-in for the core engine's ContextItemStaticInfo class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.parser
+{
+    /// <summary>Stand-in for static information about the context item: its type and whether it may be absent.</summary>
+    public class ContextItemStaticInfo
+    {
+        /// <summary>Any item, possibly absent.</summary>
+        public static readonly ContextItemStaticInfo DEFAULT = new ContextItemStaticInfo(AnyItemType.getInstance(), true);
+
+        private readonly ItemType itemType;
+        private readonly bool contextMaybeUndefined;
+        private Expression contextSettingExpression;
+
+        public ContextItemStaticInfo(ItemType itemType, bool maybeUndefined)
+        {
+            this.itemType = itemType;
+            contextMaybeUndefined = maybeUndefined;
+        }
+
+        public ItemType getItemType()
+        {
+            return itemType;
+        }
+
+        /// <summary>The expression that sets the context item, if known.</summary>
+        public Expression getContextSettingExpression()
+        {
+            return contextSettingExpression;
+        }
+
+        public void setContextSettingExpression(Expression setter)
+        {
+            contextSettingExpression = setter;
+        }
+
+        /// <summary>Streaming posture of the context item: kept only by the streaming subclass.</summary>
+        public virtual void setContextPostureStriding()
+        {
+        }
+
+        public virtual void setContextPostureGrounded()
+        {
+        }
+
+        public virtual bool isStrictStreamabilityRules()
+        {
+            return false;
+        }
+    }
+}

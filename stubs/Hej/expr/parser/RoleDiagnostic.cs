@@ -1,0 +1,68 @@
+// Plain stand-in for the core engine's RoleDiagnostic class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.parser
+{
+    /// <summary>Stand-in for the description of the role an expression plays (which argument, which
+    /// variable ...), used in type error messages.</summary>
+    public class RoleDiagnostic
+    {
+        public const int FUNCTION = 0;
+        public const int BINARY_EXPR = 1;
+        public const int TYPE_OP = 2;
+        public const int VARIABLE = 3;
+        public const int INSTRUCTION = 4;
+        public const int FUNCTION_RESULT = 5;
+        public const int ORDER_BY = 6;
+        public const int TEMPLATE_RESULT = 7;
+        public const int PARAM = 8;
+        public const int UNARY_EXPR = 9;
+        public const int UPDATING_EXPR = 10;
+
+        private readonly int kind;
+        private readonly string operation;
+        private readonly int operand;
+        private string errorCode = "XPTY0004";
+
+        public RoleDiagnostic(int kind, string operation, int operand)
+        {
+            this.kind = kind;
+            this.operation = operation;
+            this.operand = operand;
+        }
+
+        public int getOperand()
+        {
+            return operand;
+        }
+
+        public void setErrorCode(string code)
+        {
+            if (code != null)
+            {
+                errorCode = code;
+            }
+        }
+
+        public string getErrorCode()
+        {
+            return errorCode;
+        }
+    }
+}

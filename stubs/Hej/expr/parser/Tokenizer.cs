@@ -1,0 +1,62 @@
+// Plain stand-in for the core engine's Tokenizer class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.parser
+{
+    /// <summary>Stand-in for the XPath tokenizer. It keeps the current-token fields that parsers read;
+    /// splitting XPath text into tokens is left to the full engine.</summary>
+    public class Tokenizer
+    {
+        public const int DEFAULT_STATE = 0;
+        public const int BARE_NAME_STATE = 1;
+        public const int SEQUENCE_TYPE_STATE = 2;
+        public const int OPERATOR_STATE = 3;
+
+        public int currentToken = Token.EOF;
+        public string currentTokenValue;
+        public int currentTokenStartOffset;
+        public int languageLevel;
+        private int state = DEFAULT_STATE;
+
+        public int getState()
+        {
+            return state;
+        }
+
+        public void setState(int state)
+        {
+            this.state = state;
+        }
+
+        public void tokenize(string input, int start, int end)
+        {
+            throw new NotSupportedException("Tokenizer.tokenize (XPath lexing): needs the full engine, which this stand-in does not contain");
+        }
+
+        public void next()
+        {
+            throw new NotSupportedException("Tokenizer.next (XPath lexing): needs the full engine, which this stand-in does not contain");
+        }
+
+        public void lookAhead()
+        {
+            throw new NotSupportedException("Tokenizer.lookAhead (XPath lexing): needs the full engine, which this stand-in does not contain");
+        }
+    }
+}

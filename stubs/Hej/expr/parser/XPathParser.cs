@@ -1,0 +1,261 @@
+// Plain stand-in for the core engine's XPathParser class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Saxon.Hej.query;
+using Saxon.Hej.tree.util;
+using Saxon.Hej.z;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.parser
+{
+    /// <summary>Stand-in for the XPath parser. It keeps the parser's settings and the state that
+    /// extensions share (range variables, inline function stack) and reports syntax errors;
+    /// parsing XPath text itself is left to the full engine.</summary>
+    public class XPathParser
+    {
+        /// <summary>The language being parsed.</summary>
+        public enum ParsedLanguage
+        {
+            XPATH,
+            XSLT_PATTERN,
+            SEQUENCE_TYPE,
+            XQUERY,
+            EXTENDED_ITEM_TYPE
+        }
+
+        /// <summary>A fast parser for common simple expressions, tried before the full parser.</summary>
+        public interface Accelerator
+        {
+            Expression parse(Tokenizer t, StaticContext env, string expression, int start, int terminator);
+        }
+
+        /// <summary>What the parser keeps about an inline function while parsing its body.</summary>
+        public class InlineFunctionDetails
+        {
+            public IndexedStack<LocalBinding> outerVariables;
+            public IList<LocalBinding> outerVariablesUsed;
+            public IList<UserFunctionParameter> implicitParams;
+        }
+
+        protected Tokenizer t;
+        protected IntPredicateProxy charChecker;
+        protected StaticContext env;
+        public IndexedStack<InlineFunctionDetails> inlineFunctionStack = new IndexedStack<InlineFunctionDetails>();
+        private IndexedStack<LocalBinding> rangeVariables = new IndexedStack<LocalBinding>();
+        private ParsedLanguage language = ParsedLanguage.XPATH;
+        private int languageVersion = 20;
+        private QNameParser qNameParser;
+        private Accelerator accelerator;
+        private ParserExtension parserExtension;
+        private CodeInjector codeInjector;
+        private int catchDepth;
+
+        protected static NotSupportedException needsEngine(string what)
+        {
+            return new NotSupportedException(what + ": needs the full engine, which this stand-in does not contain");
+        }
+
+        public void setLanguage(ParsedLanguage language, int version)
+        {
+            this.language = language;
+            languageVersion = version;
+        }
+
+        public int getLanguageVersion()
+        {
+            return languageVersion;
+        }
+
+        public void setQNameParser(QNameParser qp)
+        {
+            qNameParser = qp;
+        }
+
+        public Tokenizer getTokenizer()
+        {
+            return t;
+        }
+
+        public StaticContext getStaticContext()
+        {
+            return env;
+        }
+
+        public void setAccelerator(Accelerator accelerator)
+        {
+            this.accelerator = accelerator;
+        }
+
+        public void setParserExtension(ParserExtension extension)
+        {
+            parserExtension = extension;
+        }
+
+        public void setCodeInjector(CodeInjector injector)
+        {
+            codeInjector = injector;
+        }
+
+        public CodeInjector getCodeInjector()
+        {
+            return codeInjector;
+        }
+
+        public void setCatchDepth(int depth)
+        {
+            catchDepth = depth;
+        }
+
+        public IndexedStack<LocalBinding> getRangeVariables()
+        {
+            return rangeVariables;
+        }
+
+        public void setRangeVariables(IndexedStack<LocalBinding> variables)
+        {
+            rangeVariables = variables;
+        }
+
+        public void declareRangeVariable(LocalBinding declaration)
+        {
+            rangeVariables.push(declaration);
+        }
+
+        public void undeclareRangeVariable()
+        {
+            rangeVariables.pop();
+        }
+
+        /// <summary>Reports a static (syntax) error.</summary>
+        public void grumble(string message)
+        {
+            grumble(message, "XPST0003");
+        }
+
+        public void grumble(string message, string errorCode)
+        {
+            throw new XPathException(message, errorCode);
+        }
+
+        public void expect(int token)
+        {
+            if (t.currentToken != token)
+            {
+                grumble("expected \"" + Token.tokens[token] + "\", found " + currentTokenDisplay());
+            }
+        }
+
+        protected string currentTokenDisplay()
+        {
+            if (t.currentToken == Token.NAME || t.currentToken == Token.STRING_LITERAL || t.currentToken == Token.NUMBER)
+            {
+                return "\"" + t.currentTokenValue + "\"";
+            }
+            return "\"" + Token.tokens[t.currentToken] + "\"";
+        }
+
+        /// <summary>Fails with a static error unless a parser extension (the syntax extensions) is set.</summary>
+        public void checkSyntaxExtensions(string construct)
+        {
+            if (parserExtension == null)
+            {
+                grumble("Use of " + construct + " requires syntax extensions to be enabled");
+            }
+        }
+
+        public StructuredQName makeStructuredQName(string lexicalName, string defaultUri)
+        {
+            if (qNameParser == null)
+            {
+                throw needsEngine("XPathParser.makeStructuredQName without a QName parser");
+            }
+            return qNameParser.parse(lexicalName, defaultUri);
+        }
+
+        /// <summary>Wraps the expression for tracing when a code injector is set; otherwise returns it unchanged.</summary>
+        public Expression makeTracer(Expression exp, StructuredQName qName)
+        {
+            if (codeInjector == null)
+            {
+                return exp;
+            }
+            throw needsEngine("XPathParser.makeTracer with a code injector");
+        }
+
+        public void nextToken()
+        {
+            t.next();
+        }
+
+        /// <summary>Sets the location of the expression to that of the current token.</summary>
+        public void setLocation(Expression exp)
+        {
+            setLocation(exp, t.currentTokenStartOffset);
+        }
+
+        public void setLocation(Expression exp, int offset)
+        {
+            throw needsEngine("XPathParser.setLocation (line numbers of XPath text)");
+        }
+
+        protected Location makeLocation()
+        {
+            throw needsEngine("XPathParser.makeLocation (line numbers of XPath text)");
+        }
+
+        public Expression parse(string expression, int start, int terminator, StaticContext env)
+        {
+            throw needsEngine("XPathParser.parse (parsing XPath)");
+        }
+
+        public Expression parseExpression()
+        {
+            throw needsEngine("XPathParser.parseExpression (parsing XPath)");
+        }
+
+        public Expression parseExprSingle()
+        {
+            throw needsEngine("XPathParser.parseExprSingle (parsing XPath)");
+        }
+
+        protected internal virtual Expression parseRelativePath()
+        {
+            throw needsEngine("XPathParser.parseRelativePath (parsing XPath)");
+        }
+
+        protected NodeTest parseNodeTest(int nodeType)
+        {
+            throw needsEngine("XPathParser.parseNodeTest (parsing XPath)");
+        }
+
+        public ItemType parseItemType()
+        {
+            throw needsEngine("XPathParser.parseItemType (parsing XPath)");
+        }
+
+        public SequenceType parseSequenceType(string input, StaticContext env)
+        {
+            throw needsEngine("XPathParser.parseSequenceType (parsing XPath)");
+        }
+
+        public static Expression makeInlineFunctionValue(XPathParser p, AnnotationList annotations,
+            InlineFunctionDetails details, IList<UserFunctionParameter> parameters, SequenceType resultType, Expression body)
+        {
+            throw needsEngine("XPathParser.makeInlineFunctionValue");
+        }
+    }
+}

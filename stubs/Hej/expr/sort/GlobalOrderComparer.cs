@@ -1,0 +1,53 @@
+// Plain stand-in for the core engine's GlobalOrderComparer class: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.@event;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.functions;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.s9api;
+using Saxon.Hej.str;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+using SequenceType = Saxon.Hej.value.SequenceType;
+
+namespace Saxon.Hej.expr.sort
+{
+    /// <summary>Stand-in for a comparer of nodes in document order, across trees (ordered by document number).</summary>
+    public sealed class GlobalOrderComparer : IComparer<Item>
+    {
+        private static readonly GlobalOrderComparer THE_INSTANCE = new GlobalOrderComparer();
+
+        private GlobalOrderComparer()
+        {
+        }
+
+        public static GlobalOrderComparer getInstance()
+        {
+            return THE_INSTANCE;
+        }
+
+        public int Compare(Item a, Item b)
+        {
+            NodeInfo n1 = (NodeInfo)a;
+            NodeInfo n2 = (NodeInfo)b;
+            if (n1.Equals(n2))
+            {
+                return 0;
+            }
+            long d1 = n1.getTreeInfo().getDocumentNumber();
+            long d2 = n2.getTreeInfo().getDocumentNumber();
+            if (d1 != d2)
+            {
+                return d1 < d2 ? -1 : 1;
+            }
+            return n1.compareOrder(n2);
+        }
+    }
+}

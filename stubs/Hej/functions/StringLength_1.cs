@@ -1,0 +1,21 @@
+// Plain stand-in for the core engine's one-argument fn:string-length function: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+
+namespace Saxon.Hej.functions
+{
+    /// <summary>The one-argument fn:string-length function.</summary>
+    public class StringLength_1 : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            throw new NotSupportedException("fn:string-length(): needs the full engine, which this stand-in does not contain");
+        }
+    }
+}

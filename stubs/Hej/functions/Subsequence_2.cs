@@ -1,0 +1,21 @@
+// Plain stand-in for the core engine's two-argument fn:subsequence function: only the members that src/ uses.
+using System;
+using System.Collections.Generic;
+using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Sequence = Saxon.Hej.om.Sequence;
+
+namespace Saxon.Hej.functions
+{
+    /// <summary>The two-argument fn:subsequence function.</summary>
+    public class Subsequence_2 : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            throw new NotSupportedException("fn:subsequence(): needs the full engine, which this stand-in does not contain");
+        }
+    }
+}

@@ -1,0 +1,15 @@
+// Plain stand-in for the core engine's SubstringMatcher interface: only the members that src/ calls.
+using Saxon.Hej.str;
+
+namespace Saxon.Hej.lib
+{
+    /// <summary>A collation that can also find one string within another.</summary>
+    public interface SubstringMatcher : StringCollator
+    {
+        bool contains(UnicodeString s1, UnicodeString s2);
+        bool startsWith(UnicodeString s1, UnicodeString s2);
+        bool endsWith(UnicodeString s1, UnicodeString s2);
+        UnicodeString substringBefore(UnicodeString s1, UnicodeString s2);
+        UnicodeString substringAfter(UnicodeString s1, UnicodeString s2);
+    }
+}

@@ -1,0 +1,31 @@
+// Plain stand-in for the core engine's GroundedValueAsIterable: lets foreach walk the items of a grounded value.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Saxon.Hej.om
+{
+    public class GroundedValueAsIterable : IEnumerable<Item>
+    {
+        private readonly GroundedValue value;
+
+        public GroundedValueAsIterable(GroundedValue value)
+        {
+            this.value = value;
+        }
+
+        public IEnumerator<Item> GetEnumerator()
+        {
+            SequenceIterator iter = value.iterate();
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                yield return item;
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

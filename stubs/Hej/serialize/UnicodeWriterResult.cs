@@ -1,0 +1,22 @@
+// Plain stand-in for the core engine's UnicodeWriterResult: only the members that src/ calls.
+using Saxon.Ejavax.xml.transform;
+
+namespace Saxon.Hej.serialize
+{
+    /// <summary>A result that writes serialized output to a given UnicodeWriter.</summary>
+    public class UnicodeWriterResult : Result
+    {
+        private readonly UnicodeWriter writer;
+        private string systemId;
+
+        public UnicodeWriterResult(UnicodeWriter writer, string systemId)
+        {
+            this.writer = writer;
+            this.systemId = systemId;
+        }
+
+        public UnicodeWriter getUnicodeWriter() { return writer; }
+        public void setSystemId(string systemId) { this.systemId = systemId; }
+        public string getSystemId() { return systemId; }
+    }
+}

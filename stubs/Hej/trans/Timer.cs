@@ -1,0 +1,16 @@
+// Plain stand-in for the core engine's Timer: only the members that src/ calls.
+using System;
+
+namespace Saxon.Hej.trans
+{
+    /// <summary>Timing and memory reports for the -t option.</summary>
+    public static class Timer
+    {
+        /// <summary>Reports the memory currently held by the managed heap.</summary>
+        public static string showMemoryUsed()
+        {
+            long used = GC.GetTotalMemory(false);
+            return "Memory used: " + (used / 1000000) + "Mb";
+        }
+    }
+}

@@ -1,0 +1,73 @@
+// Plain stand-in for the core engine's DateTimeValue: only the members that src/ uses.
+using System;
+using System.Globalization;
+using Saxon.Hej.expr;
+using Saxon.Hej.type;
+using Singulink.Numerics;
+
+namespace Saxon.Hej.value
+{
+    /// <summary>An xs:dateTime value.</summary>
+    public sealed class DateTimeValue : CalendarValue
+    {
+        public static readonly DateTimeValue EPOCH = new DateTimeValue(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified), 0);
+
+        public DateTimeValue(DateTime local, int tzMinutes)
+        {
+            this.local = DateTime.SpecifyKind(local, DateTimeKind.Unspecified);
+            this.tzMinutes = tzMinutes;
+        }
+
+        /// <summary>The current date and time of the system clock, with the local timezone.</summary>
+        public static DateTimeValue now()
+        {
+            DateTimeOffset n = DateTimeOffset.Now;
+            return new DateTimeValue(n.DateTime, (int)n.Offset.TotalMinutes);
+        }
+
+        /// <summary>The current date and time; without a dynamic context, that of the system clock.</summary>
+        public static DateTimeValue getCurrentDateTime(XPathContext context)
+        {
+            if (context != null)
+            {
+                throw new NotSupportedException("DateTimeValue.getCurrentDateTime with a dynamic context: needs the full engine, which this stand-in does not contain");
+            }
+            return now();
+        }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.DATE_TIME;
+
+        /// <summary>The same instant expressed in the given timezone (or, without a timezone, the same local time in it).</summary>
+        public DateTimeValue adjustTimezone(int tz)
+        {
+            if (!hasTimezone())
+            {
+                return new DateTimeValue(local, tz);
+            }
+            return new DateTimeValue(local.AddMinutes(tz - tzMinutes), tz);
+        }
+
+        public DateTimeValue add(DayTimeDurationValue duration)
+        {
+            return new DateTimeValue(local.AddTicks(duration.getTicks()), tzMinutes);
+        }
+
+        /// <summary>Seconds since 1970-01-01T00:00:00Z (a missing timezone taken as UTC).</summary>
+        public BigDecimal secondsSinceEpoch()
+        {
+            long ticks = toUtc(0).Ticks - DateTime.UnixEpoch.Ticks;
+            return (BigDecimal)ticks / (BigDecimal)TimeSpan.TicksPerSecond;
+        }
+
+        public override string getStringValue()
+        {
+            string s = local.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+            long fraction = local.Ticks % TimeSpan.TicksPerSecond;
+            if (fraction != 0)
+            {
+                s += "." + fraction.ToString("0000000", CultureInfo.InvariantCulture).TrimEnd('0');
+            }
+            return s + timezoneString();
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using Saxon.Eej.functions.extfn;
+using Saxon.Hej.om;
+using Saxon.Hej.value;
+using Singulink.Numerics;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>The extension functions that compute their result themselves.</summary>
+    public class ExtensionFunctionTests
+    {
+        private static GroundedValue Integers(params long[] values)
+        {
+            List<Item> items = new List<Item>();
+            foreach (long v in values)
+            {
+                items.Add(new Int64Value(v));
+            }
+            return SequenceExtent.makeSequenceExtent(items);
+        }
+
+        private static List<string> Strings(Sequence result)
+        {
+            List<string> strings = new List<string>();
+            SequenceIterator iter = result.iterate();
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                strings.Add(item.getStringValue());
+            }
+            return strings;
+        }
+
+        [Fact]
+        public void SliceByRangeTakesThePositionsOfTheRange()
+        {
+            Sequence input = Integers(10, 20, 30, 40, 50);
+            // The lazy path for a positive range must agree with the item-by-item path.
+            Assert.Equal(new[] { "20", "30" }, Strings(new Slice().call(null, new Sequence[] { input, new IntegerRange(2, 1, 3) })));
+            Assert.Equal(new[] { "20", "30" }, Strings(new Slice().call(null, new Sequence[] { input, Integers(2, 3) })));
+        }
+
+        [Fact]
+        public void SliceCountsNegativeSubscriptsFromTheEndAndSkipsZeroAndOverflow()
+        {
+            Sequence input = Integers(10, 20, 30, 40);
+            Assert.Equal(new[] { "40", "10" }, Strings(new Slice().call(null, new Sequence[] { input, Integers(-1, 0, 5, 1) })));
+        }
+
+        [Fact]
+        public void DecimalDivideRoundsTheTruncatedQuotientToTheScale()
+        {
+            Sequence[] args = { new BigDecimalValue(BigDecimal.Parse("2")), new BigDecimalValue(BigDecimal.Parse("3")), new Int64Value(2) };
+            Assert.Equal(new[] { "0.67" }, Strings(new DecimalDivide().call(null, args)));
+        }
+
+        [Fact]
+        public void DecimalDivideOfAnEmptyOperandIsEmpty()
+        {
+            Sequence[] args = { EmptySequence.getInstance(), new BigDecimalValue(BigDecimal.Parse("3")), new Int64Value(2) };
+            Assert.Empty(Strings(new DecimalDivide().call(null, args)));
+        }
+    }
+}
