@@ -1,5 +1,3 @@
-using System.Collections;
-using System.Collections.Generic;
 using Saxon.Hej.om;
 using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using HostLanguage = Saxon.Api.HostLanguage;
 using Saxon.Hej;

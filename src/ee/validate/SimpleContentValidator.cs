@@ -1,4 +1,3 @@
-using System;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;

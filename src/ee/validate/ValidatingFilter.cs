@@ -1,9 +1,7 @@
-using System;
 using System.Runtime.CompilerServices;
 using Saxon.Hej.@event;
 using Saxon.Hej.lib;
 using Saxon.Hej.s9api;
-using Saxon.Hej.trans;
 using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.validate

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using Saxon.Hej;
 using Saxon.Hej.@event;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;

@@ -1,4 +1,3 @@
-using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.style;

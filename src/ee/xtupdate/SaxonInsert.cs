@@ -1,4 +1,3 @@
-using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;

@@ -3,7 +3,6 @@ using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
-using Saxon.Hej.om;
 using Saxon.Hej.trace;
 using Saxon.Hej.type;
 

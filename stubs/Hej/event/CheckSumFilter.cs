@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's CheckSumFilter: only the members that src/ calls.
-using System;
 using System.Globalization;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;

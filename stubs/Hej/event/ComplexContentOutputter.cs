@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's ComplexContentOutputter: only the members that src/ calls.
-using System;
 using Type = Saxon.Hej.type.Type;
 using System.Collections.Generic;
 using Saxon.Api;

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's recorded receiver events: only the members that src/ uses.
-using System;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.type;

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's ProxyOutputter: only the members that src/ calls or overrides.
-using System;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;

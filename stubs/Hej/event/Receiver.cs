@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's Receiver interface: only the members that src/ calls.
-using System;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;

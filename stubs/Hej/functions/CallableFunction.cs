@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's function item wrapping a Callable: only the members that src/ uses.
-using System;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.query;

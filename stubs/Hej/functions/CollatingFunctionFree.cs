@@ -1,14 +1,8 @@
 // Plain stand-in for the core engine's base of functions that take an optional collation argument: only the members that src/ uses.
-using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
 using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.lib;
-using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions
 {

@@ -1,11 +1,6 @@
 // Plain stand-in for the core engine's fn:collection function: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Saxon.Hej.lib;
 using Sequence = Saxon.Hej.om.Sequence;
 

@@ -1,8 +1,6 @@
 // Plain stand-in for the core engine's current-group() call: only the members that src/ uses.
-using System;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
-using Saxon.Hej.om;
 
 namespace Saxon.Hej.functions
 {

@@ -1,11 +1,6 @@
 // Plain stand-in for the core engine's fn:doc function: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions

@@ -2,10 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;
 using Sequence = Saxon.Hej.om.Sequence;

@@ -1,10 +1,5 @@
 // Plain stand-in for the core engine's fn:empty function: only the members that src/ uses.
-using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 

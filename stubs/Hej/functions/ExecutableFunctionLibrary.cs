@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's library of user-declared functions: only the members that src/ uses.
-using System;
 using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;

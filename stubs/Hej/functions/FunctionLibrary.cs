@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's FunctionLibrary interface: only the members that src/ uses.
-using System;
 using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;

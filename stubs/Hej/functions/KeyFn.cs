@@ -1,12 +1,8 @@
 // Plain stand-in for the core engine's fn:key function: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
-using Saxon.Hej.om;
 using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's math: function set: only the members that src/ uses.
-using System;
 using Saxon.Hej.lib;
 using Saxon.Hej.functions.registry;
 

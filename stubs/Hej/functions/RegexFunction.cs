@@ -1,11 +1,5 @@
 // Plain stand-in for the core engine's base of functions that use a regular expression: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
-using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-using Saxon.Hej.value;
 using Saxon.Hej.regex;
 using Sequence = Saxon.Hej.om.Sequence;
 

@@ -1,10 +1,7 @@
 // Plain stand-in for the core engine's fn:resolve-uri function: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's base class of built-in (system) functions: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's query parameters of a collection URI: only the members that src/ uses.
-using System;
 using System.Text;
 using System.Text.RegularExpressions;
 using Saxon.Ejava.io;

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's Parcel: only the members that src/ uses.
 using Saxon.Hej.ma.map;
-using Saxon.Hej.type;
 using Saxon.Hej.value;
 
 namespace Saxon.Hej.ma

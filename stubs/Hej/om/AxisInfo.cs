@@ -1,7 +1,6 @@
 // Plain stand-in for the core engine's AxisInfo: the XPath axis numbers and their fixed properties.
 using System;
 using Type = Saxon.Hej.type.Type;
-using Saxon.Hej.type;
 
 namespace Saxon.Hej.om
 {

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's FocusTrackingIterator: wraps an iterator and tracks the focus (current item, position, last).
 using System.Collections.Generic;
-using Saxon.Hej.expr;
 using Saxon.Hej.pattern;
 using Saxon.Hej.tree.iter;
 

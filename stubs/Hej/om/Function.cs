@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's Function interface: only the members that src/ calls.
-using Saxon.Hej.expr;
 using Saxon.Hej.query;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;

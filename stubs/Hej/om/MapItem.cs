@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's MapItem: the abstract base of XDM maps; only the members that src/ calls or overrides.
-using System;
 using Saxon.Hej.expr;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.str;

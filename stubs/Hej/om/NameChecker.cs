@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's NameChecker: checks XML names through System.Xml.
-using System.Collections.Generic;
 using System.Text;
 using System.Xml;
 using Saxon.Hej.str;

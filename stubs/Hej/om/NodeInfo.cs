@@ -4,7 +4,6 @@ using Saxon.Ejava.lang;
 using Saxon.Hej.@event;
 using Saxon.Hej.lib;
 using Saxon.Hej.pattern;
-using Saxon.Hej.str;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.type;
 

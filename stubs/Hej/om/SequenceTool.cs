@@ -2,7 +2,6 @@
 using System;
 using Type = Saxon.Hej.type.Type;
 using System.Collections.Generic;
-using Saxon.Hej.expr;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.value;

@@ -1,9 +1,6 @@
 // Plain stand-in for the core engine's AncestorQualifiedPattern: only the members that src/ uses.
-using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
-using Saxon.Hej.trace;
 using Saxon.Hej.type;
 
 namespace Saxon.Hej.pattern

@@ -1,8 +1,6 @@
 // Plain stand-in for the core engine's ContentTypeTest: only the members that src/ uses.
-using System;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
-using Type = Saxon.Hej.type.Type;
 
 namespace Saxon.Hej.pattern
 {

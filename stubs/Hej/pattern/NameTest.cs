@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's NameTest: only the members that src/ uses.
-using System;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
 using Type = Saxon.Hej.type.Type;

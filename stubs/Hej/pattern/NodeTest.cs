@@ -1,9 +1,6 @@
 // Plain stand-in for the core engine's NodeTest: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
-using Saxon.Hej.expr;
 using Saxon.Hej.om;
-using Saxon.Hej.trace;
 using Saxon.Hej.type;
 using Saxon.Ejava.util;
 using Saxon.Hej.z;

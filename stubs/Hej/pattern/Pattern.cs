@@ -1,10 +1,8 @@
 // Plain stand-in for the core engine's Pattern (XSLT match pattern): only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.trace;
-using Saxon.Hej.type;
 
 namespace Saxon.Hej.pattern
 {

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's PatternParser: only the members that src/ uses.
-using System;
 using Saxon.Hej.expr.parser;
 
 namespace Saxon.Hej.pattern

@@ -1,9 +1,7 @@
 // Plain stand-in for the core engine's PatternThatSetsCurrent: only the members that src/ uses.
 using System;
-using System.Collections.Generic;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
-using Saxon.Hej.trace;
 using Saxon.Hej.type;
 using Saxon.Hej.expr.flwor;
 

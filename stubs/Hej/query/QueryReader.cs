@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's QueryReader: only the members that src/ uses.
-using System;
 using System.IO;
 using System.Text;
 using Saxon.Hej.trans;

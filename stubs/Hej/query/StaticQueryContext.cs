@@ -6,7 +6,6 @@ using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;
-using Saxon.Hej.trans;
 using Saxon.Hej.type;
 
 namespace Saxon.Hej.query

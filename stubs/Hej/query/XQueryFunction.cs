@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's XQueryFunction (a function declared in a query prolog): only the members that src/ uses.
-using System;
 using System.Collections.Generic;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.om;

@@ -1,8 +1,6 @@
 // Plain stand-in for the core engine's library of the functions declared in a query: only the members that src/ uses.
-using System;
 using System.Collections.Generic;
 using Saxon.Hej.expr;
-using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;

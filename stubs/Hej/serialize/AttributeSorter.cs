@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's AttributeSorter: only the members that src/ calls.
-using System;
 using System.Collections.Generic;
 using Saxon.Ejava.util;
 using Saxon.Hej.@event;

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's Emitter: only the members that src/ calls.
-using System;
 using Saxon.Ejava.util;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;

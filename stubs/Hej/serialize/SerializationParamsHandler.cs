@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's SerializationParamsHandler: only the members that src/ calls.
-using System;
 using System.Collections.Generic;
 using Saxon.Ejava.util;
 using Saxon.Hej.om;

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's XMLIndenter: only the members that src/ calls or overrides.
-using System;
 using System.Collections.Generic;
 using Saxon.Ejava.util;
 using Saxon.Hej.@event;

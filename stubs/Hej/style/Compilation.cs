@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's stylesheet Compilation: only the members that src/ uses.
 using System;
-using Saxon.Hej.expr;
 using Saxon.Hej.trans;
 using Saxon.Ejavax.xml.transform;
 

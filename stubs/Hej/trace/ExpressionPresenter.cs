@@ -1,8 +1,6 @@
 // Plain stand-in for the core engine's ExpressionPresenter (writer of explain/export output): only the members that src/ uses.
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text;
 using System.Xml;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;

@@ -10,7 +10,6 @@ using Saxon.Hej.str;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.tree.util;
-using Saxon.Hej.type;
 
 namespace Saxon.Hej.tree
 {

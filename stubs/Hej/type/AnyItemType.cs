@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's AnyItemType: only the members that src/ uses.
-using System.Collections.Generic;
 using Saxon.Hej.om;
 
 namespace Saxon.Hej.type

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's Converter: only the members that src/ uses.
-using System;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
 

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's FunctionItemType: only the members that src/ uses.
-using Saxon.Hej.value;
 
 namespace Saxon.Hej.type
 {

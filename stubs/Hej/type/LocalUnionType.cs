@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Saxon.Hej.om;
-using Saxon.Hej.value;
 
 namespace Saxon.Hej.type
 {

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's SpecificFunctionType: only the members that src/ uses.
 using Saxon.Hej.om;
-using Saxon.Hej.value;
 
 namespace Saxon.Hej.type
 {

@@ -1,7 +1,6 @@
 // Plain stand-in for the core engine's TypeHierarchy: only the members that src/ uses.
 using System;
 using Saxon.Ejava.util;
-using Saxon.Hej.om;
 using Saxon.Hej.pattern;
 using Saxon.Hej.z;
 

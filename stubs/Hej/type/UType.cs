@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's UType: only the members that src/ uses.
 using System.Collections.Generic;
-using Saxon.Hej.value;
 
 namespace Saxon.Hej.type
 {

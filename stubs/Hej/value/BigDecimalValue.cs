@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's BigDecimalValue: only the members that src/ uses.
-using System;
 using System.Globalization;
 using Saxon.Hej.str;
 using Saxon.Hej.type;

@@ -3,8 +3,6 @@ using System;
 using System.Globalization;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.lib;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
 
 namespace Saxon.Hej.value
 {

@@ -4,7 +4,6 @@ using System.Globalization;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
-using Saxon.Hej.type;
 using Singulink.Numerics;
 
 namespace Saxon.Hej.value

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's Whitespace: only the members that src/ uses.
 using System.Text;
-using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Saxon.Hej.tree.iter;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml;
-using Saxon.Ejavax.xml.transform;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;

@@ -8,7 +8,6 @@ using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
-using Saxon.Hej.value;
 
 namespace System.Impl.Helpers {
     /// <summary>

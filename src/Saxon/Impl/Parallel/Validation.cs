@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using Saxon.Ejavax.xml.transform;
 using Saxon.Hej;
 using Saxon.Hej.lib;

@@ -1,4 +1,3 @@
-using System;
 using Saxon.Eej.config;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;

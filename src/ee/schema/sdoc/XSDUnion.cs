@@ -1,4 +1,3 @@
-using System;
 using Saxon.Eej.config;
 using Saxon.Ejava.util;
 using Saxon.Hej.om;

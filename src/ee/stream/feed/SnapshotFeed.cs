@@ -6,7 +6,6 @@ using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
 using Saxon.Hej.s9api;
-using Saxon.Hej.str;
 using Saxon.Hej.tree.tiny;
 using Saxon.Hej.type;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Saxon.Eej.ee.stream.om;
-using Saxon.Hej;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
@@ -9,7 +8,6 @@ using Saxon.Hej.pattern;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
-using Saxon.Hej.tree.util;
 using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.stream.watch

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's basic vendor extension function set: only the members that src/ uses.
-using System;
 using Saxon.Hej.lib;
 
 

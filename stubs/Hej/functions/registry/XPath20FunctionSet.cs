@@ -1,6 +1,4 @@
 // Plain stand-in for the core engine's XPath 2.0 core function set (fn: namespace): only the members that src/ uses.
-using System;
-using Saxon.Hej.lib;
 
 
 namespace Saxon.Hej.functions.registry

@@ -1,9 +1,6 @@
 // Plain stand-in for the core engine's array: function set: only the members that src/ uses.
-using Saxon.Hej.expr;
-using Saxon.Hej.functions;
 using Saxon.Hej.functions.registry;
 using Saxon.Hej.lib;
-using Saxon.Hej.om;
 
 namespace Saxon.Hej.ma.arrays
 {

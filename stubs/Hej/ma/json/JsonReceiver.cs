@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's JsonReceiver: only the members that src/ uses.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;

@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's linked-tree comment and processing-instruction nodes (used by the tree builder).
 using Saxon.Hej.@event;
-using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.type;

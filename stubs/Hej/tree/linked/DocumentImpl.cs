@@ -1,11 +1,9 @@
 // Plain stand-in for the core engine's linked-tree DocumentImpl: only the members that src/ calls.
-using System;
 using Type = Saxon.Hej.type.Type;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
-using Saxon.Hej.type;
 
 namespace Saxon.Hej.tree.linked
 {

@@ -2,12 +2,10 @@
 using System;
 using Type = Saxon.Hej.type.Type;
 using System.Collections.Generic;
-using System.Text;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
-using Saxon.Hej.tree;
 using Saxon.Hej.type;
 
 namespace Saxon.Hej.tree.linked

@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's LinkedTreeBuilder: only the members that src/ calls.
-using System;
 using System.Collections.Generic;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;

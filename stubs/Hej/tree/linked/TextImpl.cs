@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's linked-tree TextImpl: only the members that src/ calls.
 using Saxon.Hej.@event;
-using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.type;

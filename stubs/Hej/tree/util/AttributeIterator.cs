@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using Saxon.Hej.om;
 using Saxon.Hej.tree.iter;
-using Saxon.Hej.type;
 
 namespace Saxon.Hej.tree.util
 {
