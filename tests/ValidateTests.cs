@@ -55,10 +55,10 @@ namespace Tests
         }
 
         [Fact]
-        public void LimitsWithoutMinimumIsAFormatError()
+        public void UsageErrorsAreReported()
         {
-            var (error, _) = Run("-quit:off", "-limits:,5");
-            Assert.Equal(Fatal("format: -limits:min,max"), error.Message);
+            Assert.Equal(Fatal("format: -limits:min,max"), Run("-quit:off", "-limits:,5").error.Message);
+            Assert.Equal(Fatal("Cannot mix xsd and scm input"), Run("-quit:off", "-xsd:a.xsd", "-scmin:a.scm").error.Message);
         }
 
         [Fact]

@@ -806,7 +806,7 @@ namespace Saxon.Hej
 
         public virtual RegularExpression compileRegularExpression(UnicodeString regex, string flags, string hostLanguage, IList<string> warnings)
         {
-            throw new NotSupportedException("Regular expression compilation: needs the full engine, which this stand-in does not contain");
+            return new Saxon.Hej.regex.DotNetRegularExpression(regex, flags, hostLanguage);
         }
 
         public virtual SequenceIterator getMultithreadedItemMappingIterator(SequenceIterator @base, ItemMappingFunction action)
