@@ -1,5 +1,4 @@
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
 using Saxon.Hej.style;
 using Saxon.Eej.ee.update;
 
@@ -9,50 +8,11 @@ namespace Saxon.Eej.ee.xtupdate
     /// saxon:change, within saxon:update: the value of each node chosen by the select attribute
     /// is replaced by the value of the expression in the to attribute.
     /// </summary>
-    public class SaxonChange : StyleElement
+    public class SaxonChange : SaxonSelectToElement
     {
-        private Expression select;
-        private Expression to;
-
-        public override bool isInstruction()
+        protected override string getInstructionName()
         {
-            return true;
-        }
-
-        protected internal override void prepareAttributes()
-        {
-            foreach (AttributeInfo att in attributes())
-            {
-                NodeName attName = att.getNodeName();
-                switch (attName.getDisplayName())
-                {
-                    case "select":
-                        select = makeExpression(att.getValue(), att);
-                        break;
-                    case "to":
-                        to = makeExpression(att.getValue(), att);
-                        break;
-                    default:
-                        checkUnknownAttribute(attName);
-                        break;
-                }
-            }
-            if (select == null)
-            {
-                reportAbsence("select");
-            }
-            if (to == null)
-            {
-                reportAbsence("to");
-            }
-        }
-
-        public override void validate(ComponentDeclaration decl)
-        {
-            checkEmpty();
-            SaxonUpdate.checkWithinUpdate(this, "saxon:change");
-            select = typeCheck("select", select);
-            to = typeCheck("to", to);
+            return "saxon:change";
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)

@@ -16,15 +16,9 @@ namespace Saxon.Eej.ee.xtupdate
     /// end), "before" or "after" (as siblings); the default is "last". Inserted nodes are copied
     /// without type annotations.
     /// </summary>
-    public class SaxonInsert : StyleElement
+    public class SaxonInsert : SaxonUpdateElement
     {
-        private Expression select;
         private int position = Token.LAST_INTO;
-
-        public override bool isInstruction()
-        {
-            return true;
-        }
 
         protected internal override bool mayContainSequenceConstructor()
         {
@@ -75,51 +69,33 @@ namespace Saxon.Eej.ee.xtupdate
             }
         }
 
-        protected internal override void prepareAttributes()
+        protected override void prepareOtherAttribute(AttributeInfo att, NodeName attName)
         {
-            foreach (AttributeInfo att in attributes())
+            if (attName.getDisplayName() == "position")
             {
-                NodeName attName = att.getNodeName();
-                switch (attName.getDisplayName())
+                try
                 {
-                    case "select":
-                        select = makeExpression(att.getValue(), att);
-                        break;
-                    case "position":
-                        try
-                        {
-                            position = interpretPosition(att.getValue());
-                        }
-                        catch (XPathException e)
-                        {
-                            compileError(e);
-                        }
-                        break;
-                    default:
-                        checkUnknownAttribute(attName);
-                        break;
+                    position = interpretPosition(att.getValue());
+                }
+                catch (XPathException e)
+                {
+                    compileError(e);
                 }
             }
-            if (select == null)
+            else
             {
-                reportAbsence("select");
+                base.prepareOtherAttribute(att, attName);
             }
         }
 
         public override void validate(ComponentDeclaration decl)
         {
-            SaxonUpdate.checkWithinUpdate(this, "saxon:insert");
-            select = typeCheck("select", select);
+            validateWithinUpdate("saxon:insert", false);
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            Expression content = compileSequenceConstructor(exec, decl, false);
-            if (content == null)
-            {
-                content = Literal.makeEmptySequence();
-            }
-            return new InsertExpression(content, select, position, Validation.STRIP, true, true);
+            return new InsertExpression(compileContent(exec, decl), select, position, Validation.STRIP, true, true);
         }
     }
 }

@@ -21,39 +21,11 @@ namespace Saxon.Eej.ee.xtupdate
     /// context item. Their changes are applied to the copy, which is the result; the original
     /// nodes are not changed, as with copy-modify in XQuery Update.
     /// </summary>
-    public class SaxonUpdate : StyleElement
+    public class SaxonUpdate : SaxonUpdateElement
     {
-        private Expression select;
-
-        public override bool isInstruction()
-        {
-            return true;
-        }
-
         protected internal override bool mayContainSequenceConstructor()
         {
             return true;
-        }
-
-        protected internal override void prepareAttributes()
-        {
-            foreach (AttributeInfo att in attributes())
-            {
-                NodeName attName = att.getNodeName();
-                switch (attName.getDisplayName())
-                {
-                    case "select":
-                        select = makeExpression(att.getValue(), att);
-                        break;
-                    default:
-                        checkUnknownAttribute(attName);
-                        break;
-                }
-            }
-            if (select == null)
-            {
-                reportAbsence("select");
-            }
         }
 
         public override void validate(ComponentDeclaration decl)
@@ -64,11 +36,7 @@ namespace Saxon.Eej.ee.xtupdate
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            Expression body = compileSequenceConstructor(exec, decl, false);
-            if (body == null)
-            {
-                body = Literal.makeEmptySequence();
-            }
+            Expression body = compileContent(exec, decl);
             CopyOf copier = new CopyOf(select, true, Validation.STRIP, null, true);
             copier.setCopyForUpdate(true);
             return new UpdateInstruction(copier, body);

@@ -1,14 +1,10 @@
 // Plain stand-in for the core engine's Untyped: only the members that src/ uses.
-using System;
-using Saxon.Hej.expr;
 using Saxon.Hej.om;
-using Saxon.Hej.value;
-using Saxon.Hej.z;
 
 namespace Saxon.Hej.type
 {
     /// <summary>xs:untyped, the type of element nodes that have not been validated.</summary>
-    public sealed class Untyped : ComplexType
+    public sealed class Untyped : PermissiveComplexType
     {
         private static readonly Untyped INSTANCE = new Untyped();
 
@@ -18,77 +14,9 @@ namespace Saxon.Hej.type
 
         public static Untyped getInstance() => INSTANCE;
 
-        public string getName() => "untyped";
-        public int getFingerprint() => StandardNames.XS_UNTYPED;
-        public string getDisplayName() => "xs:untyped";
-        public SchemaType getBaseType() => AnyType.getInstance();
-        public bool isSameType(SchemaType other) => other is Untyped;
-
-        public string getTargetNamespace() => BuiltInAtomicType.XS;
-        public string getDescription() => getDisplayName();
-        public bool isAnonymousType() => false;
-        public int getFinalProhibitions() => 0;
-        public StructuredQName getStructuredQName() => new StructuredQName("xs", BuiltInAtomicType.XS, getName());
-        public string getEQName() => "Q{" + BuiltInAtomicType.XS + "}" + getName();
-        public bool isComplexType() => true;
-        public bool isSimpleType() => false;
-        public bool isAtomicType() => false;
-        public bool isIdType() => false;
-        public bool isIdRefType() => false;
-        public int getBlock() => 0;
-        public int getDerivationMethod() => SchemaType.DERIVATION_RESTRICTION;
-        public bool allowsDerivation(int derivation) => true;
-        public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;
-        public int getRedefinitionLevel() => 0;
-        public ComplexVariety getVariety() => ComplexVariety.MIXED;
-        public bool isAbstract() => false;
-        public bool isComplexContent() => true;
-        public bool isSimpleContent() => false;
-        public bool isAllContent() => false;
-        public SimpleType getSimpleContentType() => null;
-        public bool isRestricted() => true;
-        public bool isEmptyContent() => false;
-        public bool isEmptiable() => true;
-        public bool isMixedContent() => true;
-        public bool allowsAttributes() => true;
-        public bool containsElementWildcard() => true;
-
-        /// <summary>Any element may appear, and it has the type this type gives its descendants.</summary>
-        public SchemaType getElementParticleType(int elementName, bool considerExtensions) => this;
-        public int getElementParticleCardinality(int elementName, bool considerExtensions) => StaticProperty.ALLOWS_ZERO_OR_MORE;
-        public SchemaType getDescendantElementType(int elementName) => this;
-        public int getDescendantElementCardinality(int elementFingerprint) => StaticProperty.ALLOWS_ZERO_OR_MORE;
-
-        public void gatherAllPermittedChildren(IntHashSet children, bool ignoreWildcards)
-        {
-            // a wildcard: any child is permitted
-            children.add(-1);
-        }
-
-        public void gatherAllPermittedDescendants(IntHashSet descendants)
-        {
-            descendants.add(-1);
-        }
-
-        public void checkTypeDerivationIsOK(SchemaType @base, int block)
-        {
-            if (!isSameType(@base) && !(@base is AnyType))
-            {
-                throw new SchemaException("Type " + getDescription() + " is not validly derived from " + @base.getDescription());
-            }
-        }
-
-        /// <summary>The content of the node as xs:untypedAtomic.</summary>
-        public AtomicSequence atomize(NodeInfo node)
-        {
-            return StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
-        }
-
-        public Function getComponentAsFunction()
-        {
-            throw new NotSupportedException("Untyped.getComponentAsFunction: needs the full engine, which this stand-in does not contain");
-        }
-
-        public override string ToString() => getDisplayName();
+        public override string getName() => "untyped";
+        public override int getFingerprint() => StandardNames.XS_UNTYPED;
+        public override SchemaType getBaseType() => AnyType.getInstance();
+        public override bool isSameType(SchemaType other) => other is Untyped;
     }
 }

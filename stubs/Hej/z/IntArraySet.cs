@@ -1,13 +1,10 @@
 // Plain stand-in for the core engine's IntArraySet: a mutable set of ints held as a sorted list.
 using System;
-using System.Collections.Generic;
 
 namespace Saxon.Hej.z
 {
-    public class IntArraySet : IntSet
+    public class IntArraySet : SortedListIntSet
     {
-        private readonly List<int> contents = new List<int>();
-
         public IntArraySet()
         {
         }
@@ -21,12 +18,7 @@ namespace Saxon.Hej.z
             }
         }
 
-        public bool contains(int value)
-        {
-            return contents.BinarySearch(value) >= 0;
-        }
-
-        public bool add(int value)
+        public override bool add(int value)
         {
             int pos = contents.BinarySearch(value);
             if (pos >= 0)
@@ -37,38 +29,7 @@ namespace Saxon.Hej.z
             return true;
         }
 
-        public bool remove(int value)
-        {
-            int pos = contents.BinarySearch(value);
-            if (pos < 0)
-            {
-                return false;
-            }
-            contents.RemoveAt(pos);
-            return true;
-        }
-
-        public void clear()
-        {
-            contents.Clear();
-        }
-
-        public int size()
-        {
-            return contents.Count;
-        }
-
-        public bool isEmpty()
-        {
-            return contents.Count == 0;
-        }
-
-        public IntIterator iterator()
-        {
-            return new ArrayIterator(contents.ToArray(), contents.Count);
-        }
-
-        public IntSet copy()
+        public override IntSet copy()
         {
             return new IntArraySet(this);
         }

@@ -1,21 +1,13 @@
 // Plain stand-in for the core engine's MonotonicIntSet: a set of ints added in ascending order.
 using System;
-using System.Collections.Generic;
 
 namespace Saxon.Hej.z
 {
     /// <summary>A set of ints to which values must be added in increasing order; held as a sorted list.</summary>
-    public class MonotonicIntSet : IntSet
+    public class MonotonicIntSet : SortedListIntSet
     {
-        private readonly List<int> contents = new List<int>();
-
-        public bool contains(int value)
-        {
-            return contents.BinarySearch(value) >= 0;
-        }
-
         /// <summary>Adds a value not less than any present; returns false if it is already the last one.</summary>
-        public bool add(int value)
+        public override bool add(int value)
         {
             if (contents.Count > 0)
             {
@@ -33,38 +25,7 @@ namespace Saxon.Hej.z
             return true;
         }
 
-        public bool remove(int value)
-        {
-            int pos = contents.BinarySearch(value);
-            if (pos < 0)
-            {
-                return false;
-            }
-            contents.RemoveAt(pos);
-            return true;
-        }
-
-        public void clear()
-        {
-            contents.Clear();
-        }
-
-        public int size()
-        {
-            return contents.Count;
-        }
-
-        public bool isEmpty()
-        {
-            return contents.Count == 0;
-        }
-
-        public IntIterator iterator()
-        {
-            return new IntArraySet.ArrayIterator(contents.ToArray(), contents.Count);
-        }
-
-        public IntSet copy()
+        public override IntSet copy()
         {
             MonotonicIntSet result = new MonotonicIntSet();
             result.contents.AddRange(contents);

@@ -1,4 +1,3 @@
-using Saxon.Eej.config;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
 
@@ -10,9 +9,8 @@ namespace Saxon.Eej.ee.schema.sdoc
     /// containing simple type definition, and adds the facets of its facet children, assertions
     /// and saxon:preprocess children.
     /// </summary>
-    public class XSDSimpleTypeRestriction : SchemaElement
+    public class XSDSimpleTypeRestriction : XSDSimpleTypeDerivation
     {
-        private SimpleTypeDefinition typeDefinition;
         private bool foundBase;
 
         public XSDSimpleTypeRestriction()
@@ -21,16 +19,10 @@ namespace Saxon.Eej.ee.schema.sdoc
 
         protected internal override void prepareAttributes()
         {
-            try
+            if (!startDerivation("restriction"))
             {
-                typeDefinition = getContainingSimpleType();
-            }
-            catch (SchemaException e)
-            {
-                error(e.Message);
                 return;
             }
-            typeDefinition.setDerivationMethodName("restriction");
             AttributeMap atts = attributes();
             string[] permitted = { "base", "id" };
             allowAttributes(atts, permitted);
@@ -39,18 +31,11 @@ namespace Saxon.Eej.ee.schema.sdoc
             if (baseAtt != null)
             {
                 foundBase = true;
-                int fp;
-                try
+                TypeReference baseRef = referenceNamedType(baseAtt, "a base type");
+                if (baseRef != null)
                 {
-                    fp = getFingerprint(baseAtt, USE_DEFAULT_NS);
+                    typeDefinition.setBaseTypeReference(baseRef);
                 }
-                catch (SchemaException e)
-                {
-                    error(e.Message);
-                    return;
-                }
-                checkPermittedType(fp, baseAtt, "a base type");
-                typeDefinition.setBaseTypeReference(new TypeReference(fp, (EnterpriseConfiguration)getConfiguration(), this));
             }
         }
 
@@ -64,15 +49,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 switch (child.getFingerprint())
                 {
                     case StandardNames.XS_ANNOTATION:
-                        if (seenSimpleType || seenOther)
-                        {
-                            mustBeFirstElement("annotation");
-                        }
-                        if (seenAnnotation)
-                        {
-                            duplicateElement("annotation");
-                        }
-                        seenAnnotation = true;
+                        checkAnnotation(seenSimpleType || seenOther, ref seenAnnotation);
                         break;
                     case StandardNames.XS_SIMPLE_TYPE:
                         if (foundBase)
@@ -119,10 +96,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 if (child.getFingerprint() == StandardNames.XS_SIMPLE_TYPE)
                 {
                     // A local simpleType is the base, bound directly to its definition.
-                    SimpleTypeDefinition localType = ((XSDSimpleType)child).getSimpleTypeDefinition();
-                    TypeReference baseRef = new TypeReference(localType.getFingerprint(), (EnterpriseConfiguration)getConfiguration(), child);
-                    baseRef.setTarget(localType);
-                    typeDefinition.setBaseTypeReference(baseRef);
+                    typeDefinition.setBaseTypeReference(referenceLocalType(child));
                 }
                 else
                 {

@@ -1,7 +1,5 @@
-using Saxon.Eej.config;
 using Saxon.Ejava.util;
 using Saxon.Hej.om;
-using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.schema.sdoc
 {
@@ -10,9 +8,8 @@ namespace Saxon.Eej.ee.schema.sdoc
     /// types are those named in the memberTypes attribute followed by the local xs:simpleType
     /// children, in order.
     /// </summary>
-    public class XSDUnion : SchemaElement
+    public class XSDUnion : XSDSimpleTypeDerivation
     {
-        private SimpleTypeDefinition typeDefinition;
         private bool foundMemberTypes;
 
         public XSDUnion()
@@ -21,16 +18,10 @@ namespace Saxon.Eej.ee.schema.sdoc
 
         protected internal override void prepareAttributes()
         {
-            try
+            if (!startDerivation("union"))
             {
-                typeDefinition = getContainingSimpleType();
-            }
-            catch (SchemaException e)
-            {
-                error(e.Message);
                 return;
             }
-            typeDefinition.setDerivationMethodName("union");
             AttributeMap atts = attributes();
             string[] permitted = { "id", "memberTypes" };
             allowAttributes(atts, permitted);
@@ -43,18 +34,11 @@ namespace Saxon.Eej.ee.schema.sdoc
                 {
                     string member = st.nextToken();
                     foundMemberTypes = true;
-                    int fp;
-                    try
+                    TypeReference memberRef = referenceNamedType(member, "a member type");
+                    if (memberRef != null)
                     {
-                        fp = getFingerprint(member, USE_DEFAULT_NS);
+                        typeDefinition.addMemberType(memberRef);
                     }
-                    catch (SchemaException e)
-                    {
-                        error(e.Message);
-                        continue;
-                    }
-                    checkPermittedType(fp, member, "a member type");
-                    typeDefinition.addMemberType(new TypeReference(fp, (EnterpriseConfiguration)getConfiguration(), this));
                 }
             }
         }
@@ -68,15 +52,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 switch (child.getFingerprint())
                 {
                     case StandardNames.XS_ANNOTATION:
-                        if (seenSimpleType)
-                        {
-                            mustBeFirstElement("annotation");
-                        }
-                        if (seenAnnotation)
-                        {
-                            duplicateElement("annotation");
-                        }
-                        seenAnnotation = true;
+                        checkAnnotation(seenSimpleType, ref seenAnnotation);
                         break;
                     case StandardNames.XS_SIMPLE_TYPE:
                         seenSimpleType = true;
@@ -102,10 +78,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             {
                 if (child.getFingerprint() == StandardNames.XS_SIMPLE_TYPE)
                 {
-                    SimpleTypeDefinition localType = ((XSDSimpleType)child).getSimpleTypeDefinition();
-                    TypeReference member = new TypeReference(localType.getFingerprint(), (EnterpriseConfiguration)getConfiguration(), child);
-                    member.setTarget(localType);
-                    typeDefinition.addMemberType(member);
+                    typeDefinition.addMemberType(referenceLocalType(child));
                 }
             }
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.om;
 using Saxon.Eej.ee.stream.watch;
-using Saxon.Eej.ee.trans;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
@@ -17,23 +16,15 @@ namespace Saxon.Eej.ee.stream.adjunct
     /// attributes, which are still open), so the result is climbing and no input is consumed by the
     /// function itself. The function is called for each node of the first argument as it arrives.
     /// </summary>
-    public class AscentFunctionCallAdjunct : StreamingAdjunct, FeedMaker
+    public class AscentFunctionCallAdjunct : DeclaredStreamabilityCallAdjunct, FeedMaker
     {
-        public override PostureAndSweep computeStreamability(ContextItemStaticInfoEE contextInfo, IList<string> reasons)
+        protected override string getFunctionKind()
         {
-            UserFunctionCall call = (UserFunctionCall)getExpression();
-            PostureAndSweep arg0 = Streamability.getStreamability(call.getArg(0), contextInfo, reasons);
-            for (int i = 1; i < call.getArity(); i++)
-            {
-                if (!PostureAndSweep.GROUNDED_AND_MOTIONLESS.Equals(Streamability.getStreamability(call.getArg(i), contextInfo, reasons)))
-                {
-                    if (reasons != null)
-                    {
-                        reasons.Add("The arguments after the first in a call on an ascent function must be grounded and motionless");
-                    }
-                    return PostureAndSweep.ROAMING_AND_FREE_RANGING;
-                }
-            }
+            return "an ascent function";
+        }
+
+        protected override PostureAndSweep fromFirstArgument(PostureAndSweep arg0, IList<string> reasons)
+        {
             switch (arg0.getPosture())
             {
                 case Posture.GROUNDED:
@@ -76,12 +67,7 @@ namespace Saxon.Eej.ee.stream.adjunct
             public override void open(Terminator terminator)
             {
                 base.open(terminator);
-                UserFunctionCall call = (UserFunctionCall)getExpression();
-                args = new Sequence[call.getArity()];
-                for (int i = 1; i < args.Length; i++)
-                {
-                    args[i] = Saxon.Hej.value.SequenceExtent.from(call.getArg(i).iterate(getContext()));
-                }
+                args = evaluateOtherArguments((UserFunctionCall)getExpression(), getContext());
             }
 
             private Sequence call(Item item)

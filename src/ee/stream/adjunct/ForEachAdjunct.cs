@@ -219,34 +219,5 @@ namespace Saxon.Eej.ee.stream.adjunct
                 }
             }
         }
-
-        /// <summary>
-        /// Destination of the action for one node: passes everything on to the result of the whole
-        /// expression, which it neither opens nor closes.
-        /// </summary>
-        private sealed class EnclosedFeed : ItemFeed
-        {
-            public EnclosedFeed(ItemFeed result, XPathContext context) : base(result, context)
-            {
-            }
-
-            public override void open(Terminator terminator)
-            {
-            }
-
-            public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
-            {
-                return getResultFeed().startSelectedParentNode(node, locationId);
-            }
-
-            public override void endSelectedParentNode(Location locationId)
-            {
-                getResultFeed().endSelectedParentNode(locationId);
-            }
-
-            public override void close()
-            {
-            }
-        }
     }
 }

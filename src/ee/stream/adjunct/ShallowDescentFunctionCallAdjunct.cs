@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.om;
 using Saxon.Eej.ee.stream.watch;
-using Saxon.Eej.ee.trans;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
@@ -18,36 +17,16 @@ namespace Saxon.Eej.ee.stream.adjunct
     /// through the input. For each streamed node, the function body is inverted and registered as a
     /// watch anchored at that node, with the node bound to the first parameter.
     /// </summary>
-    public class ShallowDescentFunctionCallAdjunct : StreamingAdjunct, FeedMaker
+    public class ShallowDescentFunctionCallAdjunct : DeclaredStreamabilityCallAdjunct, FeedMaker
     {
-        public override PostureAndSweep computeStreamability(ContextItemStaticInfoEE contextInfo, IList<string> reasons)
+        protected override string getFunctionKind()
         {
-            UserFunctionCall call = (UserFunctionCall)getExpression();
-            PostureAndSweep arg0 = Streamability.getStreamability(call.getArg(0), contextInfo, reasons);
-            for (int i = 1; i < call.getArity(); i++)
-            {
-                if (!PostureAndSweep.GROUNDED_AND_MOTIONLESS.Equals(Streamability.getStreamability(call.getArg(i), contextInfo, reasons)))
-                {
-                    if (reasons != null)
-                    {
-                        reasons.Add("The arguments after the first in a call on a shallow-descent function must be grounded and motionless");
-                    }
-                    return PostureAndSweep.ROAMING_AND_FREE_RANGING;
-                }
-            }
-            switch (arg0.getPosture())
-            {
-                case Posture.GROUNDED:
-                    return arg0;
-                case Posture.STRIDING:
-                    return new PostureAndSweep(Posture.STRIDING, Sweep.CONSUMING);
-                default:
-                    if (reasons != null)
-                    {
-                        reasons.Add("The first argument of a call on a shallow-descent function must be striding or grounded");
-                    }
-                    return PostureAndSweep.ROAMING_AND_FREE_RANGING;
-            }
+            return "a shallow-descent function";
+        }
+
+        protected override PostureAndSweep fromFirstArgument(PostureAndSweep arg0, IList<string> reasons)
+        {
+            return requireStridingOrGrounded(arg0, Posture.STRIDING, reasons);
         }
 
         public override FeedMaker getFeedMaker(int arg)
@@ -80,11 +59,7 @@ namespace Saxon.Eej.ee.stream.adjunct
                 component = call.getTargetComponent(getContext());
                 function = (StreamableUserFunction)component.getActor();
                 function.makeInversion();
-                args = new Sequence[call.getArity()];
-                for (int i = 1; i < args.Length; i++)
-                {
-                    args[i] = Saxon.Hej.value.SequenceExtent.from(call.getArg(i).iterate(getContext()));
-                }
+                args = evaluateOtherArguments(call, getContext());
             }
 
             private XPathContextMajor frameFor(Item item)
@@ -100,7 +75,7 @@ namespace Saxon.Eej.ee.stream.adjunct
             public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
             {
                 XPathContextMajor c = frameFor(node);
-                Watch watch = function.getInversion().getWatch(watchManager, new NoCloseFeed(getResultFeed(), c), c);
+                Watch watch = function.getInversion().getWatch(watchManager, new EnclosedFeed(getResultFeed(), c), c);
                 watch.setPipelineConfiguration(getPipelineConfiguration());
                 watch.setAnchorNode(node);
                 // Added while the node is being started, so the watch is told about the node too.
@@ -124,18 +99,6 @@ namespace Saxon.Eej.ee.stream.adjunct
                 {
                     dynamicError(e);
                 }
-            }
-        }
-
-        /// <summary>Passes everything on to a feed that it neither opens nor closes.</summary>
-        private sealed class NoCloseFeed : NoOpenFeed
-        {
-            public NoCloseFeed(ItemFeed result, XPathContext context) : base(result, context)
-            {
-            }
-
-            public override void close()
-            {
             }
         }
     }

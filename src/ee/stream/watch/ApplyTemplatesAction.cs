@@ -161,34 +161,5 @@ namespace Saxon.Eej.ee.stream.watch
                 template.apply(output, c);
             }
         }
-
-        /// <summary>
-        /// The destination of the result of one template: passes everything on to the result of the
-        /// apply-templates, which is neither opened nor closed by it.
-        /// </summary>
-        private sealed class EnclosedFeed : ItemFeed
-        {
-            public EnclosedFeed(ItemFeed result, XPathContext context) : base(result, context)
-            {
-            }
-
-            public override void open(Terminator terminator)
-            {
-            }
-
-            public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
-            {
-                return getResultFeed().startSelectedParentNode(node, locationId);
-            }
-
-            public override void endSelectedParentNode(Location locationId)
-            {
-                getResultFeed().endSelectedParentNode(locationId);
-            }
-
-            public override void close()
-            {
-            }
-        }
     }
 }

@@ -5,14 +5,10 @@ using Saxon.Hej.value;
 namespace Saxon.Hej.tree.iter
 {
     /// <summary>An iterator over exactly one atomic value.</summary>
-    public class SingleAtomicIterator : AtomicIterator, LookaheadIterator, ReversibleIterator, LastPositionFinder
+    public class SingleAtomicIterator : SingleItemIterator<AtomicValue>, AtomicIterator
     {
-        private readonly AtomicValue item;
-        private bool gone = false;
-
-        private SingleAtomicIterator(AtomicValue value)
+        private SingleAtomicIterator(AtomicValue value) : base(value)
         {
-            item = value;
         }
 
         /// <summary>Makes an iterator over one value, or over nothing if the value is null.</summary>
@@ -25,21 +21,6 @@ namespace Saxon.Hej.tree.iter
             return new SingleAtomicIterator(item);
         }
 
-        public bool hasNext() { return !gone; }
-
-        public AtomicValue next()
-        {
-            if (gone)
-            {
-                return null;
-            }
-            gone = true;
-            return item;
-        }
-
-        public bool supportsGetLength() { return true; }
-        public int getLength() { return 1; }
-        public SequenceIterator getReverseIterator() { return new SingleAtomicIterator(item); }
-        public void close() { }
+        public override SequenceIterator getReverseIterator() { return new SingleAtomicIterator(item); }
     }
 }

@@ -4,14 +4,10 @@ using Saxon.Hej.om;
 namespace Saxon.Hej.tree.iter
 {
     /// <summary>An axis iterator over exactly one node.</summary>
-    public class SingleNodeIterator : AxisIterator, LookaheadIterator, ReversibleIterator, LastPositionFinder
+    public class SingleNodeIterator : SingleItemIterator<NodeInfo>, AxisIterator
     {
-        private readonly NodeInfo item;
-        private bool gone = false;
-
-        private SingleNodeIterator(NodeInfo value)
+        private SingleNodeIterator(NodeInfo value) : base(value)
         {
-            item = value;
         }
 
         /// <summary>Makes an iterator over one node, or over nothing if the node is null.</summary>
@@ -24,21 +20,6 @@ namespace Saxon.Hej.tree.iter
             return new SingleNodeIterator(item);
         }
 
-        public bool hasNext() { return !gone; }
-
-        public NodeInfo next()
-        {
-            if (gone)
-            {
-                return null;
-            }
-            gone = true;
-            return item;
-        }
-
-        public bool supportsGetLength() { return true; }
-        public int getLength() { return 1; }
-        public SequenceIterator getReverseIterator() { return new SingleNodeIterator(item); }
-        public void close() { }
+        public override SequenceIterator getReverseIterator() { return new SingleNodeIterator(item); }
     }
 }

@@ -4,14 +4,10 @@ using Saxon.Hej.om;
 namespace Saxon.Hej.tree.iter
 {
     /// <summary>An iterator over a sequence of exactly one item.</summary>
-    public class SingletonIterator : SequenceIterator, LookaheadIterator, ReversibleIterator, LastPositionFinder
+    public class SingletonIterator : SingleItemIterator<Item>
     {
-        private readonly Item item;
-        private bool gone = false;
-
-        public SingletonIterator(Item value)
+        public SingletonIterator(Item value) : base(value)
         {
-            item = value;
         }
 
         /// <summary>Makes an iterator over one item, or over nothing if the item is null.</summary>
@@ -24,22 +20,7 @@ namespace Saxon.Hej.tree.iter
             return new SingletonIterator(item);
         }
 
-        public bool hasNext() { return !gone; }
-
-        public Item next()
-        {
-            if (gone)
-            {
-                return null;
-            }
-            gone = true;
-            return item;
-        }
-
-        public bool supportsGetLength() { return true; }
-        public int getLength() { return 1; }
         public Item getValue() { return item; }
-        public SequenceIterator getReverseIterator() { return new SingletonIterator(item); }
-        public void close() { }
+        public override SequenceIterator getReverseIterator() { return new SingletonIterator(item); }
     }
 }

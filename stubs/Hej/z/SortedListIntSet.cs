@@ -1,0 +1,51 @@
+// Plain stand-in: the shared part of IntArraySet and MonotonicIntSet, a set of ints held as a sorted list.
+using System.Collections.Generic;
+
+namespace Saxon.Hej.z
+{
+    /// <summary>A set of ints held as a sorted list; the subclass decides how values are added.</summary>
+    public abstract class SortedListIntSet : IntSet
+    {
+        protected readonly List<int> contents = new List<int>();
+
+        public abstract bool add(int value);
+
+        public abstract IntSet copy();
+
+        public bool contains(int value)
+        {
+            return contents.BinarySearch(value) >= 0;
+        }
+
+        public bool remove(int value)
+        {
+            int pos = contents.BinarySearch(value);
+            if (pos < 0)
+            {
+                return false;
+            }
+            contents.RemoveAt(pos);
+            return true;
+        }
+
+        public void clear()
+        {
+            contents.Clear();
+        }
+
+        public int size()
+        {
+            return contents.Count;
+        }
+
+        public bool isEmpty()
+        {
+            return contents.Count == 0;
+        }
+
+        public IntIterator iterator()
+        {
+            return new IntArraySet.ArrayIterator(contents.ToArray(), contents.Count);
+        }
+    }
+}
