@@ -218,16 +218,6 @@ namespace Saxon.Hej
             setFeature(feature.getData(), value);
         }
 
-        public object getConfigurationProperty(string name)
-        {
-            FeatureData data = FeatureIndex.getData(name);
-            if (data == null)
-            {
-                return namedProperties.TryGetValue(name, out object v) ? v : null;
-            }
-            return getFeature(data);
-        }
-
         public T getConfigurationProperty<T>(Feature<T> feature)
         {
             object value = getFeature(feature.getData());
@@ -390,11 +380,6 @@ namespace Saxon.Hej
             return lineNumbering;
         }
 
-        public void setLineNumbering(bool lineNumbering)
-        {
-            this.lineNumbering = lineNumbering;
-        }
-
         public int getXsdVersion()
         {
             return xsdVersion;
@@ -458,11 +443,6 @@ namespace Saxon.Hej
             return logger;
         }
 
-        public void setLogger(Logger logger)
-        {
-            this.logger = logger;
-        }
-
         public virtual TypeHierarchy getTypeHierarchy()
         {
             if (typeHierarchy == null)
@@ -486,11 +466,6 @@ namespace Saxon.Hej
             return defaultParseOptions;
         }
 
-        public void setParseOptions(ParseOptions options)
-        {
-            defaultParseOptions = options;
-        }
-
         public JJ_ResourceResolver getResourceResolver()
         {
             if (resourceResolver == null)
@@ -498,11 +473,6 @@ namespace Saxon.Hej
                 resourceResolver = new Saxon.Callbacks.DirectResourceResolver(this);
             }
             return resourceResolver;
-        }
-
-        public void setResourceResolver(JJ_ResourceResolver resolver)
-        {
-            resourceResolver = resolver;
         }
 
         public SerializerFactory getSerializerFactory()

@@ -25,11 +25,6 @@ namespace Saxon.Hej
         {
             private readonly Dictionary<string, TreeInfo> documentNameMap = new Dictionary<string, TreeInfo>();
 
-            public void add(TreeInfo doc, string uri)
-            {
-                documentNameMap[uri] = doc;
-            }
-
             /// <summary>The URI under which the document containing the node was loaded, or null.</summary>
             public string getDocumentURI(NodeInfo n)
             {
@@ -124,11 +119,6 @@ namespace Saxon.Hej
                 errorReporter = config.makeErrorReporter();
             }
             return errorReporter;
-        }
-
-        public void setErrorReporter(ErrorReporter reporter)
-        {
-            errorReporter = reporter;
         }
 
         /// <summary>Reports a fatal error through the error reporter, unless it has been reported already.</summary>

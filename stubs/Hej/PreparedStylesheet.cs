@@ -26,11 +26,6 @@ namespace Saxon.Hej
             return config;
         }
 
-        public void setTopLevelPackage(StylesheetPackage package)
-        {
-            topLevelPackage = package;
-        }
-
         public new StylesheetPackage getTopLevelPackage()
         {
             return topLevelPackage;

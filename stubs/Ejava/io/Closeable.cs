@@ -6,6 +6,5 @@ namespace Saxon.Ejava.io
     /// </summary>
     public interface Closeable
     {
-        void close();
     }
 }

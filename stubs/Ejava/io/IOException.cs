@@ -9,9 +9,5 @@ namespace Saxon.Ejava.io
         public IOException(string message) : base(message)
         {
         }
-
-        public IOException(string message, global::System.Exception cause) : base(message, cause)
-        {
-        }
     }
 }

@@ -13,11 +13,5 @@ namespace Saxon.Ejava.io
         {
             AutoFlush = true;
         }
-
-        /// <summary>Writes the text and a line separator.</summary>
-        public void println(string s)
-        {
-            WriteLine(s);
-        }
     }
 }

@@ -14,10 +14,6 @@ namespace Saxon.Ejava.lang
         {
         }
 
-        public IllegalArgumentException(global::System.Exception cause) : base(cause?.Message, cause)
-        {
-        }
-
         public IllegalArgumentException(string message, global::System.Exception cause) : base(message, cause)
         {
         }

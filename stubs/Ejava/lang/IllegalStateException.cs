@@ -17,9 +17,5 @@ namespace Saxon.Ejava.lang
         public IllegalStateException(global::System.Exception cause) : base(cause?.Message, cause)
         {
         }
-
-        public IllegalStateException(string message, global::System.Exception cause) : base(message, cause)
-        {
-        }
     }
 }

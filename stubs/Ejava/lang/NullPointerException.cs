@@ -13,13 +13,5 @@ namespace Saxon.Ejava.lang
         public NullPointerException(string message) : base(message)
         {
         }
-
-        public NullPointerException(global::System.Exception cause) : base(cause?.Message, cause)
-        {
-        }
-
-        public NullPointerException(string message, global::System.Exception cause) : base(message, cause)
-        {
-        }
     }
 }

@@ -6,19 +6,8 @@ namespace Saxon.Ejava.lang
     /// </summary>
     public class NumberFormatException : IllegalArgumentException
     {
-        public NumberFormatException()
-        {
-        }
 
         public NumberFormatException(string message) : base(message)
-        {
-        }
-
-        public NumberFormatException(global::System.Exception cause) : base(cause?.Message, cause)
-        {
-        }
-
-        public NumberFormatException(string message, global::System.Exception cause) : base(message, cause)
         {
         }
     }

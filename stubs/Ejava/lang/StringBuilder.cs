@@ -57,18 +57,6 @@ namespace Saxon.Ejava.lang
             return this;
         }
 
-        public StringBuilder append(bool b)
-        {
-            sb.Append(b ? "true" : "false");
-            return this;
-        }
-
-        public StringBuilder append(object o)
-        {
-            sb.Append(o == null ? "null" : o.ToString());
-            return this;
-        }
-
         public int length()
         {
             return sb.Length;

@@ -17,9 +17,5 @@ namespace Saxon.Ejava.lang
         public UnsupportedOperationException(global::System.Exception cause) : base(cause?.Message, cause)
         {
         }
-
-        public UnsupportedOperationException(string message, global::System.Exception cause) : base(message, cause)
-        {
-        }
     }
 }

@@ -9,12 +9,6 @@ namespace Saxon.Ejava.util
         private readonly string language;
         private readonly string country;
 
-        public Locale(string language, string country = "")
-        {
-            this.language = language ?? "";
-            this.country = country ?? "";
-        }
-
         public override string ToString()
         {
             return country.Length > 0 ? language + "_" + country : language;

@@ -10,9 +10,6 @@ namespace Saxon.Hej.esc
         /// <summary>Starts a child element, closing any child still open.</summary>
         Element element(string name);
 
-        /// <summary>Adds text content, closing any child still open.</summary>
-        Container text(string value);
-
         /// <summary>Finishes this node (and any child still open).</summary>
         void close();
     }

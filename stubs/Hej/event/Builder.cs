@@ -40,11 +40,9 @@ namespace Saxon.Hej.@event
         public virtual void setSystemId(string systemId) { this.systemId = systemId; }
         public virtual string getSystemId() { return systemId; }
         public virtual void setBaseURI(string baseURI) { this.baseURI = baseURI; }
-        public virtual string getBaseURI() { return baseURI; }
 
         public virtual void setLineNumbering(bool lineNumbering) { this.lineNumbering = lineNumbering; }
         public virtual void setTiming(bool on) { timing = on; }
-        public virtual bool isTiming() { return timing; }
 
         public virtual void open() { started = true; }
         public abstract void startDocument(int properties);

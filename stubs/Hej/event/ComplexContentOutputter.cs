@@ -36,7 +36,6 @@ namespace Saxon.Hej.@event
         }
 
         public virtual Receiver getReceiver() { return nextReceiver; }
-        public virtual void setReceiver(Receiver receiver) { nextReceiver = receiver; }
 
         public virtual void setHostLanguage(HostLanguage language) { hostLanguage = language; }
 

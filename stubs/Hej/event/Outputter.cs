@@ -48,15 +48,6 @@ namespace Saxon.Hej.@event
 
         public abstract void @namespace(string prefix, string namespaceUri, int properties);
 
-        /// <summary>Sends each binding of a namespace map as a namespace event.</summary>
-        public virtual void namespaces(NamespaceMap bindings, int properties)
-        {
-            foreach (NamespaceBinding nb in bindings)
-            {
-                @namespace(nb.getPrefix(), nb.getURI(), properties);
-            }
-        }
-
         public abstract void attribute(NodeName attName, SimpleType typeCode, string value, Location location, int properties);
 
         public virtual void startContent() { }

@@ -56,14 +56,5 @@ namespace Saxon.Hej.@event
         {
             buffer.Add(new OutputterEvent.Append(item, locationId, properties));
         }
-
-        /// <summary>Sends all recorded events to an outputter.</summary>
-        public void replay(Outputter @out)
-        {
-            foreach (OutputterEvent e in buffer)
-            {
-                e.replay(@out);
-            }
-        }
     }
 }

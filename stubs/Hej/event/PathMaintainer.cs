@@ -41,16 +41,5 @@ namespace Saxon.Hej.@event
             siblingCounters.RemoveAt(siblingCounters.Count - 1);
             path.RemoveAt(path.Count - 1);
         }
-
-        /// <summary>The path to the current element.</summary>
-        public string getPath(bool useURIs)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (string step in path)
-            {
-                sb.Append('/').Append(step);
-            }
-            return sb.Length == 0 ? "/" : sb.ToString();
-        }
     }
 }

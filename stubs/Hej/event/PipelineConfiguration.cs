@@ -49,7 +49,6 @@ namespace Saxon.Hej.@event
         }
 
         public Configuration getConfiguration() { return config; }
-        public void setConfiguration(Configuration config) { this.config = config; }
 
         public ErrorReporter getErrorReporter() { return errorReporter; }
         public void setErrorReporter(ErrorReporter errorReporter) { this.errorReporter = errorReporter; }
@@ -63,17 +62,11 @@ namespace Saxon.Hej.@event
         public HostLanguage getHostLanguage() { return hostLanguage; }
         public void setHostLanguage(HostLanguage language) { hostLanguage = language; }
         public bool isXSLT() { return hostLanguage == HostLanguage.XSLT; }
-
-        public XPathContext getXPathContext() { return context; }
         public void setXPathContext(XPathContext context) { this.context = context; }
 
         public Func<NodeInfo, object> getCopyInformee() { return copyInformee; }
         public void setCopyInformee(Func<NodeInfo, object> informee) { copyInformee = informee; }
-
-        public bool isUseXsiSchemaLocation() { return useXsiSchemaLocation; }
         public void setUseXsiSchemaLocation(bool use) { useXsiSchemaLocation = use; }
-
-        public bool isRecoverFromValidationErrors() { return recoverFromValidationErrors; }
         public void setRecoverFromValidationErrors(bool recover) { recoverFromValidationErrors = recover; }
 
         /// <summary>Registers a named component for other stages of the pipeline to find.</summary>

@@ -76,12 +76,6 @@ namespace Saxon.Hej.@event
                 }
             }
 
-            public Container text(string value)
-            {
-                writeText(value);
-                return this;
-            }
-
             public void close()
             {
                 if (!closed)

@@ -14,7 +14,6 @@ namespace Saxon.Hej.@event
         void setPipelineConfiguration(PipelineConfiguration pipe);
         PipelineConfiguration getPipelineConfiguration();
         void setSystemId(string systemId);
-        string getSystemId();
         void open();
         void startDocument(int properties);
         void endDocument();
@@ -34,11 +33,6 @@ namespace Saxon.Hej.@event
         void append(Item item)
         {
             append(item, Saxon.Hej.expr.parser.Loc.NONE, ReceiverOption.ALL_NAMESPACES);
-        }
-
-        Saxon.Hej.Configuration getConfiguration()
-        {
-            return getPipelineConfiguration().getConfiguration();
         }
     }
 }

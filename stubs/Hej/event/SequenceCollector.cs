@@ -12,12 +12,7 @@ namespace Saxon.Hej.@event
 
         public SequenceCollector(PipelineConfiguration pipe) : base(pipe) { }
 
-        public virtual void reset() { list = new List<Item>(); }
-
         public override void write(Item item) { list.Add(item); }
-
-        /// <summary>The items collected, as an iterator.</summary>
-        public virtual SequenceIterator iterate() { return new ListIterator.Of<Item>(list); }
 
         public virtual IList<Item> getList() { return list; }
 

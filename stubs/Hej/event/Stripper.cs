@@ -15,7 +15,6 @@ namespace Saxon.Hej.@event
     {
         public const int ALWAYS_PRESERVE = 0x01;
         public const int ALWAYS_STRIP = 0x02;
-        public const int STRIP_DEFAULT = 0x00;
 
         private readonly SpaceStrippingRule rule;
         private readonly Stack<bool> preserveStack = new Stack<bool>();
@@ -24,8 +23,6 @@ namespace Saxon.Hej.@event
         {
             this.rule = rule;
         }
-
-        public SpaceStrippingRule getSpaceStrippingRule() { return rule; }
 
         public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces,
                                           Location location, int properties)

@@ -18,7 +18,6 @@ namespace Saxon.Hej.@event
         }
 
         public virtual void setDestination(Receiver destination) { this.destination = destination; }
-        public virtual Receiver getDestination() { return destination; }
 
         public override void close()
         {

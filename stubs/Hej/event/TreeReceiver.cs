@@ -43,8 +43,6 @@ namespace Saxon.Hej.@event
             }
         }
 
-        public virtual Receiver getNextReceiver() { return nextReceiver; }
-
         public override void open()
         {
             if (nextReceiver == null)

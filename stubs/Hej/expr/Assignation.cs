@@ -88,24 +88,9 @@ namespace Saxon.Hej.expr
             slotNumber = nr;
         }
 
-        public bool isGlobal()
-        {
-            return false;
-        }
-
-        public bool isAssignable()
-        {
-            return false;
-        }
-
         public void setIndexedVariable()
         {
             isIndexed = true;
-        }
-
-        public bool isIndexedVariable()
-        {
-            return isIndexed;
         }
 
         public virtual Sequence evaluateVariable(XPathContext context)

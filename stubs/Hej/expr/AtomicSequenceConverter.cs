@@ -13,11 +13,6 @@ namespace Saxon.Hej.expr
             this.requiredItemType = requiredItemType;
         }
 
-        public PlainType getRequiredItemType()
-        {
-            return requiredItemType;
-        }
-
         /// <summary>Chooses the converter at compile time: needs the engine's conversion rules.</summary>
         public void allocateConverterStatically(Configuration config, bool allowNull)
         {

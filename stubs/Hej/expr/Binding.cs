@@ -10,8 +10,6 @@ namespace Saxon.Hej.expr
     {
         StructuredQName getVariableQName();
         SequenceType getRequiredType();
-        bool isGlobal();
-        bool isAssignable();
         Sequence evaluateVariable(XPathContext context);
     }
 }

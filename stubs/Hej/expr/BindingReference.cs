@@ -7,7 +7,5 @@ namespace Saxon.Hej.expr
     /// <summary>Stand-in for an expression that refers to a binding.</summary>
     public interface BindingReference
     {
-        void setStaticType(SequenceType type, GroundedValue constantValue, int properties);
-        void fixup(Binding binding);
     }
 }

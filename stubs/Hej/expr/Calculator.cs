@@ -9,12 +9,6 @@ namespace Saxon.Hej.expr
     /// in that order; the arithmetic itself is left to the full engine.</summary>
     public class Calculator
     {
-        public const int PLUS = 0;
-        public const int MINUS = 1;
-        public const int TIMES = 2;
-        public const int DIV = 3;
-        public const int IDIV = 4;
-        public const int MOD = 5;
 
         public static readonly Calculator[] INTEGER_INTEGER = {
             new Calculator("i+i"), new Calculator("i-i"), new Calculator("i*i"),
@@ -26,16 +20,6 @@ namespace Saxon.Hej.expr
         private Calculator(string code)
         {
             this.code = code;
-        }
-
-        public string getCode()
-        {
-            return code;
-        }
-
-        public virtual AtomicValue compute(AtomicValue a, AtomicValue b, XPathContext c)
-        {
-            throw new NotSupportedException("Calculator.compute: needs the full engine, which this stand-in does not contain");
         }
     }
 }

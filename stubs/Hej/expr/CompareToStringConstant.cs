@@ -16,11 +16,6 @@ namespace Saxon.Hej.expr
             this.comparand = comparand;
         }
 
-        public UnicodeString getComparand()
-        {
-            return comparand;
-        }
-
         public override Expression getRhsExpression()
         {
             return new StringLiteral(new StringValue(comparand));

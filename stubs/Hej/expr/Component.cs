@@ -51,11 +51,6 @@ namespace Saxon.Hej.expr
             return visibility;
         }
 
-        public StylesheetPackage getContainingPackage()
-        {
-            return containingPackage;
-        }
-
         public Component getBaseComponent()
         {
             return baseComponent;

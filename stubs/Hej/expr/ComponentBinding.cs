@@ -7,23 +7,5 @@ namespace Saxon.Hej.expr
     /// identified by its symbolic name.</summary>
     public class ComponentBinding
     {
-        private readonly SymbolicName name;
-        private readonly Component target;
-
-        public ComponentBinding(SymbolicName name, Component target)
-        {
-            this.name = name;
-            this.target = target;
-        }
-
-        public SymbolicName getSymbolicName()
-        {
-            return name;
-        }
-
-        public Component getTarget()
-        {
-            return target;
-        }
     }
 }

@@ -15,11 +15,6 @@ namespace Saxon.Hej.expr
             this.exception = exception;
         }
 
-        public XmlProcessingError getException()
-        {
-            return exception;
-        }
-
         public override Item evaluateItem(XPathContext context)
         {
             throw new XPathException(exception.getMessage());

@@ -411,14 +411,6 @@ namespace Saxon.Hej.expr
             throw needsEngine("Expression.optimize");
         }
 
-        protected void optimizeChildren(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
-        {
-            foreach (Operand o in operands())
-            {
-                o.optimize(visitor, contextInfo);
-            }
-        }
-
         public virtual Expression unordered(bool retainAllNodes, bool forStreaming)
         {
             return this;

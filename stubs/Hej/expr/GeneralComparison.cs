@@ -14,9 +14,6 @@ namespace Saxon.Hej.expr
         protected AtomicComparer comparer;
         protected bool runtimeCheckNeeded = true;
         protected int comparisonCardinality = MANY_TO_MANY;
-
-        public const int ONE_TO_ONE = 0;
-        public const int MANY_TO_ONE = 1;
         public const int MANY_TO_MANY = 2;
 
         public GeneralComparison(Expression p0, int op, Expression p1) : base(p0, op, p1)

@@ -8,11 +8,6 @@ namespace Saxon.Hej.expr
     {
         private readonly ExtensionFunctionCall function;
 
-        public IntegratedFunctionCall(ExtensionFunctionCall function)
-        {
-            this.function = function;
-        }
-
         public ExtensionFunctionCall getFunction()
         {
             return function;

@@ -7,6 +7,5 @@ namespace Saxon.Hej.expr
     {
         int getLocalSlotNumber();
         void setIndexedVariable();
-        bool isIndexedVariable();
     }
 }

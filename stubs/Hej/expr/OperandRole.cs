@@ -12,7 +12,6 @@ namespace Saxon.Hej.expr
         public const int HIGHER_ORDER = 4;
         public const int IN_CHOICE_GROUP = 8;
         public const int CONSTRAINED_CLASS = 16;
-        public const int SINGLETON = 32;
         public const int HAS_SPECIAL_FOCUS_RULES = 64;
 
         public static readonly OperandRole SAME_FOCUS_ACTION = new OperandRole(0, OperandUsage.TRANSMISSION, SequenceType.ANY_SEQUENCE);

@@ -60,11 +60,6 @@ namespace Saxon.Hej.expr
             return relocatable;
         }
 
-        public void setRelocatable(bool relocatable)
-        {
-            this.relocatable = relocatable;
-        }
-
         public int getLocalLicenseId()
         {
             return localLicenseId;
@@ -100,11 +95,6 @@ namespace Saxon.Hej.expr
         public List<GlobalVariable> getGlobalVariableList()
         {
             return globalVariables;
-        }
-
-        public void addGlobalVariable(GlobalVariable variable)
-        {
-            globalVariables.Add(variable);
         }
     }
 }

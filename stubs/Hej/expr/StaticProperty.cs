@@ -9,15 +9,11 @@ namespace Saxon.Hej.expr
     /// </summary>
     public static class StaticProperty
     {
-        public const int DEPENDS_ON_CURRENT_ITEM = 1;
         public const int DEPENDS_ON_CONTEXT_ITEM = 1 << 1;
         public const int DEPENDS_ON_POSITION = 1 << 2;
         public const int DEPENDS_ON_LAST = 1 << 3;
         public const int DEPENDS_ON_CONTEXT_DOCUMENT = 1 << 4;
-        public const int DEPENDS_ON_CURRENT_GROUP = 1 << 5;
-        public const int DEPENDS_ON_REGEX_GROUP = 1 << 6;
         public const int DEPENDS_ON_LOCAL_VARIABLES = 1 << 7;
-        public const int DEPENDS_ON_USER_FUNCTIONS = 1 << 8;
         public const int DEPENDS_ON_ASSIGNABLE_GLOBALS = 1 << 9;
         public const int DEPENDS_ON_RUNTIME_ENVIRONMENT = 1 << 10;
         public const int DEPENDS_ON_STATIC_CONTEXT = 1 << 11;
@@ -33,14 +29,8 @@ namespace Saxon.Hej.expr
         public const int ALLOWS_ZERO_OR_ONE = ALLOWS_ZERO | ALLOWS_ONE;
         public const int EXACTLY_ONE = ALLOWS_ONE;
         public const int EMPTY = ALLOWS_ZERO;
-
-        public const int CONTEXT_DOCUMENT_NODESET = 1 << 16;
         public const int ORDERED_NODESET = 1 << 17;
-        public const int REVERSE_DOCUMENT_ORDER = 1 << 18;
-        public const int PEER_NODESET = 1 << 19;
         public const int SUBTREE_NODESET = 1 << 20;
-        public const int ATTRIBUTE_NS_NODESET = 1 << 21;
-        public const int ALL_NODES_NEWLY_CREATED = 1 << 22;
         public const int NO_NODES_NEWLY_CREATED = 1 << 23;
         public const int SINGLE_DOCUMENT_NODESET = 1 << 24;
         public const int HAS_SIDE_EFFECTS = 1 << 25;

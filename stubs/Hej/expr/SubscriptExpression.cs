@@ -10,11 +10,6 @@ namespace Saxon.Hej.expr
         {
         }
 
-        public Expression getBaseExpression()
-        {
-            return getLhsExpression();
-        }
-
         public Expression getSubscriptExpression()
         {
             return getRhsExpression();

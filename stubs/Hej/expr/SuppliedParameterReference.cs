@@ -14,11 +14,6 @@ namespace Saxon.Hej.expr
             slotNumber = slot;
         }
 
-        public int getSlotNumber()
-        {
-            return slotNumber;
-        }
-
         public override Expression copy(RebindingMap rebindings)
         {
             SuppliedParameterReference r = new SuppliedParameterReference(slotNumber);

@@ -10,18 +10,12 @@ namespace Saxon.Hej.expr
         /// <summary>Stand-in for one catch clause: the error names it catches and its operand.</summary>
         public class CatchClause
         {
-            public int slotNumber = -1;
             public Operand catchOp;
             public QNameTest nameTest;
         }
 
         private readonly Operand tryOp;
         private readonly List<CatchClause> catchClauses = new List<CatchClause>();
-
-        public TryCatch(Expression tryExpr)
-        {
-            tryOp = new Operand(this, tryExpr, OperandRole.SAME_FOCUS_ACTION);
-        }
 
         public CatchClause[] getCatchClauses()
         {

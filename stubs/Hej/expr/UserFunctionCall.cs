@@ -20,11 +20,6 @@ namespace Saxon.Hej.expr
             functionName = name;
         }
 
-        public StructuredQName getFunctionName()
-        {
-            return functionName;
-        }
-
         public UserFunction getFunction()
         {
             return function;

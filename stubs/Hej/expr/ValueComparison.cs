@@ -22,11 +22,6 @@ namespace Saxon.Hej.expr
             return comparer;
         }
 
-        public void setAtomicComparer(AtomicComparer comparer)
-        {
-            this.comparer = comparer;
-        }
-
         public int getSingletonOperator()
         {
             return @operator;

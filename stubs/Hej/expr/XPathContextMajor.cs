@@ -110,11 +110,6 @@ namespace Saxon.Hej.expr
             currentException = exception;
         }
 
-        public ContextOriginator getOrigin()
-        {
-            return origin;
-        }
-
         public void setOrigin(ContextOriginator origin)
         {
             this.origin = origin;

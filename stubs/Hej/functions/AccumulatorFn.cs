@@ -21,10 +21,6 @@ namespace Saxon.Hej.functions
             throw new NotSupportedException(GetType().Name + ": needs the full engine, which this stand-in does not contain");
         }
 
-        public class AccumulatorBefore : AccumulatorFn
-        {
-        }
-
         public class AccumulatorAfter : AccumulatorFn
         {
         }

@@ -32,11 +32,6 @@ namespace Saxon.Hej.functions
             return type;
         }
 
-        public StructuredQName getFunctionName()
-        {
-            return null;
-        }
-
         public int getArity()
         {
             return arity;

@@ -20,7 +20,6 @@ namespace Saxon.Hej.functions
         public class SubPicture
         {
             protected int minWholePartSize = 0;
-            protected int maxWholePartSize = 0;
             protected int minFractionPartSize = 0;
             protected int maxFractionPartSize = 0;
             protected int minExponentSize = 0;

@@ -21,10 +21,6 @@ namespace Saxon.Hej.functions
             throw new NotSupportedException("fn:min() / fn:max(): needs the full engine, which this stand-in does not contain");
         }
 
-        public class Min : Minimax
-        {
-        }
-
         public class Max : Minimax
         {
         }

@@ -71,10 +71,5 @@ namespace Saxon.Hej.lib
                 return byName.TryGetValue(uri, out FeatureData d) ? d : null;
             }
         }
-
-        public static bool exists(string uri)
-        {
-            return getData(uri) != null;
-        }
     }
 }

@@ -8,8 +8,6 @@ namespace Saxon.Hej.lib
     {
         /// <summary>The nature of a schema document (the XML Schema namespace).</summary>
         public const string XSD_NATURE = NamespaceConstant.SCHEMA;
-        /// <summary>The nature of an XSLT stylesheet module.</summary>
-        public const string XSLT_NATURE = NamespaceConstant.XSLT;
 
         /// <summary>The absolute URI of the resource (or a namespace URI, see uriIsNamespace).</summary>
         public string uri;
@@ -18,7 +16,6 @@ namespace Saxon.Hej.lib
         public string nature;
         public string purpose;
         public bool uriIsNamespace;
-        public bool streamable;
 
         /// <summary>Asks each resolver in turn (nulls skipped) and returns the first Source obtained, or null.</summary>
         public Source resolve(params JJ_ResourceResolver[] resolvers)

@@ -8,7 +8,6 @@ namespace Saxon.Hej.lib
         public const int INFO = 0;
         public const int WARNING = 1;
         public const int ERROR = 2;
-        public const int DISASTER = 3;
 
         /// <summary>Writes one message with the given severity.</summary>
         public abstract void println(string message, int severity);

@@ -8,7 +8,6 @@ namespace Saxon.Hej.lib
     /// </summary>
     public static class NamespaceConstant
     {
-        public const string NULL = "";
         public const string XML = "http://www.w3.org/XML/1998/namespace";
         public const string XMLNS = "http://www.w3.org/2000/xmlns/";
         public const string XSLT = "http://www.w3.org/1999/XSL/Transform";

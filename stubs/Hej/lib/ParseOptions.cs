@@ -78,7 +78,6 @@ namespace Saxon.Hej.lib
         public bool isExpandAttributeDefaults() { return expandAttributeDefaults; }
         public void setCheckEntityReferences(bool check) { checkEntityReferences = check; }
         public bool isCheckEntityReferences() { return checkEntityReferences; }
-        public void setUseXsiSchemaLocation(bool use) { useXsiSchemaLocation = use; }
         public bool isUseXsiSchemaLocation() { return useXsiSchemaLocation; }
         public void setContinueAfterValidationErrors(bool keepGoing) { continueAfterValidationErrors = keepGoing; }
         public bool isContinueAfterValidationErrors() { return continueAfterValidationErrors; }

@@ -8,6 +8,5 @@ namespace Saxon.Hej.lib
     /// <summary>Supplies the receiver for each secondary result document (xsl:result-document) of a transformation.</summary>
     public interface ResultDocumentResolver
     {
-        Receiver resolve(XPathContext context, string href, string baseUri, SerializationProperties properties);
     }
 }

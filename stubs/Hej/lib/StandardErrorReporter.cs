@@ -10,16 +10,7 @@ namespace Saxon.Hej.lib
         private Logger logger;
         private bool outputErrorCodes = true;
 
-        public StandardErrorReporter()
-        {
-        }
-
         public StandardErrorReporter(Logger logger)
-        {
-            this.logger = logger;
-        }
-
-        public void setLogger(Logger logger)
         {
             this.logger = logger;
         }

@@ -20,11 +20,6 @@ namespace Saxon.Hej.lib
             return config;
         }
 
-        public void setLogger(Logger logger)
-        {
-            this.logger = logger;
-        }
-
         public Logger getLogger()
         {
             return logger ?? config.getLogger();

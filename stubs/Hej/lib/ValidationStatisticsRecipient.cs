@@ -7,6 +7,5 @@ namespace Saxon.Hej.lib
     /// <summary>Is told, at the end of a validation, how often each schema component was used.</summary>
     public interface ValidationStatisticsRecipient
     {
-        void notifyValidationStatistics(IDictionary<SchemaComponent, int> statistics);
     }
 }

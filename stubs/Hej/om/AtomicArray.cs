@@ -79,11 +79,6 @@ namespace Saxon.Hej.om
             return SequenceTool.stringify(this);
         }
 
-        public UnicodeString getCanonicalLexicalRepresentation()
-        {
-            return getUnicodeStringValue();
-        }
-
         public GroundedValue reduce()
         {
             if (content.Count == 1)

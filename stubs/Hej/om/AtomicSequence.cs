@@ -8,6 +8,5 @@ namespace Saxon.Hej.om
     /// <summary>A sequence of atomic values, as produced by atomizing a node or value.</summary>
     public interface AtomicSequence : GroundedValue, IEnumerable<AtomicValue>
     {
-        UnicodeString getCanonicalLexicalRepresentation();
     }
 }

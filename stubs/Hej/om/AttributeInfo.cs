@@ -47,17 +47,6 @@ namespace Saxon.Hej.om
             return properties;
         }
 
-        /// <summary>True if the ReceiverOption.IS_ID bit is set or the name is xml:id.</summary>
-        public bool isId()
-        {
-            return (properties & ReceiverOption.IS_ID) != 0 || (nodeName.getLocalPart() == "id" && nodeName.getURI() == "http://www.w3.org/XML/1998/namespace");
-        }
-
-        public bool isIdref()
-        {
-            return (properties & ReceiverOption.IS_IDREF) != 0;
-        }
-
         public AttributeInfo withValue(string newValue)
         {
             return new AttributeInfo(nodeName, type, newValue, location, properties);

@@ -17,11 +17,6 @@ namespace Saxon.Hej.om
             return n;
         }
 
-        AttributeInfo get(NodeName name)
-        {
-            return get(name.getURI(), name.getLocalPart());
-        }
-
         AttributeInfo get(string uri, string local)
         {
             foreach (AttributeInfo att in this)
@@ -82,30 +77,6 @@ namespace Saxon.Hej.om
                 list.Add(att);
             }
             return new ListAttributeMap(list);
-        }
-
-        /// <summary>A map without the attribute of this name.</summary>
-        AttributeMap remove(NodeName name)
-        {
-            List<AttributeInfo> list = new List<AttributeInfo>();
-            foreach (AttributeInfo a in this)
-            {
-                if (!a.getNodeName().Equals(name))
-                {
-                    list.Add(a);
-                }
-            }
-            return new ListAttributeMap(list);
-        }
-
-        IList<AttributeInfo> asList()
-        {
-            return new List<AttributeInfo>(this);
-        }
-
-        AttributeInfo itemAt(int index)
-        {
-            return asList()[index];
         }
 
         /// <summary>Builds a map from a list of attributes (the names are assumed distinct).</summary>

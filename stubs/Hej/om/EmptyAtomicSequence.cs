@@ -59,11 +59,6 @@ namespace Saxon.Hej.om
             return "";
         }
 
-        public UnicodeString getCanonicalLexicalRepresentation()
-        {
-            return EmptyUnicodeString.getInstance();
-        }
-
         public GroundedValue reduce()
         {
             return this;

@@ -15,8 +15,6 @@ namespace Saxon.Hej.om
     {
         FunctionItemType getFunctionItemType();
 
-        StructuredQName getFunctionName();
-
         int getArity();
 
         string getDescription();

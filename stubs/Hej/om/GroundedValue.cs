@@ -32,27 +32,5 @@ namespace Saxon.Hej.om
                 yield return item;
             }
         }
-
-        bool containsNode(NodeInfo sought)
-        {
-            foreach (Item it in asIterable())
-            {
-                if (it is NodeInfo n && n.Equals(sought))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        GroundedValue concatenate(params GroundedValue[] others)
-        {
-            List<Item> all = new List<Item>(asIterable());
-            foreach (GroundedValue g in others)
-            {
-                all.AddRange(g.asIterable());
-            }
-            return SequenceTool.fromList(all);
-        }
     }
 }

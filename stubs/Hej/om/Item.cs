@@ -11,8 +11,6 @@ namespace Saxon.Hej.om
 
         AtomicSequence atomize();
 
-        bool isStreamed() => false;
-
         Item Sequence.head() => this;
 
         SequenceIterator Sequence.iterate() => new SingleItemIterator(this);

@@ -45,11 +45,6 @@ namespace Saxon.Hej.om
             return 1;
         }
 
-        public virtual StructuredQName getFunctionName()
-        {
-            return null;
-        }
-
         public virtual string getDescription()
         {
             return "map";

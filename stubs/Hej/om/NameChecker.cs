@@ -26,11 +26,6 @@ namespace Saxon.Hej.om
             }
         }
 
-        public static bool isValidNCName(UnicodeString name)
-        {
-            return isValidNCName(name.ToString());
-        }
-
         public static bool isValidNCName(IntIterator codePoints)
         {
             return isValidNCName(collect(codePoints));
@@ -102,11 +97,6 @@ namespace Saxon.Hej.om
                 throw new QNameException("Invalid QName '" + qname + "'");
             }
             return new string[] { prefix, local };
-        }
-
-        public static string[] getQNameParts(UnicodeString qname)
-        {
-            return getQNameParts(qname.ToString());
         }
 
         private static string collect(IntIterator codePoints)

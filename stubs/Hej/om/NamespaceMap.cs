@@ -83,11 +83,6 @@ namespace Saxon.Hej.om
             return new NamespaceMap(b);
         }
 
-        public NamespaceMap bind(string prefix, string uri)
-        {
-            return put(prefix, uri);
-        }
-
         public NamespaceMap remove(string prefix)
         {
             if (!bindings.ContainsKey(prefix ?? ""))
@@ -128,16 +123,6 @@ namespace Saxon.Hej.om
             List<string> prefixes = new List<string>(bindings.Keys);
             prefixes.Add("xml");
             return prefixes.GetEnumerator();
-        }
-
-        public int size()
-        {
-            return bindings.Count;
-        }
-
-        public bool isEmpty()
-        {
-            return bindings.Count == 0;
         }
 
         private NamespaceBinding[] getNamespaceBindings()

@@ -12,12 +12,6 @@ namespace Saxon.Hej.om
             this.localName = localName;
         }
 
-        public NoNamespaceName(string localName, int fingerprint)
-        {
-            this.localName = localName;
-            this.fingerprint = fingerprint;
-        }
-
         public string getPrefix()
         {
             return "";

@@ -46,8 +46,6 @@ namespace Saxon.Hej.om
 
         Configuration getConfiguration() => getTreeInfo().getConfiguration();
 
-        NamePool getNamePool() => getConfiguration().getNamePool();
-
         SchemaType getSchemaType();
 
         NodeInfo getParent();
@@ -66,11 +64,7 @@ namespace Saxon.Hej.om
 
         void generateId(StringBuilder buffer);
 
-        NamespaceBinding[] getDeclaredNamespaces(NamespaceBinding[] buffer);
-
         NamespaceMap getAllNamespaces();
-
-        void setSystemId(string systemId);
 
         bool isSameNodeInfo(NodeInfo other) => Equals(other);
 

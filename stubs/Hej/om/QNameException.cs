@@ -8,10 +8,5 @@ namespace Saxon.Hej.om
         public QNameException(string message) : base(message)
         {
         }
-
-        public string getMessage()
-        {
-            return Message;
-        }
     }
 }

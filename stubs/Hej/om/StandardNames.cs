@@ -352,15 +352,5 @@ namespace Saxon.Hej.om
         {
             return byFingerprint.TryGetValue(fingerprint, out StructuredQName name) ? name : null;
         }
-
-        public static string getLocalName(int fingerprint)
-        {
-            return getStructuredQName(fingerprint)?.getLocalPart();
-        }
-
-        public static string getURI(int fingerprint)
-        {
-            return getStructuredQName(fingerprint)?.getURI();
-        }
     }
 }

@@ -85,22 +85,12 @@ namespace Saxon.Hej.om
             return new StructuredQName(parts[0], uri, parts[1]);
         }
 
-        public static StructuredQName fromLexicalQName(UnicodeString lexicalName, bool useDefault, bool allowEQName, NamespaceResolver resolver)
-        {
-            return fromLexicalQName(lexicalName.ToString(), useDefault, allowEQName, resolver);
-        }
-
         public string getPrefix()
         {
             return prefix;
         }
 
         public string getURI()
-        {
-            return uri;
-        }
-
-        public string getNamespaceURI()
         {
             return uri;
         }

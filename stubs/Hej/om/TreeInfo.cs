@@ -12,12 +12,8 @@ namespace Saxon.Hej.om
 
         long getDocumentNumber();
 
-        string getSystemId();
-
         /// <summary>The element with this ID value, or null.</summary>
         NodeInfo selectID(string id, bool getParent);
-
-        bool isTyped() => false;
 
         /// <summary>The names of the unparsed entities declared in the document's DTD. This default is for
         /// trees that keep no record of them (so there are none to report); trees that do, override it.</summary>

@@ -20,11 +20,6 @@ namespace Saxon.Hej.om
             this.mutable = mutable;
         }
 
-        public virtual string getName()
-        {
-            return name;
-        }
-
         /// <summary>True if trees of this model can be changed in place (by XQuery Update).</summary>
         public virtual bool isMutable()
         {

@@ -11,11 +11,6 @@ namespace Saxon.Hej.pattern
     {
         private readonly NodeTest elementTest;
 
-        public DocumentNodeTest(NodeTest elementTest)
-        {
-            this.elementTest = elementTest;
-        }
-
         public NodeTest getElementTest()
         {
             return elementTest;

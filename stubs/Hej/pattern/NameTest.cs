@@ -34,11 +34,6 @@ namespace Saxon.Hej.pattern
             return fingerprint;
         }
 
-        public int getNodeKind()
-        {
-            return nodeKind;
-        }
-
         public override UType getUType()
         {
             return uTypeOfKind(nodeKind);

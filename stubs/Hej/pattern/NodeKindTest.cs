@@ -51,11 +51,6 @@ namespace Saxon.Hej.pattern
             return "node";
         }
 
-        public int getNodeKind()
-        {
-            return kind;
-        }
-
         public override UType getUType()
         {
             return uTypeOfKind(kind);

@@ -43,11 +43,6 @@ namespace Saxon.Hej.pattern
             throw new NotSupportedException("node-number matching on a tree: needs the full engine, which this stand-in does not contain");
         }
 
-        public Genre getGenre()
-        {
-            return Genre.NODE;
-        }
-
         public bool isAtomicType()
         {
             return false;
@@ -76,11 +71,6 @@ namespace Saxon.Hej.pattern
         public PlainType getAtomizedItemType()
         {
             throw new NotSupportedException("atomized type of a node test: needs the full engine, which this stand-in does not contain");
-        }
-
-        public bool isAtomizable(TypeHierarchy th)
-        {
-            return true;
         }
 
         public virtual double getDefaultPriority()

@@ -15,11 +15,6 @@ namespace Saxon.Hej.pattern
             nodeTest = test;
         }
 
-        public NodeTest getNodeTest()
-        {
-            return nodeTest;
-        }
-
         public override bool matches(Item item, XPathContext context)
         {
             return item is NodeInfo node && nodeTest.test(node);

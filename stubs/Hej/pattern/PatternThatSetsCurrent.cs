@@ -13,12 +13,6 @@ namespace Saxon.Hej.pattern
         private readonly Pattern wrappedPattern;
         private readonly LocalVariableBinding binding;
 
-        public PatternThatSetsCurrent(Pattern wrappedPattern, LocalVariableBinding binding)
-        {
-            this.wrappedPattern = wrappedPattern;
-            this.binding = binding;
-        }
-
         public LocalVariableBinding getCurrentBinding()
         {
             return binding;

@@ -18,9 +18,6 @@ namespace Saxon.Hej.pull
         /// <summary>Moves to the next event and returns its kind (END_OF_INPUT at the end).</summary>
         PullEvent next();
 
-        /// <summary>The kind of the current event.</summary>
-        PullEvent current();
-
         /// <summary>The attributes of the element just started.</summary>
         AttributeMap getAttributes();
 

@@ -22,11 +22,6 @@ namespace Saxon.Hej.query
             contextItem = item;
         }
 
-        public Item getContextItem()
-        {
-            return contextItem;
-        }
-
         public void setParameter(StructuredQName name, Sequence value)
         {
             parameters[name] = value;

@@ -28,11 +28,6 @@ namespace Saxon.Hej.query
             executable = mainModule.getExecutable();
         }
 
-        public Expression getExpression()
-        {
-            return expression;
-        }
-
         public Executable getExecutable()
         {
             return executable;

@@ -14,8 +14,5 @@ namespace Saxon.Hej.regex
 
         /// <summary>The value of a captured group of the current match (0 is the whole match).</summary>
         UnicodeString getRegexGroup(int number);
-
-        /// <summary>Reports the current matching substring, with its group boundaries, to the handler.</summary>
-        void processMatchingSubstring(RegexMatchHandler action);
     }
 }

@@ -13,8 +13,5 @@ namespace Saxon.Hej.s9api
         bool isWarning();
         bool isStaticError();
         bool isTypeError();
-        Exception getCause();
-        XmlProcessingError asWarning();
-        string getTerminationMessage();
     }
 }

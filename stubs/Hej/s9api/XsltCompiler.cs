@@ -26,8 +26,6 @@ namespace Saxon.Hej.s9api
             this.processor = processor;
             compilerInfo = new CompilerInfo(processor.getUnderlyingConfiguration().getDefaultXsltCompilerInfo());
         }
-
-        public Processor getProcessor() { return processor; }
         public CompilerInfo getUnderlyingCompilerInfo() { return compilerInfo; }
         public void setErrorReporter(ErrorReporter reporter) { compilerInfo.setErrorReporter(reporter); }
         public void setResourceResolver(JJ_ResourceResolver resolver) { compilerInfo.setResourceResolver(resolver); }

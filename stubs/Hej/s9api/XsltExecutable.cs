@@ -8,17 +8,6 @@ namespace Saxon.Hej.s9api
         private readonly Processor processor;
         private readonly PreparedStylesheet preparedStylesheet;
 
-        public XsltExecutable(Processor processor, PreparedStylesheet pss)
-        {
-            this.processor = processor;
-            preparedStylesheet = pss;
-        }
-
-        public Processor getProcessor()
-        {
-            return processor;
-        }
-
         public XsltTransformer load()
         {
             return new XsltTransformer(processor, preparedStylesheet.newController());

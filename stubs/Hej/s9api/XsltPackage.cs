@@ -7,19 +7,7 @@ namespace Saxon.Hej.s9api
     /// <summary>A compiled library package; only the full engine can make or link one.</summary>
     public class XsltPackage
     {
-        private readonly Processor processor;
         private readonly StylesheetPackage stylesheetPackage;
-
-        public XsltPackage(Processor processor, StylesheetPackage p)
-        {
-            this.processor = processor;
-            stylesheetPackage = p;
-        }
-
-        public Processor getProcessor()
-        {
-            return processor;
-        }
 
         public StylesheetPackage getUnderlyingPreparedPackage()
         {

@@ -26,8 +26,6 @@ namespace Saxon.Hej.serialize
             return charMap.TryGetValue(c, out s) ? s : null;
         }
 
-        public bool isEmpty() { return charMap.Count == 0; }
-
         /// <summary>All the mappings, by code point.</summary>
         internal IDictionary<int, string> entries() { return charMap; }
 

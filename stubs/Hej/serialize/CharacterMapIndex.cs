@@ -10,15 +10,7 @@ namespace Saxon.Hej.serialize
     {
         private readonly Dictionary<StructuredQName, CharacterMap> index = new Dictionary<StructuredQName, CharacterMap>();
 
-        public CharacterMap getCharacterMap(StructuredQName name)
-        {
-            CharacterMap m;
-            return index.TryGetValue(name, out m) ? m : null;
-        }
-
         public void putCharacterMap(StructuredQName name, CharacterMap charMap) { index[name] = charMap; }
-
-        public bool isEmpty() { return index.Count == 0; }
 
         public IEnumerator<CharacterMap> GetEnumerator() { return index.Values.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -20,7 +20,6 @@ namespace Saxon.Hej.serialize
         protected Emitter() : base(null) { }
 
         public virtual void setUnicodeWriter(UnicodeWriter unicodeWriter) { writer = unicodeWriter; }
-        public virtual UnicodeWriter getUnicodeWriter() { return writer; }
         public virtual void setMustClose(bool mustClose) { this.mustClose = mustClose; }
 
         public virtual void setOutputProperties(Properties details) { outputProperties = details ?? new Properties(); }

@@ -96,7 +96,6 @@ namespace Saxon.Hej.serialize
 
             public void write(UnicodeString chars) { tw.Write(chars.ToString()); }
             public void write(string chars) { tw.Write(chars); }
-            public void writeCodePoint(int codepoint) { tw.Write(char.ConvertFromUtf32(codepoint)); }
             public void flush() { tw.Flush(); }
 
             public void close()

@@ -8,7 +8,6 @@ namespace Saxon.Hej.serialize
     {
         void write(UnicodeString chars);
         void write(string chars);
-        void writeCodePoint(int codepoint);
         void flush();
         void close();
     }

@@ -7,16 +7,7 @@ namespace Saxon.Hej.serialize
     public class UnicodeWriterResult : Result
     {
         private readonly UnicodeWriter writer;
-        private string systemId;
-
-        public UnicodeWriterResult(UnicodeWriter writer, string systemId)
-        {
-            this.writer = writer;
-            this.systemId = systemId;
-        }
 
         public UnicodeWriter getUnicodeWriter() { return writer; }
-        public void setSystemId(string systemId) { this.systemId = systemId; }
-        public string getSystemId() { return systemId; }
     }
 }

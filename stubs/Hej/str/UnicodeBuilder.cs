@@ -55,12 +55,6 @@ namespace Saxon.Hej.str
             return append(s);
         }
 
-        /// <summary>The length in code points.</summary>
-        public long length()
-        {
-            return StringView.of(sb.ToString()).length();
-        }
-
         public bool isEmpty()
         {
             return sb.Length == 0;

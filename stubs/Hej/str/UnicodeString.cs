@@ -81,28 +81,9 @@ namespace Saxon.Hej.str
             return substring(start, length());
         }
 
-        /// <summary>The position of the first occurrence of the code point at or after from, or -1.</summary>
-        public virtual long indexOf(int codePoint, long from)
-        {
-            int[] a = cps();
-            for (long i = Math.Max(0, from); i < a.Length; i++)
-            {
-                if (a[i] == codePoint)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
-
         public virtual IntIterator codePoints()
         {
             return new IntArraySet.ArrayIterator(cps(), cps().Length);
-        }
-
-        public virtual UnicodeString concat(UnicodeString other)
-        {
-            return StringView.of(ToString() + other.ToString());
         }
 
         /// <summary>A compact copy of this string.</summary>

@@ -17,12 +17,6 @@ namespace Saxon.Hej.style
         private PrincipalStylesheetModule principalStylesheetModule;
         private bool fallbackToNonStreaming;
 
-        public Compilation(Configuration config, CompilerInfo info)
-        {
-            this.config = config;
-            compilerInfo = info;
-        }
-
         /// <summary>Compile a stylesheet that is a package on its own (no xsl:use-package).</summary>
         public static PreparedStylesheet compileSingletonPackage(Configuration config, CompilerInfo compilerInfo, Source source)
         {

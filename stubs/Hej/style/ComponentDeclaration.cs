@@ -4,14 +4,7 @@ namespace Saxon.Hej.style
     /// <summary>A top-level declaration of a stylesheet module: the element that declares it and the module it is in.</summary>
     public class ComponentDeclaration
     {
-        private readonly PrincipalStylesheetModule module;
         private readonly StyleElement sourceElement;
-
-        public ComponentDeclaration(PrincipalStylesheetModule module, StyleElement source)
-        {
-            this.module = module;
-            sourceElement = source;
-        }
 
         public StyleElement getSourceElement()
         {

@@ -25,11 +25,6 @@ namespace Saxon.Hej.style
             this.compilation = compilation;
         }
 
-        public Compilation getCompilation()
-        {
-            return compilation;
-        }
-
         public virtual ElementImpl makeElementNode(NodeInfo parent, NodeName elemName, SchemaType elemType, bool isNilled,
                                                    AttributeMap attlist, NamespaceMap namespaces, PipelineConfiguration pipe,
                                                    Location locationId, int sequence)

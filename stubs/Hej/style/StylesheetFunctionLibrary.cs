@@ -15,13 +15,6 @@ namespace Saxon.Hej.style
     public class StylesheetFunctionLibrary : FunctionLibrary
     {
         private readonly StylesheetPackage package;
-        private readonly bool overrideExtensionFunction;
-
-        public StylesheetFunctionLibrary(StylesheetPackage sheet, bool overrideExtensionFunction)
-        {
-            package = sheet;
-            this.overrideExtensionFunction = overrideExtensionFunction;
-        }
 
         public virtual bool isAvailable(SymbolicName.F functionName, int languageLevel)
         {

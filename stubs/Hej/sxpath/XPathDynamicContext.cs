@@ -11,11 +11,6 @@ namespace Saxon.Hej.sxpath
     {
         private readonly XPathContextMajor contextObject;
 
-        public XPathDynamicContext(XPathContextMajor contextObject)
-        {
-            this.contextObject = contextObject;
-        }
-
         public XPathContextMajor getXPathContextObject()
         {
             return contextObject;

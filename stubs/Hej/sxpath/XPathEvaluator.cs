@@ -17,11 +17,6 @@ namespace Saxon.Hej.sxpath
             staticContext = new IndependentContext(config);
         }
 
-        public Configuration getConfiguration()
-        {
-            return config;
-        }
-
         public XPathStaticContext getStaticContext()
         {
             return staticContext;

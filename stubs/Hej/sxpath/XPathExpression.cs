@@ -8,14 +8,7 @@ namespace Saxon.Hej.sxpath
     /// <summary>A compiled free-standing XPath expression. Evaluating it is engine work.</summary>
     public class XPathExpression
     {
-        private readonly XPathStaticContext staticContext;
         private readonly Expression expression;
-
-        public XPathExpression(XPathStaticContext staticContext, Expression exp)
-        {
-            this.staticContext = staticContext;
-            expression = exp;
-        }
 
         /// <summary>The expression in its compiled form.</summary>
         public Expression getInternalExpression()

@@ -46,11 +46,6 @@ namespace Saxon.Hej.sxpath
             this.defaultValue = defaultValue;
         }
 
-        public Sequence getDefaultValue()
-        {
-            return defaultValue;
-        }
-
         public int getLocalSlotNumber()
         {
             return slotNumber;
@@ -59,16 +54,6 @@ namespace Saxon.Hej.sxpath
         public void setSlotNumber(int slotNumber)
         {
             this.slotNumber = slotNumber;
-        }
-
-        public bool isGlobal()
-        {
-            return false;
-        }
-
-        public bool isAssignable()
-        {
-            return false;
         }
 
         /// <summary>The value of the variable in the current stack frame.</summary>

@@ -19,13 +19,10 @@ namespace Saxon.Hej.trans
         public const int TYPE_BOOLEAN = 1;
         public const int TYPE_FILENAME = 2;
         public const int TYPE_FILENAME_OR_URI = 3;
-        public const int TYPE_ENUMERATION = 4;
         public const int TYPE_INTEGER = 5;
         public const int TYPE_QNAME = 6;
         public const int TYPE_FILENAME_LIST = 7;
         public const int TYPE_INTEGER_PAIR = 10;
-        /// <summary>The option must be given a value.</summary>
-        public const int VALUE_REQUIRED = 256;
         /// <summary>The option takes no value.</summary>
         public const int VALUE_PROHIBITED = 512;
 

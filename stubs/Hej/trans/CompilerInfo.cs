@@ -41,19 +41,9 @@ namespace Saxon.Hej.trans
             packageLibrary = info.packageLibrary;
         }
 
-        public Configuration getConfiguration()
-        {
-            return config;
-        }
-
         public void setOptimizerOptions(OptimizerOptions options)
         {
             optimizerOptions = options;
-        }
-
-        public OptimizerOptions getOptimizerOptions()
-        {
-            return optimizerOptions;
         }
 
         public void setErrorReporter(ErrorReporter reporter)
@@ -69,16 +59,6 @@ namespace Saxon.Hej.trans
         public void setResourceResolver(JJ_ResourceResolver resolver)
         {
             resourceResolver = resolver;
-        }
-
-        public JJ_ResourceResolver getResourceResolver()
-        {
-            return resourceResolver;
-        }
-
-        public void setCodeInjector(CodeInjector injector)
-        {
-            codeInjector = injector;
         }
 
         public CodeInjector getCodeInjector()
@@ -99,11 +79,6 @@ namespace Saxon.Hej.trans
         public void setGenerateByteCode(bool generate)
         {
             generateByteCode = generate;
-        }
-
-        public bool isGenerateByteCode()
-        {
-            return generateByteCode;
         }
 
         public void setJustInTimeCompilation(bool jit)

@@ -13,7 +13,6 @@ namespace Saxon.Hej.trans
     /// </summary>
     public class ConfigurationReader
     {
-        public const string CONFIG_NS = "http://saxon.sf.net/ns/configuration";
 
         public Configuration makeConfiguration(Source source)
         {

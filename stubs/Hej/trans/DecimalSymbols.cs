@@ -8,17 +8,6 @@ namespace Saxon.Hej.trans
     /// <summary>The symbols of one decimal format (xsl:decimal-format), used by format-number().</summary>
     public class DecimalSymbols
     {
-        public int decimalSeparator = '.';
-        public int groupingSeparator = ',';
-        public int digit = '#';
-        public int minusSign = '-';
-        public int percent = '%';
-        public int permill = 0x2030;
-        public int zeroDigit = '0';
-        public int exponentSeparator = 'e';
-        public int patternSeparator = ';';
-        public string infinity = "Infinity";
-        public string NaN = "NaN";
 
         /// <summary>Writes the format to an export of the package.</summary>
         public void export(StructuredQName name, ExpressionPresenter presenter)

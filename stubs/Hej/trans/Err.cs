@@ -15,7 +15,6 @@ namespace Saxon.Hej.trans
         public const int VALUE = 4;
         public const int VARIABLE = 5;
         public const int GENERAL = 6;
-        public const int URI = 7;
         public const int EQNAME = 8;
 
         /// <summary>Wraps a name or value in the usual delimiters: &lt;element&gt;, @attribute, "value", {other}.</summary>

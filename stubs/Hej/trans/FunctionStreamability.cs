@@ -18,7 +18,6 @@ namespace Saxon.Hej.trans
 
         public static readonly FunctionStreamability UNCLASSIFIED = new FunctionStreamability("unclassified", InnerEnum.UNCLASSIFIED);
         public static readonly FunctionStreamability ABSORBING = new FunctionStreamability("absorbing", InnerEnum.ABSORBING);
-        public static readonly FunctionStreamability INSPECTION = new FunctionStreamability("inspection", InnerEnum.INSPECTION);
         public static readonly FunctionStreamability FILTER = new FunctionStreamability("filter", InnerEnum.FILTER);
         public static readonly FunctionStreamability SHALLOW_DESCENT = new FunctionStreamability("shallow-descent", InnerEnum.SHALLOW_DESCENT);
         public static readonly FunctionStreamability DEEP_DESCENT = new FunctionStreamability("deep-descent", InnerEnum.DEEP_DESCENT);

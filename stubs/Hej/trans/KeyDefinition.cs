@@ -30,19 +30,13 @@ namespace Saxon.Hej.trans
             this.collationName = collationName;
             this.collation = collation;
         }
-
-        public SymbolicName getSymbolicName() { return symbolicName; }
         public Pattern getMatch() { return match; }
         public Expression getUse() { return use; }
         public string getCollationName() { return collationName; }
-        public StringCollator getCollation() { return collation; }
         public void setPackageData(PackageData packageData) { this.packageData = packageData; }
-        public PackageData getPackageData() { return packageData; }
         public void setIndexedItemType(BuiltInAtomicType type) { indexedItemType = type; }
         public void setConvertUntypedToOther(bool convert) { convertUntypedToOther = convert; }
-        public bool isConvertUntypedToOther() { return convertUntypedToOther; }
         public void setStackFrameMap(SlotManager map) { stackFrameMap = map; }
-        public SlotManager getStackFrameMap() { return stackFrameMap; }
         public void setStrictComparison(bool strict) { strictComparison = strict; }
         public bool isRangeKey() { return rangeKey; }
     }

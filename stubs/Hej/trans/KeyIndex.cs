@@ -9,11 +9,6 @@ namespace Saxon.Hej.trans
     {
         private readonly IDictionary<AtomicMatchKey, object> index;
 
-        public KeyIndex(IDictionary<AtomicMatchKey, object> index)
-        {
-            this.index = index;
-        }
-
         public IDictionary<AtomicMatchKey, object> getUnderlyingMap()
         {
             return index;

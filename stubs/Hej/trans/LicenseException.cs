@@ -10,10 +10,6 @@ namespace Saxon.Hej.trans
     /// </summary>
     public class LicenseException : Exception
     {
-        public const int EXPIRED = 1;
-        public const int INVALID = 2;
-        public const int NOT_FOUND = 3;
-        public const int WRONG_FEATURES = 4;
         public const int CANNOT_READ = 5;
         public const int WRONG_CONFIGURATION = 6;
 

@@ -62,11 +62,6 @@ namespace Saxon.Hej.trans
             return declaringComponent;
         }
 
-        public void setDeclaringComponent(Component component)
-        {
-            declaringComponent = component;
-        }
-
         /// <summary>The rule to apply to an item, or null if none matches (the built-in rules then apply).</summary>
         public abstract Rule getRule(Item item, XPathContext context);
 

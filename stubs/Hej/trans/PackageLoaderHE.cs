@@ -39,11 +39,6 @@ namespace Saxon.Hej.trans
             return config;
         }
 
-        public NamePool getNamePool()
-        {
-            return config.getNamePool();
-        }
-
         public Stack<StylesheetPackage> getPackStack()
         {
             return packStack;

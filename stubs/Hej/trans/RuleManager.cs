@@ -12,13 +12,6 @@ namespace Saxon.Hej.trans
         private readonly SimpleMode unnamedMode;
         private readonly Dictionary<StructuredQName, Mode> modes = new Dictionary<StructuredQName, Mode>();
 
-        public RuleManager(Configuration config, CompilerInfo compilerInfo)
-        {
-            this.config = config;
-            this.compilerInfo = compilerInfo;
-            unnamedMode = config.makeMode(Mode.UNNAMED_MODE_NAME, compilerInfo);
-        }
-
         public SimpleMode getUnnamedMode()
         {
             return unnamedMode;

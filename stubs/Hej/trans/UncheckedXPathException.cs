@@ -13,18 +13,9 @@ namespace Saxon.Hej.trans
             this.cause = cause;
         }
 
-        public UncheckedXPathException(Exception cause) : this(XPathException.makeXPathException(cause))
-        {
-        }
-
         public XPathException getXPathException()
         {
             return cause;
-        }
-
-        public string getMessage()
-        {
-            return Message;
         }
     }
 }

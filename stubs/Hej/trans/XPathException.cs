@@ -14,7 +14,6 @@ namespace Saxon.Hej.trans
     public class XPathException : Saxon.Ejavax.xml.transform.TransformerException
     {
         private StructuredQName errorCode;
-        private Sequence errorObject;
         private Location locator;
         private XPathContext context;
         private bool typeError;
@@ -119,11 +118,6 @@ namespace Saxon.Hej.trans
         }
 
         public Location getLocator()
-        {
-            return locator;
-        }
-
-        public Location getLocation()
         {
             return locator;
         }

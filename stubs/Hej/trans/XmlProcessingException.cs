@@ -56,11 +56,6 @@ namespace Saxon.Hej.trans
             return exception.isTypeError();
         }
 
-        public Exception getCause()
-        {
-            return exception.InnerException;
-        }
-
         public XmlProcessingError asWarning()
         {
             warning = true;

@@ -55,11 +55,6 @@ namespace Saxon.Hej.trans
             return warning;
         }
 
-        public void setWarning(bool warning)
-        {
-            this.warning = warning;
-        }
-
         public bool isStaticError()
         {
             return staticError;
@@ -73,11 +68,6 @@ namespace Saxon.Hej.trans
         public bool isTypeError()
         {
             return false;
-        }
-
-        public Exception getCause()
-        {
-            return cause;
         }
 
         public void setCause(Exception cause)

@@ -53,9 +53,6 @@ namespace Saxon.Hej.tree
             }
         }
 
-        public StructuredQName getElementName() { return elementName; }
-        public StructuredQName getAttributeName() { return attributeName; }
-
         public string getSystemId() { return systemId; }
         public string getPublicId() { return publicId; }
         public int getLineNumber() { return lineNumber; }

@@ -13,8 +13,6 @@ namespace Saxon.Hej.type
         }
 
         public static AnyFunctionType getInstance() => INSTANCE;
-
-        public Genre getGenre() => Genre.FUNCTION;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
         public bool matches(Item item, TypeHierarchy th) => item is Function;
@@ -22,7 +20,6 @@ namespace Saxon.Hej.type
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.FUNCTION;
         public PlainType getAtomizedItemType() => null;
-        public bool isAtomizable(TypeHierarchy th) => false;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of a function type pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => throw new System.NotSupportedException("Alphacode of a function type: needs the full engine, which this stand-in does not contain");
         public Saxon.Hej.value.SequenceType[] getArgumentTypes() => null;

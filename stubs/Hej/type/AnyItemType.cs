@@ -13,8 +13,6 @@ namespace Saxon.Hej.type
         }
 
         public static AnyItemType getInstance() => INSTANCE;
-
-        public Genre getGenre() => Genre.ANY;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
         public bool matches(Item item, TypeHierarchy th) => true;
@@ -22,7 +20,6 @@ namespace Saxon.Hej.type
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.ANY;
         public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
-        public bool isAtomizable(TypeHierarchy th) => true;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of the item() pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => "";
         public string toExportString() => "item()";

@@ -7,11 +7,6 @@ namespace Saxon.Hej.type
     /// <summary>A built-in or user-defined atomic type.</summary>
     public interface AtomicType : SimpleType, PlainType
     {
-        /// <summary>Declared again so that the member inherited from both SchemaType and ItemType is not ambiguous.</summary>
-        new bool isAtomicType();
-
-        bool isAbstract();
-        bool isPrimitiveType();
         bool isOrdered(bool optimistic);
         StringConverter getStringConverter(ConversionRules rules);
         ValidationFailure validate(AtomicValue primValue, UnicodeString lexicalValue, ConversionRules rules);

@@ -27,12 +27,6 @@ namespace Saxon.Hej.type
         public static readonly BuiltInAtomicType DURATION = new BuiltInAtomicType(StandardNames.XS_DURATION, "duration", ANY_ATOMIC, "R", UType.DURATION);
         public static readonly BuiltInAtomicType DATE_TIME = new BuiltInAtomicType(StandardNames.XS_DATE_TIME, "dateTime", ANY_ATOMIC, "M", UType.DATE_TIME);
         public static readonly BuiltInAtomicType DATE = new BuiltInAtomicType(StandardNames.XS_DATE, "date", ANY_ATOMIC, "A", UType.DATE);
-        public static readonly BuiltInAtomicType TIME = new BuiltInAtomicType(StandardNames.XS_TIME, "time", ANY_ATOMIC, "T", UType.OTHER_ATOMIC);
-        public static readonly BuiltInAtomicType G_YEAR_MONTH = new BuiltInAtomicType(StandardNames.XS_G_YEAR_MONTH, "gYearMonth", ANY_ATOMIC, "GYM", UType.OTHER_ATOMIC);
-        public static readonly BuiltInAtomicType G_YEAR = new BuiltInAtomicType(StandardNames.XS_G_YEAR, "gYear", ANY_ATOMIC, "GY", UType.OTHER_ATOMIC);
-        public static readonly BuiltInAtomicType G_MONTH_DAY = new BuiltInAtomicType(StandardNames.XS_G_MONTH_DAY, "gMonthDay", ANY_ATOMIC, "GMD", UType.OTHER_ATOMIC);
-        public static readonly BuiltInAtomicType G_MONTH = new BuiltInAtomicType(StandardNames.XS_G_MONTH, "gMonth", ANY_ATOMIC, "GM", UType.OTHER_ATOMIC);
-        public static readonly BuiltInAtomicType G_DAY = new BuiltInAtomicType(StandardNames.XS_G_DAY, "gDay", ANY_ATOMIC, "GD", UType.OTHER_ATOMIC);
         public static readonly BuiltInAtomicType HEX_BINARY = new BuiltInAtomicType(StandardNames.XS_HEX_BINARY, "hexBinary", ANY_ATOMIC, "H", UType.HEX_BINARY);
         public static readonly BuiltInAtomicType BASE64_BINARY = new BuiltInAtomicType(StandardNames.XS_BASE64_BINARY, "base64Binary", ANY_ATOMIC, "2", UType.BASE64_BINARY);
         public static readonly BuiltInAtomicType ANY_URI = new BuiltInAtomicType(StandardNames.XS_ANY_URI, "anyURI", ANY_ATOMIC, "U", UType.ANY_URI);
@@ -118,7 +112,6 @@ namespace Saxon.Hej.type
         public bool isListType() => false;
         public bool isUnionType() => false;
         public bool isBuiltInType() => true;
-        public bool isAbstract() => baseType == null;
         public bool isPrimitiveType() => baseType != null && baseType.baseType == null;
         public bool isIdType() => derivesFrom(ID);
         public bool isIdRefType() => derivesFrom(IDREF);
@@ -127,15 +120,12 @@ namespace Saxon.Hej.type
         public bool allowsDerivation(int derivation) => true;
         public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;
         public int getRedefinitionLevel() => 0;
-        public Genre getGenre() => Genre.ATOMIC;
         public UType getUType() => uType;
         public ItemType getPrimitiveItemType() => primitive;
         public int getPrimitiveType() => primitive.fingerprint;
         public PlainType getAtomizedItemType() => this;
-        public bool isAtomizable(TypeHierarchy th) => true;
         public string getBasicAlphaCode() => alphaCode;
         public string toExportString() => getEQName();
-        public IList<PlainType> getPlainMemberTypes() => new List<PlainType> { this };
         public SchemaType getBuiltInBaseType() => this;
 
         /// <summary>The base type: xs:anySimpleType for xs:anyAtomicType.</summary>

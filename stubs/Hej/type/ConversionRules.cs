@@ -17,11 +17,6 @@ namespace Saxon.Hej.type
             return notationSet;
         }
 
-        public void setStringToDoubleConverter(StringToDouble converter)
-        {
-            stringToDouble = converter;
-        }
-
         public StringToDouble getStringToDoubleConverter()
         {
             return stringToDouble;

@@ -6,7 +6,6 @@ namespace Saxon.Hej.type
     /// <summary>The type of an item: an atomic type, a node test, a function/map/array type ...</summary>
     public interface ItemType
     {
-        Genre getGenre();
         bool isAtomicType();
         bool isPlainType();
         bool matches(Item item, TypeHierarchy th);
@@ -14,7 +13,6 @@ namespace Saxon.Hej.type
         int getPrimitiveType();
         UType getUType();
         PlainType getAtomizedItemType();
-        bool isAtomizable(TypeHierarchy th);
         double getDefaultPriority();
         string getBasicAlphaCode();
         string toExportString();

@@ -15,15 +15,11 @@ namespace Saxon.Hej.type
             this.javaClass = javaClass;
         }
 
-        public System.Type getJavaClass() => javaClass;
-
         /// <summary>The name of the external object type for a .NET class name (in the external-type namespace).</summary>
         public static StructuredQName classNameToQName(string className)
         {
             return new StructuredQName("", NamespaceConstant.SAXON_JAVA_TYPE, className);
         }
-
-        public Genre getGenre() => Genre.EXTERNAL;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
 
@@ -36,7 +32,6 @@ namespace Saxon.Hej.type
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.EXTENSION;
         public PlainType getAtomizedItemType() => BuiltInAtomicType.STRING;
-        public bool isAtomizable(TypeHierarchy th) => true;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of an external object type pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => throw new System.NotSupportedException("Alphacode of an external object type: needs the full engine, which this stand-in does not contain");
         public string toExportString() => classNameToQName(javaClass.Name).getEQName();

@@ -16,11 +16,8 @@ namespace Saxon.Hej.type
         }
 
         public StructuredQName getTypeName() => null;
-        public Genre getGenre() => Genre.ATOMIC;
         public bool isAtomicType() => false;
         public bool isPlainType() => true;
-        public bool isNamespaceSensitive() => memberTypes.Any(t => t.isNamespaceSensitive());
-        public IList<PlainType> getPlainMemberTypes() => memberTypes.Cast<PlainType>().ToList();
         public bool matches(Item item, TypeHierarchy th) => memberTypes.Any(t => t.matches(item, th));
         public ItemType getPrimitiveItemType() => BuiltInAtomicType.ANY_ATOMIC;
         public int getPrimitiveType() => BuiltInAtomicType.ANY_ATOMIC.getFingerprint();
@@ -36,7 +33,6 @@ namespace Saxon.Hej.type
         }
 
         public PlainType getAtomizedItemType() => this;
-        public bool isAtomizable(TypeHierarchy th) => true;
 
         /// <summary>The product of the members' priorities.</summary>
         public double getDefaultPriority()

@@ -23,24 +23,16 @@ namespace Saxon.Hej.type
         }
 
         public StructuredQName getTypeName() => new StructuredQName("xs", BuiltInAtomicType.XS, "numeric");
-        public Genre getGenre() => Genre.ATOMIC;
         public bool isAtomicType() => false;
         public bool isPlainType() => true;
-        public bool isNamespaceSensitive() => false;
         public bool matches(Item item, TypeHierarchy th) => item is NumericValue;
         public ItemType getPrimitiveItemType() => this;
         public int getPrimitiveType() => BuiltInAtomicType.ANY_ATOMIC.getFingerprint();
         public UType getUType() => UType.NUMERIC;
         public PlainType getAtomizedItemType() => this;
-        public bool isAtomizable(TypeHierarchy th) => true;
         public double getDefaultPriority() => 0.125;
         public string getBasicAlphaCode() => "A";
         public string toExportString() => "xs:numeric";
-
-        public IList<PlainType> getPlainMemberTypes()
-        {
-            return new List<PlainType> { BuiltInAtomicType.DOUBLE, BuiltInAtomicType.FLOAT, BuiltInAtomicType.DECIMAL };
-        }
 
         public override string ToString() => "xs:numeric";
     }

@@ -35,28 +35,13 @@ namespace Saxon.Hej.type
         public int getRedefinitionLevel() => 0;
         public ComplexVariety getVariety() => ComplexVariety.MIXED;
         public bool isAbstract() => false;
-        public bool isComplexContent() => true;
         public bool isSimpleContent() => false;
         public bool isAllContent() => false;
         public SimpleType getSimpleContentType() => null;
-        public bool isRestricted() => true;
         public bool isEmptyContent() => false;
         public bool isEmptiable() => true;
         public bool isMixedContent() => true;
-        public bool allowsAttributes() => true;
-        public bool containsElementWildcard() => true;
-
-        /// <summary>Any element may appear, and it has the type this type gives its descendants.</summary>
-        public SchemaType getElementParticleType(int elementName, bool considerExtensions) => this;
-        public int getElementParticleCardinality(int elementName, bool considerExtensions) => StaticProperty.ALLOWS_ZERO_OR_MORE;
-        public SchemaType getDescendantElementType(int elementName) => this;
         public int getDescendantElementCardinality(int elementFingerprint) => StaticProperty.ALLOWS_ZERO_OR_MORE;
-
-        public void gatherAllPermittedChildren(IntHashSet children, bool ignoreWildcards)
-        {
-            // a wildcard: any child is permitted
-            children.add(-1);
-        }
 
         public void gatherAllPermittedDescendants(IntHashSet descendants)
         {

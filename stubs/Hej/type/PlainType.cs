@@ -8,6 +8,5 @@ namespace Saxon.Hej.type
     public interface PlainType : ItemType
     {
         StructuredQName getTypeName();
-        IList<PlainType> getPlainMemberTypes();
     }
 }

@@ -21,10 +21,6 @@ namespace Saxon.Hej.type
             setLocator(locator);
         }
 
-        public SchemaException(string message, Exception cause) : base(message, cause)
-        {
-        }
-
         /// <summary>The underlying cause, if any.</summary>
         public Exception getException()
         {

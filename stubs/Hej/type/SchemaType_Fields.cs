@@ -7,7 +7,5 @@ namespace Saxon.Hej.type
         public const int DERIVATION_EXTENSION = SchemaType.DERIVATION_EXTENSION;
         public const int DERIVATION_UNION = SchemaType.DERIVATION_UNION;
         public const int DERIVATION_LIST = SchemaType.DERIVATION_LIST;
-        public const int DERIVE_BY_SUBSTITUTION = SchemaType.DERIVE_BY_SUBSTITUTION;
-        public const int DERIVATION_SUBSTITUTION = SchemaType.DERIVATION_SUBSTITUTION;
     }
 }

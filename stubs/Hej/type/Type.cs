@@ -124,11 +124,6 @@ namespace Saxon.Hej.type
             return AnyItemType.getInstance();
         }
 
-        public static ItemType getCommonSuperType(TypeHierarchy th, ItemType t1, ItemType t2)
-        {
-            return getCommonSuperType(t1, t2, th);
-        }
-
         /// <summary>True if values of the two atomic types can always be compared (untyped atomic compares with anything).</summary>
         public static bool isGuaranteedComparable(AtomicType t1, AtomicType t2, bool ordered)
         {
@@ -161,11 +156,6 @@ namespace Saxon.Hej.type
                 return true;
             }
             return isGuaranteedComparable(t1, t2, ordered);
-        }
-
-        public static bool isGenerallyComparable(UType t1, UType t2)
-        {
-            return UType.isGenerallyComparable(t1, t2);
         }
     }
 }

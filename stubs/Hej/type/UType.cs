@@ -26,10 +26,6 @@ namespace Saxon.Hej.type
         public static readonly UType DOCUMENT = new UType(B_DOCUMENT);
         public static readonly UType ELEMENT = new UType(B_ELEMENT);
         public static readonly UType ATTRIBUTE = new UType(B_ATTRIBUTE);
-        public static readonly UType TEXT = new UType(B_TEXT);
-        public static readonly UType COMMENT = new UType(B_COMMENT);
-        public static readonly UType PI = new UType(B_PI);
-        public static readonly UType NAMESPACE = new UType(B_NAMESPACE);
         public static readonly UType ANY_NODE = new UType(NODE_BITS);
         public static readonly UType PARENT_NODE_KINDS = new UType(B_DOCUMENT | B_ELEMENT);
         public static readonly UType FUNCTION = new UType(B_FUNCTION);
@@ -48,31 +44,12 @@ namespace Saxon.Hej.type
         public static readonly UType QNAME = new UType(B_QNAME);
         public static readonly UType NOTATION = new UType(B_NOTATION);
         public static readonly UType UNTYPED_ATOMIC = new UType(B_UNTYPED_ATOMIC);
-        /// <summary>Primitive atomic types that the stand-in does not model one by one (time, gYear ...).</summary>
-        public static readonly UType OTHER_ATOMIC = new UType(B_OTHER_ATOMIC);
         public static readonly UType NUMERIC = new UType(NUMERIC_BITS);
         public static readonly UType STRING_LIKE = new UType(STRING_LIKE_BITS);
         public static readonly UType ANY_ATOMIC = new UType(ATOMIC_BITS);
         public static readonly UType ANY = new UType(NODE_BITS | ATOMIC_BITS | B_FUNCTION | B_EXTENSION);
 
         private readonly int bits;
-
-        /// <summary>The UType of a node kind (Type.ELEMENT ...); Type.NODE gives all node kinds.</summary>
-        public static UType fromTypeCode(int kind)
-        {
-            switch (kind)
-            {
-                case Type.NODE: return ANY_NODE;
-                case Type.DOCUMENT: return DOCUMENT;
-                case Type.ELEMENT: return ELEMENT;
-                case Type.ATTRIBUTE: return ATTRIBUTE;
-                case Type.TEXT: return TEXT;
-                case Type.COMMENT: return COMMENT;
-                case Type.PROCESSING_INSTRUCTION: return PI;
-                case Type.NAMESPACE: return NAMESPACE;
-                default: throw new System.ArgumentException("Unknown node kind " + kind);
-            }
-        }
 
         private UType(int bits)
         {

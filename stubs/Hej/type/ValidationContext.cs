@@ -54,7 +54,6 @@ namespace Saxon.Hej.type
         public void setErrorCode(string code) => errorCode = code;
         public string getErrorCode() => errorCode;
         public void setInitiatingLocation(Location location) => initiatingLocation = location;
-        public Location getInitiatingLocation() => initiatingLocation;
         public void setValidationParams(ValidationParams @params) => validationParams = @params;
         public ValidationParams getValidationParams() => validationParams;
         public bool hasValidationParams() => validationParams != null;
@@ -63,7 +62,6 @@ namespace Saxon.Hej.type
         public void setAttributeInheritor(AttributeInheritor inheritor) => attributeInheritor = inheritor;
         public AttributeInheritor getAttributeInheritor() => attributeInheritor;
         public void setAssertionTreeBuilder(AssertionTreeBuilder builder) => assertionTreeBuilder = builder;
-        public AssertionTreeBuilder getAssertionTreeBuilder() => assertionTreeBuilder;
         public void setXSIType(SchemaType type) => xsiType = type;
         public SchemaType getXSIType() => xsiType;
 

@@ -68,17 +68,13 @@ namespace Saxon.Hej.type
         }
 
         public void setSchemaType(SchemaType type) => schemaType = type;
-        public SchemaType getSchemaType() => schemaType;
 
         public void setPath(AbsolutePath path) => this.path = path;
         public AbsolutePath getPath() => path;
-        public void setContextPath(AbsolutePath path) => contextPath = path;
         public AbsolutePath getContextPath() => contextPath;
 
         public void setInvalidNode(NodeInfo node) => invalidNode = node;
         public NodeInfo getInvalidNode() => invalidNode;
-
-        public void addOffendingNode(NodeInfo node) => offendingNodes.Add(node);
         public IList<NodeInfo> getOffendingNodes() => offendingNodes;
 
         /// <summary>Takes the system id, public id, line and column of the given location.</summary>

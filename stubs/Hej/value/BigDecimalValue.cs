@@ -50,11 +50,6 @@ namespace Saxon.Hej.value
             return new BigDecimalValue(BigDecimal.Parse(s, NumberStyles.Float, CultureInfo.InvariantCulture));
         }
 
-        public static ConversionResult makeDecimalValue(UnicodeString @in, bool validate)
-        {
-            return makeDecimalValue(@in.ToString(), validate);
-        }
-
         /// <summary>Appends the canonical lexical form of a decimal (no exponent, no trailing zeros).</summary>
         public static Saxon.Ejava.lang.StringBuilder decimalToString(BigDecimal value, Saxon.Ejava.lang.StringBuilder fsb)
         {

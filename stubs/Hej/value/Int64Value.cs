@@ -10,7 +10,6 @@ namespace Saxon.Hej.value
     {
         public static readonly Int64Value ZERO = new Int64Value(0);
         public static readonly Int64Value PLUS_ONE = new Int64Value(1);
-        public static readonly Int64Value MINUS_ONE = new Int64Value(-1);
 
         private readonly long value;
 

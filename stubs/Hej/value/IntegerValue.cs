@@ -89,11 +89,6 @@ namespace Saxon.Hej.value
             return makeIntegerValue(BigInteger.Parse(t, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture));
         }
 
-        public static ConversionResult stringToInteger(UnicodeString s)
-        {
-            return stringToInteger(s.ToString());
-        }
-
         /// <summary>The lower bound of the value space of a built-in integer subtype (or of the built-in type a type restricts), or null.</summary>
         public static IntegerValue getMinInclusive(SchemaType type)
         {

@@ -40,11 +40,6 @@ namespace Saxon.Hej.value
             return string.IsNullOrEmpty(value) ? EMPTY_STRING : new StringValue(value);
         }
 
-        public static StringValue makeStringValue(UnicodeString value)
-        {
-            return value == null ? EMPTY_STRING : new StringValue(value);
-        }
-
         public static StringValue makeUntypedAtomic(UnicodeString value)
         {
             return new UntypedAtomicValue(value);

@@ -104,11 +104,6 @@ namespace Saxon.Hej.value
                 this.input = input.ToString();
             }
 
-            public Tokenizer(string input)
-            {
-                this.input = input;
-            }
-
             public StringValue next()
             {
                 while (position < input.Length && isWhite(input[position]))

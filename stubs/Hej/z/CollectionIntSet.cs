@@ -25,16 +25,6 @@ namespace Saxon.Hej.z
             return set.Add(value);
         }
 
-        public bool remove(int value)
-        {
-            return set.Remove(value);
-        }
-
-        public void clear()
-        {
-            set.Clear();
-        }
-
         public int size()
         {
             return set.Count;

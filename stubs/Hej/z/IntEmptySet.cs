@@ -26,15 +26,6 @@ namespace Saxon.Hej.z
             throw new NotSupportedException("IntEmptySet is immutable");
         }
 
-        public bool remove(int value)
-        {
-            return false;
-        }
-
-        public void clear()
-        {
-        }
-
         public int size()
         {
             return 0;
@@ -43,11 +34,6 @@ namespace Saxon.Hej.z
         public bool isEmpty()
         {
             return true;
-        }
-
-        public bool isMutable()
-        {
-            return false;
         }
 
         public IntIterator iterator()

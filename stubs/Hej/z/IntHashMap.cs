@@ -36,24 +36,9 @@ namespace Saxon.Hej.z
             return map.Remove(key);
         }
 
-        public bool containsKey(int key)
-        {
-            return map.ContainsKey(key);
-        }
-
         public int size()
         {
             return map.Count;
-        }
-
-        public bool isEmpty()
-        {
-            return map.Count == 0;
-        }
-
-        public void clear()
-        {
-            map.Clear();
         }
 
         public IntIterator keyIterator()

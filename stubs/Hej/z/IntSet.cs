@@ -9,10 +9,6 @@ namespace Saxon.Hej.z
         /// <summary>Adds the value; returns true if it was not already present.</summary>
         bool add(int value);
 
-        bool remove(int value);
-
-        void clear();
-
         int size();
 
         bool isEmpty();
@@ -34,8 +30,6 @@ namespace Saxon.Hej.z
             return result;
         }
 
-        bool isMutable() => true;
-
         bool containsAll(IntSet other)
         {
             IntIterator it = other.iterator();
@@ -56,36 +50,6 @@ namespace Saxon.Hej.z
             while (it.hasNext())
             {
                 result.add(it.next());
-            }
-            return result;
-        }
-
-        IntSet intersect(IntSet other)
-        {
-            IntHashSet result = new IntHashSet();
-            IntIterator it = iterator();
-            while (it.hasNext())
-            {
-                int v = it.next();
-                if (other.contains(v))
-                {
-                    result.add(v);
-                }
-            }
-            return result;
-        }
-
-        IntSet except(IntSet other)
-        {
-            IntHashSet result = new IntHashSet();
-            IntIterator it = iterator();
-            while (it.hasNext())
-            {
-                int v = it.next();
-                if (!other.contains(v))
-                {
-                    result.add(v);
-                }
             }
             return result;
         }

@@ -22,27 +22,12 @@ namespace Saxon.Hej.z
             throw new NotSupportedException("IntSingletonSet is immutable");
         }
 
-        public bool remove(int v)
-        {
-            throw new NotSupportedException("IntSingletonSet is immutable");
-        }
-
-        public void clear()
-        {
-            throw new NotSupportedException("IntSingletonSet is immutable");
-        }
-
         public int size()
         {
             return 1;
         }
 
         public bool isEmpty()
-        {
-            return false;
-        }
-
-        public bool isMutable()
         {
             return false;
         }

@@ -17,22 +17,6 @@ namespace Saxon.Hej.z
             return contents.BinarySearch(value) >= 0;
         }
 
-        public bool remove(int value)
-        {
-            int pos = contents.BinarySearch(value);
-            if (pos < 0)
-            {
-                return false;
-            }
-            contents.RemoveAt(pos);
-            return true;
-        }
-
-        public void clear()
-        {
-            contents.Clear();
-        }
-
         public int size()
         {
             return contents.Count;

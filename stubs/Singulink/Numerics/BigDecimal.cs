@@ -296,8 +296,6 @@ namespace Singulink.Numerics
         /// <summary>The whole-number part, dropping the fraction.</summary>
         public static BigDecimal Truncate(BigDecimal value) => Round(value, 0, RoundingMode.ToZero);
 
-        public static BigDecimal Abs(BigDecimal value) => value.Sign < 0 ? -value : value;
-
         // ---------------------------------------------------------------- comparison
 
         public int CompareTo(BigDecimal other)

@@ -667,11 +667,6 @@ namespace Saxon.Impl.Dom
             return docWrapper.getSystemId();
         }
 
-        public void setSystemId(string systemId)
-        {
-            docWrapper.setSystemId(systemId);
-        }
-
         public string getPublicId()
         {
             return null;

@@ -52,10 +52,6 @@ namespace System.Impl.Helpers {
             return pipe;
         }
 
-        public PullEvent current() {
-            return currentEvent;
-        }
-
         public PullEvent next() {
             if (!started) {
                 started = true;

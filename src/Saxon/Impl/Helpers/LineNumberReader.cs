@@ -14,11 +14,6 @@ namespace Saxon.Impl.Helpers {
             this.inner = inner;
         }
 
-        /// <summary>The number of line ends read so far.</summary>
-        public int getLineNumber() {
-            return lineNumber;
-        }
-
         public override int Peek() {
             return inner.Peek();
         }

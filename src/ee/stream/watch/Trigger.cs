@@ -35,11 +35,6 @@ namespace Saxon.Eej.ee.stream.watch
             return action;
         }
 
-        public XPathContext getContext()
-        {
-            return context;
-        }
-
         /// <summary>
         /// Says that the trigger is the control of a grouping construct, whose selection is the
         /// whole current group.
@@ -47,11 +42,6 @@ namespace Saxon.Eej.ee.stream.watch
         public void setMatchCurrentGroup(bool match)
         {
             matchCurrentGroup = match;
-        }
-
-        public bool isMatchCurrentGroup()
-        {
-            return matchCurrentGroup;
         }
 
         public override void open(Terminator terminator)

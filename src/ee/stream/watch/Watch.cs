@@ -19,10 +19,6 @@ namespace Saxon.Eej.ee.stream.watch
 
         PipelineConfiguration getPipelineConfiguration();
 
-        void setNamespaceResolver(NamespaceResolver resolver);
-
-        NamespaceResolver getNamespaceResolver();
-
         /// <summary>
         /// The pattern that selects the nodes of interest. Null selects every node.
         /// </summary>

@@ -6,8 +6,5 @@ namespace Saxon.Ejavax.xml.transform
     /// </summary>
     public interface Result
     {
-        void setSystemId(string systemId);
-
-        string getSystemId();
     }
 }

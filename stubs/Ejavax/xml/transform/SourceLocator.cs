@@ -7,12 +7,9 @@ namespace Saxon.Ejavax.xml.transform
     /// </summary>
     public interface SourceLocator
     {
-        string getPublicId();
 
         string getSystemId();
 
         int getLineNumber();
-
-        int getColumnNumber();
     }
 }

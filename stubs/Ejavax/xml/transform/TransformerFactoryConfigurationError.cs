@@ -8,12 +8,5 @@ namespace Saxon.Ejavax.xml.transform
     /// </summary>
     public class TransformerFactoryConfigurationError : Exception
     {
-        public TransformerFactoryConfigurationError(string message) : base(message)
-        {
-        }
-
-        public TransformerFactoryConfigurationError(string message, Exception cause) : base(message, cause)
-        {
-        }
     }
 }

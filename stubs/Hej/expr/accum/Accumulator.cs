@@ -43,11 +43,6 @@ namespace Saxon.Hej.expr.accum
             accumulatorName = name;
         }
 
-        public SequenceType getType()
-        {
-            return type;
-        }
-
         public void setType(SequenceType type)
         {
             this.type = type;

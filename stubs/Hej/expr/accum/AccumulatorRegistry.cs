@@ -19,12 +19,6 @@ namespace Saxon.Hej.expr.accum
             }
         }
 
-        public Accumulator getAccumulator(StructuredQName name)
-        {
-            Accumulator acc;
-            return accumulatorsByName.TryGetValue(name, out acc) ? acc : null;
-        }
-
         public IEnumerable<Accumulator> getAllAccumulators()
         {
             return accumulatorsByName.Values;

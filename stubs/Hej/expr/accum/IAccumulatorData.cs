@@ -7,7 +7,5 @@ namespace Saxon.Hej.expr.accum
     /// <summary>Stand-in for the values of one accumulator for the nodes of one document.</summary>
     public interface IAccumulatorData
     {
-        Accumulator getAccumulator();
-        Sequence getValue(NodeInfo node, bool postDescent);
     }
 }

@@ -39,24 +39,9 @@ namespace Saxon.Hej.expr.flwor
             slotNumber = nr;
         }
 
-        public bool isGlobal()
-        {
-            return false;
-        }
-
-        public bool isAssignable()
-        {
-            return false;
-        }
-
         public void setIndexedVariable()
         {
             indexed = true;
-        }
-
-        public bool isIndexedVariable()
-        {
-            return indexed;
         }
 
         public Sequence evaluateVariable(XPathContext context)

@@ -90,11 +90,6 @@ namespace Saxon.Hej.expr.instruct
             return retainedStaticContext ?? (body == null ? null : body.getRetainedStaticContext());
         }
 
-        public void setRetainedStaticContext(RetainedStaticContext rsc)
-        {
-            retainedStaticContext = rsc;
-        }
-
         public string getSystemId()
         {
             return systemId;

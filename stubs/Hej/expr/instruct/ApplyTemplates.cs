@@ -11,12 +11,6 @@ namespace Saxon.Hej.expr.instruct
         private WithParam[] actualParams = new WithParam[0];
         private WithParam[] tunnelParams = new WithParam[0];
 
-        public ApplyTemplates(Expression select, Component.M mode)
-        {
-            selectOp = new Operand(this, select, OperandRole.SINGLE_ATOMIC);
-            this.mode = mode;
-        }
-
         public Expression getSelectExpression()
         {
             return selectOp.getChildExpression();
@@ -33,19 +27,9 @@ namespace Saxon.Hej.expr.instruct
             return actualParams;
         }
 
-        public void setActualParams(WithParam[] parameters)
-        {
-            actualParams = parameters;
-        }
-
         public WithParam[] getTunnelParams()
         {
             return tunnelParams;
-        }
-
-        public void setTunnelParams(WithParam[] parameters)
-        {
-            tunnelParams = parameters;
         }
 
         public override IEnumerable<Operand> operands()

@@ -24,10 +24,5 @@ namespace Saxon.Hej.expr.instruct
         {
             return declaredStreamable;
         }
-
-        public void setDeclaredStreamable(bool value)
-        {
-            declaredStreamable = value;
-        }
     }
 }

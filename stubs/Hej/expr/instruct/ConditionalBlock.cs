@@ -8,15 +8,6 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly Operand[] operanda;
 
-        public ConditionalBlock(Expression[] children)
-        {
-            operanda = new Operand[children.Length];
-            for (int i = 0; i < children.Length; i++)
-            {
-                operanda[i] = new Operand(this, children[i], OperandRole.SAME_FOCUS_ACTION);
-            }
-        }
-
         public Expression getChildExpression(int n)
         {
             return operanda[n].getChildExpression();

@@ -26,11 +26,6 @@ namespace Saxon.Hej.expr.instruct
             this.rejectDuplicateAttributes = rejectDuplicateAttributes;
         }
 
-        public Expression getSelect()
-        {
-            return selectOp.getChildExpression();
-        }
-
         public bool isCopyNamespaces()
         {
             return copyNamespaces;
@@ -49,11 +44,6 @@ namespace Saxon.Hej.expr.instruct
         public bool isCopyAccumulators()
         {
             return copyAccumulators;
-        }
-
-        public void setCopyAccumulators(bool copy)
-        {
-            copyAccumulators = copy;
         }
 
         public void setCopyForUpdate(bool forUpdate)

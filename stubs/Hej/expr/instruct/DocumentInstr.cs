@@ -11,16 +11,6 @@ namespace Saxon.Hej.expr.instruct
         private bool preservingTypes = true;
         private ParseOptions validationOptions;
 
-        public DocumentInstr(Expression content)
-        {
-            contentOp = new Operand(this, content, OperandRole.SAME_FOCUS_ACTION);
-        }
-
-        public Expression getContentExpression()
-        {
-            return contentOp.getChildExpression();
-        }
-
         public bool isPreservingTypes()
         {
             return preservingTypes;
@@ -29,12 +19,6 @@ namespace Saxon.Hej.expr.instruct
         public ParseOptions getValidationOptions()
         {
             return validationOptions;
-        }
-
-        public void setValidationOptions(ParseOptions options, bool preservingTypes)
-        {
-            validationOptions = options;
-            this.preservingTypes = preservingTypes;
         }
 
         public override IEnumerable<Operand> operands()

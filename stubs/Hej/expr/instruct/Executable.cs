@@ -41,11 +41,6 @@ namespace Saxon.Hej.expr.instruct
             this.functionLibrary = functionLibrary;
         }
 
-        public PackageData getTopLevelPackage()
-        {
-            return topLevelPackage;
-        }
-
         public void setTopLevelPackage(PackageData package)
         {
             topLevelPackage = package;
@@ -53,11 +48,6 @@ namespace Saxon.Hej.expr.instruct
             {
                 packages.Add(package);
             }
-        }
-
-        public bool isSchemaAware()
-        {
-            return schemaAware;
         }
 
         public void setSchemaAware(bool aware)
@@ -78,11 +68,6 @@ namespace Saxon.Hej.expr.instruct
         public IEnumerable<PackageData> getPackages()
         {
             return packages;
-        }
-
-        public void addPackage(PackageData data)
-        {
-            packages.Add(data);
         }
 
         public bool createsSecondaryResult()

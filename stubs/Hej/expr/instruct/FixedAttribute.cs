@@ -8,11 +8,6 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly NodeName attributeName;
 
-        public FixedAttribute(NodeName attributeName)
-        {
-            this.attributeName = attributeName;
-        }
-
         public int getAttributeFingerprint()
         {
             return attributeName.getFingerprint();

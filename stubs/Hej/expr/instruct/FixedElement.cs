@@ -8,11 +8,6 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly NodeName elementName;
 
-        public FixedElement(NodeName elementName)
-        {
-            this.elementName = elementName;
-        }
-
         public NodeName getFixedElementName()
         {
             return elementName;

@@ -8,15 +8,6 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly Operand[] operanda;
 
-        public Fork(Expression[] prongs)
-        {
-            operanda = new Operand[prongs.Length];
-            for (int i = 0; i < prongs.Length; i++)
-            {
-                operanda[i] = new Operand(this, prongs[i], OperandRole.SAME_FOCUS_ACTION);
-            }
-        }
-
         public override IEnumerable<Operand> operands()
         {
             return operanda;

@@ -9,7 +9,6 @@ namespace Saxon.Hej.expr.instruct
     public class GlobalContextRequirement
     {
         private ItemType requiredItemType = AnyItemType.getInstance();
-        private bool mayBeOmitted = true;
 
         public ItemType getRequiredItemType()
         {

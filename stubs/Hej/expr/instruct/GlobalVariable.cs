@@ -57,11 +57,6 @@ namespace Saxon.Hej.expr.instruct
             requiredType = type;
         }
 
-        public bool isGlobal()
-        {
-            return true;
-        }
-
         public bool isAssignable()
         {
             return assignable;

@@ -11,14 +11,6 @@ namespace Saxon.Hej.expr.instruct
         private readonly Operand initiallyOp;
         private readonly Operand onCompletionOp;
 
-        public IterateInstr(Expression select, Expression initiallyExp, Expression action, Expression onCompletion)
-        {
-            selectOp = new Operand(this, select, OperandRole.FOCUS_CONTROLLING_SELECT);
-            actionOp = new Operand(this, action, OperandRole.FOCUS_CONTROLLED_ACTION);
-            initiallyOp = new Operand(this, initiallyExp, OperandRole.SAME_FOCUS_ACTION);
-            onCompletionOp = new Operand(this, onCompletion, OperandRole.SAME_FOCUS_ACTION);
-        }
-
         public Expression getSelectExpression()
         {
             return selectOp.getChildExpression();

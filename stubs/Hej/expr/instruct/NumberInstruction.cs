@@ -7,23 +7,12 @@ namespace Saxon.Hej.expr.instruct
     /// <summary>Stand-in for the numbering part of xsl:number: select, level and the count and from patterns.</summary>
     public class NumberInstruction : Expression
     {
-        public const int SINGLE = 0;
-        public const int MULTI = 1;
         public const int ANY = 2;
-        public const int SIMPLE = 3;
 
         private readonly Operand selectOp;
         private readonly int level;
         private readonly Pattern count;
         private readonly Pattern from;
-
-        public NumberInstruction(Expression select, int level, Pattern count, Pattern from)
-        {
-            selectOp = new Operand(this, select, OperandRole.NAVIGATE);
-            this.level = level;
-            this.count = count;
-            this.from = from;
-        }
 
         public Expression getSelect()
         {

@@ -12,10 +12,6 @@ namespace Saxon.Hej.expr.instruct
         private readonly List<Sequence> values;
         private readonly List<bool> typeChecked;
 
-        public ParameterSet() : this(10)
-        {
-        }
-
         public ParameterSet(int capacity)
         {
             keys = new List<StructuredQName>(capacity);

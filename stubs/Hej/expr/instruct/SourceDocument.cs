@@ -32,11 +32,6 @@ namespace Saxon.Hej.expr.instruct
             return bodyOp.getChildExpression();
         }
 
-        public ParseOptions getParseOptions()
-        {
-            return parseOptions;
-        }
-
         public override IEnumerable<Operand> operands()
         {
             return operandList(hrefOp, bodyOp);

@@ -25,21 +25,6 @@ namespace Saxon.Hej.expr.instruct
         private int lineNumber = -1;
         private int columnNumber = -1;
 
-        public void setSystemId(string id)
-        {
-            systemId = id;
-        }
-
-        public void setLineNumber(int line)
-        {
-            lineNumber = line;
-        }
-
-        public void setColumnNumber(int col)
-        {
-            columnNumber = col;
-        }
-
         public string getSystemId()
         {
             return systemId;
@@ -83,21 +68,6 @@ namespace Saxon.Hej.expr.instruct
         public SlotManager getStackFrameMap()
         {
             return stackFrameMap;
-        }
-
-        public void setStackFrameMap(SlotManager map)
-        {
-            stackFrameMap = map;
-        }
-
-        public PackageData getPackageData()
-        {
-            return packageData;
-        }
-
-        public void setPackageData(PackageData data)
-        {
-            packageData = data;
         }
 
         public virtual bool isDeclaredStreamable()

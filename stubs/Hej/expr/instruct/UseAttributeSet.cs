@@ -9,12 +9,6 @@ namespace Saxon.Hej.expr.instruct
         private readonly StructuredQName targetName;
         private bool streamable;
 
-        public UseAttributeSet(StructuredQName name, bool streamable)
-        {
-            targetName = name;
-            this.streamable = streamable;
-        }
-
         public StructuredQName getTargetAttributeSetName()
         {
             return targetName;

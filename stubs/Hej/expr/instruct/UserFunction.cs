@@ -88,11 +88,6 @@ namespace Saxon.Hej.expr.instruct
             return parameterDefinitions[n].getRequiredType();
         }
 
-        public SequenceType getResultType()
-        {
-            return resultType;
-        }
-
         public void setResultType(SequenceType type)
         {
             resultType = type;

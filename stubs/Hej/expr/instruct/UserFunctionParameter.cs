@@ -45,24 +45,9 @@ namespace Saxon.Hej.expr.instruct
             slotNumber = slot;
         }
 
-        public bool isGlobal()
-        {
-            return false;
-        }
-
-        public bool isAssignable()
-        {
-            return false;
-        }
-
         public void setIndexedVariable()
         {
             indexed = true;
-        }
-
-        public bool isIndexedVariable()
-        {
-            return indexed;
         }
 
         public FunctionStreamability getFunctionStreamability()

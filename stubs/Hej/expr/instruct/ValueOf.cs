@@ -17,11 +17,6 @@ namespace Saxon.Hej.expr.instruct
             this.noNodeIfEmpty = noNodeIfEmpty;
         }
 
-        public Expression getSelect()
-        {
-            return selectOp.getChildExpression();
-        }
-
         public override IEnumerable<Operand> operands()
         {
             return operandList(selectOp);

@@ -8,14 +8,6 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly StructuredQName variableQName;
         private readonly Expression select;
-        private readonly bool tunnel;
-
-        public WithParam(StructuredQName name, Expression select, bool tunnel)
-        {
-            variableQName = name;
-            this.select = select;
-            this.tunnel = tunnel;
-        }
 
         public StructuredQName getVariableQName()
         {

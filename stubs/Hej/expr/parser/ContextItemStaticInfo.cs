@@ -6,8 +6,6 @@ namespace Saxon.Hej.expr.parser
     /// <summary>Stand-in for static information about the context item: its type and whether it may be absent.</summary>
     public class ContextItemStaticInfo
     {
-        /// <summary>Any item, possibly absent.</summary>
-        public static readonly ContextItemStaticInfo DEFAULT = new ContextItemStaticInfo(AnyItemType.getInstance(), true);
 
         private readonly ItemType itemType;
         private readonly bool contextMaybeUndefined;

@@ -48,11 +48,6 @@ namespace Saxon.Hej.expr.parser
             return targetEdition;
         }
 
-        public void setTargetEdition(string edition)
-        {
-            targetEdition = edition;
-        }
-
         public bool isOptimizeForStreaming()
         {
             return optimizeForStreaming;

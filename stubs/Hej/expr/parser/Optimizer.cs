@@ -35,11 +35,6 @@ namespace Saxon.Hej.expr.parser
             optimizerOptions = options;
         }
 
-        public OptimizerOptions getOptimizerOptions()
-        {
-            return optimizerOptions;
-        }
-
         public bool isOptionSet(int option)
         {
             return optimizerOptions.isSet(option);

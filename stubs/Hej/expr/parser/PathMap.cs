@@ -39,11 +39,6 @@ namespace Saxon.Hej.expr.parser
             private readonly Expression rootExpression;
             private bool unknownDependencies;
 
-            public PathMapRoot(Expression root)
-            {
-                rootExpression = root;
-            }
-
             public Expression getRootExpression()
             {
                 return rootExpression;
@@ -61,13 +56,6 @@ namespace Saxon.Hej.expr.parser
             private readonly int axis;
             private readonly NodeTest test;
             private readonly PathMapNode target;
-
-            public PathMapArc(int axis, NodeTest test, PathMapNode target)
-            {
-                this.axis = axis;
-                this.test = test;
-                this.target = target;
-            }
 
             public int getAxis()
             {

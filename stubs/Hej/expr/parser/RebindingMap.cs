@@ -8,11 +8,6 @@ namespace Saxon.Hej.expr.parser
     {
         private readonly Dictionary<Binding, Binding> map = new Dictionary<Binding, Binding>();
 
-        public void put(Binding oldBinding, Binding newBinding)
-        {
-            map[oldBinding] = newBinding;
-        }
-
         public Binding get(Binding oldBinding)
         {
             Binding b;

@@ -6,16 +6,8 @@ namespace Saxon.Hej.expr.parser
     /// variable ...), used in type error messages.</summary>
     public class RoleDiagnostic
     {
-        public const int FUNCTION = 0;
-        public const int BINARY_EXPR = 1;
-        public const int TYPE_OP = 2;
         public const int VARIABLE = 3;
         public const int INSTRUCTION = 4;
-        public const int FUNCTION_RESULT = 5;
-        public const int ORDER_BY = 6;
-        public const int TEMPLATE_RESULT = 7;
-        public const int PARAM = 8;
-        public const int UNARY_EXPR = 9;
         public const int UPDATING_EXPR = 10;
 
         private readonly int kind;
@@ -30,22 +22,12 @@ namespace Saxon.Hej.expr.parser
             this.operand = operand;
         }
 
-        public int getOperand()
-        {
-            return operand;
-        }
-
         public void setErrorCode(string code)
         {
             if (code != null)
             {
                 errorCode = code;
             }
-        }
-
-        public string getErrorCode()
-        {
-            return errorCode;
         }
     }
 }

@@ -8,20 +8,12 @@ namespace Saxon.Hej.expr.parser
     public class Tokenizer
     {
         public const int DEFAULT_STATE = 0;
-        public const int BARE_NAME_STATE = 1;
-        public const int SEQUENCE_TYPE_STATE = 2;
-        public const int OPERATOR_STATE = 3;
 
         public int currentToken = Token.EOF;
         public string currentTokenValue;
         public int currentTokenStartOffset;
         public int languageLevel;
         private int state = DEFAULT_STATE;
-
-        public int getState()
-        {
-            return state;
-        }
 
         public void setState(int state)
         {

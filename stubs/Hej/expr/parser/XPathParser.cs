@@ -32,7 +32,6 @@ namespace Saxon.Hej.expr.parser
         /// <summary>A fast parser for common simple expressions, tried before the full parser.</summary>
         public interface Accelerator
         {
-            Expression parse(Tokenizer t, StaticContext env, string expression, int start, int terminator);
         }
 
         /// <summary>What the parser keeps about an inline function while parsing its body.</summary>
@@ -67,11 +66,6 @@ namespace Saxon.Hej.expr.parser
             languageVersion = version;
         }
 
-        public int getLanguageVersion()
-        {
-            return languageVersion;
-        }
-
         public void setQNameParser(QNameParser qp)
         {
             qNameParser = qp;
@@ -100,11 +94,6 @@ namespace Saxon.Hej.expr.parser
         public void setCodeInjector(CodeInjector injector)
         {
             codeInjector = injector;
-        }
-
-        public CodeInjector getCodeInjector()
-        {
-            return codeInjector;
         }
 
         public void setCatchDepth(int depth)

@@ -18,10 +18,5 @@ namespace Saxon.Hej.expr.sort
         {
             return members.Add(value);
         }
-
-        public bool contains(T value)
-        {
-            return members.Contains(value);
-        }
     }
 }

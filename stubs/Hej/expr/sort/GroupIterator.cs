@@ -7,7 +7,5 @@ namespace Saxon.Hej.expr.sort
     /// gives access to the current group and its grouping key.</summary>
     public interface GroupIterator : SequenceIterator
     {
-        AtomicSequence getCurrentGroupingKey();
-        SequenceIterator iterateCurrentGroup();
     }
 }

@@ -26,13 +26,6 @@ namespace Saxon.Hej.expr.sort
             public bool streamable;
             public object invertedAction;
 
-            public MergeSource(Expression forEachItem, Expression forEachSource, Expression rowSelect)
-            {
-                this.forEachItem = forEachItem;
-                this.forEachSource = forEachSource;
-                this.rowSelect = rowSelect;
-            }
-
             public Expression getForEachItem()
             {
                 return forEachItem;
@@ -73,11 +66,6 @@ namespace Saxon.Hej.expr.sort
         }
 
         private readonly MergeSource[] mergeSources;
-
-        public MergeInstr(MergeSource[] mergeSources)
-        {
-            this.mergeSources = mergeSources;
-        }
 
         public MergeSource[] getMergeSources()
         {

@@ -9,11 +9,6 @@ namespace Saxon.Hej.expr.sort
     {
         private readonly Operand sortKey;
 
-        public SortKeyDefinition(Expression sortKey)
-        {
-            this.sortKey = new Operand(this, sortKey, OperandRole.ATOMIC_SEQUENCE);
-        }
-
         public override IEnumerable<Operand> operands()
         {
             return operandList(sortKey);

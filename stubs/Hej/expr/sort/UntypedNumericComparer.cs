@@ -7,8 +7,5 @@ namespace Saxon.Hej.expr.sort
     /// </summary>
     public class UntypedNumericComparer : NumericComparer
     {
-        public UntypedNumericComparer()
-        {
-        }
     }
 }

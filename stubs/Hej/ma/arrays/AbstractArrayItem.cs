@@ -26,10 +26,7 @@ namespace Saxon.Hej.ma.arrays
         public abstract ArrayItem insert(int position, GroundedValue member);
 
         public Genre getGenre() => Genre.ARRAY;
-        public bool isArray() => true;
-        public bool isMap() => false;
         public int getArity() => 1;
-        public StructuredQName getFunctionName() => null;
         public string getDescription() => "array";
         public FunctionItemType getFunctionItemType() => ArrayItemType.ANY_ARRAY_TYPE;
 

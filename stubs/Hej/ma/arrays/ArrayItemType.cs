@@ -17,8 +17,6 @@ namespace Saxon.Hej.ma.arrays
         {
             this.memberType = memberType;
         }
-
-        public Genre getGenre() => Genre.ARRAY;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
 
@@ -39,7 +37,6 @@ namespace Saxon.Hej.ma.arrays
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.FUNCTION;
         public PlainType getAtomizedItemType() => null;
-        public bool isAtomizable(TypeHierarchy th) => true;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of an array type pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => throw new System.NotSupportedException("Alphacode of an array type: needs the full engine, which this stand-in does not contain");
 

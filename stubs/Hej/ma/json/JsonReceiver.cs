@@ -55,7 +55,6 @@ namespace Saxon.Hej.ma.json
         public void setPipelineConfiguration(PipelineConfiguration pipe) => this.pipe = pipe;
         public PipelineConfiguration getPipelineConfiguration() => pipe;
         public void setSystemId(string systemId) => this.systemId = systemId;
-        public string getSystemId() => systemId;
         public void open() => json.Clear();
         public void startDocument(int properties) { }
         public void endDocument() { }

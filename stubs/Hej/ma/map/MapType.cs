@@ -19,11 +19,6 @@ namespace Saxon.Hej.ma.map
             this.keyType = keyType;
             this.valueType = valueType;
         }
-
-        public AtomicType getKeyType() => keyType;
-        public SequenceType getValueType() => valueType;
-
-        public Genre getGenre() => Genre.MAP;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
 
@@ -36,7 +31,6 @@ namespace Saxon.Hej.ma.map
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.FUNCTION;
         public PlainType getAtomizedItemType() => null;
-        public bool isAtomizable(TypeHierarchy th) => false;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of a map type pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => throw new System.NotSupportedException("Alphacode of a map type: needs the full engine, which this stand-in does not contain");
 

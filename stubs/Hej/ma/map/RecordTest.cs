@@ -22,8 +22,6 @@ namespace Saxon.Hej.ma.map
             this.optionalFields = optionalFields;
             this.extensible = extensible;
         }
-
-        public Genre getGenre() => Genre.MAP;
         public bool isAtomicType() => false;
         public bool isPlainType() => false;
 
@@ -77,7 +75,6 @@ namespace Saxon.Hej.ma.map
         public int getPrimitiveType() => throw new System.NotSupportedException("Primitive type code of a non-atomic, non-node item type: needs the full engine, which this stand-in does not contain");
         public UType getUType() => UType.FUNCTION;
         public PlainType getAtomizedItemType() => null;
-        public bool isAtomizable(TypeHierarchy th) => false;
         public double getDefaultPriority() => throw new System.NotSupportedException("Default priority of a record type pattern: needs the full engine, which this stand-in does not contain");
         public string getBasicAlphaCode() => throw new System.NotSupportedException("Alphacode of a record type: needs the full engine, which this stand-in does not contain");
         public SequenceType[] getArgumentTypes() => new[] { SequenceType.SINGLE_ATOMIC };

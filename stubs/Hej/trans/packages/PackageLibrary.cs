@@ -22,10 +22,5 @@ namespace Saxon.Hej.trans.packages
             details.loadedPackage = package;
             packages.Add(details);
         }
-
-        public IList<PackageDetails> getPackages()
-        {
-            return packages;
-        }
     }
 }

@@ -64,7 +64,6 @@ namespace Saxon.Hej.trans.rules
         }
 
         public int getSequence() { return sequence; }
-        public void setAction(RuleTarget action) { this.action = action; }
         public RuleTarget getAction() { return action; }
         public Rule getNext() { return next; }
         public void setNext(Rule next) { this.next = next; }

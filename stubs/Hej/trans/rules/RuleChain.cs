@@ -13,11 +13,6 @@ namespace Saxon.Hej.trans.rules
         {
         }
 
-        public RuleChain(Rule head)
-        {
-            headRule = head;
-        }
-
         public Rule head()
         {
             return headRule;
@@ -26,18 +21,6 @@ namespace Saxon.Hej.trans.rules
         public void setHead(Rule head)
         {
             headRule = head;
-        }
-
-        /// <summary>Compares the first rules of two chains by precedence, then priority: positive if this one's is higher.</summary>
-        public int compareRank(RuleChain other)
-        {
-            Rule a = head();
-            Rule b = other.head();
-            if (a.getPrecedence() != b.getPrecedence())
-            {
-                return a.getPrecedence().CompareTo(b.getPrecedence());
-            }
-            return a.getPriority().CompareTo(b.getPriority());
         }
 
         public int getLength()

@@ -14,8 +14,6 @@ namespace Saxon.Hej.tree.iter
             private readonly int end;
             private int index;
 
-            public Of(T[] items) : this(items, 0, items.Length) { }
-
             public Of(T[] items, int start, int end)
             {
                 this.items = items;
@@ -23,8 +21,6 @@ namespace Saxon.Hej.tree.iter
                 this.end = end;
                 index = start;
             }
-
-            public bool hasNext() { return index < end; }
 
             public Item next()
             {
@@ -38,16 +34,6 @@ namespace Saxon.Hej.tree.iter
 
             public bool supportsGetLength() { return true; }
         public int getLength() { return end - start; }
-
-            public SequenceIterator getReverseIterator()
-            {
-                T[] reversed = new T[end - start];
-                for (int i = 0; i < reversed.Length; i++)
-                {
-                    reversed[i] = items[end - 1 - i];
-                }
-                return new Of<T>(reversed);
-            }
 
             public void close() { }
         }

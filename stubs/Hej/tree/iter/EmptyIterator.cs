@@ -19,10 +19,8 @@ namespace Saxon.Hej.tree.iter
         public Item next() { return null; }
         NodeInfo AxisIterator.next() { return null; }
         AtomicValue AtomicIterator.next() { return null; }
-        public bool hasNext() { return false; }
         public bool supportsGetLength() { return true; }
         public int getLength() { return 0; }
-        public SequenceIterator getReverseIterator() { return this; }
         public void close() { }
     }
 }

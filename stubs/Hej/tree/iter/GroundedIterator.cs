@@ -6,7 +6,5 @@ namespace Saxon.Hej.tree.iter
     /// <summary>An iterator over a sequence that is already held in memory.</summary>
     public interface GroundedIterator : SequenceIterator
     {
-        GroundedValue materialize();
-        GroundedValue getResidue();
     }
 }

@@ -18,8 +18,6 @@ namespace Saxon.Hej.tree.iter
                 this.list = list;
             }
 
-            public bool hasNext() { return index < list.Count; }
-
             public Item next()
             {
                 if (index >= list.Count)
@@ -32,13 +30,6 @@ namespace Saxon.Hej.tree.iter
 
             public bool supportsGetLength() { return true; }
         public int getLength() { return list.Count; }
-
-            public SequenceIterator getReverseIterator()
-            {
-                List<T> reversed = new List<T>(list);
-                reversed.Reverse();
-                return new Of<T>(reversed);
-            }
 
             public void close() { }
         }

@@ -6,6 +6,5 @@ namespace Saxon.Hej.tree.iter
     /// <summary>An iterator that can tell whether another item follows.</summary>
     public interface LookaheadIterator : SequenceIterator
     {
-        bool hasNext();
     }
 }

@@ -32,12 +32,6 @@ namespace Saxon.Hej.tree.iter
 
         public virtual void setContextItem(Item value) { item = value; }
         public virtual void incrementPosition() { _position++; }
-        public virtual void setPosition(int position) { _position = position; }
-
-        public virtual bool hasNext()
-        {
-            throw new System.NotSupportedException("ManualIterator.hasNext: the length of a manually set focus is not known to this stand-in");
-        }
 
         /// <summary>A manual iterator is not advanced by reading: next() delivers nothing.</summary>
         public virtual Item next() { return null; }
@@ -51,8 +45,6 @@ namespace Saxon.Hej.tree.iter
         {
             throw new System.NotSupportedException("ManualIterator.getLength: the length of a manually set focus is not known to this stand-in");
         }
-
-        public virtual SequenceIterator getReverseIterator() { return SingletonIterator.makeIterator(item); }
         public virtual void close() { }
     }
 }

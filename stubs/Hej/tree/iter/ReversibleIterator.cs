@@ -6,6 +6,5 @@ namespace Saxon.Hej.tree.iter
     /// <summary>An iterator that can deliver the same items in reverse order.</summary>
     public interface ReversibleIterator : SequenceIterator
     {
-        SequenceIterator getReverseIterator();
     }
 }

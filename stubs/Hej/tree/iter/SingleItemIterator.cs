@@ -14,8 +14,6 @@ namespace Saxon.Hej.tree.iter
             item = value;
         }
 
-        public bool hasNext() { return !gone; }
-
         public T next()
         {
             if (gone)

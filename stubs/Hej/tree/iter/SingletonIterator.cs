@@ -19,8 +19,6 @@ namespace Saxon.Hej.tree.iter
             }
             return new SingletonIterator(item);
         }
-
-        public Item getValue() { return item; }
         public override SequenceIterator getReverseIterator() { return new SingletonIterator(item); }
     }
 }

@@ -16,8 +16,6 @@ namespace Saxon.Hej.tree.iter
             this.two = two;
         }
 
-        public bool hasNext() { return pos < 2; }
-
         public Item next()
         {
             if (pos == 0)
@@ -35,7 +33,6 @@ namespace Saxon.Hej.tree.iter
 
         public bool supportsGetLength() { return true; }
         public int getLength() { return 2; }
-        public SequenceIterator getReverseIterator() { return new TwoItemIterator(two, one); }
         public void close() { }
     }
 }

@@ -26,8 +26,6 @@ namespace Saxon.Hej.tree.linked
         public override SchemaType getSchemaType() { return info.getType() ?? BuiltInAtomicType.UNTYPED_ATOMIC; }
         public override UnicodeString getUnicodeStringValue() { return StringView.of(info.getValue()); }
         public override string getStringValue() { return info.getValue(); }
-        public virtual bool isId() { return (info.getProperties() & ReceiverOption.IS_ID) != 0; }
-        public virtual bool isIdref() { return (info.getProperties() & ReceiverOption.IS_IDREF) != 0; }
 
         /// <summary>Two such nodes are the same node if they belong to the same element at the same position.</summary>
         public override bool Equals(object other)

@@ -61,14 +61,6 @@ namespace Saxon.Hej.tree.linked
             return namespaceMap.iteratePrefixes();
         }
 
-        public virtual void setAttributes(AttributeMap atts)
-        {
-            attributeMap = atts;
-            attNodes = null;
-        }
-
-        public virtual void setTypeAnnotation(SchemaType type) { this.type = type; }
-
         public override int getNodeKind() { return Type.ELEMENT; }
         public override NodeName getNodeName() { return nodeName; }
         public override SchemaType getSchemaType() { return type; }

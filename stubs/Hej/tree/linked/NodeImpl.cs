@@ -60,7 +60,6 @@ namespace Saxon.Hej.tree.linked
         protected internal virtual IList<NodeInfo> namespaceNodes() { return Array.Empty<NodeInfo>(); }
 
         public virtual NodeInfo getParent() { return parentNode; }
-        public virtual int getSequenceNumber() { return sequenceNumber; }
         public virtual void setSequenceNumber(int seq) { sequenceNumber = seq; }
 
         public abstract int getNodeKind();
@@ -407,7 +406,6 @@ namespace Saxon.Hej.tree.linked
             private int index = 0;
 
             public NodeListIterator(IList<NodeInfo> list) { this.list = list; }
-            public bool hasNext() { return index < list.Count; }
             public NodeInfo next() { return index < list.Count ? list[index++] : null; }
             public void close() { }
         }
@@ -429,7 +427,6 @@ namespace Saxon.Hej.tree.linked
             public NodeInfo getRootNode() { return root; }
             public Configuration getConfiguration() { return config; }
             public long getDocumentNumber() { return documentNumber; }
-            public string getSystemId() { return root.getSystemId(); }
 
             /// <summary>
             /// Finds the element with the given ID: one carrying xml:id, or an attribute marked as an

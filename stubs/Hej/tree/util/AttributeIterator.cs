@@ -21,8 +21,6 @@ namespace Saxon.Hej.tree.util
             }
         }
 
-        public bool hasNext() { return index < atts.Count; }
-
         public NodeInfo next()
         {
             if (index >= atts.Count)

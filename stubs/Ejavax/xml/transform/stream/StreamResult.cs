@@ -41,10 +41,5 @@ namespace Saxon.Ejavax.xml.transform.stream
         {
             return systemId;
         }
-
-        public void setSystemId(string systemId)
-        {
-            this.systemId = systemId;
-        }
     }
 }
