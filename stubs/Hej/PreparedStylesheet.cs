@@ -12,23 +12,15 @@ namespace Saxon.Hej
     public class PreparedStylesheet : Executable
     {
         private readonly Dictionary<string, PreparedStylesheet> nextStylesheetCache = new Dictionary<string, PreparedStylesheet>();
-        private StylesheetPackage topLevelPackage;
-
-        private readonly Configuration config;
 
         public PreparedStylesheet(Configuration config) : base(config)
         {
-            this.config = config;
         }
 
-        public new Configuration getConfiguration()
-        {
-            return config;
-        }
-
+        /// <summary>The package the stylesheet was compiled from, which only the stylesheet compiler sets.</summary>
         public new StylesheetPackage getTopLevelPackage()
         {
-            return topLevelPackage;
+            throw new NotSupportedException("Top-level package of a compiled stylesheet: needs the full engine, which this stand-in does not contain");
         }
 
         /// <summary>A stylesheet named by saxon:next-in-chain, cached by its href and base URI.</summary>

@@ -5,16 +5,13 @@ namespace Saxon.Eej.ee.validate
     /// <summary>
     /// The stage of an XSD 1.1 validation pipeline at which trees for assertions are to be
     /// taken. The validators of this layer evaluate no assertions on complex types, so no tree is
-    /// needed: the stage passes every event on to its destination unchanged, and only keeps the
-    /// option saying whether assertions may see comments.
+    /// needed: the stage passes every event on to its destination unchanged (so the option saying
+    /// whether assertions may see comments has nothing to act on).
     /// </summary>
     public class AssertionTreeBuilder : ProxyReceiver
     {
-        private readonly bool showComments;
-
         public AssertionTreeBuilder(Receiver destination, bool showComments) : base(destination)
         {
-            this.showComments = showComments;
         }
     }
 }

@@ -1,5 +1,6 @@
 // Plain stand-in for the runtime's java.util.Properties: only the members that src/ calls.
 using System.Collections.Generic;
+using Saxon.Impl.Helpers;
 
 namespace Saxon.Ejava.util
 {
@@ -17,15 +18,13 @@ namespace Saxon.Ejava.util
         /// <summary>Sets the property and returns its previous value (null if none).</summary>
         public string setProperty(string key, string value)
         {
-            string old = getProperty(key);
-            this[key] = value;
-            return old;
+            return MapUtils.Put(this, key, value);
         }
 
         /// <summary>The names of all properties that are set.</summary>
         public ISet<string> stringPropertyNames()
         {
-            return new HashSet<string>(Keys);
+            return MapUtils.KeySet(this);
         }
 
         public void clear()

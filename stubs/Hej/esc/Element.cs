@@ -8,6 +8,6 @@ namespace Saxon.Hej.esc
         Element attribute(string name, string value);
 
         /// <summary>Adds text content.</summary>
-        new Element text(string value);
+        Element text(string value);
     }
 }

@@ -1,13 +1,14 @@
 // Plain stand-in for the core engine's Sender: only the members that src/ calls. Parsing is handed on to System.Xml.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml;
+using System.Impl.Helpers;
 using Saxon.Ejavax.xml.transform;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
+using Saxon.Hej.pull;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
@@ -100,78 +101,11 @@ namespace Saxon.Hej.@event
 
         private static void pump(XmlReader reader, string systemId, Receiver receiver)
         {
-            IXmlLineInfo lines = reader as IXmlLineInfo;
-            Stack<NamespaceMap> nsStack = new Stack<NamespaceMap>();
-            nsStack.Push(NamespaceMap.emptyMap());
-            receiver.setSystemId(systemId);
-            receiver.open();
-            receiver.startDocument(ReceiverOption.NONE);
-            while (reader.Read())
-            {
-                Loc loc = lines != null && lines.HasLineInfo()
-                    ? new Loc(systemId, lines.LineNumber, lines.LinePosition)
-                    : new Loc(systemId, -1, -1);
-                switch (reader.NodeType)
-                {
-                    case XmlNodeType.Element:
-                    {
-                        NamespaceMap ns = nsStack.Peek();
-                        List<AttributeInfo> atts = new List<AttributeInfo>();
-                        NodeName elemName = new FingerprintedQName(reader.Prefix, reader.NamespaceURI, reader.LocalName);
-                        bool empty = reader.IsEmptyElement;
-                        if (reader.MoveToFirstAttribute())
-                        {
-                            do
-                            {
-                                if (reader.NamespaceURI == "http://www.w3.org/2000/xmlns/")
-                                {
-                                    string prefix = reader.Prefix.Length == 0 ? "" : reader.LocalName;
-                                    ns = ns.put(prefix, reader.Value);
-                                }
-                                else
-                                {
-                                    NodeName an = new FingerprintedQName(reader.Prefix, reader.NamespaceURI, reader.LocalName);
-                                    atts.Add(new AttributeInfo(an, BuiltInAtomicType.UNTYPED_ATOMIC, reader.Value, loc, ReceiverOption.NONE));
-                                }
-                            } while (reader.MoveToNextAttribute());
-                            reader.MoveToElement();
-                        }
-                        receiver.startElement(elemName, Untyped.getInstance(), AttributeMap.fromList(atts), ns, loc, ReceiverOption.NONE);
-                        if (empty)
-                        {
-                            receiver.endElement();
-                        }
-                        else
-                        {
-                            nsStack.Push(ns);
-                        }
-                        break;
-                    }
-                    case XmlNodeType.EndElement:
-                        nsStack.Pop();
-                        receiver.endElement();
-                        break;
-                    case XmlNodeType.Text:
-                    case XmlNodeType.CDATA:
-                    case XmlNodeType.Whitespace:
-                    case XmlNodeType.SignificantWhitespace:
-                        if (nsStack.Count > 1)
-                        {
-                            receiver.characters(StringView.of(reader.Value), loc, ReceiverOption.NONE);
-                        }
-                        break;
-                    case XmlNodeType.Comment:
-                        receiver.comment(StringView.of(reader.Value), loc, ReceiverOption.NONE);
-                        break;
-                    case XmlNodeType.ProcessingInstruction:
-                        receiver.processingInstruction(reader.Name, StringView.of(reader.Value), loc, ReceiverOption.NONE);
-                        break;
-                    default:
-                        break;
-                }
-            }
-            receiver.endDocument();
-            receiver.close();
+            DotNetPullProvider provider = new DotNetPullProvider(reader);
+            provider.setBaseURI(systemId);
+            PullSource pull = new PullSource(provider);
+            pull.setSystemId(systemId);
+            pull.deliver(receiver, null);
         }
     }
 }

@@ -4,6 +4,7 @@ using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.@event
 {
@@ -76,8 +77,7 @@ namespace Saxon.Hej.@event
 
         public override void characters(UnicodeString chars, Location locationId, int properties)
         {
-            string s = chars.ToString();
-            bool whiteOnly = s.Trim(' ', '\t', '\n', '\r').Length == 0;
+            bool whiteOnly = Whitespace.isAllWhite(chars);
             if (!whiteOnly || preserveStack.Count == 0 || preserveStack.Peek())
             {
                 base.characters(chars, locationId, properties);

@@ -32,11 +32,11 @@ namespace Saxon.Hej.expr
             throw new NotSupportedException("StaticContext.makeEarlyEvaluationContext: needs the full engine, which this stand-in does not contain");
         }
 
-        /// <summary>Reports a compile-time warning on the standard error stream.</summary>
+        /// <summary>Reports a compile-time warning to the configuration's logger.</summary>
         void issueWarning(string message, Location locator)
         {
             string where = locator == null || locator.getLineNumber() < 0 ? "" : " (line " + locator.getLineNumber() + ")";
-            Console.Error.WriteLine("Warning" + where + ": " + message);
+            getConfiguration().getLogger().warning("Warning" + where + ": " + message);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Plain stand-in for the core engine's one-argument fn:generate-id function: only the members that src/ uses.
-using System;
 using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions
@@ -10,7 +11,14 @@ namespace Saxon.Hej.functions
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            throw new NotSupportedException("fn:generate-id(): needs the full engine, which this stand-in does not contain");
+            NodeInfo node = (NodeInfo)arguments[0].head();
+            if (node == null)
+            {
+                return StringValue.EMPTY_STRING;
+            }
+            Saxon.Ejava.lang.StringBuilder buffer = new Saxon.Ejava.lang.StringBuilder();
+            node.generateId(buffer);
+            return new StringValue(buffer.ToString());
         }
     }
 }

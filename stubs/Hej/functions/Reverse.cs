@@ -1,6 +1,8 @@
 // Plain stand-in for the core engine's fn:reverse function: only the members that src/ uses.
-using System;
+using System.Collections.Generic;
 using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions
@@ -10,7 +12,15 @@ namespace Saxon.Hej.functions
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            throw new NotSupportedException("fn:reverse(): needs the full engine, which this stand-in does not contain");
+            List<Item> items = new List<Item>();
+            SequenceIterator iter = arguments[0].iterate();
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                items.Add(item);
+            }
+            items.Reverse();
+            return SequenceExtent.makeSequenceExtent(items);
         }
     }
 }

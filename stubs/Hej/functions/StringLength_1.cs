@@ -1,6 +1,7 @@
 // Plain stand-in for the core engine's one-argument fn:string-length function: only the members that src/ uses.
-using System;
 using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.value;
 using Sequence = Saxon.Hej.om.Sequence;
 
 namespace Saxon.Hej.functions
@@ -10,7 +11,8 @@ namespace Saxon.Hej.functions
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            throw new NotSupportedException("fn:string-length(): needs the full engine, which this stand-in does not contain");
+            Item arg = arguments[0].head();
+            return new Int64Value(arg == null ? 0 : arg.getUnicodeStringValue().length());
         }
     }
 }

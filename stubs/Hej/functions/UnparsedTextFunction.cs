@@ -1,4 +1,6 @@
 // Plain stand-in for the core engine's base of the unparsed-text functions: only the members that src/ uses.
+using Saxon.Hej.serialize.charcode;
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.z;
 
@@ -10,23 +12,13 @@ namespace Saxon.Hej.functions
         /// <summary>Read all text from the reader, checking that every character is allowed by the checker.</summary>
         public static System.Text.StringBuilder readFile(IntPredicateProxy checker, System.IO.TextReader reader)
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
             string text = reader.ReadToEnd();
-            for (int i = 0; i < text.Length; i++)
+            int bad = UTF16CharacterSet.firstInvalidChar(StringTool.codePoints(text), checker);
+            if (bad >= 0)
             {
-                int c = text[i];
-                if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
-                {
-                    c = char.ConvertToUtf32(text[i], text[i + 1]);
-                    i++;
-                }
-                if (!checker.test(c))
-                {
-                    throw new XPathException("The text file contains a character that is illegal in XML (x" + c.ToString("x") + ")", "FOUT1190");
-                }
+                throw new XPathException("The text file contains a character that is illegal in XML (x" + bad.ToString("x") + ")", "FOUT1190");
             }
-            sb.Append(text);
-            return sb;
+            return new System.Text.StringBuilder(text);
         }
     }
 }

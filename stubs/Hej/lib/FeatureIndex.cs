@@ -49,27 +49,18 @@ namespace Saxon.Hej.lib
 
         private static void register(FeatureData data)
         {
-            lock (byCode)
-            {
-                byCode[data.code] = data;
-                byName[data.uri] = data;
-            }
+            byCode[data.code] = data;
+            byName[data.uri] = data;
         }
 
         public static FeatureData getData(int code)
         {
-            lock (byCode)
-            {
-                return byCode.TryGetValue(code, out FeatureData d) ? d : null;
-            }
+            return byCode.TryGetValue(code, out FeatureData d) ? d : null;
         }
 
         public static FeatureData getData(string uri)
         {
-            lock (byCode)
-            {
-                return byName.TryGetValue(uri, out FeatureData d) ? d : null;
-            }
+            return byName.TryGetValue(uri, out FeatureData d) ? d : null;
         }
     }
 }

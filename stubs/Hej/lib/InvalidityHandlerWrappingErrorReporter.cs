@@ -1,4 +1,5 @@
 // Plain stand-in for the core engine's InvalidityHandlerWrappingErrorReporter: only the members that src/ calls.
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 
@@ -26,32 +27,12 @@ namespace Saxon.Hej.lib
         public void reportInvalidity(Invalidity failure)
         {
             errorReporter.report(new XmlProcessingIncident(failure.getMessage(), failure.getErrorCode(),
-                                                            new InvalidityLocation(failure)));
+                                                            new Loc(failure.getSystemId(), failure.getLineNumber(), failure.getColumnNumber())));
         }
 
         public Sequence endReporting()
         {
             return null;
-        }
-
-        private class InvalidityLocation : Saxon.Hej.s9api.Location
-        {
-            private readonly string systemId;
-            private readonly int line;
-            private readonly int column;
-
-            public InvalidityLocation(Invalidity failure)
-            {
-                systemId = failure.getSystemId();
-                line = failure.getLineNumber();
-                column = failure.getColumnNumber();
-            }
-
-            public string getSystemId() { return systemId; }
-            public string getPublicId() { return null; }
-            public int getLineNumber() { return line; }
-            public int getColumnNumber() { return column; }
-            public Saxon.Hej.s9api.Location saveLocation() { return this; }
         }
     }
 }

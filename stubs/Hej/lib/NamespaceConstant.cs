@@ -36,7 +36,8 @@ namespace Saxon.Hej.lib
         public const string SAXON_GENERATED_VARIABLE = "http://weldelia.com/ns/generated-variable";
         public const string SAXON_JAVA_TYPE = "http://weldelia.com/ns/external-type";
         public const string SAXON_XSLT_EXPORT = "http://weldelia.com/ns/xslt-export";
-        public const string SCHEMA_COMPONENT_MODEL = "http://weldelia.com/ns/schema-component-model";
+        /// <summary>The namespace of exported schema component models, as src/ee/schema/sdoc/SchemaDocument.cs reads it.</summary>
+        public const string SCHEMA_COMPONENT_MODEL = "http://ns.weldelia.com/schema-component-model";
 
         /// <summary>True for namespaces that user-defined functions or extension instructions may not use.</summary>
         public static bool isReserved(string uri)

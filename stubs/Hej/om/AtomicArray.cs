@@ -2,6 +2,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Saxon.Hej.str;
+using Saxon.Hej.tree.iter;
 using Saxon.Hej.value;
 
 namespace Saxon.Hej.om
@@ -23,7 +24,7 @@ namespace Saxon.Hej.om
 
         public SequenceIterator iterate()
         {
-            return new ListIter(content);
+            return new ListIterator.Of<AtomicValue>(content);
         }
 
         public Item itemAt(int n)
@@ -101,22 +102,5 @@ namespace Saxon.Hej.om
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        private sealed class ListIter : SequenceIterator
-        {
-            private readonly List<AtomicValue> list;
-            private int position;
-
-            public ListIter(List<AtomicValue> list)
-            {
-                this.list = list;
-            }
-
-            public Item next()
-            {
-                return position < list.Count ? list[position++] : null;
-            }
-        }
-    }
+        }    }
 }

@@ -2,6 +2,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Saxon.Hej.str;
+using Saxon.Hej.tree.iter;
 using Saxon.Hej.value;
 
 namespace Saxon.Hej.om
@@ -26,7 +27,7 @@ namespace Saxon.Hej.om
 
         public SequenceIterator iterate()
         {
-            return new EmptyIteratorImpl();
+            return EmptyIterator.getInstance();
         }
 
         public Item itemAt(int n)
@@ -77,14 +78,5 @@ namespace Saxon.Hej.om
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        private sealed class EmptyIteratorImpl : SequenceIterator
-        {
-            public Item next()
-            {
-                return null;
-            }
-        }
-    }
+        }    }
 }

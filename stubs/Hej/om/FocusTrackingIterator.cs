@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using Saxon.Hej.pattern;
 using Saxon.Hej.tree.iter;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.om
 {
@@ -123,7 +124,7 @@ namespace Saxon.Hej.om
             {
                 rest.Add(item);
             }
-            return SequenceTool.fromList(rest);
+            return SequenceExtent.makeSequenceExtent(rest);
         }
 
         public virtual void close()

@@ -15,12 +15,7 @@ namespace Saxon.Hej.om
 
         public IEnumerator<Item> GetEnumerator()
         {
-            SequenceIterator iter = value.iterate();
-            Item item;
-            while ((item = iter.next()) != null)
-            {
-                yield return item;
-            }
+            return value.asIterable().GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

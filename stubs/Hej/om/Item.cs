@@ -1,6 +1,8 @@
 // Plain stand-in for the core engine's Item interface: only the members that src/ calls.
 using System.Collections.Generic;
+using Saxon.Hej.tree.iter;
 using Saxon.Hej.type;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.om
 {
@@ -13,7 +15,7 @@ namespace Saxon.Hej.om
 
         Item Sequence.head() => this;
 
-        SequenceIterator Sequence.iterate() => new SingleItemIterator(this);
+        SequenceIterator Sequence.iterate() => new SingletonIterator(this);
 
         Item GroundedValue.itemAt(int n) => n == 0 ? this : null;
 
@@ -23,7 +25,7 @@ namespace Saxon.Hej.om
             {
                 return this;
             }
-            return SequenceTool.fromList(new List<Item>());
+            return EmptySequence.getInstance();
         }
 
         int GroundedValue.getLength() => 1;
@@ -35,23 +37,5 @@ namespace Saxon.Hej.om
         Sequence Sequence.makeRepeatable() => this;
 
         string GroundedValue.toShortString() => getStringValue();
-
-        /// <summary>Iterator over exactly one item.</summary>
-        private sealed class SingleItemIterator : SequenceIterator
-        {
-            private Item item;
-
-            public SingleItemIterator(Item item)
-            {
-                this.item = item;
-            }
-
-            public Item next()
-            {
-                Item result = item;
-                item = null;
-                return result;
-            }
-        }
     }
 }

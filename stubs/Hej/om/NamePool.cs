@@ -118,7 +118,7 @@ namespace Saxon.Hej.om
         /// the XML namespace (always "xml") has one.</summary>
         public string suggestPrefixForURI(string uri)
         {
-            return uri == "http://www.w3.org/XML/1998/namespace" ? "xml" : null;
+            return uri == Saxon.Hej.lib.NamespaceConstant.XML ? "xml" : null;
         }
     }
 }

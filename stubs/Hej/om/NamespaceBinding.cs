@@ -9,7 +9,7 @@ namespace Saxon.Hej.om
         private readonly string prefix;
         private readonly string uri;
 
-        public static readonly NamespaceBinding XML = new NamespaceBinding("xml", "http://www.w3.org/XML/1998/namespace");
+        public static readonly NamespaceBinding XML = new NamespaceBinding("xml", Saxon.Hej.lib.NamespaceConstant.XML);
         public static readonly NamespaceBinding DEFAULT_UNDECLARATION = new NamespaceBinding("", "");
 
         public NamespaceBinding(string prefix, string uri)

@@ -10,7 +10,7 @@ namespace Saxon.Hej.om
     /// </summary>
     public class NamespaceMap : NamespaceResolver, IEnumerable<NamespaceBinding>
     {
-        private const string XML_URI = "http://www.w3.org/XML/1998/namespace";
+        private const string XML_URI = Saxon.Hej.lib.NamespaceConstant.XML;
 
         private static readonly NamespaceMap EMPTY_MAP = new NamespaceMap(new SortedDictionary<string, string>(System.StringComparer.Ordinal));
 

@@ -16,23 +16,7 @@ namespace Saxon.Hej.om
         /// <summary>Reads the iterator to the end and holds the items in memory.</summary>
         public static GroundedValue toGroundedValue(SequenceIterator iterator)
         {
-            List<Item> list = new List<Item>();
-            Item item;
-            while ((item = iterator.next()) != null)
-            {
-                list.Add(item);
-            }
-            return fromList(list);
-        }
-
-        /// <summary>A grounded value holding the listed items (a single item stands for itself).</summary>
-        internal static GroundedValue fromList(List<Item> items)
-        {
-            if (items.Count == 1)
-            {
-                return items[0];
-            }
-            return new SequenceExtent.Of<Item>(items);
+            return SequenceExtent.from(iterator);
         }
 
         /// <summary>A sequence that reads the iterator only when (and as far as) it is used.</summary>

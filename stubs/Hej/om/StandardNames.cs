@@ -11,12 +11,12 @@ namespace Saxon.Hej.om
     /// </summary>
     public static class StandardNames
     {
-        private const string NamespaceXML = "http://www.w3.org/XML/1998/namespace";
-        private const string NamespaceXS = "http://www.w3.org/2001/XMLSchema";
-        private const string NamespaceXSI = "http://www.w3.org/2001/XMLSchema-instance";
-        private const string NamespaceXSLT = "http://www.w3.org/1999/XSL/Transform";
-        private const string NamespaceSaxon = "http://saxon.sf.net/";
-        private const string NamespaceErr = "http://www.w3.org/2005/xqt-errors";
+        private const string NamespaceXML = Saxon.Hej.lib.NamespaceConstant.XML;
+        private const string NamespaceXS = Saxon.Hej.lib.NamespaceConstant.SCHEMA;
+        private const string NamespaceXSI = Saxon.Hej.lib.NamespaceConstant.SCHEMA_INSTANCE;
+        private const string NamespaceXSLT = Saxon.Hej.lib.NamespaceConstant.XSLT;
+        private const string NamespaceSaxon = Saxon.Hej.lib.NamespaceConstant.SAXON;
+        private const string NamespaceErr = Saxon.Hej.lib.NamespaceConstant.ERR;
 
         public const int XSI_NO_NAMESPACE_SCHEMA_LOCATION = 303;
         public const int XSI_SCHEMA_LOCATION = 302;

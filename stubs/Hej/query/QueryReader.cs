@@ -1,8 +1,11 @@
 // Plain stand-in for the core engine's QueryReader: only the members that src/ uses.
 using System.IO;
 using System.Text;
+using Saxon.Hej.serialize.charcode;
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.z;
+using Saxon.Impl.Helpers;
 
 namespace Saxon.Hej.query
 {
@@ -12,24 +15,16 @@ namespace Saxon.Hej.query
         /// <summary>Read a query from a stream in the given encoding (UTF-8 when null), checking its characters.</summary>
         public static string readInputStream(Stream stream, string encoding, IntPredicateProxy nameChecker)
         {
-            Encoding enc = encoding == null ? new UTF8Encoding(false) : Encoding.GetEncoding(encoding);
+            Encoding enc = encoding == null ? new UTF8Encoding(false) : StringUtils.EncodingForName(encoding);
             string text;
             using (StreamReader reader = new StreamReader(stream, enc, encoding == null))
             {
                 text = reader.ReadToEnd();
             }
-            for (int i = 0; i < text.Length; i++)
+            int bad = UTF16CharacterSet.firstInvalidChar(StringTool.codePoints(text), nameChecker);
+            if (bad >= 0)
             {
-                int c = text[i];
-                if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
-                {
-                    c = char.ConvertToUtf32(text[i], text[i + 1]);
-                    i++;
-                }
-                if (!nameChecker.test(c))
-                {
-                    throw new XPathException("Invalid XML character (x" + c.ToString("x") + ") in query text", "XPST0003");
-                }
+                throw new XPathException("Invalid XML character (x" + bad.ToString("x") + ") in query text", "XPST0003");
             }
             return text;
         }

@@ -1,7 +1,5 @@
 // Plain stand-in for the core engine's BinaryResource: only the members that src/ calls.
-using System;
-using System.Text;
-using Saxon.Hej.trans;
+using Saxon.Impl.Helpers;
 
 namespace Saxon.Hej.resource
 {
@@ -11,25 +9,13 @@ namespace Saxon.Hej.resource
         /// <summary>Decodes length bytes starting at offset, in the named encoding.</summary>
         public static string decode(byte[] bytes, int offset, int length, string encoding)
         {
-            return getEncoding(encoding).GetString(bytes, offset, length);
+            return StringUtils.decode(bytes, offset, length, encoding);
         }
 
         /// <summary>Encodes a string in the named encoding.</summary>
         public static byte[] encode(string value, string encoding)
         {
-            return getEncoding(encoding).GetBytes(value);
-        }
-
-        private static Encoding getEncoding(string name)
-        {
-            try
-            {
-                return Encoding.GetEncoding(name, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback);
-            }
-            catch (ArgumentException)
-            {
-                throw new XPathException("Unknown encoding " + name);
-            }
+            return StringUtils.encode(value, encoding);
         }
     }
 }

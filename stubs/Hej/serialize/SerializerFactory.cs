@@ -5,6 +5,7 @@ using Saxon.Ejava.util;
 using Saxon.Ejavax.xml.transform;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.@event;
+using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
 
@@ -314,11 +315,7 @@ namespace Saxon.Hej.serialize
                 }
                 local = token.Substring(close + 1);
             }
-            try
-            {
-                System.Xml.XmlConvert.VerifyNCName(local);
-            }
-            catch (System.Xml.XmlException)
+            if (!NameChecker.isValidNCName(local))
             {
                 throw new XPathException("Value of " + Err.wrap(key) + " contains an invalid name " + Err.wrap(token), "SEPM0016");
             }

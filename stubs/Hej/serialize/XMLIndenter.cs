@@ -6,6 +6,7 @@ using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.serialize
 {
@@ -73,8 +74,7 @@ namespace Saxon.Hej.serialize
         /// <summary>Whitespace-only text outside mixed content is dropped (the indenter supplies its own).</summary>
         public override void characters(UnicodeString chars, Location locationId, int properties)
         {
-            string s = chars.ToString();
-            if (s.Trim(' ', '\t', '\n', '\r').Length == 0 && !inMixedContent())
+            if (Whitespace.isAllWhite(chars) && !inMixedContent())
             {
                 return;
             }

@@ -30,6 +30,8 @@ namespace Saxon.Hej.style
         private readonly Dictionary<SymbolicName, Component> componentIndex = new Dictionary<SymbolicName, Component>();
         private CharacterMapIndex characterMapIndex = new CharacterMapIndex();
         private DecimalFormatManager decimalFormatManager;
+        private bool fallbackToNonStreaming;
+        private bool justInTimeCompilation;
 
         protected GlobalContextRequirement globalContextRequirement;
         protected readonly List<Component> hiddenComponents = new List<Component>();
@@ -124,20 +126,22 @@ namespace Saxon.Hej.style
 
         public virtual void setFallbackToNonStreaming()
         {
+            fallbackToNonStreaming = true;
         }
 
         public virtual bool isFallbackToNonStreaming()
         {
-            return false;
+            return fallbackToNonStreaming;
         }
 
         public virtual bool isJustInTimeCompilation()
         {
-            return false;
+            return justInTimeCompilation;
         }
 
         public virtual void setJustInTimeCompilation(bool justInTimeCompilation)
         {
+            this.justInTimeCompilation = justInTimeCompilation;
         }
 
         /// <summary>Note that the package cannot be exported, and why.</summary>

@@ -1,6 +1,7 @@
 // Plain stand-in for the core engine's PackageLoaderHE: only the members that src/ calls.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.sort;
@@ -46,12 +47,8 @@ namespace Saxon.Hej.trans
 
         public StylesheetPackage getTopLevelPackage()
         {
-            StylesheetPackage top = null;
-            foreach (StylesheetPackage p in packStack)
-            {
-                top = p;
-            }
-            return top;
+            // The stack enumerates from the top, so the package pushed first comes last.
+            return packStack.LastOrDefault();
         }
 
         /// <summary>Registers an action to run once the whole package has been loaded.</summary>

@@ -28,7 +28,6 @@ namespace Saxon.Hej.trans
         protected internal RuleChain unnamedAttributeRuleChain = new RuleChain();
         protected internal IntHashMap<RuleChain> namedElementRuleChains = new IntHashMap<RuleChain>(32);
         protected internal IntHashMap<RuleChain> namedAttributeRuleChains = new IntHashMap<RuleChain>(8);
-        private readonly Dictionary<string, RuleChain> rulesByName = new Dictionary<string, RuleChain>();
 
         public SimpleMode(StructuredQName modeName) : base(modeName)
         {
@@ -53,13 +52,16 @@ namespace Saxon.Hej.trans
 
         protected internal virtual bool ruleMatches(Rule r, Item item, XPathContextMajor context, RuleSearchState ruleSearchState)
         {
-            return r.isAlwaysMatches() || r.matches(item, context);
+            return r.matches(item, context);
         }
 
-        /// <summary>The chain for elements or attributes with the given name, found by name when the node has no fingerprint.</summary>
+        /// <summary>
+        /// The chain for elements or attributes with the given name, found by name when the node has
+        /// no fingerprint. addRule keeps every rule in the generic chain, so there is no named chain.
+        /// </summary>
         protected internal RuleChain getNamedRuleChain(XPathContext context, int kind, string uri, string local)
         {
-            return rulesByName.TryGetValue(kind + "{" + uri + "}" + local, out RuleChain chain) ? chain : null;
+            return null;
         }
 
         /// <summary>Applies an action to every rule in every chain.</summary>
@@ -122,15 +124,8 @@ namespace Saxon.Hej.trans
 
         private static int compare(Rule a, Rule b)
         {
-            if (a.getPrecedence() != b.getPrecedence())
-            {
-                return a.getPrecedence().CompareTo(b.getPrecedence());
-            }
-            if (a.getPriority() != b.getPriority())
-            {
-                return a.getPriority().CompareTo(b.getPriority());
-            }
-            return a.getSequence().CompareTo(b.getSequence());
+            int c = a.compareRank(b);
+            return c != 0 ? c : a.getSequence().CompareTo(b.getSequence());
         }
 
         /// <summary>Numbers the rules so that rules with equal precedence and priority share a rank, higher ranks winning.</summary>
@@ -138,14 +133,11 @@ namespace Saxon.Hej.trans
         {
             List<Rule> all = new List<Rule>();
             processRules(r => all.Add(r));
-            all.Sort((a, b) => a.getPrecedence() != b.getPrecedence()
-                ? a.getPrecedence().CompareTo(b.getPrecedence())
-                : a.getPriority().CompareTo(b.getPriority()));
+            all.Sort((a, b) => a.compareRank(b));
             int rank = start;
             for (int i = 0; i < all.Count; i++)
             {
-                if (i > 0 && (all[i].getPrecedence() != all[i - 1].getPrecedence() ||
-                              all[i].getPriority() != all[i - 1].getPriority()))
+                if (i > 0 && all[i].compareRank(all[i - 1]) != 0)
                 {
                     rank++;
                 }

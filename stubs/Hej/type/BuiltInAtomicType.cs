@@ -14,7 +14,7 @@ namespace Saxon.Hej.type
     /// </summary>
     public sealed class BuiltInAtomicType : AtomicType
     {
-        internal const string XS = "http://www.w3.org/2001/XMLSchema";
+        internal const string XS = Saxon.Hej.lib.NamespaceConstant.SCHEMA;
 
         private static readonly Dictionary<int, BuiltInAtomicType> byFingerprint = new Dictionary<int, BuiltInAtomicType>();
 

@@ -241,9 +241,9 @@ namespace Saxon.Hej.type
                 {
                     try
                     {
-                        return new Base64BinaryValue(Convert.FromBase64String(s.Replace(" ", "")));
+                        return new Base64BinaryValue(StringView.of(s));
                     }
-                    catch (FormatException)
+                    catch (Saxon.Hej.trans.XPathException)
                     {
                         return invalid(input, type, null);
                     }
@@ -361,20 +361,7 @@ namespace Saxon.Hej.type
 
             private ConversionResult convertToDateTime(UnicodeString input, string s)
             {
-                string body = s;
-                int tz = CalendarValue.MISSING_TIMEZONE;
-                if (body.EndsWith("Z"))
-                {
-                    tz = 0;
-                    body = body.Substring(0, body.Length - 1);
-                }
-                else if (body.Length > 6 && (body[body.Length - 6] == '+' || body[body.Length - 6] == '-') && body[body.Length - 3] == ':')
-                {
-                    int h = int.Parse(body.Substring(body.Length - 5, 2), CultureInfo.InvariantCulture);
-                    int m = int.Parse(body.Substring(body.Length - 2, 2), CultureInfo.InvariantCulture);
-                    tz = (h * 60 + m) * (body[body.Length - 6] == '-' ? -1 : 1);
-                    body = body.Substring(0, body.Length - 6);
-                }
+                string body = CalendarValue.splitTimezone(s, out int tz);
                 string[] formats = { "yyyy-MM-dd'T'HH:mm:ss", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF" };
                 if (!DateTime.TryParseExact(body, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
                 {

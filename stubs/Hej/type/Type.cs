@@ -151,10 +151,6 @@ namespace Saxon.Hej.type
         /// <summary>True if values of the two atomic types can be compared by a general comparison (untyped atomic compares with anything).</summary>
         public static bool isGenerallyComparable(AtomicType t1, AtomicType t2, bool ordered)
         {
-            if (t1 == BuiltInAtomicType.UNTYPED_ATOMIC || t2 == BuiltInAtomicType.UNTYPED_ATOMIC)
-            {
-                return true;
-            }
             return isGuaranteedComparable(t1, t2, ordered);
         }
     }

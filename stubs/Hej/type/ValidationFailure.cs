@@ -42,7 +42,7 @@ namespace Saxon.Hej.type
 
         public void setErrorCode(string code)
         {
-            errorCode = code == null ? null : new StructuredQName("err", "http://www.w3.org/2005/xqt-errors", code);
+            errorCode = code == null ? null : new StructuredQName("err", NamespaceConstant.ERR, code);
         }
 
         public void setErrorCodeQName(StructuredQName code) => errorCode = code;

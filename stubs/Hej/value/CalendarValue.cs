@@ -48,7 +48,7 @@ namespace Saxon.Hej.value
         }
 
         /// <summary>Reads a timezone suffix ("Z", "+hh:mm", "-hh:mm" or nothing) off the end of a lexical form.</summary>
-        protected static string splitTimezone(string s, out int tz)
+        protected internal static string splitTimezone(string s, out int tz)
         {
             tz = MISSING_TIMEZONE;
             if (s.EndsWith("Z"))

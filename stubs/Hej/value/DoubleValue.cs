@@ -122,37 +122,8 @@ namespace Saxon.Hej.value
             {
                 return ((BigDecimal)decimal.Parse(d.ToString("R", CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture)).ToString();
             }
-            // shortest round-trip mantissa
-            string s = d.ToString("R", CultureInfo.InvariantCulture);
-            int e = s.IndexOfAny(new[] { 'E', 'e' });
-            string mantissa;
-            int exponent;
-            if (e >= 0)
-            {
-                mantissa = s.Substring(0, e);
-                exponent = int.Parse(s.Substring(e + 1), CultureInfo.InvariantCulture);
-            }
-            else
-            {
-                mantissa = s;
-                exponent = 0;
-            }
-            // normalise mantissa to one digit before the point
-            bool neg = mantissa.StartsWith("-");
-            string digits = mantissa.TrimStart('-');
-            int point = digits.IndexOf('.');
-            string intPart = point < 0 ? digits : digits.Substring(0, point);
-            string fracPart = point < 0 ? "" : digits.Substring(point + 1);
-            string all = (intPart + fracPart).TrimStart('0');
-            int leadingZeros = (intPart + fracPart).Length - (intPart + fracPart).TrimStart('0').Length;
-            exponent += intPart.Length - 1 - leadingZeros;
-            all = all.TrimEnd('0');
-            if (all.Length == 0)
-            {
-                all = "0";
-            }
-            string m = all.Substring(0, 1) + "." + (all.Length > 1 ? all.Substring(1) : "0");
-            return (neg ? "-" : "") + m + "E" + exponent.ToString(CultureInfo.InvariantCulture);
+            // same layout as the canonical form: d.dddE[-]n
+            return canonical(d);
         }
     }
 }

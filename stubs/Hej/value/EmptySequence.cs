@@ -1,6 +1,7 @@
 // Plain stand-in for the core engine's EmptySequence: only the members that src/ uses.
 using Saxon.Hej.om;
 using Saxon.Hej.str;
+using Saxon.Hej.tree.iter;
 
 namespace Saxon.Hej.value
 {
@@ -19,7 +20,7 @@ namespace Saxon.Hej.value
         }
 
         public Item head() => null;
-        public SequenceIterator iterate() => new EmptyIter();
+        public SequenceIterator iterate() => EmptyIterator.getInstance();
         public Item itemAt(int n) => null;
         public GroundedValue subsequence(int start, int length) => this;
         public int getLength() => 0;
@@ -32,11 +33,5 @@ namespace Saxon.Hej.value
         public override string ToString()
         {
             return "()";
-        }
-
-        private sealed class EmptyIter : SequenceIterator
-        {
-            public Item next() => null;
-        }
-    }
+        }    }
 }

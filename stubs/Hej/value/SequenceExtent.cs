@@ -1,7 +1,6 @@
 // Plain stand-in for the core engine's SequenceExtent: only the members that src/ uses.
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
 
@@ -77,22 +76,10 @@ namespace Saxon.Hej.value
             throw new Saxon.Hej.trans.XPathException("Effective boolean value is not defined for a sequence of two or more items starting with an atomic value", "FORG0006");
         }
 
-        public UnicodeString getUnicodeStringValue() => StringView.of(getStringValue());
+        public UnicodeString getUnicodeStringValue() => SequenceTool.getStringValue(this);
 
         /// <summary>The string values of the items, space-separated.</summary>
-        public string getStringValue()
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (Item item in items())
-            {
-                if (sb.Length > 0)
-                {
-                    sb.Append(' ');
-                }
-                sb.Append(item.getStringValue());
-            }
-            return sb.ToString();
-        }
+        public string getStringValue() => SequenceTool.stringify(this);
 
         public GroundedValue reduce()
         {

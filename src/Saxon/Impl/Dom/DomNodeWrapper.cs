@@ -32,9 +32,6 @@ namespace Saxon.Impl.Dom
         private readonly DomDocumentTree docWrapper;
         private readonly int nodeKind;
 
-        private static readonly ConditionalWeakTable<DomDocumentTree, object> treeNumbers = new ConditionalWeakTable<DomDocumentTree, object>();
-        private static int nextTreeNumber = 0;
-
         protected DomNodeWrapper(XmlNode node, DomDocumentTree docWrapper, int nodeKind)
         {
             this.node = node;
@@ -573,9 +570,8 @@ namespace Saxon.Impl.Dom
             }
             if (!(other is DomNodeWrapper o) || o.docWrapper != docWrapper)
             {
-                int a = treeNumber(docWrapper);
-                int b = other is DomNodeWrapper o2 ? treeNumber(o2.docWrapper) : int.MaxValue;
-                return a < b ? -1 : 1;
+                long b = other is DomNodeWrapper o2 ? o2.docWrapper.getDocumentNumber() : long.MaxValue;
+                return docWrapper.getDocumentNumber() < b ? -1 : 1;
             }
             List<int> p1 = path();
             List<int> p2 = o.path();
@@ -589,23 +585,10 @@ namespace Saxon.Impl.Dom
             return p1.Count < p2.Count ? -1 : 1;
         }
 
-        private static int treeNumber(DomDocumentTree tree)
-        {
-            lock (treeNumbers)
-            {
-                if (!treeNumbers.TryGetValue(tree, out object number))
-                {
-                    number = nextTreeNumber++;
-                    treeNumbers.Add(tree, number);
-                }
-                return (int)number;
-            }
-        }
-
         /// <summary>An identifier of the node, unique among the wrapped trees: tree number and path.</summary>
         public void generateId(Saxon.Ejava.lang.StringBuilder buffer)
         {
-            buffer.append("d" + treeNumber(docWrapper));
+            buffer.append("d" + docWrapper.getDocumentNumber());
             foreach (int step in path())
             {
                 buffer.append(step < 0 ? "a" + (step + 100000000) : "n" + step);

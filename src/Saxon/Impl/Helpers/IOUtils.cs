@@ -16,7 +16,7 @@ namespace Saxon.Impl.Helpers {
         public static TextWriter newOutputStreamWriter(Stream stream, string encoding) {
             Encoding enc;
             try {
-                enc = Encoding.GetEncoding(encoding);
+                enc = StringUtils.EncodingForName(encoding);
             } catch (ArgumentException) {
                 throw new UnsupportedEncodingException(encoding);
             }

@@ -2,13 +2,10 @@ using System.IO;
 
 namespace Saxon.Impl.Helpers {
     /// <summary>
-    /// A reader over another reader that counts the lines read so far. A line ends at "\n", at
-    /// "\r" or at "\r\n" (which counts once).
+    /// A reader over another reader, giving it the readLine and close that callers expect.
     /// </summary>
     public class LineNumberReader : TextReader {
         private readonly TextReader inner;
-        private int lineNumber = 0;
-        private bool lastWasCR = false;
 
         public LineNumberReader(TextReader inner) {
             this.inner = inner;
@@ -19,19 +16,11 @@ namespace Saxon.Impl.Helpers {
         }
 
         public override int Read() {
-            int c = inner.Read();
-            count(c);
-            return c;
+            return inner.Read();
         }
 
         public override string ReadLine() {
-            string line = inner.ReadLine();
-            if (line != null) {
-                // ReadLine consumes the line end, whichever form it takes.
-                lineNumber++;
-                lastWasCR = false;
-            }
-            return line;
+            return inner.ReadLine();
         }
 
         /// <summary>The next line without its line end, or null at the end of the input.</summary>
@@ -42,20 +31,6 @@ namespace Saxon.Impl.Helpers {
         /// <summary>Close this reader and the one it reads from.</summary>
         public void close() {
             Dispose();
-        }
-
-        private void count(int c) {
-            if (c == '\n') {
-                if (!lastWasCR) {
-                    lineNumber++;
-                }
-                lastWasCR = false;
-            } else if (c == '\r') {
-                lineNumber++;
-                lastWasCR = true;
-            } else {
-                lastWasCR = false;
-            }
         }
 
         protected override void Dispose(bool disposing) {

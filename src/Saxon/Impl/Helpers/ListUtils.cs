@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Saxon.Impl.Helpers {
     /// <summary>
@@ -45,18 +46,10 @@ namespace Saxon.Impl.Helpers {
         /// equal keep their order.
         /// </summary>
         public static void Sort<T>(IList<T> list, Comparison<T> comparison) {
-            var copy = new List<T>(list);
-            // List.Sort is not stable, so the original position breaks ties.
-            var indexed = new List<KeyValuePair<int, T>>(copy.Count);
-            for (int i = 0; i < copy.Count; i++) {
-                indexed.Add(new KeyValuePair<int, T>(i, copy[i]));
-            }
-            indexed.Sort((a, b) => {
-                int c = comparison(a.Value, b.Value);
-                return c != 0 ? c : a.Key.CompareTo(b.Key);
-            });
-            for (int i = 0; i < indexed.Count; i++) {
-                list[i] = indexed[i].Value;
+            // OrderBy is a stable sort, unlike List.Sort.
+            var sorted = list.OrderBy(item => item, Comparer<T>.Create(comparison)).ToList();
+            for (int i = 0; i < sorted.Count; i++) {
+                list[i] = sorted[i];
             }
         }
     }

@@ -17,7 +17,6 @@ namespace Saxon.Impl.Parallel
     {
         private readonly SequenceIterator @base;
         private readonly ItemMappingFunction action;
-        private readonly MultithreadingFactory factory;
         private readonly int window = Math.Max(1, Environment.ProcessorCount);
         private readonly Queue<Task<Item>> pending = new Queue<Task<Item>>();
         private bool exhausted;
@@ -26,7 +25,6 @@ namespace Saxon.Impl.Parallel
         {
             this.@base = @base;
             this.action = action;
-            this.factory = factory;
         }
 
         private void fill()

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.om;
 using Saxon.Eej.ee.stream.watch;
@@ -102,14 +101,9 @@ namespace Saxon.Eej.ee.stream.adjunct
             {
                 if (!decided && !hasFailed())
                 {
-                    List<Item> items = new List<Item>();
-                    if (first != null)
-                    {
-                        items.Add(first);
-                    }
                     try
                     {
-                        deliver(ExpressionTool.effectiveBooleanValue(SequenceExtent.makeSequenceExtent(items).iterate()));
+                        deliver(ExpressionTool.effectiveBooleanValue(first));
                     }
                     catch (XPathException e)
                     {

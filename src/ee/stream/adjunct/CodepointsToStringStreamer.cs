@@ -40,9 +40,7 @@ namespace Saxon.Eej.ee.stream.adjunct
                     return;
                 }
                 long cp = ((IntegerValue)item).longValue();
-                bool valid = cp == 0x9 || cp == 0xA || cp == 0xD || (cp >= 0x20 && cp <= 0xD7FF) ||
-                             (cp >= 0xE000 && cp <= 0xFFFD) || (cp >= 0x10000 && cp <= 0x10FFFF);
-                if (!valid)
+                if (cp < 0 || cp > 0x10FFFF || !getContext().getConfiguration().getValidCharacterChecker().test((int)cp))
                 {
                     dynamicError(new XPathException("Invalid XML character [x" + cp.ToString("X") + "]", "FOCH0001"));
                     return;

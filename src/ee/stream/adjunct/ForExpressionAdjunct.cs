@@ -1,3 +1,4 @@
+using System.Linq;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.expr;
@@ -16,15 +17,7 @@ namespace Saxon.Eej.ee.stream.adjunct
         public override FeedMaker getFeedMaker(int arg)
         {
             ForExpression exp = (ForExpression)getExpression();
-            int i = 0;
-            foreach (Operand o in exp.operands())
-            {
-                if (i++ == arg)
-                {
-                    return o == exp.getSequenceOp() ? this : getDefaultFeedMaker(arg);
-                }
-            }
-            return getDefaultFeedMaker(arg);
+            return exp.operands().ElementAtOrDefault(arg) == exp.getSequenceOp() ? this : getDefaultFeedMaker(arg);
         }
 
         public ItemFeed makeItemFeed(WatchManager watchManager, ItemFeed @out, XPathContext context)

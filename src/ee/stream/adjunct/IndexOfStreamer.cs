@@ -46,7 +46,7 @@ namespace Saxon.Eej.ee.stream.adjunct
                     return;
                 }
                 SystemFunctionCall call = (SystemFunctionCall)getExpression();
-                Operand operand = findArg0(call);
+                Operand operand = call.getOperanda().getOperand(0);
                 Expression original = operand.getChildExpression();
                 operand.setChildExpression(Literal.makeLiteral((AtomicValue)item, original));
                 try
@@ -65,15 +65,6 @@ namespace Saxon.Eej.ee.stream.adjunct
                 {
                     operand.setChildExpression(original);
                 }
-            }
-
-            private static Operand findArg0(SystemFunctionCall call)
-            {
-                foreach (Operand o in call.operands())
-                {
-                    return o;
-                }
-                throw new XPathException("index-of() has no arguments");
             }
         }
     }

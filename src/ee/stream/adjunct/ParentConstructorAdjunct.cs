@@ -4,9 +4,10 @@ using Saxon.Eej.ee.trans;
 namespace Saxon.Eej.ee.stream.adjunct
 {
     /// <summary>
-    /// Base of the adjuncts for instructions that construct a document or element node. Whatever
-    /// the content reads from the stream, the constructed node is a new, grounded node: the posture
-    /// is grounded and the sweep is that of the content.
+    /// Base of the adjuncts for instructions that construct a document or element node, and of the
+    /// others whose result is newly built from content read whole (simple nodes, arrays, sorted
+    /// sequences, secondary results). Whatever the content reads from the stream, the result is
+    /// grounded: the posture is grounded and the sweep is that of the content.
     /// </summary>
     public abstract class ParentConstructorAdjunct : StreamingAdjunct
     {

@@ -1,6 +1,3 @@
-using System.Collections.Generic;
-using Saxon.Eej.ee.trans;
-
 namespace Saxon.Eej.ee.stream.adjunct
 {
     /// <summary>
@@ -9,16 +6,7 @@ namespace Saxon.Eej.ee.stream.adjunct
     /// is grounded; the sweep is that of the content. The content arrives through the default
     /// (buffering) feed.
     /// </summary>
-    public class SimpleNodeConstructorAdjunct : StreamingAdjunct
+    public class SimpleNodeConstructorAdjunct : ParentConstructorAdjunct
     {
-        public override PostureAndSweep computeStreamability(ContextItemStaticInfoEE contextInfo, IList<string> reasons)
-        {
-            PostureAndSweep general = base.computeStreamability(contextInfo, reasons);
-            if (general.getPosture() == Posture.ROAMING)
-            {
-                return general;
-            }
-            return new PostureAndSweep(Posture.GROUNDED, general.getSweep());
-        }
     }
 }

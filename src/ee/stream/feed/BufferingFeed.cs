@@ -24,29 +24,29 @@ namespace Saxon.Eej.ee.stream.feed
             buffer.Add(item);
         }
 
+        /// <summary>The operand whose value the kept items stand for.</summary>
+        protected virtual Operand getStreamedOperand()
+        {
+            foreach (Operand o in getExpression().operands())
+            {
+                if (o.getChildExpression() is ConsumingOperand)
+                {
+                    return o;
+                }
+            }
+            throw new Saxon.Hej.trans.XPathException("No streamed operand found for " + getExpression().toShortString());
+        }
+
         public override void close()
         {
             if (!hasFailed())
             {
-                Expression exp = getExpression();
-                Operand consuming = null;
-                foreach (Operand o in exp.operands())
-                {
-                    if (o.getChildExpression() is ConsumingOperand)
-                    {
-                        consuming = o;
-                        break;
-                    }
-                }
-                if (consuming == null)
-                {
-                    throw new Saxon.Hej.trans.XPathException("No streamed operand found for " + exp.toShortString());
-                }
+                Operand consuming = getStreamedOperand();
                 Expression streamed = consuming.getChildExpression();
                 consuming.setChildExpression(Literal.makeLiteral(SequenceExtent.makeSequenceExtent(buffer), streamed));
                 try
                 {
-                    processItems(exp.iterate(getContext()), getNextOutputter());
+                    processItems(getExpression().iterate(getContext()), getNextOutputter());
                 }
                 catch (Saxon.Hej.trans.XPathException e)
                 {

@@ -1,8 +1,6 @@
-using System.Collections.Generic;
+using System.Linq;
 using Saxon.Hej.expr;
-using Saxon.Hej.om;
 using Saxon.Hej.trans;
-using Saxon.Hej.value;
 
 namespace Saxon.Eej.ee.stream.feed
 {
@@ -13,10 +11,9 @@ namespace Saxon.Eej.ee.stream.feed
     /// evaluated in the ordinary way with the kept items standing for the parameter's value. That
     /// evaluation sets the parameter values that the enclosing IterateAction uses for the next item.
     /// </summary>
-    public class NextIterationFeed : GroundedItemFeed
+    public class NextIterationFeed : BufferingFeed
     {
         private readonly int argumentIndex;
-        private readonly List<Item> buffer = new List<Item>();
 
         public NextIterationFeed(Expression nextIterationExpr, ItemFeed result, XPathContext context, int argumentIndex)
             : base(nextIterationExpr, result, context)
@@ -24,54 +21,11 @@ namespace Saxon.Eej.ee.stream.feed
             this.argumentIndex = argumentIndex;
         }
 
-        public override void append(Item item)
-        {
-            if (!hasFailed())
-            {
-                buffer.Add(item);
-            }
-        }
-
         /// <summary>The operand of xsl:next-iteration whose value this feed is given.</summary>
-        private Operand getStreamedOperand()
+        protected override Operand getStreamedOperand()
         {
-            int i = 0;
-            foreach (Operand o in getExpression().operands())
-            {
-                if (i++ == argumentIndex)
-                {
-                    return o;
-                }
-            }
-            throw new XPathException("No operand " + argumentIndex + " in " + getExpression().toShortString());
-        }
-
-        public override void close()
-        {
-            if (!hasFailed())
-            {
-                Expression exp = getExpression();
-                try
-                {
-                    Operand streamedOp = getStreamedOperand();
-                    Expression streamed = streamedOp.getChildExpression();
-                    streamedOp.setChildExpression(Literal.makeLiteral(SequenceExtent.makeSequenceExtent(buffer), streamed));
-                    try
-                    {
-                        processItems(exp.iterate(getContext()), getNextOutputter());
-                    }
-                    finally
-                    {
-                        streamedOp.setChildExpression(streamed);
-                    }
-                }
-                catch (XPathException e)
-                {
-                    dynamicError(e);
-                }
-            }
-            buffer.Clear();
-            getNextOutputter().close();
+            return getExpression().operands().ElementAtOrDefault(argumentIndex)
+                ?? throw new XPathException("No operand " + argumentIndex + " in " + getExpression().toShortString());
         }
     }
 }

@@ -92,10 +92,9 @@ namespace Saxon.Eej.ee.stream.feed
         {
             Pending p = pending.Pop();
             NodeInfo parentCopy = finishCopy(p);
-            NodeInfo copy = p.ancestors.Count == 0
+            getNextOutputter().append(p.ancestors.Count == 0
                 ? parentCopy
-                : parentCopy.iterateAxis(AxisInfo.CHILD, NodeKindTest.ELEMENT).next();
-            getNextOutputter().append(p.ancestors.Count == 0 ? p.builder.getCurrentRoot() : copy);
+                : parentCopy.iterateAxis(AxisInfo.CHILD, NodeKindTest.ELEMENT).next());
         }
 
         /// <summary>

@@ -11,10 +11,9 @@ namespace Saxon.Eej.ee.stream.watch
     /// One watch standing for all the streamable accumulators in use for a streamed document: every
     /// node is passed on to the watch of each accumulator.
     /// </summary>
-    public class MultiAccumulatorWatch : AbstractWatch, Watch
+    public class MultiAccumulatorWatch : PatternWatch
     {
         private readonly IDictionary<Accumulator, AccumulatorWatch> accumulatorMap;
-        private NodeInfo anchor;
 
         public MultiAccumulatorWatch(IDictionary<Accumulator, AccumulatorWatch> accumulatorMap)
         {
@@ -35,16 +34,6 @@ namespace Saxon.Eej.ee.stream.watch
             }
         }
 
-        public NodeInfo getAnchorNode()
-        {
-            return anchor;
-        }
-
-        public void setAnchorNode(NodeInfo anchor)
-        {
-            this.anchor = anchor;
-        }
-
         public override void open(Terminator terminator)
         {
             foreach (AccumulatorWatch w in accumulatorMap.Values)
@@ -53,7 +42,7 @@ namespace Saxon.Eej.ee.stream.watch
             }
         }
 
-        public Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
+        public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
         {
             foreach (AccumulatorWatch w in accumulatorMap.Values)
             {
@@ -62,7 +51,7 @@ namespace Saxon.Eej.ee.stream.watch
             return null;
         }
 
-        public void endSelectedParentNode(Location locationId)
+        public override void endSelectedParentNode(Location locationId)
         {
             foreach (AccumulatorWatch w in accumulatorMap.Values)
             {

@@ -16,7 +16,7 @@ namespace Saxon.Eej.ee.stream.watch
     /// manager's outputter, and from then on this watch selects what the trigger selects and passes
     /// every notification on to it.
     /// </summary>
-    public class StreamWatch : AbstractWatch, Watch
+    public class StreamWatch : PatternWatch
     {
         private static readonly Pattern DOCUMENT_PATTERN = new NodeTestPattern(NodeKindTest.DOCUMENT);
 
@@ -24,7 +24,6 @@ namespace Saxon.Eej.ee.stream.watch
         private readonly WatchManager watchManager;
         private readonly XPathContext context;
         private Terminator terminator;
-        private NodeInfo anchor;
         private Trigger trigger;
 
         /// <summary>Whether the document node was passed on to the trigger.</summary>
@@ -38,19 +37,9 @@ namespace Saxon.Eej.ee.stream.watch
             setPipelineConfiguration(watchManager.getPipelineConfiguration());
         }
 
-        public Pattern getSelection()
+        public override Pattern getSelection()
         {
             return trigger == null ? DOCUMENT_PATTERN : trigger.getSelection();
-        }
-
-        public NodeInfo getAnchorNode()
-        {
-            return anchor;
-        }
-
-        public void setAnchorNode(NodeInfo anchor)
-        {
-            this.anchor = anchor;
         }
 
         public override void open(Terminator terminator)
@@ -58,7 +47,7 @@ namespace Saxon.Eej.ee.stream.watch
             this.terminator = terminator;
         }
 
-        public Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
+        public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
         {
             if (trigger == null)
             {
@@ -79,7 +68,7 @@ namespace Saxon.Eej.ee.stream.watch
             return trigger.startSelectedParentNode(node, locationId);
         }
 
-        public void endSelectedParentNode(Location locationId)
+        public override void endSelectedParentNode(Location locationId)
         {
             if (trigger != null && (documentSelected || !(watchManager.getDepth() == 1)))
             {

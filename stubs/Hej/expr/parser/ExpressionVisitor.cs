@@ -1,5 +1,4 @@
 // Plain stand-in for the core engine's ExpressionVisitor class: only the members that src/ uses.
-using System;
 using Saxon.Hej.s9api;
 
 namespace Saxon.Hej.expr.parser
@@ -78,13 +77,13 @@ namespace Saxon.Hej.expr.parser
             suppressWarnings = option;
         }
 
-        /// <summary>Reports a compile-time warning (unless warnings are suppressed) on the standard error stream.</summary>
+        /// <summary>Reports a compile-time warning (unless warnings are suppressed) to the configuration's logger.</summary>
         public void issueWarning(string message, Location locator)
         {
             if (!suppressWarnings)
             {
                 string where = locator == null || locator.getLineNumber() < 0 ? "" : " (line " + locator.getLineNumber() + ")";
-                Console.Error.WriteLine("Warning" + where + ": " + message);
+                config.getLogger().warning("Warning" + where + ": " + message);
             }
         }
     }

@@ -8,39 +8,34 @@ namespace Saxon.Hej.expr.parser
     /// extension, each construct is a static error.</summary>
     public class ParserExtension
     {
-        private static void notAvailable(string construct)
+        private static XPathException notAvailable(string construct)
         {
-            throw new XPathException(construct + " is not available: it needs syntax extensions", "XPST0003");
+            return new XPathException(construct + " is not available: it needs syntax extensions", "XPST0003");
         }
 
         public virtual Expression parseTypePattern(XPathParser p)
         {
-            notAvailable("A type pattern");
-            return null;
+            throw notAvailable("A type pattern");
         }
 
         public virtual Expression parseDotFunction(XPathParser p)
         {
-            notAvailable("A dot function");
-            return null;
+            throw notAvailable("A dot function");
         }
 
         public virtual Expression parseUnderscoreFunction(XPathParser p)
         {
-            notAvailable("An underscore function");
-            return null;
+            throw notAvailable("An underscore function");
         }
 
         public virtual Expression bindNumericParameterReference(XPathParser p)
         {
-            notAvailable("A numeric parameter reference");
-            return null;
+            throw notAvailable("A numeric parameter reference");
         }
 
         protected internal virtual Expression parseForMemberExpression(XPathParser p)
         {
-            notAvailable("A 'for member' expression");
-            return null;
+            throw notAvailable("A 'for member' expression");
         }
 
         protected internal virtual Expression parseExtendedExprSingle(XPathParser p)
@@ -50,22 +45,22 @@ namespace Saxon.Hej.expr.parser
 
         public virtual void handleExternalFunctionDeclaration(XQueryParser p, XQueryFunction func)
         {
-            notAvailable("An external function declaration");
+            throw notAvailable("An external function declaration");
         }
 
         public virtual void parseRevalidationDeclaration(XQueryParser p)
         {
-            notAvailable("A revalidation declaration");
+            throw notAvailable("A revalidation declaration");
         }
 
         public virtual void parseUpdatingFunctionDeclaration(XQueryParser p)
         {
-            notAvailable("An updating function declaration");
+            throw notAvailable("An updating function declaration");
         }
 
         public virtual void parseTypeAliasDeclaration(XQueryParser p)
         {
-            notAvailable("A type alias declaration");
+            throw notAvailable("A type alias declaration");
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Saxon.Hej.ma.json
     /// </summary>
     public class JsonReceiver : Receiver
     {
-        private const string FN = "http://www.w3.org/2005/xpath-functions";
+        private const string FN = Saxon.Hej.lib.NamespaceConstant.FN;
 
         private PipelineConfiguration pipe;
         private readonly XPathContext context;

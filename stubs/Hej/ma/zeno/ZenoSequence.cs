@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's ZenoSequence: only the members that src/ uses.
 using System.Linq;
-using System.Text;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Saxon.Hej.value;
@@ -48,21 +47,9 @@ namespace Saxon.Hej.ma.zeno
 
         public bool effectiveBooleanValue() => SequenceExtent.makeSequenceExtent(chain.ToList()).effectiveBooleanValue();
 
-        public string getStringValue()
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (Item item in chain)
-            {
-                if (sb.Length > 0)
-                {
-                    sb.Append(' ');
-                }
-                sb.Append(item.getStringValue());
-            }
-            return sb.ToString();
-        }
+        public string getStringValue() => SequenceTool.stringify(this);
 
-        public UnicodeString getUnicodeStringValue() => StringView.of(getStringValue());
+        public UnicodeString getUnicodeStringValue() => SequenceTool.getStringValue(this);
 
         public GroundedValue reduce()
         {

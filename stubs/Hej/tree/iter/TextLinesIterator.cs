@@ -2,6 +2,8 @@
 using System;
 using System.IO;
 using Saxon.Hej.om;
+using Saxon.Hej.serialize.charcode;
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
 using Saxon.Hej.z;
@@ -47,21 +49,11 @@ namespace Saxon.Hej.tree.iter
             {
                 s = s.Substring(1);
             }
-            if (checker != null)
+            int bad = checker == null ? -1 : UTF16CharacterSet.firstInvalidChar(StringTool.codePoints(s), checker);
+            if (bad >= 0)
             {
-                for (int i = 0; i < s.Length; i++)
-                {
-                    int c = char.ConvertToUtf32(s, i);
-                    if (char.IsHighSurrogate(s[i]))
-                    {
-                        i++;
-                    }
-                    if (!checker.test(c))
-                    {
-                        throw new XPathException("The text file contains a character that is illegal in XML (line "
-                                                 + (position + 1) + ", code point " + c + ")", "FOUT1190");
-                    }
-                }
+                throw new XPathException("The text file contains a character that is illegal in XML (line "
+                                         + (position + 1) + ", code point " + bad + ")", "FOUT1190");
             }
             position++;
             return new StringValue(s);

@@ -50,23 +50,7 @@ namespace Saxon.Hej.tree.util
 
         public override void copy(Receiver @out, int copyOptions, Location locationId)
         {
-            Location loc = locationId ?? this;
-            if (kind == Type.TEXT)
-            {
-                @out.characters(stringValue, loc, ReceiverOption.NONE);
-            }
-            else if (kind == Type.COMMENT)
-            {
-                @out.comment(stringValue, loc, ReceiverOption.NONE);
-            }
-            else if (kind == Type.PROCESSING_INSTRUCTION)
-            {
-                @out.processingInstruction(nodeName.getLocalPart(), stringValue, loc, ReceiverOption.NONE);
-            }
-            else
-            {
-                throw new InvalidOperationException("An attribute or namespace node cannot be copied to a receiver on its own");
-            }
+            Navigator.copy(this, @out, copyOptions, locationId);
         }
     }
 }
