@@ -454,7 +454,7 @@ namespace Saxon.Eej.ee.schema {
             if (substitutionGroupOwners == null) {
                 substitutionGroupOwners = new List<SimpleComponentReference>(2);
             }
-            var name = new SimpleComponentReference(StandardNames.XSD_ELEMENT, qName, getConfiguration());
+            var name = new SimpleComponentReference(SymbolSpace.ELEMENT, qName, getConfiguration());
             name.setLocator(this);
             substitutionGroupOwners.Add(name);
         }

@@ -125,14 +125,14 @@ namespace Saxon.Hej.om
         public const int XS_MIN_LENGTH = 635;
         public const int XS_MIN_SCALE = 636;
         public const int XSD_NOTATION = 637;
-        public const int XS_OPEN_CONTENT = 619;
+        public const int XS_OPEN_CONTENT = 612;
         public const int XS_OVERRIDE = 639;
         public const int XS_PATTERN = 640;
         public const int XS_REDEFINE = 641;
         public const int XS_RESTRICTION = 616;
         public const int XS_SCHEMA = 643;
         public const int XS_SELECTOR = 644;
-        public const int XS_SEQUENCE = 612;
+        public const int XS_SEQUENCE = 619;
         public const int XS_SIMPLE_CONTENT = 620;
         public const int XS_SIMPLE_TYPE = 647;
         public const int XS_TOTAL_DIGITS = 648;

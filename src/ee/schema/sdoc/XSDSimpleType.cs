@@ -31,6 +31,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 simpleType = new SimpleTypeDefinition((EnterpriseConfiguration)getConfiguration());
                 simpleType.setSystemId(getSystemId());
                 simpleType.setLineNumber(getLineNumber());
+                simpleType.setLocator(this);
             }
             return simpleType;
         }
