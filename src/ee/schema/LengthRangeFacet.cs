@@ -30,6 +30,11 @@ namespace Saxon.Eej.ee.schema
 
         public override abstract bool testLength(int actualLength);
 
+        public override bool testListValue(AtomicSequence value)
+        {
+            return testLength(value.getLength());
+        }
+
         public override UnicodeString getValue()
         {
             return BMPString.of(requiredLength.ToString() ?? "");

@@ -32,6 +32,10 @@ namespace Saxon.Eej.ee.schema
         readonly System.Collections.Generic.IList<PendingEdge> pendingEdges =
             new System.Collections.Generic.List<PendingEdge>();
 
+        // The particle that refers to each element declaration or wildcard, for the edges whose term it is.
+        private readonly System.Collections.Generic.Dictionary<Hej.type.SchemaComponent, Particle> termParticles =
+            new System.Collections.Generic.Dictionary<Hej.type.SchemaComponent, Particle>(System.Collections.Generic.ReferenceEqualityComparer.Instance);
+
         private string dmk;
 
         /// <summary>
@@ -149,6 +153,7 @@ namespace Saxon.Eej.ee.schema
                         Eej.ee.schema.fsa.Edge edge = new Eej.ee.schema.fsa.Edge();
                         edge.setTargetState(toState);
                         edge.setTerm(term);
+                        edge.setParticle(MapUtils.Get(termParticles, (Hej.type.SchemaComponent)term));
                         // Element declarations become specific transitions; every other term is
                         // treated as a wildcard transition.
                         if (term is ElementDecl)
@@ -1061,6 +1066,7 @@ namespace Saxon.Eej.ee.schema
                     throw new Hej.type.SchemaException("Unknown simple type variety: " + variety);
                 }
                 MapUtils.Put<string, Hej.type.SchemaComponent>(loader.components, id, simpleType);
+                simpleType.setValidationStatus(Hej.type.SchemaValidationStatus.VALIDATED);
                 simpleType.setTypeName(new Hej.om.StructuredQName("", namespaceUri, name), fingerprint);
 
                 if (base_ != null)
@@ -2242,11 +2248,13 @@ namespace Saxon.Eej.ee.schema
                         Hej.type.SchemaComponent decl = MapUtils.Get(loader.components, targetId);
                         ((ElementParticle)source).setTarget(decl);
                         ((ElementParticle)source).setTargetComponentName(((ElementDecl) decl).getComponentName());
+                        loader.termParticles[decl] = (ElementParticle)source;
                         break;
 
                     case FIXUP_ELEMENT_WILDCARD_REF:
                         Hej.type.SchemaComponent wild = MapUtils.Get(loader.components, targetId);
                         ((ElementWildcard)source).setWildcard((Wildcard)wild);
+                        loader.termParticles[wild] = (ElementWildcard)source;
                         break;
 
                     case FIXUP_MODEL_GROUP_PARTICLE_REF:

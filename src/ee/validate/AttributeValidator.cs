@@ -664,6 +664,7 @@ namespace Saxon.Eej.ee.validate
                         // Lax mode with neither a declaration nor xsi:type: the subtree goes to a
                         // lax validator and the element is annotated as anyType.
                         childValidator = new LaxValidator(getNextReceiver());
+                        childValidator.setValidationContext(getValidationContext());
                         childValidator.setContainingElement(elementQName, locationId);
                         annotation = AnyType.getInstance();
                     }

@@ -394,7 +394,7 @@ namespace Saxon.Hej.tree.linked
 
         public virtual ActiveSource asActiveSource()
         {
-            throw new NotSupportedException("NodeImpl.asActiveSource: needs the full engine, which this stand-in does not contain");
+            return new NodeSource(this);
         }
 
         public override string ToString() { return getDisplayName(); }
