@@ -20,7 +20,8 @@ namespace Saxon.Hej.lib
             {
                 return true;
             }
-            return Uri.TryCreate(v, UriKind.RelativeOrAbsolute, out _);
+            // a fragment identifier may not hold a further '#', which .NET lets through
+            return v.IndexOf('#') == v.LastIndexOf('#') && Uri.TryCreate(v, UriKind.RelativeOrAbsolute, out _);
         }
     }
 }

@@ -24,6 +24,10 @@ namespace Saxon.Hej.pattern
             if (kind == Type.DOCUMENT) return UType.DOCUMENT;
             if (kind == Type.ELEMENT) return UType.ELEMENT;
             if (kind == Type.ATTRIBUTE) return UType.ATTRIBUTE;
+            if (kind == Type.TEXT) return UType.TEXT;
+            if (kind == Type.COMMENT) return UType.COMMENT;
+            if (kind == Type.PROCESSING_INSTRUCTION) return UType.PI;
+            if (kind == Type.NAMESPACE) return UType.NAMESPACE;
             if (kind == Type.NODE) return UType.ANY_NODE;
             throw new NotSupportedException("UType of node kind " + kind + ": needs the full engine, which this stand-in does not contain");
         }

@@ -79,13 +79,13 @@ namespace Saxon.Hej.regex
                     switch (e)
                     {
                         case 's': sb.Append(depth > 0 ? " \\t\\n\\r" : "[ \\t\\n\\r]"); break;
-                        case 'S': sb.Append(depth > 0 ? unsupported("\\S inside a character class") : "[^ \\t\\n\\r]"); break;
+                        case 'S': sb.Append(depth > 0 ? NOT_SPACE.Value : "[^ \\t\\n\\r]"); break;
                         case 'w': sb.Append(depth > 0 ? "\\p{L}\\p{M}\\p{N}\\p{S}" : "[\\p{L}\\p{M}\\p{N}\\p{S}]"); break;
                         case 'W': sb.Append(depth > 0 ? "\\p{P}\\p{Z}\\p{C}" : "[\\p{P}\\p{Z}\\p{C}]"); break;
                         case 'i': sb.Append(depth > 0 ? NAME_START : "[" + NAME_START + "]"); break;
-                        case 'I': sb.Append(depth > 0 ? unsupported("\\I inside a character class") : "[^" + NAME_START + "]"); break;
+                        case 'I': sb.Append(depth > 0 ? NOT_NAME_START.Value : "[^" + NAME_START + "]"); break;
                         case 'c': sb.Append(depth > 0 ? NAME_CHAR : "[" + NAME_CHAR + "]"); break;
-                        case 'C': sb.Append(depth > 0 ? unsupported("\\C inside a character class") : "[^" + NAME_CHAR + "]"); break;
+                        case 'C': sb.Append(depth > 0 ? NOT_NAME_CHAR.Value : "[^" + NAME_CHAR + "]"); break;
                         default: sb.Append('\\').Append(e); break;
                     }
                     continue;
@@ -131,9 +131,31 @@ namespace Saxon.Hej.regex
         private const string NAME_START = ":A-Z_a-z\\u00C0-\\u00D6\\u00D8-\\u00F6\\u00F8-\\u02FF\\u0370-\\u037D\\u037F-\\u1FFF\\u200C-\\u200D\\u2070-\\u218F\\u2C00-\\u2FEF\\u3001-\\uD7FF\\uF900-\\uFDCF\\uFDF0-\\uFFFD";
         private const string NAME_CHAR = NAME_START + "\\-.0-9\\u00B7\\u0300-\\u036F\\u203F-\\u2040";
 
-        private static string unsupported(string what)
+        // the complements within the BMP, for \S, \I and \C inside a character class
+        private static readonly Lazy<string> NOT_SPACE = new Lazy<string>(() => complement(" \\t\\n\\r"));
+        private static readonly Lazy<string> NOT_NAME_START = new Lazy<string>(() => complement(NAME_START));
+        private static readonly Lazy<string> NOT_NAME_CHAR = new Lazy<string>(() => complement(NAME_CHAR));
+
+        /// <summary>The .NET class contents of the BMP characters that the given class contents do not hold.</summary>
+        private static string complement(string contents)
         {
-            throw new NotSupportedException("Regular expression construct " + what + ": needs the full engine's regex translator, which this stand-in does not contain");
+            Regex member = new Regex("[" + contents + "]");
+            StringBuilder sb = new StringBuilder();
+            int start = -1;
+            for (int c = 0; c <= 0x10000; c++)
+            {
+                bool outside = c < 0x10000 && !member.IsMatch(((char)c).ToString());
+                if (outside && start < 0)
+                {
+                    start = c;
+                }
+                else if (!outside && start >= 0)
+                {
+                    sb.Append("\\u").Append(start.ToString("X4")).Append("-\\u").Append((c - 1).ToString("X4"));
+                    start = -1;
+                }
+            }
+            return sb.ToString();
         }
 
         /// <summary>True if the regular expression matches the input (for XSD patterns: the whole input).</summary>

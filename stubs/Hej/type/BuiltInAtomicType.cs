@@ -27,6 +27,12 @@ namespace Saxon.Hej.type
         public static readonly BuiltInAtomicType DURATION = new BuiltInAtomicType(StandardNames.XS_DURATION, "duration", ANY_ATOMIC, "R", UType.DURATION);
         public static readonly BuiltInAtomicType DATE_TIME = new BuiltInAtomicType(StandardNames.XS_DATE_TIME, "dateTime", ANY_ATOMIC, "M", UType.DATE_TIME);
         public static readonly BuiltInAtomicType DATE = new BuiltInAtomicType(StandardNames.XS_DATE, "date", ANY_ATOMIC, "A", UType.DATE);
+        public static readonly BuiltInAtomicType TIME = new BuiltInAtomicType(StandardNames.XS_TIME, "time", ANY_ATOMIC, "T", UType.TIME);
+        public static readonly BuiltInAtomicType G_YEAR_MONTH = new BuiltInAtomicType(StandardNames.XS_G_YEAR_MONTH, "gYearMonth", ANY_ATOMIC, "G", UType.G_YEAR_MONTH);
+        public static readonly BuiltInAtomicType G_YEAR = new BuiltInAtomicType(StandardNames.XS_G_YEAR, "gYear", ANY_ATOMIC, "X", UType.G_YEAR);
+        public static readonly BuiltInAtomicType G_MONTH_DAY = new BuiltInAtomicType(StandardNames.XS_G_MONTH_DAY, "gMonthDay", ANY_ATOMIC, "I", UType.G_MONTH_DAY);
+        public static readonly BuiltInAtomicType G_DAY = new BuiltInAtomicType(StandardNames.XS_G_DAY, "gDay", ANY_ATOMIC, "J", UType.G_DAY);
+        public static readonly BuiltInAtomicType G_MONTH = new BuiltInAtomicType(StandardNames.XS_G_MONTH, "gMonth", ANY_ATOMIC, "K", UType.G_MONTH);
         public static readonly BuiltInAtomicType HEX_BINARY = new BuiltInAtomicType(StandardNames.XS_HEX_BINARY, "hexBinary", ANY_ATOMIC, "H", UType.HEX_BINARY);
         public static readonly BuiltInAtomicType BASE64_BINARY = new BuiltInAtomicType(StandardNames.XS_BASE64_BINARY, "base64Binary", ANY_ATOMIC, "2", UType.BASE64_BINARY);
         public static readonly BuiltInAtomicType ANY_URI = new BuiltInAtomicType(StandardNames.XS_ANY_URI, "anyURI", ANY_ATOMIC, "U", UType.ANY_URI);

@@ -16,6 +16,8 @@ namespace Saxon.Hej.type
         private static readonly Dictionary<int, BuiltInListType> byFingerprint = new Dictionary<int, BuiltInListType>();
 
         public static readonly BuiltInListType IDREFS = new BuiltInListType(StandardNames.XS_IDREFS, "IDREFS", BuiltInAtomicType.IDREF);
+        public static readonly BuiltInListType ENTITIES = new BuiltInListType(StandardNames.XS_ENTITIES, "ENTITIES", BuiltInAtomicType.ENTITY);
+        public static readonly BuiltInListType NMTOKENS = new BuiltInListType(StandardNames.XS_NMTOKENS, "NMTOKENS", BuiltInAtomicType.NMTOKEN);
         /// <summary>The unnamed list of xs:anyURI (the type of xsi:schemaLocation).</summary>
         public static readonly BuiltInListType ANY_URIS = new BuiltInListType(-1, null, BuiltInAtomicType.ANY_URI);
 

@@ -161,9 +161,8 @@ namespace Saxon.Hej.type
         }
 
         /// <summary>
-        /// The converter for a built-in atomic type. Strings, booleans, numbers, URIs, binary types,
-        /// QNames, notations, xs:date and xs:dateTime are parsed here; the other date/time and duration types
-        /// need the full engine.
+        /// The converter for a built-in atomic type: strings, booleans, numbers, URIs, binary types,
+        /// QNames, notations, dates, times and durations are parsed here.
         /// </summary>
         public sealed class StringToBuiltIn : StringConverter
         {
@@ -235,7 +234,7 @@ namespace Saxon.Hej.type
                 }
                 if (prim == BuiltInAtomicType.ANY_URI)
                 {
-                    return new AnyURIValue(s);
+                    return Saxon.Hej.lib.StandardURIChecker.getInstance().isValidURI(s) ? new AnyURIValue(s) : invalid(input, type, null);
                 }
                 if (prim == BuiltInAtomicType.BASE64_BINARY)
                 {
@@ -282,16 +281,30 @@ namespace Saxon.Hej.type
                 {
                     return convertToDateTime(input, s);
                 }
-                if (prim == BuiltInAtomicType.DATE)
+                try
                 {
-                    try
+                    if (prim == BuiltInAtomicType.DATE)
                     {
                         return new DateValue(StringView.of(s));
                     }
-                    catch (Saxon.Hej.trans.XPathException)
+                    if (prim == BuiltInAtomicType.TIME)
                     {
-                        return invalid(input, type, null);
+                        return new TimeValue(StringView.of(s));
                     }
+                    if (GDateValue.isGDateType(prim))
+                    {
+                        return new GDateValue(prim, StringView.of(s));
+                    }
+                    if (prim == BuiltInAtomicType.DURATION)
+                    {
+                        DurationValue d = DurationValue.makeDuration(StringView.of(s),
+                            !type.derivesFrom(BuiltInAtomicType.DAY_TIME_DURATION), !type.derivesFrom(BuiltInAtomicType.YEAR_MONTH_DURATION));
+                        return type == BuiltInAtomicType.YEAR_MONTH_DURATION ? d.copyAsSubType(type) : d;
+                    }
+                }
+                catch (Saxon.Hej.trans.XPathException)
+                {
+                    return invalid(input, type, null);
                 }
                 throw new NotSupportedException("Converting a string to " + type.getDisplayName() + ": needs the full engine, which this stand-in does not contain");
             }

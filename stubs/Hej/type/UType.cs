@@ -14,18 +14,25 @@ namespace Saxon.Hej.type
             B_STRING = 1 << 8, B_BOOLEAN = 1 << 9, B_DECIMAL = 1 << 10, B_FLOAT = 1 << 11, B_DOUBLE = 1 << 12,
             B_DURATION = 1 << 13, B_DATE_TIME = 1 << 14, B_DATE = 1 << 15, B_HEX_BINARY = 1 << 16,
             B_BASE64_BINARY = 1 << 17, B_ANY_URI = 1 << 18, B_QNAME = 1 << 19, B_NOTATION = 1 << 20,
-            B_UNTYPED_ATOMIC = 1 << 21, B_EXTENSION = 1 << 22, B_OTHER_ATOMIC = 1 << 23;
+            B_UNTYPED_ATOMIC = 1 << 21, B_EXTENSION = 1 << 22, B_OTHER_ATOMIC = 1 << 23,
+            B_TIME = 1 << 24, B_G_YEAR = 1 << 25, B_G_YEAR_MONTH = 1 << 26, B_G_MONTH = 1 << 27,
+            B_G_MONTH_DAY = 1 << 28, B_G_DAY = 1 << 29;
 
         private const int NODE_BITS = B_DOCUMENT | B_ELEMENT | B_ATTRIBUTE | B_TEXT | B_COMMENT | B_PI | B_NAMESPACE;
         private const int NUMERIC_BITS = B_DECIMAL | B_FLOAT | B_DOUBLE;
         private const int STRING_LIKE_BITS = B_STRING | B_ANY_URI | B_UNTYPED_ATOMIC;
         private const int ATOMIC_BITS = B_STRING | B_BOOLEAN | NUMERIC_BITS | B_DURATION | B_DATE_TIME | B_DATE
-            | B_HEX_BINARY | B_BASE64_BINARY | B_ANY_URI | B_QNAME | B_NOTATION | B_UNTYPED_ATOMIC | B_OTHER_ATOMIC;
+            | B_HEX_BINARY | B_BASE64_BINARY | B_ANY_URI | B_QNAME | B_NOTATION | B_UNTYPED_ATOMIC | B_OTHER_ATOMIC
+            | B_TIME | B_G_YEAR | B_G_YEAR_MONTH | B_G_MONTH | B_G_MONTH_DAY | B_G_DAY;
 
         public static readonly UType VOID = new UType(0);
         public static readonly UType DOCUMENT = new UType(B_DOCUMENT);
         public static readonly UType ELEMENT = new UType(B_ELEMENT);
         public static readonly UType ATTRIBUTE = new UType(B_ATTRIBUTE);
+        public static readonly UType TEXT = new UType(B_TEXT);
+        public static readonly UType COMMENT = new UType(B_COMMENT);
+        public static readonly UType PI = new UType(B_PI);
+        public static readonly UType NAMESPACE = new UType(B_NAMESPACE);
         public static readonly UType ANY_NODE = new UType(NODE_BITS);
         public static readonly UType PARENT_NODE_KINDS = new UType(B_DOCUMENT | B_ELEMENT);
         public static readonly UType FUNCTION = new UType(B_FUNCTION);
@@ -38,6 +45,12 @@ namespace Saxon.Hej.type
         public static readonly UType DURATION = new UType(B_DURATION);
         public static readonly UType DATE_TIME = new UType(B_DATE_TIME);
         public static readonly UType DATE = new UType(B_DATE);
+        public static readonly UType TIME = new UType(B_TIME);
+        public static readonly UType G_YEAR = new UType(B_G_YEAR);
+        public static readonly UType G_YEAR_MONTH = new UType(B_G_YEAR_MONTH);
+        public static readonly UType G_MONTH = new UType(B_G_MONTH);
+        public static readonly UType G_MONTH_DAY = new UType(B_G_MONTH_DAY);
+        public static readonly UType G_DAY = new UType(B_G_DAY);
         public static readonly UType HEX_BINARY = new UType(B_HEX_BINARY);
         public static readonly UType BASE64_BINARY = new UType(B_BASE64_BINARY);
         public static readonly UType ANY_URI = new UType(B_ANY_URI);
@@ -99,6 +112,12 @@ namespace Saxon.Hej.type
                     case B_DURATION: return BuiltInAtomicType.DURATION;
                     case B_DATE_TIME: return BuiltInAtomicType.DATE_TIME;
                     case B_DATE: return BuiltInAtomicType.DATE;
+                    case B_TIME: return BuiltInAtomicType.TIME;
+                    case B_G_YEAR: return BuiltInAtomicType.G_YEAR;
+                    case B_G_YEAR_MONTH: return BuiltInAtomicType.G_YEAR_MONTH;
+                    case B_G_MONTH: return BuiltInAtomicType.G_MONTH;
+                    case B_G_MONTH_DAY: return BuiltInAtomicType.G_MONTH_DAY;
+                    case B_G_DAY: return BuiltInAtomicType.G_DAY;
                     case B_HEX_BINARY: return BuiltInAtomicType.HEX_BINARY;
                     case B_BASE64_BINARY: return BuiltInAtomicType.BASE64_BINARY;
                     case B_ANY_URI: return BuiltInAtomicType.ANY_URI;

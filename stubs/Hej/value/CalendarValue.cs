@@ -1,8 +1,11 @@
 // Plain stand-in for the core engine's CalendarValue: only the members that src/ uses.
 using System;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.trans;
 
 namespace Saxon.Hej.value
 {
@@ -33,6 +36,42 @@ namespace Saxon.Hej.value
             return new ValueKey(getPrimitiveType().getFingerprint(), toUtc(implicitTimezone).Ticks);
         }
 
+        /// <summary>
+        /// Orders two values of the same primitive type: -1, 0, +1, or SequenceTool.INDETERMINATE_ORDERING.
+        /// A missing timezone is taken as the implicit one; without an implicit timezone (MISSING_TIMEZONE)
+        /// XML Schema's partial order applies, where a value without a timezone may lie anywhere from
+        /// -14:00 to +14:00 of one with a timezone.
+        /// </summary>
+        public int compareTo(CalendarValue other, int implicitTimezone)
+        {
+            if (implicitTimezone != MISSING_TIMEZONE || hasTimezone() == other.hasTimezone())
+            {
+                return toUtc(implicitTimezone).CompareTo(other.toUtc(implicitTimezone));
+            }
+            if (hasTimezone())
+            {
+                int c = other.compareTo(this, implicitTimezone);
+                return c == SequenceTool.INDETERMINATE_ORDERING ? c : -c;
+            }
+            DateTime instant = other.toUtc(0);
+            if (local.AddHours(14) < instant)
+            {
+                return -1;
+            }
+            if (local.AddHours(-14) > instant)
+            {
+                return 1;
+            }
+            return SequenceTool.INDETERMINATE_ORDERING;
+        }
+
+        /// <summary>The fractional seconds of the local time, as "" or "." and up to seven digits.</summary>
+        protected string fractionString()
+        {
+            long fraction = local.Ticks % TimeSpan.TicksPerSecond;
+            return fraction == 0 ? "" : "." + fraction.ToString("0000000", CultureInfo.InvariantCulture).TrimEnd('0');
+        }
+
         protected string timezoneString()
         {
             if (!hasTimezone())
@@ -45,6 +84,26 @@ namespace Saxon.Hej.value
             }
             int abs = Math.Abs(tzMinutes);
             return (tzMinutes < 0 ? "-" : "+") + (abs / 60).ToString("00") + ":" + (abs % 60).ToString("00");
+        }
+
+        /// <summary>An optional timezone suffix of a lexical form: "Z" or an offset from -14:00 to +14:00.</summary>
+        protected const string TIMEZONE_PATTERN = "(?:Z|[+-](?:(?:0[0-9]|1[0-3]):[0-5][0-9]|14:00))?";
+
+        /// <summary>Matches a lexical form (whitespace trimmed) and takes its timezone; FORG0001 if it does not match.</summary>
+        protected Match matchLexical(string text, Regex pattern, string typeName)
+        {
+            Match m = pattern.Match(text);
+            if (!m.Success)
+            {
+                throw invalidLexical(text, typeName);
+            }
+            splitTimezone(text, out tzMinutes);
+            return m;
+        }
+
+        protected static XPathException invalidLexical(string text, string typeName)
+        {
+            return new XPathException("Invalid " + typeName + " \"" + text + "\"", "FORG0001");
         }
 
         /// <summary>Reads a timezone suffix ("Z", "+hh:mm", "-hh:mm" or nothing) off the end of a lexical form.</summary>
@@ -68,7 +127,7 @@ namespace Saxon.Hej.value
 
         public override bool Equals(object obj)
         {
-            return obj is CalendarValue c && c.GetType() == GetType() && c.toUtc(0) == toUtc(0);
+            return obj is CalendarValue c && c.getPrimitiveType() == getPrimitiveType() && c.toUtc(0) == toUtc(0);
         }
 
         public override int GetHashCode()

@@ -61,13 +61,7 @@ namespace Saxon.Hej.value
 
         public override string getStringValue()
         {
-            string s = local.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
-            long fraction = local.Ticks % TimeSpan.TicksPerSecond;
-            if (fraction != 0)
-            {
-                s += "." + fraction.ToString("0000000", CultureInfo.InvariantCulture).TrimEnd('0');
-            }
-            return s + timezoneString();
+            return local.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + fractionString() + timezoneString();
         }
     }
 }

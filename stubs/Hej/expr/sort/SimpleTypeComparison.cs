@@ -46,9 +46,18 @@ namespace Saxon.Hej.expr.sort
         }
 
         /// <summary>Orders two values of the same primitive type (numbers numerically, strings by code
-        /// points); ordering other types needs the full engine.</summary>
+        /// points, dates, times and durations in XML Schema's partial order, which may give
+        /// SequenceTool.INDETERMINATE_ORDERING); ordering other types needs the full engine.</summary>
         public int compareItems(AtomicValue a, AtomicValue b)
         {
+            if (a is CalendarValue ca && b is CalendarValue cb && a.getPrimitiveType() == b.getPrimitiveType())
+            {
+                return ca.compareTo(cb, CalendarValue.MISSING_TIMEZONE);
+            }
+            if (a is DurationValue da && b is DurationValue db)
+            {
+                return da.compareTo(db);
+            }
             if (a is NumericValue && b is NumericValue)
             {
                 return ((NumericValue)a).compareTo((NumericValue)b);

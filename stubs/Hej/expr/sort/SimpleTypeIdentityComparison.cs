@@ -7,7 +7,7 @@ namespace Saxon.Hej.expr.sort
 {
     /// <summary>Stand-in for the identity comparison of typed values used by XML Schema for
     /// enumerations: two sequences are identical when they have the same length and each pair of
-    /// items has the same type and the same value.</summary>
+    /// items has the same primitive type and the same value.</summary>
     public sealed class SimpleTypeIdentityComparison : IEqualityComparer<AtomicSequence>
     {
         private static readonly SimpleTypeIdentityComparison THE_INSTANCE = new SimpleTypeIdentityComparison();
@@ -36,7 +36,7 @@ namespace Saxon.Hej.expr.sort
             }
             for (int i = 0; i < x.Count; i++)
             {
-                if (x[i].getItemType() != y[i].getItemType() || !key(x[i]).Equals(key(y[i])))
+                if (x[i].getPrimitiveType() != y[i].getPrimitiveType() || !key(x[i]).Equals(key(y[i])))
                 {
                     return false;
                 }

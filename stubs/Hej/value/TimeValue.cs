@@ -1,0 +1,43 @@
+// Plain stand-in for the core engine's TimeValue: only the members that src/ uses.
+using System;
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Saxon.Hej.str;
+using Saxon.Hej.type;
+
+namespace Saxon.Hej.value
+{
+    /// <summary>An xs:time value, held as a time on the reference date 1972-12-31.</summary>
+    public sealed class TimeValue : CalendarValue
+    {
+        private static readonly Regex LEXICAL = new Regex("^([0-9]{2}):([0-9]{2}):([0-9]{2})(?:\\.([0-9]+))?" + TIMEZONE_PATTERN + "\\z");
+
+        /// <summary>Parses the lexical form hh:mm:ss(.s+) with an optional timezone; 24:00:00 is midnight (FORG0001 if invalid).</summary>
+        public TimeValue(UnicodeString s)
+        {
+            string text = Whitespace.trim(s.ToString());
+            Match m = matchLexical(text, LEXICAL, "time");
+            int hour = int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
+            int minute = int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+            int second = int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
+            string fraction = m.Groups[4].Value;
+            if (hour == 24 && minute == 0 && second == 0 && fraction.Trim('0').Length == 0)
+            {
+                hour = 0;
+            }
+            if (hour > 23 || minute > 59 || second > 59)
+            {
+                throw invalidLexical(text, "time");
+            }
+            long ticks = fraction.Length == 0 ? 0 : long.Parse(fraction.PadRight(7, '0').Substring(0, 7), CultureInfo.InvariantCulture);
+            local = new DateTime(1972, 12, 31, hour, minute, second).AddTicks(ticks);
+        }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.TIME;
+
+        public override string getStringValue()
+        {
+            return local.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + fractionString() + timezoneString();
+        }
+    }
+}
