@@ -71,10 +71,12 @@ namespace Saxon.Hej
         public const int XSD10 = 10;
         public const int XSD11 = 11;
 
-        // Status values of a namespace in the schema cache (see EnterpriseConfiguration).
-        public const int SCHEMA_NOT_REQUESTED = 0;
-        public const int SCHEMA_IMPORTED = 1;
-        public const int PRE_EXAMINED = 2;
+        // Status values of a namespace in the schema cache (see EnterpriseConfiguration). The
+        // numbers follow the literals that src/ tests: 1 and 2 may load a schema document
+        // (XSIAttributeHandler), 2 has its components already (XSDImport), 3 is sealed.
+        public const int PRE_EXAMINED = 0;
+        public const int SCHEMA_NOT_REQUESTED = 1;
+        public const int SCHEMA_IMPORTED = 2;
         public const int SEALED_NAMESPACE = 3;
 
         /// <summary>Codes of the features whose values are booleans.</summary>
@@ -193,7 +195,7 @@ namespace Saxon.Hej
         /// <summary>A title naming the edition and platform.</summary>
         public string getProductTitle()
         {
-            return "XML processor, edition " + getEditionCode() + ", on " + Version.platform.getPlatformVersion();
+            return Saxon.Hej.Version.getProductName() + ", edition " + getEditionCode() + ", on " + Version.platform.getPlatformVersion();
         }
 
         // ---------------------------------------------------------------- properties and features
@@ -302,9 +304,12 @@ namespace Saxon.Hej
         {
             bool b = value is bool bv ? bv : parseBoolean(name, value == null ? null : value.ToString());
             booleanProperties[code] = b;
-            if (code == FeatureCode.DTD_VALIDATION)
+            if (code == FeatureCode.DTD_VALIDATION || code == FeatureCode.DTD_VALIDATION_RECOVERABLE)
             {
-                defaultParseOptions.setDTDValidationMode(b ? Validation.STRICT : Validation.SKIP);
+                // DTD validation on gives strict mode, made lax (errors become warnings) when recoverable.
+                bool recover = booleanProperties.TryGetValue(FeatureCode.DTD_VALIDATION_RECOVERABLE, out bool r) && r;
+                defaultParseOptions.setDTDValidationMode(!booleanProperties.TryGetValue(FeatureCode.DTD_VALIDATION, out bool on) || !on
+                    ? Validation.SKIP : recover ? Validation.LAX : Validation.STRICT);
             }
         }
 

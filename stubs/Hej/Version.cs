@@ -4,8 +4,9 @@ using System;
 namespace Saxon.Hej
 {
     /// <summary>
-    /// Product version information and the platform object. The product's name, version number
-    /// and release dates are known only to the real engine, so those members throw.
+    /// Product version information and the platform object. The name and version are those of this
+    /// build (the name in the product title, the assembly's version); the release dates are known
+    /// only to the real engine, so those members throw.
     /// </summary>
     public static class Version
     {
@@ -13,12 +14,12 @@ namespace Saxon.Hej
 
         public static string getProductName()
         {
-            throw new NotSupportedException("Product name: known only to the full engine, which this stand-in does not contain");
+            return "XML processor";
         }
 
         public static string getProductVersion()
         {
-            throw new NotSupportedException("Product version: known only to the full engine, which this stand-in does not contain");
+            return typeof(Version).Assembly.GetName().Version.ToString();
         }
 
         public static string getReleaseDate()

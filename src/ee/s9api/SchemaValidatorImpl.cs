@@ -270,7 +270,16 @@ namespace Saxon.Eej.ee.s9api
 
             // Must complete before the combined report is written, because the report is built
             // from every entry in reportDocs.
-            doParallelValidation(sources, config, reportDocs);
+            Exception failure = null;
+            try
+            {
+                doParallelValidation(sources, config, reportDocs);
+            }
+            catch (Exception e)
+            {
+                // Thrown once the combined report has been written.
+                failure = e;
+            }
 
             Location loc = Loc.NONE;
 
@@ -305,11 +314,15 @@ namespace Saxon.Eej.ee.s9api
                     System.Console.Error.WriteLine(e);
                 }
             }
+            if (failure != null)
+            {
+                global::System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(failure);
+            }
         }
 
         private void doParallelValidation(IEnumerable<Source> sources, EnterpriseConfiguration config, ReportList reportDocs)
         {
-            Validation.ValidateMultiple(processor, sources, invalidityHandler, reportDocs);
+            Validation.ValidateMultiple(this, processor, sources, invalidityHandler, reportDocs);
         }
 
         public override void validate(Source source)

@@ -125,6 +125,11 @@ namespace Saxon.Eej.ee.validate
             schemaName = name;
         }
 
+        public string getSchemaName()
+        {
+            return schemaName;
+        }
+
         public override int getErrorCount()
         {
             return errorCount;

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Saxon.Hej.@event;
 using Saxon.Hej.lib;
 using Saxon.Hej.s9api;
@@ -9,9 +8,9 @@ namespace Saxon.Eej.ee.validate
     /// <summary>
     /// Base of the filters in a validation pipeline. It holds the validation context shared by the
     /// whole pipeline and the identity-constraint checker, and reports validation failures to the
-    /// context's invalidity handler. The count of failures is kept per validation context, so that
-    /// reportIfInvalid at the end of the document can tell whether any stage found the document
-    /// invalid.
+    /// context's invalidity handler. The count of failures is kept by the validation context, so
+    /// that reportIfInvalid at the end of the document can tell whether any stage found the
+    /// document invalid.
     /// </summary>
     public abstract class ValidatingFilter : ProxyReceiver
     {
@@ -20,14 +19,6 @@ namespace Saxon.Eej.ee.validate
 
         /// <summary>Set once an error has been reported against the element being validated.</summary>
         protected internal bool locallyInvalid;
-
-        private sealed class FailureCount
-        {
-            internal int count;
-        }
-
-        private static readonly ConditionalWeakTable<ValidationContext, FailureCount> failureCounts =
-            new ConditionalWeakTable<ValidationContext, FailureCount>();
 
         protected ValidatingFilter(Receiver next) : base(next)
         {
@@ -87,6 +78,12 @@ namespace Saxon.Eej.ee.validate
             {
                 failure.setLocator(location.saveLocation());
             }
+            // The path of the element being validated, from the path maintainer of the pipeline.
+            if (failure.getPath() == null &&
+                getPipelineConfiguration()?.getComponent("net.sf.saxon.event.PathMaintainer") is PathMaintainer paths)
+            {
+                failure.setPath(paths.getAbsolutePath());
+            }
             ValidationContext vc = validationContext;
             if (vc != null && vc.getErrorCode() != null && failure.getErrorCode() == null)
             {
@@ -97,19 +94,7 @@ namespace Saxon.Eej.ee.validate
             {
                 throw failure.makeException();
             }
-            int count;
-            if (vc != null)
-            {
-                FailureCount fc = failureCounts.GetOrCreateValue(vc);
-                lock (fc)
-                {
-                    count = ++fc.count;
-                }
-            }
-            else
-            {
-                count = 1;
-            }
+            int count = vc == null ? 1 : vc.countFailure();
             handler.reportInvalidity(failure);
             int limit = vc == null ? 0 : vc.getErrorLimit();
             if (limit > 0 && count >= limit)
@@ -143,15 +128,7 @@ namespace Saxon.Eej.ee.validate
             {
                 return;
             }
-            int count = 0;
-            if (failureCounts.TryGetValue(vc, out FailureCount fc))
-            {
-                lock (fc)
-                {
-                    count = fc.count;
-                    fc.count = 0;
-                }
-            }
+            int count = vc.takeFailureCount();
             if (count > 0)
             {
                 ValidationFailure failure = new ValidationFailure(

@@ -20,7 +20,6 @@ namespace Saxon.Hej.@event
         private HostLanguage hostLanguage = HostLanguage.XSLT;
         private XPathContext context;
         private Func<NodeInfo, object> copyInformee;
-        private bool useXsiSchemaLocation = true;
         private bool recoverFromValidationErrors;
         private readonly Dictionary<string, object> components = new Dictionary<string, object>();
 
@@ -40,7 +39,6 @@ namespace Saxon.Hej.@event
             hostLanguage = p.hostLanguage;
             context = p.context;
             copyInformee = p.copyInformee;
-            useXsiSchemaLocation = p.useXsiSchemaLocation;
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             foreach (KeyValuePair<string, object> e in p.components)
             {
@@ -66,10 +64,13 @@ namespace Saxon.Hej.@event
 
         public Func<NodeInfo, object> getCopyInformee() { return copyInformee; }
         public void setCopyInformee(Func<NodeInfo, object> informee) { copyInformee = informee; }
-        public void setUseXsiSchemaLocation(bool use) { useXsiSchemaLocation = use; }
+        public void setUseXsiSchemaLocation(bool use) { parseOptions.setUseXsiSchemaLocation(use); }
         public void setRecoverFromValidationErrors(bool recover) { recoverFromValidationErrors = recover; }
 
         /// <summary>Registers a named component for other stages of the pipeline to find.</summary>
         public void setComponent(string name, object value) { components[name] = value; }
+
+        /// <summary>The component registered under the name, or null.</summary>
+        public object getComponent(string name) { return components.TryGetValue(name, out object value) ? value : null; }
     }
 }

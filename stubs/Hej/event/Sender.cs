@@ -9,6 +9,7 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.pull;
+using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
@@ -52,38 +53,68 @@ namespace Saxon.Hej.@event
             }
             if (source is StreamSource ss)
             {
-                parse(ss, receiver);
+                parse(ss, receiver, options);
                 return;
             }
             throw new NotSupportedException("Sender.send: a source of type " + (source == null ? "null" : source.GetType().Name)
                                             + " needs the full engine, which this stand-in does not contain");
         }
 
-        private static void parse(StreamSource source, Receiver receiver)
+        /// <summary>
+        /// Parses the stream, validating it against its DTD when the DTD validation mode of the
+        /// options (else of the pipeline) says so: in strict mode the first DTD error ends the
+        /// parse, in lax mode it is reported as a warning.
+        /// </summary>
+        private static void parse(StreamSource source, Receiver receiver, ParseOptions options)
         {
             string systemId = source.getSystemId();
+            PipelineConfiguration pipe = receiver.getPipelineConfiguration();
+            int dtdValidation = options == null ? Validation.DEFAULT : options.getDTDValidationMode();
+            if (dtdValidation == Validation.DEFAULT && pipe != null)
+            {
+                dtdValidation = pipe.getParseOptions().getDTDValidationMode();
+            }
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.DtdProcessing = DtdProcessing.Parse;
             settings.XmlResolver = new XmlUrlResolver();
-            XmlReader reader;
-            if (source.getReader() != null)
+            if (dtdValidation == Validation.STRICT || dtdValidation == Validation.LAX)
             {
-                reader = XmlReader.Create(source.getReader(), settings, systemId);
-            }
-            else if (source.getInputStream() != null)
-            {
-                reader = XmlReader.Create(source.getInputStream(), settings, systemId);
-            }
-            else if (systemId != null)
-            {
-                reader = XmlReader.Create(systemId, settings);
-            }
-            else
-            {
-                throw new XPathException("No input supplied: the source has no system id, stream or reader");
+                settings.ValidationType = ValidationType.DTD;
+                settings.ValidationEventHandler += (sender, e) =>
+                {
+                    if (e.Severity != System.Xml.Schema.XmlSeverityType.Error)
+                    {
+                        return; // such as a document without a DTD
+                    }
+                    Location loc = new Loc(e.Exception?.SourceUri ?? systemId, e.Exception?.LineNumber ?? -1, e.Exception?.LinePosition ?? -1);
+                    if (dtdValidation == Validation.STRICT)
+                    {
+                        throw new XPathException("The document is not valid against its DTD, on line " + loc.getLineNumber() +
+                                                 " column " + loc.getColumnNumber() + ": " + e.Message, null, loc);
+                    }
+                    (options?.getErrorReporter() ?? pipe.getErrorReporter() ?? pipe.getConfiguration().makeErrorReporter())
+                        .report(new XmlProcessingIncident("DTD validation: " + e.Message, null, loc).asWarning());
+                };
             }
             try
             {
+                XmlReader reader;
+                if (source.getReader() != null)
+                {
+                    reader = XmlReader.Create(source.getReader(), settings, systemId);
+                }
+                else if (source.getInputStream() != null)
+                {
+                    reader = XmlReader.Create(source.getInputStream(), settings, systemId);
+                }
+                else if (systemId != null)
+                {
+                    reader = XmlReader.Create(systemId, settings);
+                }
+                else
+                {
+                    throw new XPathException("No input supplied: the source has no system id, stream or reader");
+                }
                 using (reader)
                 {
                     pump(reader, systemId, receiver);

@@ -62,6 +62,7 @@ namespace Saxon.Hej.lib
         public void setSchemaValidationMode(int option) { schemaValidation = option; }
         public int getSchemaValidationMode() { return schemaValidation; }
         public void setDTDValidationMode(int option) { dtdValidation = option; }
+        public int getDTDValidationMode() { return dtdValidation; }
         public void setTopLevelType(SchemaType type) { topLevelType = type; }
         public SchemaType getTopLevelType() { return topLevelType; }
         public void setTopLevelElement(StructuredQName name) { topLevelElement = name; }
@@ -78,6 +79,7 @@ namespace Saxon.Hej.lib
         public bool isExpandAttributeDefaults() { return expandAttributeDefaults; }
         public void setCheckEntityReferences(bool check) { checkEntityReferences = check; }
         public bool isCheckEntityReferences() { return checkEntityReferences; }
+        public void setUseXsiSchemaLocation(bool use) { useXsiSchemaLocation = use; }
         public bool isUseXsiSchemaLocation() { return useXsiSchemaLocation; }
         public void setContinueAfterValidationErrors(bool keepGoing) { continueAfterValidationErrors = keepGoing; }
         public bool isContinueAfterValidationErrors() { return continueAfterValidationErrors; }

@@ -30,6 +30,9 @@ namespace Saxon.Hej.pull
         /// <summary>The content of the current text, comment or processing instruction.</summary>
         UnicodeString getStringValue();
 
+        /// <summary>The unparsed entities declared in the document's DTD (known once the document element has started).</summary>
+        System.Collections.Generic.IList<UnparsedEntity> getUnparsedEntities();
+
         /// <summary>Where in the source the current event comes from.</summary>
         Location getSourceLocator();
 

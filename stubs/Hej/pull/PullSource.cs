@@ -54,6 +54,14 @@ namespace Saxon.Hej.pull
                         break;
                     case PullEvent.START_ELEMENT:
                     {
+                        if (scopes.Count == 1)
+                        {
+                            // The DTD comes before the document element: its unparsed entities go first.
+                            foreach (UnparsedEntity entity in provider.getUnparsedEntities())
+                            {
+                                receiver.setUnparsedEntity(entity.getName(), entity.getSystemId(), entity.getPublicId());
+                            }
+                        }
                         NamespaceMap ns = scopes.Peek();
                         NamespaceBinding[] decls = provider.getNamespaceDeclarations();
                         if (decls != null)

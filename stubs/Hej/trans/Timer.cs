@@ -6,10 +6,10 @@ namespace Saxon.Hej.trans
     /// <summary>Timing and memory reports for the -t option.</summary>
     public static class Timer
     {
-        /// <summary>Reports the memory currently held by the managed heap.</summary>
+        /// <summary>Reports the memory that the process has in use (its working set).</summary>
         public static string showMemoryUsed()
         {
-            long used = GC.GetTotalMemory(false);
+            long used = Environment.WorkingSet;
             return "Memory used: " + (used / 1000000) + "Mb";
         }
     }

@@ -31,6 +31,7 @@ namespace System.Impl.Helpers {
         private AttributeMap attributes = EmptyAttributeMap.getInstance();
         private NamespaceBinding[] namespaces = new NamespaceBinding[0];
         private UnicodeString stringValue;
+        private readonly List<UnparsedEntity> unparsedEntities = new List<UnparsedEntity>();
 
         public DotNetPullProvider(XmlReader reader) {
             this.reader = reader;
@@ -119,9 +120,11 @@ namespace System.Impl.Helpers {
                         stringValue = StringView.of(reader.Value);
                         currentEvent = PullEvent.PROCESSING_INSTRUCTION;
                         return currentEvent;
+                    case XmlNodeType.DocumentType:
+                        readUnparsedEntities();
+                        continue;
                     default:
-                        // The XML declaration, the document type declaration and entity
-                        // boundaries give no event.
+                        // The XML declaration and entity boundaries give no event.
                         continue;
                 }
             }
@@ -149,6 +152,33 @@ namespace System.Impl.Helpers {
             }
             attributes = atts.Count == 0 ? EmptyAttributeMap.getInstance() : SequenceTool.attributeMapFromList(atts);
             namespaces = nsList.ToArray();
+        }
+
+        /// <summary>
+        /// Take the unparsed entities (those with a notation) that the document type declaration at
+        /// the reader declares, in its internal subset or its external one.
+        /// </summary>
+        private void readUnparsedEntities() {
+            var doc = new XmlDocument { XmlResolver = new XmlUrlResolver() };
+            string baseUri = string.IsNullOrEmpty(reader.BaseURI) ? baseURI : reader.BaseURI;
+            string dtdUri = reader.GetAttribute("SYSTEM");
+            if (!string.IsNullOrEmpty(dtdUri) && baseUri != null) {
+                dtdUri = new Uri(new Uri(baseUri), dtdUri).ToString();
+            }
+            XmlDocumentType doctype = doc.CreateDocumentType(reader.Name, reader.GetAttribute("PUBLIC"), dtdUri, reader.Value);
+            foreach (XmlEntity entity in doctype.Entities) {
+                if (entity.NotationName != null) {
+                    string uri = entity.SystemId;
+                    if (uri != null && baseUri != null) {
+                        uri = new Uri(new Uri(baseUri), uri).ToString();
+                    }
+                    unparsedEntities.Add(new UnparsedEntity(entity.Name, uri, entity.PublicId));
+                }
+            }
+        }
+
+        public IList<UnparsedEntity> getUnparsedEntities() {
+            return unparsedEntities;
         }
 
         public AttributeMap getAttributes() {

@@ -13,12 +13,12 @@ using Processor = Saxon.Hej.s9api.Processor;
 namespace Saxon.Impl.Parallel
 {
     /// <summary>
-    /// Validation of several source documents at once. Each document is validated by its own
-    /// validator, in strict or lax mode as the processor's schema validation mode says. When the
-    /// invalidity handler is a validation report generator, every document gets its own report
-    /// generator, the documents are validated in parallel and each report document is added to
-    /// the report list; any other handler is shared, so the documents are then validated one after
-    /// another.
+    /// Validation of several source documents at once, with every setting of the validator that
+    /// was asked to validate them. When the invalidity handler is a validation report generator,
+    /// every document gets a copy of that validator with its own report generator (naming the same
+    /// schema), the documents are validated in parallel and each report document is added to the
+    /// report list; any other handler is shared, so the validator itself then validates the
+    /// documents one after another.
     /// </summary>
     internal static class Validation
     {
@@ -27,30 +27,30 @@ namespace Saxon.Impl.Parallel
         /// first failure is thrown (the engine's ValidationException itself when a document was
         /// invalid).
         /// </summary>
-        internal static void ValidateMultiple(Processor processor, IEnumerable<Source> sources,
+        internal static void ValidateMultiple(SchemaValidatorImpl validator, Processor processor, IEnumerable<Source> sources,
                                             InvalidityHandler invalidityHandler,
                                             SchemaValidatorImpl.ReportList reportDocs)
         {
             var sourceList = new List<Source>(sources);
-            bool lax = "lax".Equals(processor.getConfigurationProperty<string>(Feature<string>.SCHEMA_VALIDATION_MODE));
-            bool separateReports = invalidityHandler is InvalidityReportGeneratorEE;
+            var generator = invalidityHandler as InvalidityReportGeneratorEE;
+            bool separateReports = generator != null;
             var failures = new Exception[sourceList.Count];
 
             Action<int> validateOne = i =>
             {
                 try
                 {
-                    var validator = new SchemaValidatorImpl(processor);
-                    validator.setLax(lax);
                     if (separateReports)
                     {
                         Configuration config = processor.getUnderlyingConfiguration();
                         var builder = new TinyBuilder(config.makePipelineConfiguration());
                         var reporter = new InvalidityReportGeneratorEE(config, builder);
-                        validator.setInvalidityHandler(reporter);
+                        reporter.setSchemaName(generator.getSchemaName());
+                        SchemaValidatorImpl copy = copyOf(validator, processor);
+                        copy.setInvalidityHandler(reporter);
                         try
                         {
-                            validator.validate(sourceList[i]);
+                            copy.validate(sourceList[i]);
                         }
                         finally
                         {
@@ -64,10 +64,6 @@ namespace Saxon.Impl.Parallel
                     }
                     else
                     {
-                        if (invalidityHandler != null)
-                        {
-                            validator.setInvalidityHandler(invalidityHandler);
-                        }
                         validator.validate(sourceList[i]);
                     }
                 }
@@ -101,6 +97,25 @@ namespace Saxon.Impl.Parallel
                 }
                 throw e;
             }
+        }
+
+        /// <summary>A new validator with the settings of the given one, except its invalidity handler.</summary>
+        private static SchemaValidatorImpl copyOf(SchemaValidatorImpl validator, Processor processor)
+        {
+            var copy = new SchemaValidatorImpl(processor);
+            copy.setLax(validator.isLax());
+            copy.setDocumentElementName(validator.getDocumentElementName());
+            if (validator.getDocumentElementTypeName() != null)
+            {
+                copy.setDocumentElementTypeName(validator.getDocumentElementTypeName());
+            }
+            copy.setUseXsiSchemaLocation(validator.isUseXsiSchemaLocation());
+            copy.setExpandAttributeDefaults(validator.isExpandAttributeDefaults());
+            foreach (var param in validator.getValidationParameters())
+            {
+                copy.setParameter(new QName(param.Key), XdmValue.Wrap(param.Value));
+            }
+            return copy;
         }
     }
 }

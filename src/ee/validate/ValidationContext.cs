@@ -1,14 +1,15 @@
-// Plain stand-in for the core engine's ValidationContext: only the members that src/ uses.
-using Saxon.Eej.ee.validate;
+using Saxon.Hej;
 using Saxon.Hej.lib;
 using Saxon.Hej.s9api;
+using Saxon.Hej.type;
 
-namespace Saxon.Hej.type
+namespace Saxon.Eej.ee.validate
 {
     /// <summary>
     /// The state shared by the validators of one validation episode: the conversion rules, the
     /// invalidity handler and error limit, the controller, the identity-constraint checker, the
-    /// attribute inheritor, the xsi:type in force and the error code to use.
+    /// attribute inheritor, the xsi:type in force, the error code to use and the count of failures
+    /// reported so far.
     /// </summary>
     public class ValidationContext : ConversionRules
     {
@@ -22,6 +23,7 @@ namespace Saxon.Hej.type
         private AttributeInheritor attributeInheritor;
         private AssertionTreeBuilder assertionTreeBuilder;
         private SchemaType xsiType;
+        private int failureCount;
 
         /// <summary>A context whose conversion rules are a copy of the given ones.</summary>
         public ValidationContext(ConversionRules rules)
@@ -64,6 +66,26 @@ namespace Saxon.Hej.type
         public void setAssertionTreeBuilder(AssertionTreeBuilder builder) => assertionTreeBuilder = builder;
         public void setXSIType(SchemaType type) => xsiType = type;
         public SchemaType getXSIType() => xsiType;
+
+        /// <summary>Counts one more reported failure and returns the count so far.</summary>
+        public int countFailure()
+        {
+            lock (this)
+            {
+                return ++failureCount;
+            }
+        }
+
+        /// <summary>The count of failures reported so far, which starts again at zero.</summary>
+        public int takeFailureCount()
+        {
+            lock (this)
+            {
+                int count = failureCount;
+                failureCount = 0;
+                return count;
+            }
+        }
 
         /// <summary>Starts reporting invalidities for a document.</summary>
         public void startValidation(string systemId)
