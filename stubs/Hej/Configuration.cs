@@ -628,8 +628,15 @@ namespace Saxon.Hej
             return staticQueryContextFactory.newStaticQueryContext(this, copyFromDefault);
         }
 
+        /// <summary>A core function as a function item: fn:data#1 atomizes its argument; the others need the full engine.</summary>
         public Function makeSystemFunction(string localName, int arity)
         {
+            if (localName == "data" && arity == 1)
+            {
+                return new CallableFunction(1,
+                    new CallableDelegate((context, args) => SequenceTool.toGroundedValue(new Saxon.Hej.tree.iter.AtomizingIterator(args[0].iterate()))),
+                    new SpecificFunctionType(new[] { Saxon.Hej.value.SequenceType.ANY_SEQUENCE }, Saxon.Hej.value.SequenceType.ATOMIC_SEQUENCE));
+            }
             throw new NotSupportedException("System function lookup: needs the full engine, which this stand-in does not contain");
         }
 

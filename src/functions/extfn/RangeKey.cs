@@ -12,9 +12,11 @@ namespace Saxon.Eej.functions.extfn
 {
     /// <summary>
     /// The map returned by saxon:key-map: a read-only view of the index of a range key, limited
-    /// to the string keys from start to end inclusive (a null bound leaves that side open). Keys
-    /// are compared in the order of the sorted index itself (codepoint order). The value for a key
-    /// is the nodes having that key value. Adding or removing an entry gives a new ordinary map.
+    /// to the string keys from start to end inclusive (a null bound leaves that side open). The
+    /// index maps the match keys of the string key values (as StringValue.getXPathMatchKey makes
+    /// them under the codepoint collation, which KeyMap requires) to the nodes having that value,
+    /// in the order of the index's own comparer. Adding or removing an entry gives a new ordinary
+    /// map.
     /// </summary>
     public class RangeKey : MapItem
     {
@@ -25,49 +27,46 @@ namespace Saxon.Eej.functions.extfn
         public RangeKey(UnicodeString start, UnicodeString end, SortedDictionary<AtomicMatchKey, object> index)
         {
             this.index = index;
-            startKey = start == null ? null : new StringValue(start).getXPathMatchKey(null, CalendarValue.MISSING_TIMEZONE);
-            endKey = end == null ? null : new StringValue(end).getXPathMatchKey(null, CalendarValue.MISSING_TIMEZONE);
+            startKey = start == null ? null : matchKey(new StringValue(start));
+            endKey = end == null ? null : matchKey(new StringValue(end));
         }
 
-        private bool afterStart(AtomicMatchKey k)
+        private static AtomicMatchKey matchKey(AtomicValue value)
         {
-            return startKey == null || index.Comparer.Compare(k, startKey) >= 0;
+            return value.getXPathMatchKey(null, CalendarValue.MISSING_TIMEZONE);
         }
 
-        private bool beforeEnd(AtomicMatchKey k)
+        private bool inRange(AtomicMatchKey k)
         {
-            return endKey == null || index.Comparer.Compare(k, endKey) <= 0;
+            return (startKey == null || index.Comparer.Compare(k, startKey) >= 0)
+                   && (endKey == null || index.Comparer.Compare(k, endKey) <= 0);
         }
 
-        /// <summary>The index entries within the range, in key order.</summary>
-        private IEnumerable<KeyValuePair<AtomicMatchKey, object>> entries()
+        /// <summary>The index entries within the range, in key order, as (key value, nodes) pairs.</summary>
+        private IEnumerable<Saxon.Hej.ma.map.KeyValuePair> entries()
         {
             foreach (KeyValuePair<AtomicMatchKey, object> e in index)
             {
-                if (!afterStart(e.Key))
+                if (startKey != null && index.Comparer.Compare(e.Key, startKey) < 0)
                 {
                     continue;
                 }
-                if (!beforeEnd(e.Key))
+                if (endKey != null && index.Comparer.Compare(e.Key, endKey) > 0)
                 {
                     yield break;
                 }
-                yield return e;
+                yield return new Saxon.Hej.ma.map.KeyValuePair(keyValue(e.Key), nodes(e.Value));
             }
         }
 
-        /// <summary>The atomic value an index key stands for.</summary>
+        /// <summary>The string value that an index key was made from.</summary>
         private static AtomicValue keyValue(AtomicMatchKey k)
         {
-            if (k is AtomicValue av)
+            if (k is AtomicValue.ValueKey vk && vk.getValue() is string s)
             {
-                return av;
+                return new StringValue(s);
             }
-            if (k is UnicodeString us)
-            {
-                return new StringValue(us);
-            }
-            throw new NotSupportedException("saxon:key-map: turning an index key back into its value needs the full engine, which this stand-in does not contain");
+            throw new InvalidCastException("Key index of saxon:key-map holds a key that is not a string: " + k);
         }
 
         /// <summary>The nodes recorded in the index for one key value.</summary>
@@ -77,8 +76,6 @@ namespace Saxon.Eej.functions.extfn
             {
                 case GroundedValue g:
                     return g;
-                case IList<NodeInfo> list:
-                    return SequenceExtent.makeSequenceExtent(list);
                 case IEnumerable<Item> items:
                     return SequenceExtent.makeSequenceExtent(new List<Item>(items));
                 default:
@@ -89,27 +86,23 @@ namespace Saxon.Eej.functions.extfn
         private DictionaryMap materialize()
         {
             DictionaryMap map = new DictionaryMap();
-            foreach (KeyValuePair<AtomicMatchKey, object> e in entries())
+            foreach (Saxon.Hej.ma.map.KeyValuePair e in entries())
             {
-                map.initialPut(keyValue(e.Key), nodes(e.Value));
+                map.initialPut(e.key, e.value);
             }
             return map;
         }
 
         public override GroundedValue get(AtomicValue key)
         {
-            AtomicMatchKey k = key.getXPathMatchKey(null, CalendarValue.MISSING_TIMEZONE);
-            if (!afterStart(k) || !beforeEnd(k))
-            {
-                return null;
-            }
-            return index.TryGetValue(k, out object entry) ? nodes(entry) : null;
+            AtomicMatchKey k = matchKey(key);
+            return inRange(k) && index.TryGetValue(k, out object entry) ? nodes(entry) : null;
         }
 
         public override int size()
         {
             int n = 0;
-            foreach (KeyValuePair<AtomicMatchKey, object> e in entries())
+            foreach (Saxon.Hej.ma.map.KeyValuePair e in entries())
             {
                 n++;
             }
@@ -118,31 +111,17 @@ namespace Saxon.Eej.functions.extfn
 
         public override bool isEmpty()
         {
-            foreach (KeyValuePair<AtomicMatchKey, object> e in entries())
-            {
-                return false;
-            }
-            return true;
+            return !entries().GetEnumerator().MoveNext();
         }
 
         public override AtomicIterator keys()
         {
-            List<AtomicValue> list = new List<AtomicValue>();
-            foreach (KeyValuePair<AtomicMatchKey, object> e in entries())
-            {
-                list.Add(keyValue(e.Key));
-            }
-            return new KeyIterator(list);
+            return materialize().keys();
         }
 
         public override IEnumerable<Saxon.Hej.ma.map.KeyValuePair> keyValuePairs()
         {
-            List<Saxon.Hej.ma.map.KeyValuePair> list = new List<Saxon.Hej.ma.map.KeyValuePair>();
-            foreach (KeyValuePair<AtomicMatchKey, object> e in entries())
-            {
-                list.Add(new Saxon.Hej.ma.map.KeyValuePair(keyValue(e.Key), nodes(e.Value)));
-            }
-            return list;
+            return new List<Saxon.Hej.ma.map.KeyValuePair>(entries());
         }
 
         public override MapItem addEntry(AtomicValue key, GroundedValue value)
@@ -168,22 +147,6 @@ namespace Saxon.Eej.functions.extfn
         public override UType getKeyUType()
         {
             return materialize().getKeyUType();
-        }
-
-        private sealed class KeyIterator : AtomicIterator
-        {
-            private readonly List<AtomicValue> list;
-            private int position;
-
-            public KeyIterator(List<AtomicValue> list)
-            {
-                this.list = list;
-            }
-
-            public AtomicValue next()
-            {
-                return position < list.Count ? list[position++] : null;
-            }
         }
     }
 }

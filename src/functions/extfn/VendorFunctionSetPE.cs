@@ -323,12 +323,12 @@ namespace Saxon.Eej.functions.extfn
 		/// Decodes bytes with the named encoding, then rejects the result if it holds a character
 		/// the configuration treats as invalid in XML. The char buffer is sized to the byte count,
 		/// which is always enough because each byte yields at most one UTF-16 char. For example, 6
-		/// bytes of UTF-8 give at most 6 chars. A name .NET does not know throws from GetEncoding.
+		/// bytes of UTF-8 give at most 6 chars. A name .NET does not know throws UnsupportedEncodingException.
 		/// </summary>
 		private static StringValue decodeString(XPathContext context, byte[] bytes, string encoding)
 		{
 			encoding = normalizeEncodingName(encoding);
-			var reader = new StreamReader(new MemoryStream(bytes), System.Text.Encoding.GetEncoding(encoding));
+			var reader = new StreamReader(new MemoryStream(bytes), Saxon.Impl.Helpers.StringUtils.EncodingForName(encoding));
 			char[] array = new char[bytes.Length];
 			// A single Read call is trusted to fill the buffer from the in-memory stream. length
 			// is the number of chars actually decoded.

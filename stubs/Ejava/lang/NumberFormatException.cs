@@ -2,9 +2,10 @@
 namespace Saxon.Ejava.lang
 {
     /// <summary>
-    /// Thrown when text cannot be read as a number.
+    /// Thrown when text cannot be read as a number; a .NET FormatException, which is what its
+    /// callers catch.
     /// </summary>
-    public class NumberFormatException : IllegalArgumentException
+    public class NumberFormatException : global::System.FormatException
     {
 
         public NumberFormatException(string message) : base(message)

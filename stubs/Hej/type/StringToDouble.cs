@@ -35,7 +35,7 @@ namespace Saxon.Hej.type
             }
             if (!isValidNumber(t))
             {
-                throw new FormatException("Invalid double: \"" + t + "\"");
+                throw new Saxon.Ejava.lang.NumberFormatException("Invalid double: \"" + t + "\"");
             }
             return double.Parse(t, NumberStyles.Float, CultureInfo.InvariantCulture);
         }

@@ -132,6 +132,12 @@ namespace Saxon.Hej.value
                 this.value = value;
             }
 
+            /// <summary>The .NET value held: for a string, the string itself.</summary>
+            public object getValue()
+            {
+                return value;
+            }
+
             public override bool Equals(object obj)
             {
                 return obj is ValueKey k && k.kind == kind && Equals(k.value, value);

@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Text;
-using UnsupportedEncodingException = Saxon.Ejava.io.UnsupportedEncodingException;
 
 namespace Saxon.Impl.Helpers {
 
@@ -10,17 +8,12 @@ namespace Saxon.Impl.Helpers {
     /// </summary>
     public class IOUtils {
         /// <summary>
-        /// A writer on the stream in the named encoding; an encoding that .NET does not know raises
-        /// UnsupportedEncodingException.
+        /// A writer on the stream in the named encoding, writing no byte-order mark in UTF-8; an
+        /// encoding that .NET does not know raises UnsupportedEncodingException.
         /// </summary>
         public static TextWriter newOutputStreamWriter(Stream stream, string encoding) {
-            Encoding enc;
-            try {
-                enc = StringUtils.EncodingForName(encoding);
-            } catch (ArgumentException) {
-                throw new UnsupportedEncodingException(encoding);
-            }
-            return new StreamWriter(stream, enc);
+            Encoding enc = StringUtils.EncodingForName(encoding);
+            return new StreamWriter(stream, enc is UTF8Encoding ? new UTF8Encoding(false) : enc);
         }
     }
 }

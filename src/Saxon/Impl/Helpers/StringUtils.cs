@@ -66,7 +66,7 @@ namespace Saxon.Impl.Helpers {
                 cs = Encoding.GetEncoding(
                     encodingName, EncoderFallback.ExceptionFallback, DecoderFallback.ExceptionFallback);
             } catch (ArgumentException err) {
-                throw new XPathException("Invalid encoding " + encodingName, err);
+                throw new XPathException("Unsupported encoding " + encodingName, err);
             }
 
             try {
@@ -88,7 +88,11 @@ namespace Saxon.Impl.Helpers {
                 enc = "utf-8";
             }
 
-            return Encoding.GetEncoding(enc);
+            try {
+                return Encoding.GetEncoding(enc);
+            } catch (ArgumentException) {
+                throw new Saxon.Ejava.io.UnsupportedEncodingException(enc);
+            }
         }
     }
 }

@@ -45,7 +45,7 @@ namespace Saxon.Hej.tree.iter
                 position = -1;
                 return null;
             }
-            if (position == 0 && s.StartsWith("\uFEFF"))
+            if (position == 0 && s.StartsWith('\uFEFF'))
             {
                 s = s.Substring(1);
             }
