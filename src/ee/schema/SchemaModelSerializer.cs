@@ -197,6 +197,7 @@ namespace Saxon.Eej.ee.schema {
                 // Bindings accumulate in namespaceMap across all calls, and a later binding for
                 // the same prefix replaces the earlier one.
                 namespaceMap = namespaceMap.put(prefix, nsuri);
+                cco.@namespace(prefix, nsuri, ReceiverOption.NONE);
             }
         }
 

@@ -2,10 +2,11 @@
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.expr
 {
-    /// <summary>Stand-in for a path step: an axis (an AxisInfo code) and a node test (null for any node).</summary>
+    /// <summary>Stand-in for a path step: an axis (an AxisInfo code) and a node test (null stands for node(), any node).</summary>
     public class AxisExpression : Expression
     {
         private readonly int axis;
@@ -14,7 +15,7 @@ namespace Saxon.Hej.expr
         public AxisExpression(int axis, NodeTest nodeTest)
         {
             this.axis = axis;
-            test = nodeTest;
+            test = nodeTest ?? AnyNodeTest.getInstance();
         }
 
         public int getAxis()
@@ -34,6 +35,33 @@ namespace Saxon.Hej.expr
             return a;
         }
 
+        public override Expression simplify()
+        {
+            return this;
+        }
+
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            return this;
+        }
+
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            return this;
+        }
+
+        /// <summary>At most one node for a named attribute, any number otherwise.</summary>
+        protected internal override int computeCardinality()
+        {
+            return axis == AxisInfo.ATTRIBUTE && test is NameTest ? StaticProperty.ALLOWS_ZERO_OR_ONE : StaticProperty.ALLOWS_ZERO_OR_MORE;
+        }
+
+        /// <summary>The node test: the step selects nodes that it matches.</summary>
+        public override ItemType getItemType()
+        {
+            return test;
+        }
+
         public override int getImplementationMethod()
         {
             return ITERATE_METHOD;
@@ -44,6 +72,11 @@ namespace Saxon.Hej.expr
             return StaticProperty.DEPENDS_ON_CONTEXT_ITEM;
         }
 
+        public override string getStreamerName()
+        {
+            return "AxisExpression";
+        }
+
         public override string getExpressionName()
         {
             return "axisStep";
@@ -51,7 +84,7 @@ namespace Saxon.Hej.expr
 
         public override string toShortString()
         {
-            return AxisInfo.axisName[axis] + "::" + (test == null ? "node()" : test.ToString());
+            return AxisInfo.axisName[axis] + "::" + test;
         }
     }
 }

@@ -398,6 +398,15 @@ namespace Saxon.Hej.expr
             throw needsEngine("Expression.typeCheck");
         }
 
+        /// <summary>Replaces each operand by its simplified form.</summary>
+        protected void simplifyChildren()
+        {
+            foreach (Operand o in operands())
+            {
+                o.setChildExpression(o.getChildExpression().simplify());
+            }
+        }
+
         protected void typeCheckChildren(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             foreach (Operand o in operands())

@@ -1,5 +1,8 @@
 // Plain stand-in for the core engine's SlashExpression class: only the members that src/ uses.
+using System.Collections.Generic;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.expr
 {
@@ -25,6 +28,52 @@ namespace Saxon.Hej.expr
         public Expression getActionExpression()
         {
             return getRhsExpression();
+        }
+
+        public override Expression simplify()
+        {
+            simplifyChildren();
+            return this;
+        }
+
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            visitOperands(visitor, contextInfo, false);
+            return this;
+        }
+
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            visitOperands(visitor, contextInfo, true);
+            return this;
+        }
+
+        /// <summary>Type-checks or optimizes the start, then the step with the start's items as context items.</summary>
+        private void visitOperands(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, bool optimize)
+        {
+            IEnumerator<Operand> ops = operands().GetEnumerator();
+            for (ContextItemStaticInfo info = contextInfo; ops.MoveNext();
+                 info = visitor.getConfiguration().makeContextItemStaticInfo(getLhsExpression().getItemType(), false))
+            {
+                if (optimize)
+                {
+                    ops.Current.optimize(visitor, info);
+                }
+                else
+                {
+                    ops.Current.typeCheck(visitor, info);
+                }
+            }
+        }
+
+        protected internal override int computeCardinality()
+        {
+            return Cardinality.multiply(getLhsExpression().getCardinality(), getRhsExpression().getCardinality());
+        }
+
+        public override ItemType getItemType()
+        {
+            return getRhsExpression().getItemType();
         }
 
         public void setStep(Expression step)
@@ -62,6 +111,11 @@ namespace Saxon.Hej.expr
         public void disableIndexing()
         {
             doNotIndex = true;
+        }
+
+        public override string getStreamerName()
+        {
+            return "SlashExpression";
         }
 
         public override string getExpressionName()

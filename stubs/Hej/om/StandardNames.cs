@@ -112,8 +112,8 @@ namespace Saxon.Hej.om
         public const int XS_GROUP = 596;
         public const int XS_IMPORT = 623;
         public const int XS_INCLUDE = 624;
-        public const int XS_KEY = 625;
-        public const int XS_KEYREF = 626;
+        public const int XS_KEY = 599;
+        public const int XS_KEYREF = 600;
         public const int XS_LENGTH = 627;
         public const int XS_LIST = 628;
         public const int XS_MAX_EXCLUSIVE = 629;
@@ -137,7 +137,7 @@ namespace Saxon.Hej.om
         public const int XS_SIMPLE_TYPE = 647;
         public const int XS_TOTAL_DIGITS = 648;
         public const int XS_UNION = 649;
-        public const int XS_UNIQUE = 650;
+        public const int XS_UNIQUE = 625;
         public const int XS_WHITESPACE = 651;
         public const int XSD_ALL = XS_ALL;
         public const int XSD_ALTERNATIVE = XS_ALTERNATIVE;

@@ -68,8 +68,14 @@ namespace Saxon.Hej.pattern
             return Type.NODE;
         }
 
+        /// <summary>Any atomic type for nodes whose content may have any type; for other content
+        /// types this needs the full engine.</summary>
         public PlainType getAtomizedItemType()
         {
+            if (getContentType() == AnyType.getInstance())
+            {
+                return BuiltInAtomicType.ANY_ATOMIC;
+            }
             throw new NotSupportedException("atomized type of a node test: needs the full engine, which this stand-in does not contain");
         }
 

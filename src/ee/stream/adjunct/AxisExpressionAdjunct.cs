@@ -73,22 +73,31 @@ namespace Saxon.Eej.ee.stream.adjunct
         /// </summary>
         public override Pattern toStreamingPattern(Saxon.Hej.Configuration config)
         {
-            AxisExpression step = (AxisExpression)getExpression();
+            return stepPattern((AxisExpression)getExpression(), AnchorPattern.getInstance());
+        }
+
+        /// <summary>
+        /// The pattern matching the nodes that the step selects from the nodes that the origin
+        /// pattern matches: for example child::x from origin O matches an x whose parent matches O.
+        /// Null for the axes that cannot be watched.
+        /// </summary>
+        internal static Pattern stepPattern(AxisExpression step, Pattern origin)
+        {
             Pattern test = new NodeTestPattern(step.getNodeTest());
             switch (step.getAxis())
             {
                 case AxisInfo.SELF:
-                    return new IntersectPattern(test, AnchorPattern.getInstance());
+                    return new IntersectPattern(test, origin);
                 case AxisInfo.CHILD:
                 case AxisInfo.ATTRIBUTE:
                 case AxisInfo.NAMESPACE:
-                    return new AncestorQualifiedPattern(test, AnchorPattern.getInstance(), AxisInfo.PARENT);
+                    return new AncestorQualifiedPattern(test, origin, AxisInfo.PARENT);
                 case AxisInfo.DESCENDANT:
-                    return new AncestorQualifiedPattern(test, AnchorPattern.getInstance(), AxisInfo.ANCESTOR);
+                    return new AncestorQualifiedPattern(test, origin, AxisInfo.ANCESTOR);
                 case AxisInfo.DESCENDANT_OR_SELF:
                     return new VennExpressionAdjunct.UnionPattern(
-                        new IntersectPattern(test, AnchorPattern.getInstance()),
-                        new AncestorQualifiedPattern(test, AnchorPattern.getInstance(), AxisInfo.ANCESTOR));
+                        new IntersectPattern(test, origin),
+                        new AncestorQualifiedPattern(test, origin, AxisInfo.ANCESTOR));
                 default:
                     return null;
             }

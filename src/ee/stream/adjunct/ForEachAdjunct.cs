@@ -97,6 +97,22 @@ namespace Saxon.Eej.ee.stream.adjunct
             return getStreamability(getExpression(), contextInfo, reasons);
         }
 
+        /// <summary>
+        /// For a path E1/E2 whose step E2 is an axis step or ".": the pattern matching the nodes that
+        /// the step selects from the nodes that E1's pattern matches. Null otherwise.
+        /// </summary>
+        public override Pattern toStreamingPattern(Configuration config)
+        {
+            Expression exp = getExpression();
+            Expression step = actionOf(exp);
+            Pattern origin = exp is SlashExpression ? Streamability.toStreamingPattern(selectOf(exp), config) : null;
+            if (origin == null || step is ContextItemExpression)
+            {
+                return origin;
+            }
+            return step is AxisExpression ? AxisExpressionAdjunct.stepPattern((AxisExpression)step, origin) : null;
+        }
+
         public override WatchMaker getWatchMaker(bool forGrouping)
         {
             Expression exp = getExpression();

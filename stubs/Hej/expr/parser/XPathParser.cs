@@ -1,6 +1,7 @@
 // Plain stand-in for the core engine's XPathParser class: only the members that src/ uses.
 using System;
 using System.Collections.Generic;
+using System.Numerics;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
@@ -9,14 +10,17 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.query;
 using Saxon.Hej.tree.util;
+using Saxon.Hej.value;
 using Saxon.Hej.z;
 using SequenceType = Saxon.Hej.value.SequenceType;
+using Type = Saxon.Hej.type.Type;
 
 namespace Saxon.Hej.expr.parser
 {
     /// <summary>Stand-in for the XPath parser. It keeps the parser's settings and the state that
-    /// extensions share (range variables, inline function stack) and reports syntax errors;
-    /// parsing XPath text itself is left to the full engine.</summary>
+    /// extensions share (range variables, inline function stack) and reports syntax errors; it
+    /// parses the paths of identity-constraint selectors and fields (see parse), and leaves
+    /// parsing other XPath text to the full engine.</summary>
     public class XPathParser
     {
         /// <summary>The language being parsed.</summary>
@@ -188,19 +192,42 @@ namespace Saxon.Hej.expr.parser
             setLocation(exp, t.currentTokenStartOffset);
         }
 
+        /// <summary>Sets the location of the expression: that of the construct holding the XPath text.</summary>
         public void setLocation(Expression exp, int offset)
         {
-            throw needsEngine("XPathParser.setLocation (line numbers of XPath text)");
+            exp.setLocation(makeLocation());
         }
 
+        /// <summary>The location of the construct holding the XPath text (offsets within the text are not kept).</summary>
         protected Location makeLocation()
         {
-            throw needsEngine("XPathParser.makeLocation (line numbers of XPath text)");
+            return env.getContainingLocation();
         }
 
+        /// <summary>Parses the paths that the tokenizer reads (see Tokenizer): a union of paths of
+        /// steps, each a "." or a node test on an axis, with integer predicates. Parsing anything
+        /// else is left to the full engine.</summary>
         public Expression parse(string expression, int start, int terminator, StaticContext env)
         {
-            throw needsEngine("XPathParser.parse (parsing XPath)");
+            this.env = env;
+            if (qNameParser == null)
+            {
+                setQNameParser(new QNameParser(env.getNamespaceResolver()));
+            }
+            t = new Tokenizer();
+            t.tokenize(expression, start, -1);
+            Expression exp = parseRelativePath();
+            while (t.currentToken == Token.UNION)
+            {
+                nextToken();
+                exp = new VennExpression(exp, Token.UNION, parseRelativePath());
+                setLocation(exp);
+            }
+            if (t.currentToken != terminator)
+            {
+                grumble("Unexpected token " + currentTokenDisplay() + " beyond end of expression");
+            }
+            return exp;
         }
 
         public Expression parseExpression()
@@ -213,14 +240,102 @@ namespace Saxon.Hej.expr.parser
             throw needsEngine("XPathParser.parseExprSingle (parsing XPath)");
         }
 
+        /// <summary>Parses a path of steps joined by "/" and "//" (see parse).</summary>
         protected internal virtual Expression parseRelativePath()
         {
-            throw needsEngine("XPathParser.parseRelativePath (parsing XPath)");
+            Expression exp = parseStep();
+            while (t.currentToken == Token.SLASH || t.currentToken == Token.DSLASH)
+            {
+                if (t.currentToken == Token.DSLASH)
+                {
+                    exp = new SlashExpression(exp, new AxisExpression(AxisInfo.DESCENDANT_OR_SELF, null));
+                    setLocation(exp);
+                }
+                nextToken();
+                exp = new SlashExpression(exp, parseStep());
+                setLocation(exp);
+            }
+            return exp;
         }
 
+        private Expression parseStep()
+        {
+            Expression step;
+            int axis = AxisInfo.CHILD;
+            switch (t.currentToken)
+            {
+                case Token.DOT:
+                    nextToken();
+                    step = new ContextItemExpression();
+                    break;
+                case Token.AT:
+                case Token.AXIS:
+                    axis = t.currentToken == Token.AT ? AxisInfo.ATTRIBUTE : AxisInfo.getAxisNumber(t.currentTokenValue);
+                    nextToken();
+                    if (t.currentToken != Token.NAME && t.currentToken != Token.STAR && t.currentToken != Token.PREFIXED_STAR)
+                    {
+                        throw needsEngine("XPathParser.parse (parsing XPath at " + currentTokenDisplay() + ")");
+                    }
+                    goto case Token.NAME;
+                case Token.NAME:
+                case Token.STAR:
+                case Token.PREFIXED_STAR:
+                    step = new AxisExpression(axis, parseNodeTest(AxisInfo.principalNodeType[axis]));
+                    break;
+                case Token.EOF:
+                case Token.UNION:
+                case Token.RSQB:
+                    grumble("Unexpected token " + currentTokenDisplay() + " in path expression");
+                    return null;
+                default:
+                    throw needsEngine("XPathParser.parse (parsing XPath at " + currentTokenDisplay() + ")");
+            }
+            setLocation(step);
+            while (t.currentToken == Token.LSQB)
+            {
+                nextToken();
+                if (t.currentToken != Token.NUMBER)
+                {
+                    throw needsEngine("XPathParser.parse (parsing XPath at " + currentTokenDisplay() + ")");
+                }
+                Expression number = Literal.makeLiteral(IntegerValue.makeIntegerValue(BigInteger.Parse(t.currentTokenValue)));
+                nextToken();
+                if (t.currentToken != Token.RSQB)
+                {
+                    throw needsEngine("XPathParser.parse (parsing XPath at " + currentTokenDisplay() + ")");
+                }
+                nextToken();
+                step = new FilterExpression(step, number);
+                setLocation(step);
+            }
+            return step;
+        }
+
+        /// <summary>Parses a name, "*" or "prefix:*" as a test for nodes of the given kind.</summary>
         protected NodeTest parseNodeTest(int nodeType)
         {
-            throw needsEngine("XPathParser.parseNodeTest (parsing XPath)");
+            int token = t.currentToken;
+            string value = t.currentTokenValue;
+            nextToken();
+            NamePool pool = env.getConfiguration().getNamePool();
+            switch (token)
+            {
+                case Token.NAME:
+                    StructuredQName name = makeStructuredQName(value, nodeType == Type.ELEMENT ? env.getDefaultElementNamespace() : "");
+                    return new NameTest(nodeType, name.getURI(), name.getLocalPart(), pool);
+                case Token.STAR:
+                    return NodeKindTest.makeNodeKindTest(nodeType);
+                case Token.PREFIXED_STAR:
+                    string prefix = value.Substring(0, value.Length - 2);
+                    string uri = env.getNamespaceResolver().getURIForPrefix(prefix, false);
+                    if (uri == null)
+                    {
+                        grumble("Namespace prefix '" + prefix + "' has not been declared", "XPST0081");
+                    }
+                    return new NamespaceTest(pool, nodeType, uri);
+                default:
+                    throw needsEngine("XPathParser.parseNodeTest at " + Token.tokens[token]);
+            }
         }
 
         public ItemType parseItemType()
