@@ -46,6 +46,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ExportedQNameEnumerationKeepsItsNamespace()
+        {
+            string dir = Licensed.Folder("q.xsd",
+                "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' xmlns:p='urn:p'><xs:element name='r'><xs:simpleType>" +
+                "<xs:restriction base='xs:QName'><xs:enumeration value='p:a'/></xs:restriction></xs:simpleType></xs:element></xs:schema>",
+                "valid.xml", "<r xmlns:q='urn:p'>q:a</r>", "invalid.xml", "<r xmlns:q='urn:p'>q:b</r>");
+            Assert.Equal(0, Licensed.Run(dir, "-xsd:q.xsd", "-export:q.scm", "valid.xml").code);
+            Assert.Equal(0, Licensed.Run(dir, "-scmin:q.scm", "valid.xml").code);
+            Assert.Equal(1, Licensed.Run(dir, "-scmin:q.scm", "invalid.xml").code);
+        }
+
+        [Fact]
         public void SubstitutionGroupListLengthAndLaxWildcard()
         {
             string dir = Licensed.Folder("s.xsd",

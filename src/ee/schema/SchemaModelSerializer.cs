@@ -204,6 +204,7 @@ namespace Saxon.Eej.ee.schema {
         public void declareNamespace(string prefix, string uri)
         {
             namespaceMap = namespaceMap.put(prefix, uri);
+            cco.@namespace(prefix, uri, ReceiverOption.NONE);
         }
 
         /**
