@@ -76,5 +76,37 @@ namespace Tests
             Assert.Contains("maxLength", log);
             Assert.Contains("\"x\"", log);
         }
+
+        private const string R = "<xs:element name='r'><xs:complexType>";
+
+        [Theory]
+        // A local attribute's anonymous type inside a local element's anonymous type
+        [InlineData("<xs:element name='o'><xs:complexType><xs:sequence><xs:element name='i' maxOccurs='2'><xs:complexType><xs:attribute name='s'>" +
+            "<xs:simpleType><xs:restriction base='xs:string'><xs:pattern value='\\d-[A-Z]'/></xs:restriction></xs:simpleType></xs:attribute>" +
+            "</xs:complexType></xs:element></xs:sequence></xs:complexType></xs:element>", "<o><i s='8-A'/><i s='9-b'/></o>", "1.1", 1, "9-b")]
+        // An undeclared child where another is expected
+        [InlineData(R + "<xs:sequence><xs:element name='a' maxOccurs='unbounded'/></xs:sequence></xs:complexType></xs:element>",
+            "<r><a/><x><a/></x><a/></r>", "1.1", 1, "cvc-complex-type.2.4")]
+        // Unique particle attribution: two element particles, two wildcards, a wildcard before an element (XSD 1.0 only)
+        [InlineData(R + "<xs:choice><xs:sequence><xs:element name='a'/><xs:element name='b'/></xs:sequence>" +
+            "<xs:sequence><xs:element name='a'/><xs:element name='c'/></xs:sequence></xs:choice></xs:complexType></xs:element>", "<r><a/><b/></r>", "1.1", 2, "cos-nonambig")]
+        [InlineData(R + "<xs:sequence><xs:any minOccurs='0'/><xs:any/></xs:sequence></xs:complexType></xs:element>", "<r><a/></r>", "1.1", 2, "cos-nonambig")]
+        [InlineData(R + "<xs:sequence><xs:any minOccurs='0'/><xs:element name='a'/></xs:sequence></xs:complexType></xs:element>", "<r><a/></r>", "1.0", 2, "cos-nonambig")]
+        [InlineData(R + "<xs:sequence><xs:any minOccurs='0'/><xs:element name='a'/></xs:sequence></xs:complexType></xs:element>", "<r><a/></r>", "1.1", 0, "")]
+        // A list whose item type is a union containing a list
+        [InlineData("<xs:simpleType name='L'><xs:list itemType='xs:int'/></xs:simpleType><xs:simpleType name='U'><xs:union memberTypes='L xs:date'/></xs:simpleType>" +
+            "<xs:element name='r'><xs:simpleType><xs:list itemType='U'/></xs:simpleType></xs:element>", "<r>1</r>", "1.1", 2, "union containing")]
+        // Blocked xsi:type names the base type
+        [InlineData("<xs:complexType name='Base' block='extension'/><xs:complexType name='Ext'><xs:complexContent><xs:extension base='Base'/></xs:complexContent></xs:complexType>" +
+            "<xs:element name='r' type='Base'/>", "<r xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:type='Ext'/>", "1.1", 1, "by the base type Base")]
+        public void ContentModelsAndLocalTypes(string declarations, string doc, string version, int code, string text)
+        {
+            string dir = Licensed.Folder("s.xsd", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" + declarations + "</xs:schema>", "d.xml", doc);
+            var (actual, log) = Licensed.Run(dir, "-xsdversion:" + version, "-xsd:s.xsd", "d.xml");
+            Assert.Equal(code, actual);
+            Assert.Contains(text, log);
+            Assert.DoesNotContain("xception", log);
+            Assert.DoesNotContain("of of", log);
+        }
     }
 }

@@ -2875,7 +2875,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The derivation method bits are checked against the blocked bits. Identical types are never
     // blocked.
     if (!typesAreEqual && (derived.getDerivationMethod() & block) != 0) {
-      throw new J.SchemaException("Derivation of the requested type " + derived.getDescription() + " is blocked either by the base type " + derived.getDescription() + " or by the element declaration");
+      throw new J.SchemaException("Derivation of the requested type " + derived.getDescription() + " is blocked either by the base type " + @base.getDescription() + " or by the element declaration");
     }
 
     if (typesAreEqual) {

@@ -181,9 +181,9 @@ namespace Saxon.Eej.ee.schema
             {
                 userItem.validate(compiler);
             }
-            if (item != null && item.isListType())
+            if (item != null && (item.isListType() || item is UserUnionType union && union.containsListType()))
             {
-                compiler.error("The item type of list type " + getDescription() + " must not itself be a list type", this);
+                compiler.error("The item type of list type " + getDescription() + " must not itself be a list type, nor a union containing one", this);
                 setValidationStatus(SchemaValidationStatus.INVALID);
                 return false;
             }

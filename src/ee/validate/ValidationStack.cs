@@ -105,6 +105,10 @@ namespace Saxon.Eej.ee.validate
                     child.setPipelineConfiguration(getPipelineConfiguration());
                     child.setValidationContext(getValidationContext());
                 }
+                if (child.getValidationContext() == null)
+                {
+                    child.setValidationContext(parent.getValidationContext());
+                }
                 child.setNilled(isNilled);
                 checkNil(child, elemName, location);
             }

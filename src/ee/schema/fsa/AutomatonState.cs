@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using Saxon.Hej;
 using Saxon.Hej.lib;
+using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.schema.fsa {
 	/// <summary>
@@ -107,7 +109,7 @@ namespace Saxon.Eej.ee.schema.fsa {
 		/// <summary>
 		/// Add an edge whose term is an element declaration. In a deterministic machine two edges
 		/// for the same element name that come from different particles break the unique particle
-		/// attribution rule, and are reported to the compiler.
+		/// attribution rule and stop the compile.
 		/// </summary>
 		public void addSpecificTransition(Edge edge, SchemaCompiler compiler)
 		{
@@ -119,13 +121,14 @@ namespace Saxon.Eej.ee.schema.fsa {
 				}
 				if (this is DeterminizedState && compiler != null && existing.getParticle() != null &&
 						edge.getParticle() != null && existing.getParticle() != edge.getParticle()) {
-					UserComplexType type = machine.getComplexType();
-					compiler.error("The content model" + (type == null ? "" : " of " + type.getDescription()) +
-							" is not deterministic (cos-nonambig): element " + decl.getDisplayName() +
-							" can match more than one particle", type);
+					throw new SchemaException("The content model is not deterministic (cos-nonambig): element " +
+							decl.getDisplayName() + " can match more than one particle");
 				}
 			} else {
 				edgesByFingerprint[fp] = edge;
+			}
+			foreach (Edge w in wildcardEdges) {
+				checkCompetingWildcard(compiler, w, edge);
 			}
 			specificEdges.Add(edge);
 		}
@@ -134,7 +137,30 @@ namespace Saxon.Eej.ee.schema.fsa {
 		public void addWildcardTransition(SchemaCompiler compiler, Edge edge)
 		{
 			if (!wildcardEdges.Contains(edge)) {
+				foreach (Edge e in getEdges()) {
+					checkCompetingWildcard(compiler, edge, e);
+				}
 				wildcardEdges.Add(edge);
+			}
+		}
+
+		/// <summary>
+		/// In a deterministic machine a wildcard edge competes with an edge of another particle whose
+		/// wildcard overlaps it, or, under XSD 1.0 only, whose element it matches (XSD 1.1 lets the
+		/// element declaration win). Either breaks unique particle attribution and stops the compile.
+		/// </summary>
+		private void checkCompetingWildcard(SchemaCompiler compiler, Edge wildcardEdge, Edge other)
+		{
+			if (!(this is DeterminizedState) || compiler == null || other.getParticle() == wildcardEdge.getParticle()) {
+				return;
+			}
+			Wildcard w = (Wildcard)wildcardEdge.getTerm();
+			Configuration config = compiler.getConfiguration();
+			if (other.getTerm() is Wildcard ? w.overlaps((Wildcard)other.getTerm()) :
+					config.getXsdVersion() == Configuration.XSD10 &&
+					w.matches(((ElementDecl)other.getTerm()).getFingerprint(), true, config, machine.getComplexType())) {
+				throw new SchemaException("The content model is not deterministic (cos-nonambig): " +
+						"a wildcard and another particle can match the same element");
 			}
 		}
 

@@ -430,6 +430,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 						decl.getFingerprint(),
 						getSchema().getConfiguration(),
 						this);
+					ref_r.setTarget(decl);
 					attributeDecl.setTypeReference(ref_r);
 					decl.setContainingDeclaration(attributeDecl.getComponentName(), false);
 					decl.setContextComponent(attributeDecl);
