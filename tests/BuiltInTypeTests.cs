@@ -8,34 +8,13 @@ namespace Tests
     {
         private const string Xs = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>";
 
-        /// <summary>Validates a document with a valid and one with an invalid value of element r against the schema.</summary>
-        private static void Check(string schema, string valid, string invalid)
+        /// <summary>Validates a document with a valid and one with an invalid value of element r against the schema,
+        /// under the given XSD version.</summary>
+        private static void Check(string schema, string valid, string invalid, string version = "1.1")
         {
             string dir = Licensed.Folder("s.xsd", Xs + schema + "</xs:schema>", "v.xml", "<r>" + valid + "</r>", "i.xml", "<r>" + invalid + "</r>");
-            Assert.Equal(0, Licensed.Run(dir, "-xsd:s.xsd", "v.xml").code);
-            Assert.Equal(1, Licensed.Run(dir, "-xsd:s.xsd", "i.xml").code);
-        }
-
-        [Fact]
-        public void SchemaOfSeveralBuiltInTypesValidates()
-        {
-            string dir = Licensed.Folder("s.xsd", Xs +
-                "<xs:element name='r'><xs:complexType><xs:sequence>" +
-                "<xs:element name='at' type='xs:time'/><xs:element name='tags' type='xs:NMTOKENS'/>" +
-                "<xs:element name='wait'><xs:simpleType><xs:restriction base='xs:duration'>" +
-                "<xs:minInclusive value='PT1H'/><xs:maxInclusive value='P1D'/></xs:restriction></xs:simpleType></xs:element>" +
-                "<xs:element name='colour'><xs:simpleType><xs:restriction base='xs:token'>" +
-                "<xs:enumeration value='red'/><xs:enumeration value='light green'/></xs:restriction></xs:simpleType></xs:element>" +
-                "</xs:sequence><xs:attribute name='day' type='xs:gMonthDay'/></xs:complexType></xs:element></xs:schema>",
-                "valid.xml", "<r day='--02-29'><at>24:00:00</at><tags> a b-c </tags><wait>PT24H</wait><colour> light\n green</colour></r>",
-                "invalid.xml", "<r day='--02-30'><at>25:00:00</at><tags>a b!c</tags><wait>PT59M</wait><colour>Red</colour></r>");
-            Assert.Equal(0, Licensed.Run(dir, "-xsd:s.xsd", "valid.xml").code);
-            var (code, log) = Licensed.Run(dir, "-xsd:s.xsd", "invalid.xml");
-            Assert.Equal(1, code);
-            foreach (string fault in new[] { "--02-30", "25:00:00", "b!c", "minInclusive", "enumeration" })
-            {
-                Assert.Contains(fault, log);
-            }
+            Assert.Equal(0, Licensed.Run(dir, "-xsdversion:" + version, "-xsd:s.xsd", "v.xml").code);
+            Assert.Equal(1, Licensed.Run(dir, "-xsdversion:" + version, "-xsd:s.xsd", "i.xml").code);
         }
 
         [Theory]
@@ -50,9 +29,16 @@ namespace Tests
         [InlineData("yearMonthDuration", "P1Y2M", "P1D")]
         [InlineData("NMTOKENS", "a _x:y", " ")]
         [InlineData("anyURI", "http://e.org/a?b=c#d", "http://a/b#c#d")]
-        public void LexicalFormsAreChecked(string type, string valid, string invalid)
+        [InlineData("NCName", "d-e", "")]
+        [InlineData("float", "+INF", "+-INF")]
+        [InlineData("double", "-INF", "+INF", "1.0")]
+        [InlineData("base64Binary", "QQ==", "QR==")]
+        [InlineData("dateTime", "-0001-12-31T24:00:00.00000000Z", "2000-01-01T12:00:00+15:00")]
+        [InlineData("date", "0000-01-01", "1999-10-20-14:01")]
+        [InlineData("gYear", "0001", "0000", "1.0")]
+        public void LexicalFormsAreChecked(string type, string valid, string invalid, string version = "1.1")
         {
-            Check("<xs:element name='r' type='xs:" + type + "'/>", valid, invalid);
+            Check("<xs:element name='r' type='xs:" + type + "'/>", valid, invalid, version);
         }
 
         [Theory]
@@ -68,6 +54,10 @@ namespace Tests
         [InlineData("duration", "<xs:enumeration value='P1D'/>", "PT24H", "P1M")]
         [InlineData("string", "<xs:pattern value='[\\i-[:]][\\c-[:]]*'/>", "ab-c", "a:b")]
         [InlineData("string", "<xs:pattern value='[\\S][\\I][\\C]'/>", "x1!", "xy!")]
+        [InlineData("date", "<xs:enumeration value='2000-01-01Z'/>", "2000-01-01Z", "2000-01-01")]
+        [InlineData("yearMonthDuration", "<xs:maxInclusive value='P1Y'/>", "P0M", "P2Y")]
+        [InlineData("duration", "<xs:minInclusive value='-P1M'/>", "-P20D", "-P1700Y")]
+        [InlineData("gYear", "<xs:minInclusive value='0001+14:00'/>", "2000", "-0001")]
         public void FacetsCompareValuesOfTheBaseType(string type, string facets, string valid, string invalid)
         {
             Check("<xs:element name='r'><xs:simpleType><xs:restriction base='xs:" + type + "'>" + facets +

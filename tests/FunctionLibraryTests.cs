@@ -72,9 +72,9 @@ namespace Tests
             StringValue unknown = new StringValue("no-such");
             Assert.Equal(Bin + "#unknown-encoding", Code(() => Call(Bin, "decode-string", new Base64BinaryValue(new byte[] { 65 }), unknown)));
             Assert.Equal(File_ + "#unknown-encoding", Code(() => Call(File_, "write-text", new StringValue(Temp("e.txt")), new StringValue("a"), unknown)));
-            // The vendor functions report it as a dynamic error, not a .NET ArgumentException.
-            Code(() => Call(Vendor, "string-to-base64Binary", new StringValue("a"), unknown));
-            Code(() => Call(Vendor, "hexBinary-to-string", new HexBinaryValue(new byte[] { 65 }), unknown));
+            // The vendor functions report it as a dynamic error without a code, not a .NET ArgumentException.
+            Assert.Null(Code(() => Call(Vendor, "string-to-base64Binary", new StringValue("a"), unknown)));
+            Assert.Null(Code(() => Call(Vendor, "hexBinary-to-string", new HexBinaryValue(new byte[] { 65 }), unknown)));
         }
 
         [Fact]

@@ -269,6 +269,7 @@ namespace Saxon.Hej
                     {
                         throw new Saxon.Ejava.lang.IllegalArgumentException("XSD version must be 1.0 or 1.1");
                     }
+                    getConversionRules().setXsdVersion(xsdVersion);
                     break;
                 case FeatureCode.SCHEMA_VALIDATION_MODE:
                     string mode = requireString(feature.uri, value);
@@ -462,6 +463,7 @@ namespace Saxon.Hej
             if (conversionRules == null)
             {
                 conversionRules = new ConversionRules();
+                conversionRules.setXsdVersion(xsdVersion);
             }
             return conversionRules;
         }

@@ -20,7 +20,7 @@ namespace Saxon.Hej.lib
             {
                 return true;
             }
-            // a fragment identifier may not hold a further '#', which .NET lets through
+            // A fragment identifier may not hold a further '#', which .NET lets through
             return v.IndexOf('#') == v.LastIndexOf('#') && Uri.TryCreate(v, UriKind.RelativeOrAbsolute, out _);
         }
     }

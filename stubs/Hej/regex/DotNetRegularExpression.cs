@@ -65,7 +65,7 @@ namespace Saxon.Hej.regex
         private static string translate(string re, bool xsd, bool dotAll, bool multiline, bool removeWhitespace)
         {
             StringBuilder sb = new StringBuilder(re.Length + 16);
-            int depth = 0; // nesting of character classes (subtraction nests them)
+            int depth = 0; // Nesting of character classes (subtraction nests them)
             for (int i = 0; i < re.Length; i++)
             {
                 char c = re[i];
@@ -131,7 +131,7 @@ namespace Saxon.Hej.regex
         private const string NAME_START = ":A-Z_a-z\\u00C0-\\u00D6\\u00D8-\\u00F6\\u00F8-\\u02FF\\u0370-\\u037D\\u037F-\\u1FFF\\u200C-\\u200D\\u2070-\\u218F\\u2C00-\\u2FEF\\u3001-\\uD7FF\\uF900-\\uFDCF\\uFDF0-\\uFFFD";
         private const string NAME_CHAR = NAME_START + "\\-.0-9\\u00B7\\u0300-\\u036F\\u203F-\\u2040";
 
-        // the complements within the BMP, for \S, \I and \C inside a character class
+        // The complements within the BMP, for \S, \I and \C inside a character class
         private static readonly Lazy<string> NOT_SPACE = new Lazy<string>(() => complement(" \\t\\n\\r"));
         private static readonly Lazy<string> NOT_NAME_START = new Lazy<string>(() => complement(NAME_START));
         private static readonly Lazy<string> NOT_NAME_CHAR = new Lazy<string>(() => complement(NAME_CHAR));

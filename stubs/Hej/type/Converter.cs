@@ -1,4 +1,5 @@
 // Plain stand-in for the core engine's Converter: only the members that src/ uses.
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
 
@@ -98,7 +99,13 @@ namespace Saxon.Hej.type
 
             public override ConversionResult convert(AtomicValue input)
             {
-                ValidationFailure f = targetType.validate(input, input.getUnicodeStringValue(), conversionRules);
+                return convert(input, input.getUnicodeStringValue());
+            }
+
+            /// <summary>Down-casts a value parsed from the given lexical form, against which the subtype is checked as written.</summary>
+            public ConversionResult convert(AtomicValue input, UnicodeString lexicalForm)
+            {
+                ValidationFailure f = targetType.validate(input, lexicalForm, conversionRules);
                 if (f != null)
                 {
                     return f;

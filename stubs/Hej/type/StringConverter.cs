@@ -1,6 +1,5 @@
 // Plain stand-in for the core engine's StringConverter: only the members that src/ uses.
 using System;
-using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Saxon.Hej.om;
@@ -151,7 +150,7 @@ namespace Saxon.Hej.type
                 {
                     return r;
                 }
-                return phaseTwo.convert(r.asAtomic());
+                return phaseTwo is DownCastingConverter down ? down.convert(r.asAtomic(), input) : phaseTwo.convert(r.asAtomic());
             }
 
             public override Converter setNamespaceResolver(NamespaceResolver resolver)
@@ -222,14 +221,14 @@ namespace Saxon.Hej.type
                 {
                     return BigDecimalValue.makeDecimalValue(s, true);
                 }
+                StringToDouble std = conversionRules == null ? StringToDouble.getInstance() : conversionRules.getStringToDoubleConverter();
                 if (prim == BuiltInAtomicType.DOUBLE)
                 {
-                    StringToDouble std = conversionRules == null ? StringToDouble.getInstance() : conversionRules.getStringToDoubleConverter();
                     return std.convertString(input);
                 }
                 if (prim == BuiltInAtomicType.FLOAT)
                 {
-                    ConversionResult d = StringToDouble.getInstance().convertString(input);
+                    ConversionResult d = std.convertString(input);
                     return d is ValidationFailure ? invalid(input, type, null) : new FloatValue((float)((DoubleValue)d).getDoubleValue());
                 }
                 if (prim == BuiltInAtomicType.ANY_URI)
@@ -285,7 +284,7 @@ namespace Saxon.Hej.type
                 {
                     if (prim == BuiltInAtomicType.DATE)
                     {
-                        return new DateValue(StringView.of(s));
+                        return new DateValue(StringView.of(s), conversionRules);
                     }
                     if (prim == BuiltInAtomicType.TIME)
                     {
@@ -293,7 +292,7 @@ namespace Saxon.Hej.type
                     }
                     if (GDateValue.isGDateType(prim))
                     {
-                        return new GDateValue(prim, StringView.of(s));
+                        return new GDateValue(prim, StringView.of(s), conversionRules);
                     }
                     if (prim == BuiltInAtomicType.DURATION)
                     {
@@ -334,7 +333,7 @@ namespace Saxon.Hej.type
                         return StringToLanguage.INSTANCE.convertString(input);
                     }
                 }
-                catch (XmlException e)
+                catch (Exception e) when (e is XmlException || e is ArgumentException)
                 {
                     return invalid(input, type, e.Message);
                 }
@@ -358,7 +357,7 @@ namespace Saxon.Hej.type
                         XmlConvert.VerifyNCName(prefix);
                     }
                 }
-                catch (XmlException e)
+                catch (Exception e) when (e is XmlException || e is ArgumentException)
                 {
                     return invalid(input, type, e.Message);
                 }
@@ -374,17 +373,19 @@ namespace Saxon.Hej.type
 
             private ConversionResult convertToDateTime(UnicodeString input, string s)
             {
-                string body = CalendarValue.splitTimezone(s, out int tz);
-                string[] formats = { "yyyy-MM-dd'T'HH:mm:ss", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF" };
-                if (!DateTime.TryParseExact(body, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
+                DateTimeValue v;
+                try
+                {
+                    v = new DateTimeValue(StringView.of(s), conversionRules);
+                }
+                catch (Saxon.Hej.trans.XPathException)
                 {
                     return invalid(input, type, null);
                 }
-                if (type == BuiltInAtomicType.DATE_TIME_STAMP && tz == CalendarValue.MISSING_TIMEZONE)
+                if (type == BuiltInAtomicType.DATE_TIME_STAMP && !v.hasTimezone())
                 {
                     return invalid(input, type, "a timezone is required");
                 }
-                AtomicValue v = new DateTimeValue(dt, tz);
                 return type == BuiltInAtomicType.DATE_TIME ? v : v.copyAsSubType(type);
             }
         }

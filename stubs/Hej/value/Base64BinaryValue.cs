@@ -15,12 +15,18 @@ namespace Saxon.Hej.value
             binaryValue = value;
         }
 
-        /// <summary>Decodes the lexical form (whitespace allowed); FORG0001 if it is not valid base64.</summary>
+        /// <summary>Decodes the lexical form (whitespace allowed); FORG0001 if it is not valid base64, or if the padding bits
+        /// (the low bits of the last character before "=") are not zero, so that it does not encode back the same.</summary>
         public Base64BinaryValue(Saxon.Hej.str.UnicodeString lexical)
         {
             try
             {
-                binaryValue = Convert.FromBase64String(Whitespace.collapseWhitespace(lexical.ToString()).Replace(" ", ""));
+                string text = Whitespace.collapseWhitespace(lexical.ToString()).Replace(" ", "");
+                binaryValue = Convert.FromBase64String(text);
+                if (Convert.ToBase64String(binaryValue) != text)
+                {
+                    throw new FormatException("The padding bits are not zero");
+                }
             }
             catch (FormatException)
             {

@@ -1,7 +1,8 @@
 // Plain stand-in for the core engine's DateTimeValue: only the members that src/ uses.
 using System;
-using System.Globalization;
+using System.Text.RegularExpressions;
 using Saxon.Hej.expr;
+using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Singulink.Numerics;
 
@@ -12,10 +13,25 @@ namespace Saxon.Hej.value
     {
         public static readonly DateTimeValue EPOCH = new DateTimeValue(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Unspecified), 0);
 
-        public DateTimeValue(DateTime local, int tzMinutes)
+        private static readonly Regex LEXICAL = new Regex("^" + YEAR + "-(?<month>[0-9]{2})-(?<day>[0-9]{2})T([0-9]{2}):([0-9]{2}):([0-9]{2})(?:\\.([0-9]+))?"
+                                                          + TIMEZONE_PATTERN + "\\z");
+
+        public DateTimeValue(DateTime local, int tzMinutes, int cycles = 0)
         {
             this.local = DateTime.SpecifyKind(local, DateTimeKind.Unspecified);
             this.tzMinutes = tzMinutes;
+            this.cycles = cycles;
+        }
+
+        /// <summary>
+        /// Parses the lexical form yyyy-mm-ddThh:mm:ss(.s+) with an optional timezone, year 0000 where the rules allow it;
+        /// T24:00:00 is the first instant of the next day (FORG0001 if invalid).
+        /// </summary>
+        public DateTimeValue(UnicodeString s, ConversionRules rules)
+        {
+            string text = Whitespace.trim(s.ToString());
+            Match m = matchLexical(text, LEXICAL, "dateTime");
+            local = makeDate(m, text, "dateTime", rules).Add(timeOfDay(m, text, "dateTime"));
         }
 
         /// <summary>The current date and time of the system clock, with the local timezone.</summary>
@@ -42,26 +58,26 @@ namespace Saxon.Hej.value
         {
             if (!hasTimezone())
             {
-                return new DateTimeValue(local, tz);
+                return new DateTimeValue(local, tz, cycles);
             }
-            return new DateTimeValue(local.AddMinutes(tz - tzMinutes), tz);
+            return new DateTimeValue(local.AddMinutes(tz - tzMinutes), tz, cycles);
         }
 
         public DateTimeValue add(DayTimeDurationValue duration)
         {
-            return new DateTimeValue(local.AddTicks(duration.getTicks()), tzMinutes);
+            return new DateTimeValue(local.AddTicks(duration.getTicks()), tzMinutes, cycles);
         }
 
         /// <summary>Seconds since 1970-01-01T00:00:00Z (a missing timezone taken as UTC).</summary>
         public BigDecimal secondsSinceEpoch()
         {
-            long ticks = toUtc(0).Ticks - DateTime.UnixEpoch.Ticks;
+            long ticks = toUtc(0) - DateTime.UnixEpoch.Ticks;
             return (BigDecimal)ticks / (BigDecimal)TimeSpan.TicksPerSecond;
         }
 
         public override string getStringValue()
         {
-            return local.ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + fractionString() + timezoneString();
+            return format("yyyy-MM-dd'T'HH:mm:ss") + fractionString() + timezoneString();
         }
     }
 }

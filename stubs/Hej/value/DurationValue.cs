@@ -16,7 +16,7 @@ namespace Saxon.Hej.value
         private static readonly Regex LEXICAL = new Regex(
             "^(-)?P(?:([0-9]+)Y)?(?:([0-9]+)M)?(?:([0-9]+)D)?(?:T(?:([0-9]+)H)?(?:([0-9]+)M)?(?:([0-9]+)(?:\\.([0-9]+))?S)?)?\\z");
 
-        // the instants at which XML Schema compares durations that have both months and days
+        // The instants at which XML Schema compares durations that have both months and days
         private static readonly DateTime[] REFERENCE =
             { new DateTime(1696, 9, 1), new DateTime(1697, 2, 1), new DateTime(1903, 3, 1), new DateTime(1903, 7, 1) };
 
@@ -93,7 +93,7 @@ namespace Saxon.Hej.value
             int result = 0;
             for (int i = 0; i < REFERENCE.Length; i++)
             {
-                int c = REFERENCE[i].AddMonths(months).AddTicks(ticks).CompareTo(REFERENCE[i].AddMonths(other.months).AddTicks(other.ticks));
+                int c = after(REFERENCE[i]).CompareTo(other.after(REFERENCE[i]));
                 if (i > 0 && c != result)
                 {
                     return SequenceTool.INDETERMINATE_ORDERING;
@@ -103,12 +103,19 @@ namespace Saxon.Hej.value
             return result;
         }
 
-        /// <summary>The canonical form, e.g. "-P1Y2M3DT4H5M6.5S", "PT0S".</summary>
+        /// <summary>The ticks of the instant this duration after start; whole 400-year cycles of months (4800) are added as ticks,
+        /// so that large durations stay within .NET dates.</summary>
+        private long after(DateTime start)
+        {
+            return start.AddMonths(months % 4800).Ticks + months / 4800 * CalendarValue.CYCLE_TICKS + ticks;
+        }
+
+        /// <summary>The canonical form, e.g. "-P1Y2M3DT4H5M6.5S", "PT0S" ("P0M" for a yearMonthDuration).</summary>
         public override string getStringValue()
         {
             if (months == 0 && ticks == 0)
             {
-                return "PT0S";
+                return getItemType().getBuiltInBaseType() == BuiltInAtomicType.YEAR_MONTH_DURATION ? "P0M" : "PT0S";
             }
             long m = Math.Abs((long)months);
             long t = Math.Abs(ticks);

@@ -17,20 +17,7 @@ namespace Saxon.Hej.value
         {
             string text = Whitespace.trim(s.ToString());
             Match m = matchLexical(text, LEXICAL, "time");
-            int hour = int.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture);
-            int minute = int.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
-            int second = int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
-            string fraction = m.Groups[4].Value;
-            if (hour == 24 && minute == 0 && second == 0 && fraction.Trim('0').Length == 0)
-            {
-                hour = 0;
-            }
-            if (hour > 23 || minute > 59 || second > 59)
-            {
-                throw invalidLexical(text, "time");
-            }
-            long ticks = fraction.Length == 0 ? 0 : long.Parse(fraction.PadRight(7, '0').Substring(0, 7), CultureInfo.InvariantCulture);
-            local = new DateTime(1972, 12, 31, hour, minute, second).AddTicks(ticks);
+            local = new DateTime(1972, 12, 31).AddTicks(timeOfDay(m, text, "time").Ticks % TimeSpan.TicksPerDay);
         }
 
         public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.TIME;

@@ -46,7 +46,7 @@ namespace Saxon.Impl.Parallel
                         var builder = new TinyBuilder(config.makePipelineConfiguration());
                         var reporter = new InvalidityReportGeneratorEE(config, builder);
                         reporter.setSchemaName(generator.getSchemaName());
-                        SchemaValidatorImpl copy = copyOf(validator, processor);
+                        SchemaValidatorImpl copy = CopyOf(validator, processor);
                         copy.setInvalidityHandler(reporter);
                         try
                         {
@@ -100,7 +100,7 @@ namespace Saxon.Impl.Parallel
         }
 
         /// <summary>A new validator with the settings of the given one, except its invalidity handler.</summary>
-        private static SchemaValidatorImpl copyOf(SchemaValidatorImpl validator, Processor processor)
+        private static SchemaValidatorImpl CopyOf(SchemaValidatorImpl validator, Processor processor)
         {
             var copy = new SchemaValidatorImpl(processor);
             copy.setLax(validator.isLax());

@@ -8,7 +8,8 @@ namespace Saxon.Hej.expr.sort
 {
     /// <summary>Stand-in for the comparison of typed values as XML Schema does it (for fixed and default
     /// values, enumerations and identity constraints): two sequences are equal when they have the same
-    /// length and each pair of items has the same primitive type and the same value.</summary>
+    /// length and each pair of items has the same primitive type and the same value (for dates and times, both with a
+    /// timezone or both without).</summary>
     public sealed class SimpleTypeComparison : IEqualityComparer<AtomicSequence>
     {
         private static readonly SimpleTypeComparison THE_INSTANCE = new SimpleTypeComparison();
@@ -37,7 +38,8 @@ namespace Saxon.Hej.expr.sort
             }
             for (int i = 0; i < x.Count; i++)
             {
-                if (x[i].getPrimitiveType() != y[i].getPrimitiveType() || !key(x[i]).Equals(key(y[i])))
+                if (x[i].getPrimitiveType() != y[i].getPrimitiveType() || !key(x[i]).Equals(key(y[i]))
+                    || x[i] is CalendarValue c && c.hasTimezone() != ((CalendarValue)y[i]).hasTimezone())
                 {
                     return false;
                 }
