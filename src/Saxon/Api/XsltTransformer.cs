@@ -100,9 +100,10 @@ namespace Saxon.Api
 
     public Uri BaseOutputUri {
         get {
-            // The stored string is parsed into a new Uri on every read. The getter therefore needs
-            // a base output URI that parses as an absolute URI.
-            return new Uri(s9Transformer.getBaseOutputURI());
+            // The stored string is parsed into a new Uri on every read. A missing value reads back
+            // as null, and a relative one as a relative Uri.
+            string baseOutput = s9Transformer.getBaseOutputURI();
+            return baseOutput == null ? null : new Uri(baseOutput, UriKind.RelativeOrAbsolute);
         }
         set {
             s9Transformer.setBaseOutputURI(value.ToString());
