@@ -227,10 +227,10 @@ namespace Saxon.Impl.Helpers
                 }
                 // With ignorable characters the match can be longer or shorter than s2, so the
                 // length of s2 is only a first guess.
-                int end = start + s2.length32();
+                int end = Math.Min(start + u2.Length, u1.Length);
                 if (comparer.Compare(u1.Substring(start, end - start), u2, options) == 0)
                 {
-                    return s1.substring(end);
+                    return s1.substring(codePointIndex(u1, end));
                 }
 
                 // Because of ignoreIdentical() there can be false positives.
@@ -246,21 +246,21 @@ namespace Saxon.Impl.Helpers
                 {
                     range++;
                     atStart = end - range < start;
-                    // This compares against the UnicodeString length while the slicing uses .NET
-                    // string indices; both are assumed to count the same units.
-                    atEnd = end + range >= s1.length();
+                    // This compares against the .NET string length, in the same units that the
+                    // slicing uses.
+                    atEnd = end + range >= u1.Length;
                     if (!atEnd)
                     {
                         if (comparer.Compare(u1.Substring(start, end + range - start), u2, options) == 0)
                         {
-                            return s1.substring(end + range);
+                            return s1.substring(codePointIndex(u1, end + range));
                         }
                     }
                     if (!atStart)
                     {
                         if (comparer.Compare(u1.Substring(start, end - range - start), u2, options) == 0)
                         {
-                            return s1.substring(end - range);
+                            return s1.substring(codePointIndex(u1, end - range));
                         }
                     }
                 } while (!(atEnd && atStart));
@@ -272,6 +272,19 @@ namespace Saxon.Impl.Helpers
                 return new StringValue(s.Substring(from));
             }
 
+            private static int codePointIndex(String s, int index)
+            {
+                int n = 0;
+                for (int i = 0; i < index; i++)
+                {
+                    if (!char.IsLowSurrogate(s[i]))
+                    {
+                        n++;
+                    }
+                }
+                return n;
+            }
+
             public UnicodeString substringBefore(UnicodeString s1, UnicodeString s2)
             {
                 String u1 = s1.ToString();
@@ -281,9 +294,9 @@ namespace Saxon.Impl.Helpers
                 {
                     return EmptyUnicodeString.getInstance();
                 }
-                // The match index comes from the .NET string and is used directly as an index into
-                // s1.
-                return s1.substring(0, start);
+                // The match index comes from the .NET string and is converted to a code-point index
+                // into s1.
+                return s1.substring(0, codePointIndex(u1, start));
             }
 
 
