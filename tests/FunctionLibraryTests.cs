@@ -67,6 +67,13 @@ namespace Tests
         }
 
         [Fact]
+        public void DecodeStringTakesTheByteOrderMarkAtTheOffset()
+        {
+            Base64BinaryValue bytes = new Base64BinaryValue(new byte[] { 0, 0, 0xFE, 0xFF, 0, 0x42 });
+            Assert.Equal("B", Call(Bin, "decode-string", bytes, new StringValue("utf-16"), new Int64Value(2)).head().getStringValue());
+        }
+
+        [Fact]
         public void AnUnknownEncodingIsReportedAsSuch()
         {
             StringValue unknown = new StringValue("no-such");

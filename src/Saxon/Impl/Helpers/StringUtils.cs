@@ -51,12 +51,12 @@ namespace Saxon.Impl.Helpers {
         }
 
         public static string decode(byte[] value, int offset, int len, string encodingName) {
-            // For "utf-16", a BOM in the first two bytes of the array picks the byte order.
+            // For "utf-16", a BOM in the first two bytes of the slice picks the byte order.
             // Otherwise the name is passed on as given.
-            if (stringEqualsIgnoreCase(encodingName, "utf-16") && value.Length >= 2) {
-                if (value[0] == (byte) 0xFE && value[1] == (byte) 0xFF) {
+            if (stringEqualsIgnoreCase(encodingName, "utf-16") && len >= 2) {
+                if (value[offset] == (byte) 0xFE && value[offset + 1] == (byte) 0xFF) {
                     encodingName = "UTF-16BE";
-                } else if (value[0] == (byte) 0xFF && value[1] == (byte) 0xFE) {
+                } else if (value[offset] == (byte) 0xFF && value[offset + 1] == (byte) 0xFE) {
                     encodingName = "UTF-16LE";
                 }
             }
