@@ -47,8 +47,8 @@ namespace Saxon.Impl.Overrides
                 throw new NoSuchElementException();
             }
             int codepoint = innerIterator.next();
-            // Advancing as soon as a segment runs out keeps finished accurate. An empty segment
-            // after the first, though, would leave innerIterator with nothing to return.
+            // Advancing as soon as a segment runs out keeps finished accurate. Empty segments
+            // are skipped by lookAhead, so innerIterator always has something to return.
             if (!innerIterator.hasNext())
             {
                 lookAhead();
@@ -58,14 +58,15 @@ namespace Saxon.Impl.Overrides
 
         private void lookAhead()
         {
-            if (outerIterator.MoveNext())
+            while (outerIterator.MoveNext())
             {
                 innerIterator = outerIterator.Current.codePoints();
+                if (innerIterator.hasNext())
+                {
+                    return;
+                }
             }
-            else
-            {
-                finished = true;
-            }
+            finished = true;
         }
     }
 }
