@@ -1179,7 +1179,7 @@ namespace Saxon.Eej.config
             // XSIAttributeHandler before reaching the ValidationStack.
             validator = attInheritor;
 
-            vc.startValidation(location.getSystemId());
+            vc.startValidation(location == null ? null : location.getSystemId());
 
             return validator;
         }
