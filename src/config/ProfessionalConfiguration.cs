@@ -768,8 +768,12 @@ namespace Saxon.Eej.config
             // runs only when licensed.
             checkLicensedFeature(8,
                     "saxon:" + localName + "#" + arity, -1);
-            // The vendor set is null until getBuiltInExtensionLibraryList has built it. A call
-            // made before that point will dereference null.
+            // The vendor set is null until getBuiltInExtensionLibraryList has built it, so the
+            // list is built here if that has not happened yet.
+            if (vendorFunctionSet == null)
+            {
+                getBuiltInExtensionLibraryList();
+            }
             return getVendorFunctionSet().makeFunction(localName, arity);
         }
 
