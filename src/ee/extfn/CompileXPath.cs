@@ -270,7 +270,7 @@ namespace Saxon.Eej.ee.extfn
             {
                 // A "type" of "pattern" compiles the text as a pattern. Anything else, including
                 // no type, compiles it as an expression.
-                if (kind != null && "pattern".Equals(kind.getUnicodeStringValue()))
+                if (kind != null && "pattern".Equals(kind.getStringValue()))
                 {
                     expr = Pattern.make(exprText, ic, null);
                 }
@@ -468,6 +468,7 @@ namespace Saxon.Eej.ee.extfn
             public override Expression bind(SymbolicName.F functionName, Expression[] staticArgs, StaticContext env, IList<string> reasons)
             {
                 UserFunction fn = MapUtils.Get(lib, functionName);
+                if (fn == null) return null;
                 // Binding replaces the stored function's parameters with untyped ones sized to the
                 // call's argument count, whatever the declared types were.
                 UserFunctionParameter[] declaredParams = new UserFunctionParameter[staticArgs.Length];
