@@ -73,6 +73,15 @@ namespace Tests
             Assert.Equal("B", Call(Bin, "decode-string", bytes, new StringValue("utf-16"), new Int64Value(2)).head().getStringValue());
         }
 
+        [Theory]
+        [InlineData("notation declaration")]
+        [InlineData("identity-constraint definition")]
+        public void SchemaLooksUpTheSingularKinds(string kind)
+        {
+            // No such component in the schema: an empty result, not an unknown-kind error.
+            Assert.Null(Call(Vendor, "schema", new StringValue(kind), new QNameValue("", "", "none")).head());
+        }
+
         [Fact]
         public void AnUnknownEncodingIsReportedAsSuch()
         {

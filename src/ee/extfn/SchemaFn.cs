@@ -153,12 +153,13 @@ namespace Saxon.Eej.ee.extfn
                     ModelGroupDefinition md = config.getSuperSchema().getGroup(name);
                     return getComponentInfo(config, md);
 
-                // These two kinds use the plural spelling even in this singular lookup, so
-                // "notation declaration" falls through to the unknown-kind error.
+                // These two kinds also accept the plural spelling in this singular lookup.
+                case "notation declaration":
                 case "notation declarations":
                     Notation no = config.getSuperSchema().getNotation(name);
                     return getComponentInfo(config, no);
 
+                case "identity-constraint definition":
                 case "identity-constraint definitions":
                     IdentityConstraint ic = config.getSuperSchema().getIdentityConstraint(name);
                     return getComponentInfo(config, ic);
