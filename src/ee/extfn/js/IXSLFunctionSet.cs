@@ -141,9 +141,13 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
 
         public override Sequence call(XPathContext context, Sequence[] arguments) {
 
-            // Returns the controller's global context item as is. This may be absent, which the
-            // OPT cardinality permits.
-            return context.getController().getGlobalContextItem();
+            // Returns the controller's global context item, or an empty sequence when it is
+            // absent, which the OPT cardinality permits.
+            Item item = context.getController().getGlobalContextItem();
+            if (item == null) {
+                return EmptySequence.getInstance();
+            }
+            return item;
         }
     }
 
