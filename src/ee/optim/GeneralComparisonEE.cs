@@ -172,6 +172,27 @@ namespace Saxon.Eej.ee.optim
 
             // Both operands are multi-valued
 
+            if (singletonOperator != Token.FEQ) {
+                List<AtomicValue> rhsValues = new List<AtomicValue> { (AtomicValue)item2, (AtomicValue)item2b };
+                AtomicValue rv;
+                while ((rv = (AtomicValue)iter2.next()) != null) {
+                    rhsValues.Add(rv);
+                }
+
+                SequenceIterator lhsAll = PrependTwo(item1, item1b, iter1);
+                AtomicValue lv;
+                while ((lv = (AtomicValue)lhsAll.next()) != null) {
+                    foreach (AtomicValue r in rhsValues) {
+                        if (CompareOneToOne(lv, r, context)) {
+                            lhsAll.close();
+                            return true;
+                        }
+                    }
+                }
+
+                return false;
+            }
+
             return HashJoin(PrependTwo(item1, item1b, iter1), PrependTwo(item2, item2b, iter2), context, comparer);
         }
 
