@@ -66,6 +66,7 @@ namespace Saxon.Eej.ee.optim
                 // this happens for expressions that were lifted to the global level by an earlier phase of optimization.
                 // The global extraction phase must not also extract them
                 markSubtreeIneligible(expr);
+                markAncestorsIneligible(expr);
                 return 100;
             }
 
