@@ -163,7 +163,9 @@ namespace Saxon.Eej.ee.optim
 				    let.setRequiredType(getSearchExpression().getStaticType());
 				    Expression c2 = new GeneralComparisonEE(
 				    		getUseExpression(), Token.EQUALS, new LocalVariableReference(let));
-				    c2 = c2.typeCheck(visitor, contextItemType);
+				    ItemType it = getBaseExpression().getItemType();
+				    ContextItemStaticInfo cit = visitor.getConfiguration().makeContextItemStaticInfo(it, false);
+				    c2 = c2.typeCheck(visitor, cit);
 				    let.setAction(new FilterExpression(getBaseExpression(), c2));
 				    ExpressionTool.copyLocationInfo(this, let);
 				    return let.optimize(visitor, contextItemType);
