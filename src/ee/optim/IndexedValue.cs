@@ -71,9 +71,12 @@ namespace Saxon.Eej.ee.optim
                 }
             }
 
-            // The index is queried outside the lock. MultiIndex itself adds to its index list
-            // without any locking.
-            return index.findItems(use, values, convertUntypedToOther, firstOnly, comparer.getCollator(), context);
+            // The index is queried under a lock on the index itself. MultiIndex adds to its index
+            // list without any locking of its own.
+            lock (index)
+            {
+                return index.findItems(use, values, convertUntypedToOther, firstOnly, comparer.getCollator(), context);
+            }
         }
 
         public override bool containsNode(NodeInfo sought)
