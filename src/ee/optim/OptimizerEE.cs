@@ -1909,8 +1909,8 @@ namespace Saxon.Eej.ee.optim
 
             if (!info.makeIndex())
             {
-                // Returns null, not choose, when the index cannot be built.
-                return null;
+                // Returns the original choose when the index cannot be built.
+                return choose;
             }
 
             return new SwitchExpression(info);
