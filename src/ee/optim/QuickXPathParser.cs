@@ -160,6 +160,10 @@ namespace Saxon.Eej.ee.optim
 
             patterns[key(Token.FUNCTION, Token.NAME, Token.RPAR)] = (tokens, env) =>
             {
+                if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE)
+                {
+                    return null;
+                }
 
                 var fName = verifyFunctionQName(tokens[0], env);
 
