@@ -129,7 +129,11 @@ namespace Saxon.Eej.ee.optim {
 
         // from GroundedValue.subsequence()
         public GroundedValue subsequence(int start, int length) {
-            if (start >= end) {
+            if (start < 0) {
+                length += start;
+                start = 0;
+            }
+            if (start >= end || length <= 0) {
                 return EmptySequence.getInstance();
             }
             // A length that would run past end is cut back, so that the slots beyond end are never
