@@ -25,8 +25,8 @@ namespace Saxon.Eej.ee.optim {
         /// <summary>
         /// Linear scan over the first end entries of the array, evaluating the key expression with
         /// each node as the context item and comparing every resulting key with every sought value.
-        /// Results come back in array order; a node whose keys match more than once is added once
-        /// per match when firstOnly is false.
+        /// Results come back in array order; a node whose keys match more than once is added only
+        /// once when firstOnly is false.
         /// </summary>
         public override SequenceIterator findItems(Expression use, SequenceIterator values, bool convertUntypedToOther, bool firstOnly, AtomicComparer comparer, XPathContext context) {
             System.Collections.Generic.IList<Item> reslt = new System.Collections.Generic.List<Item>(); // should usually be empty, we don't size it
@@ -75,11 +75,13 @@ namespace Saxon.Eej.ee.optim {
                                     return SingletonIterator.makeIterator(value[j]);
                                 } else {
                                     reslt.Add(value[j]);
+                                    goto nextNode;
                                 }
                             }
                         }
                     }
                 } // next item in iterator
+                nextNode: ;
             } // next item in array
 
             return new ListIterator.Of<Item>(reslt);
