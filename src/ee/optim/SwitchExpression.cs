@@ -91,11 +91,10 @@ namespace Saxon.Eej.ee.optim {
             this.actions = new List<Operand>(actions.Count);
             foreach (Operand a in actions) {
                 // Each action is copied once more here with a fresh rebinding map, even though
-                // copy() has already copied it. The role also changes from CHOICE_ACTION to
-                // SAME_FOCUS_ACTION.
-                this.actions.Add(new Operand(this, a.getChildExpression().copy(new RebindingMap()), OperandRole.SAME_FOCUS_ACTION));
+                // copy() has already copied it. The role stays CHOICE_ACTION.
+                this.actions.Add(new Operand(this, a.getChildExpression().copy(new RebindingMap()), Choose.CHOICE_ACTION));
             }
-            defaultActionOp = new Operand(this, otherwise, OperandRole.SAME_FOCUS_ACTION);
+            defaultActionOp = new Operand(this, otherwise, Choose.CHOICE_ACTION);
             this.collation = collation;
         }
 
