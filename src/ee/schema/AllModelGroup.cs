@@ -399,8 +399,8 @@ namespace Saxon.Eej.ee.schema {
                     return "The derived type has a lower minOccurs (" + subp.getMinOccurs() +
                             ") than the base type (" + all.getMinOccurs() + ")";
                 }
-                if (all.getMaxOccurs() > 0 && all.getMaxOccurs() < subp.getMaxOccurs()) {
-                    return "The derived type has a greater maxOccurs (" + subp.getMaxOccurs() +
+                if (all.getMaxOccurs() > 0 && (subp.getMaxOccurs() == -1 || all.getMaxOccurs() < subp.getMaxOccurs())) {
+                    return "The derived type has a greater maxOccurs (" + (subp.getMaxOccurs() == -1 ? "unbounded" : "" + subp.getMaxOccurs()) +
                             ") than the base type (" + all.getMaxOccurs() + ")";
                 }
                 if (subg is AllModelGroup || subg is SequenceModelGroup || subg is ModelGroupDefinition) {
