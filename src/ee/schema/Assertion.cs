@@ -135,6 +135,10 @@ namespace Saxon.Eej.ee.schema {
                     context.setVariable(getValueVariable(), value != null ? (Sequence)value : EmptySequence.getInstance());
                 }
                 return ExpressionTool.effectiveBooleanValue(condition.iterate(context));
+            } catch (UncheckedXPathException err) {
+                context.getErrorReporter().report(
+                        new XmlProcessingException(err.getXPathException()).asWarning());
+                return false;
             } catch (XPathException err) {
                 context.getErrorReporter().report(
                         new XmlProcessingException(err).asWarning());
