@@ -320,7 +320,7 @@ namespace Saxon.Eej.ee.schema
                 // The fixed or default lexical form is converted to a typed value only after the
                 // type is known to be valid, using the declaration's namespace resolver for
                 // prefixed values.
-                ok = valueConstraint.makeTypedValue(compiler, actualType, getNamespaceResolver(), this);
+                ok = ok && valueConstraint.makeTypedValue(compiler, actualType, getNamespaceResolver(), this);
             }
 
             return ok;
@@ -337,12 +337,12 @@ namespace Saxon.Eej.ee.schema
 
         public Boolean isSameDeclaration(AttributeDecl other) {
 
-            // Declarations count as the same when they are the same object, share a fingerprint
-            // and a location, or are in the XML namespace; the last test makes any xml-namespace
-            // declaration match regardless of the other.
+            // Declarations count as the same when they are the same object, or share a fingerprint
+            // and either a location or the XML namespace; the last test makes an xml-namespace
+            // declaration match any other declaration of the same name.
             return this == other ||
-                getFingerprint() == other.getFingerprint() && hasSameLocation(other) ||
-                    getTargetNamespace().Equals(NamespaceConstant.XML);
+                getFingerprint() == other.getFingerprint() && (hasSameLocation(other) ||
+                    getTargetNamespace().Equals(NamespaceConstant.XML));
         }
 
         public Boolean isNillable()
