@@ -28,7 +28,7 @@ namespace Saxon.Eej.ee.schema {
         }
 
         public override void checkFacetRestriction(UserSimpleType type, SimpleType @base, SchemaCompiler compiler) {
-            if (!(@base is UserListType)) {
+            if (!@base.isListType()) {
                 throw new SchemaException("The saxon:distinct facet is allowed only on list types");
             }
         }
