@@ -126,9 +126,9 @@ namespace Saxon.Eej.ee.schema
 
         public bool isEmpty()
 		{
-			// This counts the unsimplified particles, so a group holding only pointless empty
-			// groups is not treated as empty here.
-			return getParticles().Count == 0;
+			// This counts the simplified particles, so a group holding only pointless empty
+			// groups is treated as empty here.
+			return getSimplifiedContentModel().Count == 0;
 		}
 
 
