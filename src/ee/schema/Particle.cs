@@ -76,14 +76,14 @@ namespace Saxon.Eej.ee.schema
 
 		/// <summary>
 		/// Examples: (1, UNBOUNDED) gives one-or-more, (0, 5) zero-or-more, (0, 1) zero-or-one, (1,
-		/// 1) exactly one. A maxOccurs of 0 gives 0. In the many branch any minOccurs other than 1,
-		/// including 2, gives zero-or-more.
+		/// 1) exactly one. A maxOccurs of 0 gives 0. In the many branch only a minOccurs of 0
+		/// gives zero-or-more; any other minOccurs, including 2, gives one-or-more.
 		/// </summary>
 		public static int computeParticleCardinality(int minOccurs, int maxOccurs)
 		{
 			if (maxOccurs == UNBOUNDED || maxOccurs > 1)
 			{
-				if (minOccurs == 1)
+				if (minOccurs != 0)
 				{
 					return StaticProperty.ALLOWS_ONE_OR_MORE;
 				}
