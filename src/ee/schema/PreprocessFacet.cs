@@ -284,8 +284,12 @@ namespace Saxon.Eej.ee.schema
                     case "action":
                         return action.getComponentAsFunction();
                     case "reverse action":
-                        // There is no null check here, unlike postprocess. Asking for "reverse
-                        // action" is only meaningful when a reverse action exists.
+                        // As in postprocess, a missing reverse action is allowed; asking for
+                        // "reverse action" then yields an empty sequence.
+                        if (reverseAction == null)
+                        {
+                            return EmptySequence.getInstance();
+                        }
                         return reverseAction.getComponentAsFunction();
                     case "fixed":
                         return BooleanValue.get(isFixed());
