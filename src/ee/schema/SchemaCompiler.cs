@@ -492,7 +492,9 @@ namespace Saxon.Eej.ee.schema
             preparedSchema = ps;
             // The automata are built and checked only after the whole merged schema has been
             // validated, because validation is what schedules them.
-            ps.validate(this);
+            if (!ps.validate(this)) {
+                throw new SchemaException("The schema is invalid");
+            }
             makeAllAutomata();
             checkAllAutomata();
 
@@ -630,7 +632,7 @@ namespace Saxon.Eej.ee.schema
             // Warnings raised inside the override stylesheet are pointed at a descriptive
             // pseudo-location rather than the stylesheet itself. The -1 values mean no line or
             // column is known.
-            if (locator.getSystemId() != null && locator.getSystemId().EndsWith("override.xsl")) {
+            if (locator != null && locator.getSystemId() != null && locator.getSystemId().EndsWith("override.xsl")) {
                 locator = new Loc("schema_document_resulting_from_override_processing", -1, -1);
             }
             XmlProcessingIncident err = (XmlProcessingIncident)new XmlProcessingIncident(message, "SXWN9000", locator).asWarning();
