@@ -1471,8 +1471,8 @@ namespace Saxon.Eej.ee.schema
 
 
                 string maxOccurs = attributes.getValue("", "maxOccurs");
-                // -1 stands for unbounded, and an absent maxOccurs is also read as unbounded.
-                int maxO = -1;
+                // -1 stands for unbounded; maxOccurs defaults to 1 when absent.
+                int maxO = 1;
                 if (maxOccurs != null)
                 {
                     maxOccurs = maxOccurs.Trim();
