@@ -108,7 +108,7 @@ namespace Saxon.Eej.ee.schema
 
         private void tryToResolve(PreparedSchema schema)
         {
-            // Only element and attribute references can be resolved here. Any other symbol space
+            // References to components other than types are resolved here. Any other symbol space
             // throws an exception.
             switch (symbolSpace)
             {
@@ -117,6 +117,18 @@ namespace Saxon.Eej.ee.schema
                     break;
                 case SymbolSpace.ATTRIBUTE:
                     target = schema.getAttributeDecl(getTargetComponentName());
+                    break;
+                case SymbolSpace.ATTRIBUTE_GROUP:
+                    target = schema.getAttributeGroup(getTargetComponentName());
+                    break;
+                case SymbolSpace.GROUP:
+                    target = schema.getGroup(getTargetComponentName());
+                    break;
+                case SymbolSpace.NOTATION:
+                    target = schema.getNotation(getTargetComponentName());
+                    break;
+                case SymbolSpace.IDENTITY_CONSTRAINT:
+                    target = schema.getIdentityConstraint(getTargetComponentName());
                     break;
                 default:
                     throw new IllegalStateException();
