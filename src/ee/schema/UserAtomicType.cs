@@ -206,7 +206,7 @@ namespace Saxon.Eej.ee.schema
          */
         public bool isOrdered(bool optimistic)
         {
-            return ((AtomicType)getPrimitiveItemType()).isOrdered(false);
+            return ((AtomicType)getPrimitiveItemType()).isOrdered(optimistic);
         }
 
         /**
@@ -566,7 +566,7 @@ namespace Saxon.Eej.ee.schema
         public string getSharedInstance(string value)
         {
             // When no enumeration facet is present, the value is returned unchanged.
-            var facet = (EnumerationFacetSet)getFacet(typeof(EnumerationFacet));
+            var facet = (EnumerationFacetSet)getFacet(typeof(EnumerationFacetSet));
             if (facet == null)
             {
                 return value;
