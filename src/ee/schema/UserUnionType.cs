@@ -171,10 +171,13 @@ namespace Saxon.Eej.ee.schema
                 }
                 else
                 {
-                    // Reaching here means the type is not plain and has no list member. A
-                    // non-plain union with no list member has a union base type, which isPlainType
-                    // checks first, so the cast succeeds.
-                    return ((UserUnionType)getBaseType()).getResultTypeOfCast();
+                    // Reaching here means the type is not plain and has no list member. A union
+                    // base type is asked for its result; otherwise at most one atomic value results.
+                    if (getBaseType() is UserUnionType)
+                    {
+                        return ((UserUnionType)getBaseType()).getResultTypeOfCast();
+                    }
+                    return SequenceType.makeSequenceType(BuiltInAtomicType.ANY_ATOMIC, StaticProperty.ALLOWS_ZERO_OR_ONE);
                 }
             }
             catch (MissingComponentException)
@@ -302,7 +305,7 @@ namespace Saxon.Eej.ee.schema
                     compiler.error("The definition of the union type " + getDescription() + " is circular", this);
                     return false;
                 default:
-                    base.validate(compiler);
+                    ok = base.validate(compiler);
                     setValidationStatus(SchemaValidationStatus.VALIDATING);
 
                     // checks on the member types
@@ -311,7 +314,7 @@ namespace Saxon.Eej.ee.schema
                     // VALIDATING.
                     lookForCycles(new Stack<SchemaComponent>(), compiler);
 
-                    setValidationStatus(SchemaValidationStatus.VALIDATED);
+                    setValidationStatus(ok ? SchemaValidationStatus.VALIDATED : SchemaValidationStatus.INVALID);
                     return ok;
             }
         }
