@@ -24,8 +24,7 @@ namespace Saxon.Eej.ee.schema
         private UnicodeString lexicalForm;
         private AtomicSequence typedValue;
         /// <summary>
-        /// Set only by setValue. Until then it stays 0 and may not match the hash of the initial
-        /// untyped string value.
+        /// Set only by setValue. It stays 0 while there is no typed value.
         /// </summary>
         private int comparisonHashCode;
 
@@ -82,7 +81,7 @@ namespace Saxon.Eej.ee.schema
             {
                 // Until makeTypedValue runs, the typed value is the lexical form as an untyped
                 // string. A null lexical form leaves the typed value null.
-                typedValue = new StringValue(lexicalForm);
+                setValue(new StringValue(lexicalForm));
             }
         }
 
