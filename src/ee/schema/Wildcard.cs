@@ -862,11 +862,11 @@ namespace Saxon.Eej.ee.schema {
             {
                 throw new IllegalStateException("Invalid wildcard");
             }
-            // An empty whitelist is reset to null here, which turns "allow nothing" into ##any; it
+            // An empty whitelist is kept as an empty set, so "allow nothing" stays distinct from ##any; it
             // can only come from two empty whitelists.
             if (result.allowedNamespaces != null && result.allowedNamespaces.Count == 0)
             {
-                result.allowedNamespaces = null;
+                result.setNoNamespacesAllowed();
             }
             if (result.disallowedNamespaces != null && result.disallowedNamespaces.Count == 0)
             {
