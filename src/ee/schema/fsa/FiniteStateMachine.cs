@@ -427,7 +427,7 @@ namespace Saxon.Eej.ee.schema.fsa
             // matched by a base type whose initial state may also end.
             if (sub.initialState.isFinalState() && sub.initialState.getMinOccurs() <= 0) {
                 finishingStates.Add(sub.initialState);
-                if (!(@base.initialState.isFinalState() && sub.initialState.getMinOccurs() <= 0)) {
+                if (!(@base.initialState.isFinalState() && @base.initialState.getMinOccurs() <= 0)) {
                     return "The derived type permits empty content, but the base type does not";
                 }
             }
