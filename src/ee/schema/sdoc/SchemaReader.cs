@@ -80,7 +80,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         {
             try
             {
-                Source?[]? sources = compiler.getSchemaURIResolver().resolve(targetNamespace, baseURI, relativeURIs);
+                Source?[]? sources = compiler.getSchemaURIResolver()?.resolve(targetNamespace, baseURI, relativeURIs);
                 if (sources == null)
                 {
                     sources = new StandardSchemaResolver(compiler.getConfiguration())
