@@ -457,7 +457,6 @@ namespace Saxon.Eej.ee.schema.sdoc
 				workingType = t;
 				// Errors in the union branch only set the status, so every member is checked and
 				// reported before the result is returned.
-				return getFixupStatus() != SchemaValidationStatus.INVALID;
 			}
 			else
 			{
