@@ -134,12 +134,13 @@ namespace Saxon.Eej.ee.schema.sdoc
 									// listed name is not a known type.
 									ISet<StructuredQName> names = parseListOfQNames(att.getValue(), namespaces);
 									found = true;
+									foundAttribute = true;
 									foreach (StructuredQName name in names)
 									{
 										if (!isAutomaticallyKnownTypeName(name))
 										{
 											found = false;
-											foundAttribute = true;
+											foundAttribute = false;
 											break;
 										}
 									}
@@ -158,12 +159,13 @@ namespace Saxon.Eej.ee.schema.sdoc
 								case "facetUnavailable":
 									ISet<StructuredQName> names2 = parseListOfQNames(att.getValue(), namespaces);
 									found = true;
+									foundAttribute = true;
 									foreach (StructuredQName name in names2)
 									{
 										if (!isKnownFacetName(name))
 										{
 											found = false;
-											foundAttribute = true;
+											foundAttribute = false;
 											break;
 										}
 									}
