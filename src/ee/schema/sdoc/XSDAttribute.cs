@@ -178,7 +178,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 			{
 				// Defaults are ignored for xsi attributes. declaredName is null here if neither
 				// name nor ref was given.
-				if (!declaredName.hasURI(NamespaceConstant.XSI)) {
+				if (declaredName == null || !declaredName.hasURI(NamespaceConstant.XSI)) {
 					// A use-level constraint takes priority; a top-level declaration has no use,
 					// so the constraint goes on the declaration.
 					ValueConstraint vc = new ValueConstraint(ValueConstraint.Variety.DEFAULT, StringView.tidy(pname));
@@ -194,7 +194,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 			pname = atts.getValue("", "fixed");
 			if (pname != null) 
 			{
-				if (atts.getValue("", "default") != null && ! declaredName.hasURI(NamespaceConstant.XSI)) 
+				if (atts.getValue("", "default") != null && (declaredName == null || ! declaredName.hasURI(NamespaceConstant.XSI))) 
 				{
 					mutuallyExclusiveAttributes("fixed", "default");
 				}
