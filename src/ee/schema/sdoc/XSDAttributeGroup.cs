@@ -205,6 +205,11 @@ namespace Saxon.Eej.ee.schema.sdoc
                 if (isRef)
                 {
                     error("An attribute group redefinition must not be a reference");
+                    return;
+                }
+                if (attributeGroupDecl == null)
+                {
+                    return; // error will have been already diagnosed
                 }
                 // Self-references are renamed so the old group stays reachable; the result is the
                 // old group if one was referenced, else null.
