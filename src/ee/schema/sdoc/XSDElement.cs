@@ -307,11 +307,11 @@ namespace Saxon.Eej.ee.schema.sdoc
                     }
                     elementParticle.setMaxOccurs(max);
                 } else {
-                    // With minOccurs present and maxOccurs absent, maxOccurs takes the value of
-                    // minOccurs when that is positive, and 1 otherwise. For example, minOccurs="3"
-                    // alone gives maxOccurs 3, and minOccurs="0" alone gives maxOccurs 1.
+                    // With minOccurs present and maxOccurs absent, maxOccurs takes the default
+                    // value 1. For example, minOccurs="3" alone is an error, and minOccurs="0"
+                    // alone gives maxOccurs 1.
                     if (min > 0) {
-                        elementParticle.setMaxOccurs(min);
+                        elementParticle.setMaxOccurs(1);
                     } else {
                         elementParticle.setMaxOccurs(1);
                     }
@@ -501,18 +501,19 @@ namespace Saxon.Eej.ee.schema.sdoc
                     default:
                         break;
                 }
-                // When the latest alternative has a test, a default alternative is built that uses
-                // the declared type, or anyType when no type is set (fingerprint -1).
-                if (alternative != null && alternative.getCondition() != null) {
-                    EnterpriseConfiguration config = (EnterpriseConfiguration)getConfiguration();
-                    alternative = new TypeAlternative(config, null, null);
-                    int fp0 = element.getTypeFingerprint();
-                    if (fp0 == -1) {
-                        fp0 = StandardNames.XS_ANY_TYPE;
-                    }
-                    alternative.setTypeReference(new TypeReference(fp0, config, element));
-                    alternative.setLocator(this);
+            }
+            // When the latest alternative has a test, a default alternative is built that uses
+            // the declared type, or anyType when no type is set (fingerprint -1).
+            if (alternative != null && alternative.getCondition() != null) {
+                EnterpriseConfiguration config = (EnterpriseConfiguration)getConfiguration();
+                alternative = new TypeAlternative(config, null, null);
+                int fp0 = element.getTypeFingerprint();
+                if (fp0 == -1) {
+                    fp0 = StandardNames.XS_ANY_TYPE;
                 }
+                alternative.setTypeReference(new TypeReference(fp0, config, element));
+                alternative.setLocator(this);
+                element.addTypeAlternative(alternative);
             }
         }
 
