@@ -255,14 +255,19 @@ namespace Saxon.Eej.ee.schema.sdoc
                 }
             }
 
+            // Nothing is read when no location, resolver or built-in resource gave a source.
+            if (resolvedModule == null)
+            {
+                return;
+            }
+
             // Now read the schema document
             SchemaDocument doc = null;
             int errors;
             try
             {
                 var pipe = getSchemaNodeFactory().getPipelineConfiguration();
-                // resolvedModule may still be null here when no location, resolver or built-in
-                // resource gave a source.
+                // resolvedModule is not null here; the case with no source has returned above.
                 doc = SchemaReader.read(resolvedModule, compiler, pipe, null);
                 XSDSchema importedXSD = doc.getXSDSchema();
                 errors = doc.getXSDSchema().getErrorCount();
