@@ -116,7 +116,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void handleSchemaException(string schemaLocation, SchemaException e)
         {
             Exception cause = e.getException();
-            if (isFileNotFoundException(cause))
+            if (cause != null && isFileNotFoundException(cause))
             {
                 warning("Included schema document " + schemaLocation + " cannot be located: " +
                     cause.GetType().Name + " (" + cause.Message + ")");
