@@ -89,7 +89,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 // A document that was already loaded under this target namespace cannot be
                 // overridden here, because its components have already been compiled without the
                 // override.
-                if (sc.getExistingSchemaDocument(sl, getXSDSchema().getTargetNamespace()) != null)
+                if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchema().getTargetNamespace()) != null)
                 {
                     error("Saxon can't handle overriding of a schema document that has already been loaded by a different route");
                     return;
