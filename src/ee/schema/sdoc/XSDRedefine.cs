@@ -78,7 +78,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 }
 
                 // Check that we haven't already included this schema document a different way.
-                if (sc.getExistingSchemaDocument(sl, getXSDSchema().getTargetNamespace()) != null)
+                if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchema().getTargetNamespace()) != null)
                 {
                     error("Saxon can't handle redefinition of a schema document that has already been loaded by a different route");
                     return;
