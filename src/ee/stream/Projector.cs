@@ -182,7 +182,7 @@ namespace Saxon.Eej.ee.stream
         public override void comment(UnicodeString chars, Location locationId, int properties)
         {
             inputNodes++;
-            if (level > copyAllLevel)
+            if (level >= copyAllLevel)
             {
                 base.comment(chars, locationId, properties);
                 outputNodes++;
@@ -206,7 +206,7 @@ namespace Saxon.Eej.ee.stream
         public override void processingInstruction(String target, UnicodeString data, Location locationId, int properties)
         {
             inputNodes++;
-            if (level > copyAllLevel)
+            if (level >= copyAllLevel)
             {
                 base.processingInstruction(target, data, locationId, properties);
                 outputNodes++;
