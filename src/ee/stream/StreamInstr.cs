@@ -362,13 +362,13 @@ namespace Saxon.Eej.ee.stream
             }
             catch (QuitParsingException)
             {
-                // An early exit during parsing is logged when timing is on and then rethrown to
-                // the caller.
+                // An early exit during parsing is logged when timing is on and then treated as
+                // normal completion.
                 if (timing)
                 {
                     controller.getConfiguration().getLogger().info("Streaming " + href + " : early exit ");
                 }
-                throw;
+                return;
             }
 
         }
