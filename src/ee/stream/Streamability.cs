@@ -169,7 +169,7 @@ namespace Saxon.Eej.ee.stream
             // Backwards-compatible code is rejected outright, before any operand is examined.
             if (target.getRetainedStaticContext().isBackwardsCompatibility())
             {
-                reasons.Add("Instructions with effective version='1.0' are not streamable");
+                reasons?.Add("Instructions with effective version='1.0' are not streamable");
                 return PostureAndSweep.ROAMING_AND_FREE_RANGING;
             }
             Operand consumer = null;
@@ -634,7 +634,7 @@ namespace Saxon.Eej.ee.stream
             // With no earlier consumer, the call itself must read ahead to the end of the node.
             if (!foundConsumer)
             {
-                reasons.Add("A call to accumulator-after() is consuming when there are no preceding consuming instructions");
+                reasons?.Add("A call to accumulator-after() is consuming when there are no preceding consuming instructions");
                 return Sweep.CONSUMING;
             }
             return Sweep.MOTIONLESS;
