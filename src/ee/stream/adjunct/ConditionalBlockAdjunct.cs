@@ -79,6 +79,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
             private int level = 0;
             private bool watchForDocumentChildren;
             private readonly bool consumingArgIsOnEmpty;
+            private bool emptyBeforeStream = true;
 
             internal ConditionalBlockFeed(ConditionalBlock exp, int arg, ItemFeed result, XPathContext context)
                 : base(exp, result, context)
@@ -205,6 +206,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                                 });
                     }
                 }
+                emptyBeforeStream = empty;
             }
 
             /**
@@ -216,7 +218,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                 // only by its sibling children.
                 if (consumingArgIsOnEmpty)
                 {
-                    empty = true;
+                    empty = emptyBeforeStream;
                 }
                 var cond = (ConditionalBlock)getExpression();
                 Outputter output = getNextOutputter();
@@ -279,6 +281,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                 {
                     // if any information arrives from upstream, content cannot be empty
                     empty = false;
+                    flushIfNonEmpty();
                     foreach (OnNonEmptyExpr oe in nonEmptyPendingList)
                     {
                         ItemFeed.processItems(oe.iterate(getContext()), getNextOutputter());
