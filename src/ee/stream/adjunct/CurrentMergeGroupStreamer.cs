@@ -80,9 +80,11 @@ namespace Saxon.Eej.ee.stream.adjunct
         public override void close()
         {
             getResultFeed().open(getTerminator());
-            // Only the first item of the group is emitted. An empty group makes the list indexer
-            // throw.
-            getNextOutputter().append(group[0]);
+            // Every item of the group is emitted in order.
+            foreach (Item item in group)
+            {
+                getNextOutputter().append(item);
+            }
             getNextOutputter().close();
         }
     }
