@@ -35,8 +35,8 @@ public class DocumentSorterAdjunct : TransmissionAdjunct, FeedMaker {
         if (pas.getSweep() == Sweep.CONSUMING && pas.getPosture() == Posture.CRAWLING) {
             Pattern pattern = toStreamingPattern(getConfiguration());
             if (pattern == null) {
-                reasons!.Add(needsSorting());
-                reasons.Add(
+                reasons?.Add(needsSorting());
+                reasons?.Add(
                     "The expression " + baseExp + " cannot be used as a scanning expression, because it is not valid as a pattern");
                 return PostureAndSweep.ROAMING_AND_FREE_RANGING;
             }
@@ -46,8 +46,8 @@ public class DocumentSorterAdjunct : TransmissionAdjunct, FeedMaker {
                 baseExp.setExtraProperty("scanningPattern", pattern);
                 return pas;
             }
-            reasons!.Add(needsSorting());
-            reasons.Add(
+            reasons?.Add(needsSorting());
+            reasons?.Add(
                 "The expression " + ds.getBaseExpression() +
                 " cannot be used as a scanning expression, because as a pattern, it is not motionless");
             return PostureAndSweep.ROAMING_AND_FREE_RANGING;
@@ -208,10 +208,10 @@ public class DocumentSorterAdjunct : TransmissionAdjunct, FeedMaker {
                 NodeInfo p = stack.Pop();
                 int depth = depthOfNode(p);
                 NodeInfo mostRecent = mostRecentAtDepth.get(depth);
-                // This is a reference comparison. Example: pushing c, then b, then a (each an
+                // This compares node identity, not object references. Example: pushing c, then b, then a (each an
                 // ancestor of the one before) pops a, b, c, so ancestors come first. A node equal
                 // to the one last emitted at its depth is skipped.
-                if (mostRecent == null || mostRecent != p) {
+                if (mostRecent == null || !mostRecent.Equals(p)) {
                     PIPE.append(p);
                     mostRecentAtDepth.put(depth, p);
                 }
