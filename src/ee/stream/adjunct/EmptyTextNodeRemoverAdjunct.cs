@@ -22,11 +22,11 @@ public class EmptyTextNodeRemoverAdjunct : StreamingAdjunct, FeedMaker {
         }
         Expression bse = k.getBaseExpression();
         // The base expression, read as a pattern, selects the streamed nodes. A Trigger routes
-        // each match into a SimpleContentFeed.
+        // each match into the filtering feed made by makeItemFeed.
         Pattern selection = StreamingPatternMaker.makeStreamingPattern(bse, getConfiguration(), null);
         if (selection != null) {
             return (watchManager, output, context) => {
-                var destination = new SimpleContentFeed(output);
+                var destination = makeItemFeed(watchManager, output, context);
                 var trigger = new Trigger(selection, destination, context);
                 // The trigger shares the pipeline configuration of the watch manager.
                 trigger.setPipelineConfiguration(watchManager.getPipelineConfiguration());
