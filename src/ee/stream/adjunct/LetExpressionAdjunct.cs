@@ -20,8 +20,8 @@ namespace Saxon.Eej.ee.stream.adjunct
 
         /// <summary>
         /// If the sequence of the let expression is consuming, it is inverted and its items are collected
-        /// before the action is evaluated with the variable bound to them. Otherwise the watch maker
-        /// of the streaming adjunct made for the expression is used.
+        /// before the action is evaluated with the variable bound to them. Otherwise the default
+        /// watch maker of the base class is used.
         /// </summary>
         /// @param forGrouping the return value is used for grouping
         /// @return the WatchMaker that prepares the transient machinery for this streaming adjunct
@@ -42,7 +42,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 
             } else {
                 // select attribute is not consuming
-                return makeStreamingAdjunct(getConfiguration(), getExpression()).getWatchMaker(forGrouping);
+                return base.getWatchMaker(forGrouping);
             }
         }
 
