@@ -73,6 +73,10 @@ namespace Saxon.Eej.ee.stream.adjunct
 				// branch has completed without error.
 				SequenceCollector sequenceCollector = (SequenceCollector)((ComplexContentOutputter)getNextOutputter()).getReceiver();
 				sequenceCollector.close();
+				if (done)
+				{
+					return;
+				}
 				try
 				{
 					foreach (Item item in sequenceCollector.getList())
