@@ -112,7 +112,9 @@ namespace Saxon.Eej.ee.stream.adjunct {
 
             public override void close() {
                 // If no node was ever selected the receiver is still null here.
-                receiver.close();
+                if (receiver != null) {
+                    receiver.close();
+                }
                 base.close();
             }
 
