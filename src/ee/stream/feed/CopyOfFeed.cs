@@ -191,9 +191,9 @@ namespace Saxon.Eej.ee.stream.feed
 
                     case Type.ELEMENT:
                     case Type.DOCUMENT:
-                        // With copyNamespaces off, the namespace-free copy is taken and no
-                        // validation is applied on this path, even if validation options are set.
-                        if (!copyNamespaces)
+                        // With copyNamespaces off and no validation requested, the namespace-free
+                        // copy is taken directly.
+                        if (!copyNamespaces && validation == Validation.PRESERVE && type == null)
                         {
                             SequenceCollector seq2 = new SequenceCollector(getPipelineConfiguration());
                             ((NodeInfo)item).copy(seq2, 0, loc);
@@ -223,7 +223,7 @@ namespace Saxon.Eej.ee.stream.feed
 
                             // The copy is pushed through the validator, so the collected tree
                             // carries the annotations it assigns.
-                            node.copy(val, 2, loc);
+                            node.copy(val, copyNamespaces ? 2 : 0, loc);
                             return seq2.getFirstItem();
                         }
 
@@ -655,6 +655,7 @@ namespace Saxon.Eej.ee.stream.feed
 
             public override void close()
             {
+                base.close();
                 Controller controller = watchManager.getPipelineConfiguration().getController();
                 // Accumulator data can only be registered with an XSLT controller. With any other
                 // controller the collected values are dropped.
