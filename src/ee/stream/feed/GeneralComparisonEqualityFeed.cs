@@ -130,7 +130,11 @@ namespace Saxon.Eej.ee.stream.feed {
                         int t = keys.next();
                         ISet<AtomicMatchKey> lookup = lookupTable.get(t);
                         BuiltInAtomicType ut = (BuiltInAtomicType)BuiltInType.getSchemaType(t);
-                        lookup.Add(Converter.convert(untyped, ut, rules).getXPathMatchKey(collator, implicitTimezone));
+                        try {
+                            lookup.Add(Converter.convert(untyped, ut, rules).getXPathMatchKey(collator, implicitTimezone));
+                        } catch (XPathException) {
+                            // Not castable to this type: it cannot equal any value of that type.
+                        }
                     }
                 }
 
