@@ -46,6 +46,7 @@ public class GeneralComparisonInequalityFeed : AtomicItemFeed {
     public override void open(Terminator terminator) {
         base.open(terminator);
         done = false;
+        closed = false;
         firstStreamed = null;
         firstUntypedStreamed = null;
     }
@@ -104,16 +105,18 @@ public class GeneralComparisonInequalityFeed : AtomicItemFeed {
                     }
                 } else {
                     AtomicMatchKey nextKey = next.getXPathMatchKey(collator, implicitTimezone);
-                    if (!key.Equals(nextKey)) {
+                    if (firstUntypedStreamed == null && !key.Equals(nextKey)) {
                         reportDone(true);
                         break;
                     }
 
-                    // When the first streamed value was untyped, it is also converted to the
-                    // streamed type and compared with the pulled key, and any difference gives
+                    // When the first streamed value was untyped, it is converted to the
+                    // pulled type and compared with the pulled key, and any difference gives
                     // true.
                     if (firstUntypedStreamed != null) {
-                        AtomicMatchKey convertedKey = Converter.convert(firstUntypedStreamed, type, rules)
+                        BuiltInAtomicType nextType = next is NumericValue
+                            ? BuiltInAtomicType.DOUBLE : next.getPrimitiveType();
+                        AtomicMatchKey convertedKey = Converter.convert(firstUntypedStreamed, nextType, rules)
                             .getXPathMatchKey(collator, implicitTimezone);
                         if (!nextKey.Equals(convertedKey)) {
                             reportDone(true);
