@@ -81,7 +81,7 @@ namespace Saxon.Eej.ee.stream.feed {
             AtomicValue val;
 
             // The pulled operand is read and summarised on the first streamed item only;
-            // unstreamedValues stays set until the feed is discarded.
+            // unstreamedValues stays set until the feed is closed.
             if (unstreamedValues == null) {
                 unstreamedValues = new List<AtomicValue>();
                 SequenceIterator pulledValues = pullOperand.iterate(context);
@@ -142,7 +142,7 @@ namespace Saxon.Eej.ee.stream.feed {
             // A streamed number is compared only with the pulled numeric extreme; pulled
             // non-numeric values are not consulted for it, and the feed returns whether or not a
             // match was found.
-            if (val is NumericValue) {
+            if (val is NumericValue && minUnstreamedNumeric != null) {
                 // we have to check it's numeric - otherwise if we are in 1.0 mode a non-number like "Hello" could
                 // be useful for satisfying a min/max condition
                 NumericComparer nc = NumericComparer11.getInstance();
@@ -217,6 +217,7 @@ namespace Saxon.Eej.ee.stream.feed {
 
                 // Done is reset only when this close actually closes the output, not after an
                 // early exit closed it.
+                unstreamedValues = null;
                 minUnstreamedNumeric = null;
                 maxUnstreamedNumeric = null;
                 done = false;
