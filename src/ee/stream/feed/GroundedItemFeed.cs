@@ -41,12 +41,12 @@ public abstract class GroundedItemFeed : ItemFeed {
     }
 
     /// <summary>
-    /// A document start with no tree under way begins a new tree at depth 0; a nested one only
+    /// A document start with no tree under way begins a new tree at depth 1; a nested one only
     /// deepens the current tree.
     /// </summary>
     public override void startDocument(int properties)  {
         if (buildingOutputter == null) {
-            level = 0;
+            level = 1;
             makeBuilder();
         } else {
             level++;
