@@ -9,7 +9,7 @@ namespace Saxon.Eej.ee.trans
 {
     /// <summary>
     /// Condition that is true when the context node's parent matches the pattern (isParent), or
-    /// when the node itself or any ancestor does.
+    /// when any proper ancestor of the node does.
     /// </summary>
     public class AncestorCharacteristic : Characteristic
     {
@@ -37,8 +37,8 @@ namespace Saxon.Eej.ee.trans
             {
                 return BooleanValue.get(pattern.matches(((NodeInfo)c).getParent(), context));
             }
-            // The loop starts at the context node itself, not at its parent.
-            for (NodeInfo test = (NodeInfo)c; test != null; test = test.getParent())
+            // The loop starts at the context node's parent, not at the node itself.
+            for (NodeInfo test = ((NodeInfo)c).getParent(); test != null; test = test.getParent())
             {
                 if (pattern.matches(test, context))
                 {
