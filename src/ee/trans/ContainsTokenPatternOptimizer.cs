@@ -42,7 +42,7 @@ namespace Saxon.Eej.ee.trans
             if (pattern is PatternWithPredicate)
             {
                 Expression predicate = ((PatternWithPredicate)pattern).getPredicate();
-                if (predicate.isCallOn(typeof(Contains)))
+                if (predicate.isCallOn(typeof(ContainsToken)))
                 {
                     SystemFunctionCall bcall = (SystemFunctionCall)predicate;
                     if (bcall.getArity() == 2 && bcall.getArg(1) is StringLiteral &&
@@ -71,7 +71,7 @@ namespace Saxon.Eej.ee.trans
                 IDictionary<Precondition, IList<RuleEE>> preconditions,
                 IDictionary<Characteristic, Characteristic> characteristics)
         {
-            SystemFunctionCall predicate = (SystemFunctionCall)((BasePatternWithPredicate)pattern).getPredicate();
+            SystemFunctionCall predicate = (SystemFunctionCall)((PatternWithPredicate)pattern).getPredicate();
             // Currently the logic below assumes no spaces in the search token; but to be on the safe
             // side we trim the token where we see it.
             UnicodeString token = Whitespace.trim(((StringLiteral)predicate.getArg(1)).getString());
