@@ -1,4 +1,5 @@
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.pattern;
 
 namespace Saxon.Eej.ee.trans;
@@ -15,7 +16,8 @@ public class IntEqualityPatternOptimizer : PatternOptimizer {
     }
 
     public override bool appliesTo(Pattern pattern) {
-        return pattern is PatternWithPredicate && ((PatternWithPredicate)pattern).getPredicate() is CompareToIntegerConstant;
+        return pattern is PatternWithPredicate && ((PatternWithPredicate)pattern).getPredicate() is CompareToIntegerConstant
+            && ((CompareToIntegerConstant)((PatternWithPredicate)pattern).getPredicate()).getSingletonOperator() == Token.FEQ;
     }
 
     public override void process(RuleEE rule, Pattern pattern, System.Collections.Generic.IDictionary<Precondition, System.Collections.Generic.IList<RuleEE>> preconditions, System.Collections.Generic.IDictionary<Characteristic, Characteristic> characteristics) {
