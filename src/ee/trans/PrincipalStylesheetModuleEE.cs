@@ -58,9 +58,9 @@ namespace Saxon.Eej.ee.trans
                 // compilations that share it are serialised here.
                 lock (getConfiguration())
                 {
-                    // xsl:import-schema and xsl:item-type are handled in one pass in reverse order
-                    // of declaration. An item type that refers to schema types may therefore be
-                    // indexed before a schema declared earlier in the module has been read.
+                    // All xsl:import-schema declarations are read first, in reverse order of
+                    // declaration; xsl:item-type declarations are then indexed in a second pass,
+                    // so that their schema type references can be resolved.
                     for (int i = topLevel.Count - 1; i >= 0; i--)
                     {
                         ComponentDeclaration decl = topLevel[i];
@@ -68,6 +68,10 @@ namespace Saxon.Eej.ee.trans
                         {
                             ((XSLImportSchema)decl.getSourceElement()).readSchema();
                         }
+                    }
+                    for (int i = topLevel.Count - 1; i >= 0; i--)
+                    {
+                        ComponentDeclaration decl = topLevel[i];
                         if (decl.getSourceElement() is XSLItemType)
                         {
                             ((XSLItemType)decl.getSourceElement()).indexTypeAlias(decl, this);
