@@ -27,12 +27,12 @@ namespace Saxon.Eej.ee.update
         }
         
         /// <summary>
-        /// Fixed so static analysis has a value; it never reflects a real result because these
-        /// expressions are never evaluated for one.
+        /// Updating expressions return the empty sequence, so static analysis treats the
+        /// result as empty.
         /// </summary>
         protected internal override int computeCardinality()
         {
-            return StaticProperty.EXACTLY_ONE;
+            return StaticProperty.EMPTY;
         }
         
         public override ItemType getItemType()
