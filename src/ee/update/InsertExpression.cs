@@ -70,9 +70,9 @@ namespace Saxon.Eej.ee.update
 		/// <param name="preserve">True if namespace bindings on the inserted nodes are to be preserved</param>
 		public InsertExpression(Expression source, Expression target, int position, int constructionMode, bool inherit, bool preserve)
 		{
-			// The source is evaluated later with iterate(), so it can still deliver any number of
-			// items despite this operand role.
-			sourceOp = new Operand(this, source, OperandRole.SINGLE_ATOMIC);
+			// The source is evaluated later with iterate(), so it can deliver any number of
+			// items; its nodes are copied, so they are absorbed.
+			sourceOp = new Operand(this, source, new OperandRole(0, OperandUsage.ABSORPTION));
 			targetOp = new Operand(this, target, OperandRole.INSPECT);
 			this.position = position;
 			this.constructionMode = constructionMode;
