@@ -99,7 +99,9 @@ namespace Saxon.Eej.ee.update
 				// the attribute path, not the phase list.
 				if (nodeKind == Type.ATTRIBUTE) {
 					NodeInfo parent = target.getParent();
-					addAttributeAction(parent, action);
+					if (parent != null) {
+						addAttributeAction(parent, action);
+					}
 					target = parent;
 				} else if (nodeKind == Type.PROCESSING_INSTRUCTION) {
 					// Processing instruction names have no namespace, so no check is made against
@@ -107,7 +109,7 @@ namespace Saxon.Eej.ee.update
 					target = null;
 				}
 				checkForNamespaceConflict(target, nodeKind, nsCode, action);
-				if (nodeKind != Type.ATTRIBUTE) {
+				if (nodeKind != Type.ATTRIBUTE || target == null) {
 					lists.get(phase).Add(action);
 				}
 			} else if (action is ReplaceNodeAction) {
@@ -324,13 +326,6 @@ namespace Saxon.Eej.ee.update
 					}
 				}
 
-				IList<PendingUpdateAction> putList = lists.get(PUT_PHASE);
-				if (putList != null) {
-					foreach (PendingUpdateAction action in putList) {
-						action.apply(context, affectedTrees);
-					}
-				}
-
 				foreach (MutableNodeInfo tree in affectedTrees) {
 					if (tree is MutableDocumentInfo) {
 						// Key indexes are cleared in every package that queued an action, because
@@ -342,12 +337,19 @@ namespace Saxon.Eej.ee.update
 					}
 				}
 
-				// Validation runs only after every change, including puts, so the trees are
+				// Validation runs after every tree change and before the puts, so the trees are
 				// checked in their final state.
 				if (validationMode == Validation.STRICT || validationMode == Validation.LAX) {
 					foreach (MutableNodeInfo tree in affectedTrees) {
 						var validator = new InSituValidator(tree, validationMode);
 						validator.validate();
+					}
+				}
+
+				IList<PendingUpdateAction> putList = lists.get(PUT_PHASE);
+				if (putList != null) {
+					foreach (PendingUpdateAction action in putList) {
+						action.apply(context, affectedTrees);
 					}
 				}
 			}
