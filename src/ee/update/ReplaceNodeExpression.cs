@@ -31,9 +31,9 @@ namespace Saxon.Eej.ee.update {
         public ReplaceNodeExpression(Expression target, Expression replacement,
             int constructionMode, bool inheritNamespaces) {
             targetOp = new Operand(this, target, OperandRole.INSPECT);
-            // The replacement operand is given the SINGLE_ATOMIC role, yet
-            // evaluatePendingUpdates() iterates it as a sequence of nodes.
-            replacementOp = new Operand(this, replacement, OperandRole.SINGLE_ATOMIC);
+            // The replacement operand is absorbed as a sequence of nodes, since
+            // evaluatePendingUpdates() iterates it as a sequence of nodes and copies them.
+            replacementOp = new Operand(this, replacement, new OperandRole(0, OperandUsage.ABSORPTION));
             this.constructionMode = constructionMode;
             this.inheritNamespaces = inheritNamespaces;
         }
