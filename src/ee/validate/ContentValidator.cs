@@ -545,19 +545,19 @@ namespace Saxon.Eej.ee.validate
                     return null;
                 }
                 ComplexType type = (ComplexType)schemaType;
-                // Simple content is tested before abstractness, so an abstract complex type with
-                // simple content is not rejected here.
-                if (type.isSimpleContent())
-                {
-                    validator = new SimpleContentValidator(elementDecl, type, nextReceiver);
-                }
-                else if (type.isAbstract())
+                // Abstractness is tested before simple content, so an abstract complex type with
+                // simple content is rejected here.
+                if (type.isAbstract())
                 {
                     ValidationFailure failure = new ValidationFailure(
                         "Cannot validate content against an abstract type");
                     failure.setConstraintReference(1, "cvc-complex-type", "1");
                     failures.Add(failure);
                     return null;
+                }
+                else if (type.isSimpleContent())
+                {
+                    validator = new SimpleContentValidator(elementDecl, type, nextReceiver);
                 }
                 else if (type.isEmptyContent())
                 {
