@@ -110,7 +110,7 @@ namespace Saxon.Eej.ee.validate
                     reportValidationError(err, true, locationId);
                 }
             }
-            if (allowTextNodes)
+            if (allowTextNodes && !isNilled())
             {
                 ElementDecl decl = getElementDeclaration();
                 if (decl != null)
