@@ -163,7 +163,7 @@ namespace Saxon.Eej.ee.validate
                 Element el = report.element("error")
                         .attribute("line", ifPositive(failure.getLineNumber()))
                         .attribute("column", ifPositive(failure.getColumnNumber()))
-                        .attribute("path", failure.getPath().ToString())
+                        .attribute("path", failure.getPath() == null ? null : failure.getPath().ToString())
                         .attribute("system-id",
                                            failure.getSystemId() != null && !failure.getSystemId().Equals(systemId)
                                                    ? failure.getSystemId()
