@@ -47,8 +47,8 @@ namespace Saxon.Eej.ee.validate
             // Key rows are checked as targets (isTarget true), so they count matches against the
             // rows from this keyref's own selector.
             checkRow(keyValue, true, locationId);
-            // Throws if locationId is null, despite the documented allowance for a null location.
-            lastLocation = locationId.saveLocation();
+            // The location may be null if no location information is available.
+            lastLocation = locationId?.saveLocation();
         }
 
         /**
