@@ -113,9 +113,9 @@ namespace Saxon.Eej.ee.validate
          */
         public override double getDefaultPriority()
         {
-            // Zero priority makes schema-attribute patterns rank above name-only patterns when
+            // A priority of 0.25 makes schema-attribute patterns rank above name-only patterns when
             // used in template rules.
-            return 0;
+            return 0.25;
         }
 
         /**
