@@ -125,9 +125,9 @@ namespace Saxon.Eej.ee.validate
          */
         public override IntPredicateProxy getMatcher(NodeVectorTree tree)
         {
-            // An untyped tree has no schema annotations and cannot satisfy schema-element, so no
-            // node is tested.
-            if (!tree.isTyped())
+            // An untyped tree has no schema annotations and cannot satisfy schema-element unless
+            // the head is declared with xs:anyType, so otherwise no node is tested.
+            if (!tree.isTyped() && requiredType.getFingerprint() != StandardNames.XS_ANY_TYPE)
             {
                 return IntSetPredicate.ALWAYS_FALSE;
             }
@@ -218,7 +218,7 @@ namespace Saxon.Eej.ee.validate
          */
         public override double getDefaultPriority()
         {
-            return 0;
+            return 0.25;
         }
 
         /**
