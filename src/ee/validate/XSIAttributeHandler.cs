@@ -196,9 +196,11 @@ namespace Saxon.Eej.ee.validate
                     }
                     catch (UriFormatException)
                     {
-                        // A location that cannot be made into a URI is treated as unread, so
-                        // loadSchema is called with a null URI.
-                        alreadyRead = false;
+                        // A location that cannot be made into a URI is only a hint: it is reported
+                        // as a warning and not loaded.
+                        getPipelineConfiguration().getErrorReporter().report(
+                            new XmlProcessingIncident("xsi:schemaLocation contains an invalid URI " + Err.wrap(token)).asWarning());
+                        alreadyRead = true;
                     }
                     if (!alreadyRead)
                     {
@@ -259,7 +261,9 @@ namespace Saxon.Eej.ee.validate
             }
             catch ( UriFormatException)
             {
-                alreadyRead = false;
+                getPipelineConfiguration().getErrorReporter().report(
+                    new XmlProcessingIncident("xsi:noNamespaceSchemaLocation contains an invalid URI " + Err.wrap(value)).asWarning());
+                alreadyRead = true;
             }
             if (!alreadyRead)
             {
