@@ -49,10 +49,10 @@ namespace Tests
         }
 
         [Fact]
-        public void DecimalDivideRoundsTheTruncatedQuotientToTheScale()
+        public void DecimalDivideTruncatesTheQuotientToTheScale()
         {
             Sequence[] args = { new BigDecimalValue(BigDecimal.Parse("2")), new BigDecimalValue(BigDecimal.Parse("3")), new Int64Value(2) };
-            Assert.Equal(new[] { "0.67" }, Strings(new DecimalDivide().call(null, args)));
+            Assert.Equal(new[] { "0.66" }, Strings(new DecimalDivide().call(null, args)));
         }
 
         [Fact]

@@ -35,16 +35,15 @@ namespace Saxon.Eej.functions.extfn
         /// <param name="d1">first operand</param>
         /// <param name="d2">second operand</param>
         /// <param name="scale">scale</param>
-        /// <returns>Quotient, rounded to the given scale.</returns>       
+        /// <returns>Quotient, truncated to the given scale.</returns>       
 
         private NumericValue divide(NumericValue d1, NumericValue d2, int scale)
         {
-            // The division is done to at least 18 decimal places, truncated toward zero, then
-            // rounded to the requested scale. For example, 2 div 3 with scale 2 first gives
-            // 0.666666666666666666, which is then rounded to two places.
+            // The division is done to the requested scale (at least 0 decimal places), truncated
+            // toward zero. For example, 2 div 3 with scale 2 gives 0.66.
             var quotient = BigDecimal.Divide(d1.getDecimalValue(),
                 d2.getDecimalValue(),
-                scale >= 18 ? scale : 18,
+                scale >= 0 ? scale : 0,
                 RoundingMode.ToZero);
 
             BigDecimalValue result = new BigDecimalValue(
