@@ -83,6 +83,32 @@ namespace Tests
         }
 
         [Fact]
+        public void WriteBinaryAtOffsetZeroKeepsTheRestOfTheFile()
+        {
+            string path = Temp("b.bin");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
+            Call(File_, "write-binary", new StringValue(path), new Base64BinaryValue(new byte[] { 9 }), new Int64Value(0));
+            Assert.Equal(new byte[] { 9, 2, 3, 4 }, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void MovingADirectoryToANewPathTakesItAway()
+        {
+            string from = Temp("from"), to = Temp("to");
+            Directory.CreateDirectory(from);
+            File.WriteAllText(Path.Combine(from, "a.txt"), "a");
+            Call(File_, "move", new StringValue(from), new StringValue(to));
+            Assert.True(File.Exists(Path.Combine(to, "a.txt")));
+            Assert.False(Directory.Exists(from));
+        }
+
+        [Fact]
+        public void CopyingAMissingSourceIsNotFound()
+        {
+            Assert.Equal(File_ + "#not-found", Code(() => Call(File_, "copy", new StringValue(Temp("none.txt")), new StringValue(Temp("c.txt")))));
+        }
+
+        [Fact]
         public void AnUnknownEncodingIsReportedAsSuch()
         {
             StringValue unknown = new StringValue("no-such");

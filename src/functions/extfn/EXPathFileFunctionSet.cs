@@ -242,11 +242,11 @@ public class EXPathFileFunctionSet : BuiltInFunctionSet {
 
         register("temp-dir", 0, typeof(FileTempDir), BuiltInAtomicType.STRING, ONE, LATE);
 
-        register("write", 2, typeof(FileWrite), AnyItemType.getInstance(), STAR, LATE)
+        register("write", 2, typeof(FileWrite), AnyItemType.getInstance(), STAR, SIDE | LATE)
                 .arg(0, BuiltInAtomicType.STRING, ONE, null)
                 .arg(1, AnyItemType.getInstance(), STAR, null);
 
-        register("write", 3, typeof(FileWrite), AnyItemType.getInstance(), STAR, LATE)
+        register("write", 3, typeof(FileWrite), AnyItemType.getInstance(), STAR, SIDE | LATE)
                 .arg(0, BuiltInAtomicType.STRING, ONE, null)
                 .arg(1, AnyItemType.getInstance(), STAR, null)
                 .arg(2, NodeKindTest.ELEMENT, ONE, null);
@@ -852,7 +852,7 @@ public class EXPathFileFunctionSet : BuiltInFunctionSet {
     
     public class FileCopy : SystemFunction {
         public override Sequence call(XPathContext context, Sequence[] arguments){
-            File sourceFile = toFile(arguments[0].head().getStringValue());
+            File sourceFile = toExistingFile(arguments[0].head().getStringValue());
             File destFile = toFile(arguments[1].head().getStringValue());
             if (sourceFile.exists() && sourceFile.isDirectory()) {
                 if (destFile.exists()) {
@@ -1181,7 +1181,12 @@ public class EXPathFileFunctionSet : BuiltInFunctionSet {
                     // When the target does not exist, it is created and each child of the source
                     // is renamed into it.
                     foreach (File child in sourceFile.listFiles()) {
-                        child.renameTo(new File(destFile, child.getName()));
+                        if (!child.renameTo(new File(destFile, child.getName()))) {
+                            error("Moving " + child + " to " + destFile + " failed", ERROR_IO);
+                        }
+                    }
+                    if (!sourceFile.delete()) {
+                        error("Failed to remove directory " + sourceFile + " after move", ERROR_IO);
                     }
                 }
             } else {
@@ -1529,10 +1534,10 @@ public class EXPathFileFunctionSet : BuiltInFunctionSet {
                     long chunkLength = data.Length;
 
                     byte[] contents;
-                    // The existing file is read only when it exists and the offset is positive.
+                    // The existing file is read whenever it exists.
                     // The data is then spliced into a copy of the old contents, and the whole file
                     // is rewritten.
-                    if (file.exists() && offset > 0) {
+                    if (file.exists()) {
                         long totalLength = file.length();
                         // An offset equal to the file length appends the data at the end. A larger
                         // offset is rejected only when the file already exists.
@@ -1550,7 +1555,7 @@ public class EXPathFileFunctionSet : BuiltInFunctionSet {
                         }
                         fis.Close();
                     } else {
-                        // This branch is reached when the file is absent or the offset is 0.
+                        // This branch is reached when the file is absent.
                         // Nothing is read from disk, so the result is offset zero bytes followed
                         // by the data. For example, offset 3 with 2 bytes gives a 5-byte file.
                         contents = new byte[(int) offset + (int) chunkLength];
