@@ -40,9 +40,14 @@ namespace Saxon.Eej.functions.extfn
             {
                 DictionaryMap map2 = new DictionaryMap();
                 map2.initialPut("name", new QNameValue(ann.getAnnotationQName(), BuiltInAtomicType.QNAME));
-                // Parameters are wrapped in an array so that a multi-valued parameter list stays a
-                // single map entry.
-                map2.initialPut("params", new AtomicArray(ann.getAnnotationParameters()));
+                // Parameters are held as one sequence of atomic values so that a multi-valued
+                // parameter list stays a single map entry.
+                IList<Item> paramList = new List<Item>();
+                foreach (AtomicValue param in ann.getAnnotationParameters())
+                {
+                    paramList.Add(param);
+                }
+                map2.initialPut("params", SequenceExtent.makeSequenceExtent(paramList));
                 annotationsList.Add(map2);
             }
             return SequenceExtent.makeSequenceExtent(annotationsList);
