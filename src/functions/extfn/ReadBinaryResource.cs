@@ -29,6 +29,7 @@ namespace Saxon.Eej.functions.extfn
                 }catch(System.Exception e) {
                     throw new XPathException("saxon:read-binary-resource - invalid or inaccessible URL " + href, "SXJE0053");
                 }
+                try {
                 IList<byte[]> buffers = new List<byte[]>();
                 int totalBytes = 0;
                 while (true) {
@@ -58,6 +59,9 @@ namespace Saxon.Eej.functions.extfn
                 }
 
                 return new Base64BinaryValue(totalBuffer);
+                } finally {
+                    input.Dispose();
+                }
             } catch (IOException e) {
                 throw new XPathException("saxon:read-binary-resource: I/O error: "+e.Message, "SXJE0053");
             }
