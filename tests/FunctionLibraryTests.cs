@@ -153,5 +153,15 @@ namespace Tests
             Call(config, File_, "write", new StringValue(path), Call(config, Vendor, "parse", new StringValue("<a><b/></a>")));
             Assert.Contains("<b/>", File.ReadAllText(path));
         }
+
+        [Fact]
+        public void TheXQueryMethodWritesTextEndingInABrace()
+        {
+            EnterpriseConfiguration config = Config();
+            config.obtainDefaultSerializationProperties().setProperty("method", "Q{http://saxon.sf.net/}xquery");
+            string path = Temp("q.xq");
+            Call(config, File_, "write", new StringValue(path), Call(config, Vendor, "parse", new StringValue("<a>x{</a>")));
+            Assert.EndsWith("{</a>", File.ReadAllText(path));
+        }
     }
 }

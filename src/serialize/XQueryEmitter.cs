@@ -20,7 +20,7 @@ namespace Saxon.Eej.serialize
             {
                 int c = chars.codePointAt(i);
                 // A '{' immediately followed by another '{' does not open an expression.
-                if (!inExpression && c == '{' && chars.codePointAt(i + 1) != '{')
+                if (!inExpression && c == '{' && (i + 1 >= chars.length() || chars.codePointAt(i + 1) != '{'))
                 {
                     inExpression = true;
                     sb.append(Characters.PUA_MINUS_BRACE);
