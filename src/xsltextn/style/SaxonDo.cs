@@ -31,13 +31,16 @@ namespace Saxon.Eej.xsltextn.style
             foreach (AttributeInfo att in attributes()) {
                 NodeName attName = att.getNodeName();
                 string attValue = att.getValue();
-                // A missing action attribute is not reported here, so action may stay null.
+                // A missing action attribute is reported after the attributes have been read.
                 if (attName.getDisplayName().Equals("action")) {
                     actionS = attValue;
                     action = makeExpression(actionS, att);
                 } else {
                     checkUnknownAttribute(attName);
                 }
+            }
+            if (actionS == null) {
+                reportAbsence("action");
             }
         }
 
