@@ -429,6 +429,10 @@ namespace Saxon.Eej.ee.optim
                 {
                     return null;
                 }
+                if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE)
+                {
+                    return null;
+                }
                 var a = verifyElementQName(tokens[1], env);
                 return new AxisExpression(axis, new NameTest(Type.ELEMENT, a.getURI(), a.getLocalPart(), env.getConfiguration().getNamePool()));
 
