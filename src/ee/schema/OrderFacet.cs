@@ -49,9 +49,9 @@ namespace Saxon.Eej.ee.schema
 		/// </summary>
 		public override void checkFacetRestriction(UserSimpleType type, SimpleType @base, SchemaCompiler compiler)
 		{
-			if (@base is UserListType)
+			if (@base.isListType())
 			{
-				OrderFacet facet = (OrderFacet)((UserListType)@base).getFacet(typeof(OrderFacet));
+				OrderFacet facet = @base is UserListType ? (OrderFacet)((UserListType)@base).getFacet(typeof(OrderFacet)) : null;
 				if (facet != null && facet.ascending != ascending)
 				{
 					throw new SchemaException("The saxon:order facet cannot be varied in a restricted type");
