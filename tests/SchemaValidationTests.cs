@@ -99,6 +99,14 @@ namespace Tests
         // Blocked xsi:type names the base type
         [InlineData("<xs:complexType name='Base' block='extension'/><xs:complexType name='Ext'><xs:complexContent><xs:extension base='Base'/></xs:complexContent></xs:complexType>" +
             "<xs:element name='r' type='Base'/>", "<r xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:type='Ext'/>", "1.1", 1, "by the base type Base")]
+        // A restriction of xs:all by an unbounded choice; the union of two empty attribute wildcards allows nothing
+        [InlineData("<xs:complexType name='B'><xs:all><xs:element name='a' minOccurs='0'/><xs:element name='b' minOccurs='0'/></xs:all></xs:complexType>" +
+            "<xs:complexType name='D'><xs:complexContent><xs:restriction base='B'><xs:choice maxOccurs='unbounded'><xs:element name='a' minOccurs='0'/>" +
+            "<xs:element name='b' minOccurs='0'/></xs:choice></xs:restriction></xs:complexContent></xs:complexType><xs:element name='r' type='D'/>",
+            "<r><a/><a/></r>", "1.0", 2, "greater maxOccurs (unbounded)")]
+        [InlineData("<xs:complexType name='B'><xs:anyAttribute namespace='' processContents='skip'/></xs:complexType><xs:complexType name='D'><xs:complexContent>" +
+            "<xs:extension base='B'><xs:anyAttribute namespace='' processContents='skip'/></xs:extension></xs:complexContent></xs:complexType><xs:element name='r' type='D'/>",
+            "<r y='1'/>", "1.1", 1, "@y is not allowed")]
         public void ContentModelsAndLocalTypes(string declarations, string doc, string version, int code, string text)
         {
             string dir = Licensed.Folder("s.xsd", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" + declarations + "</xs:schema>", "d.xml", doc);
