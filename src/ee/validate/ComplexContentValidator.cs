@@ -691,9 +691,9 @@ namespace Saxon.Eej.ee.validate
                 }
             }
 
-            // The default value is supplied only if no child element appeared and no text was
-            // buffered.
-            if (defaultValue != null && !foundChildren) {
+            // The default value is supplied only if the element is not nilled, no child element
+            // appeared and no text was buffered.
+            if (defaultValue != null && !foundChildren && !isNilled()) {
                 if (buffer == null || buffer.isEmpty()) {
                     // this allows for the fact that there could be processing instructions etc
                     characters(defaultValue, Loc.NONE, ReceiverOption.NONE);
