@@ -50,6 +50,12 @@ namespace Tests
             (code, log) = Licensed.Run(dir, "-xsiloc:off", "n.xml");
             Assert.Equal(1, code);
             Assert.Contains("no element declaration", log);
+
+            // A hint that is not a URI is not loaded and leaves the document valid.
+            File.WriteAllText(Path.Combine(dir, "bad.xml"), "<r " + Xsi + " xsi:noNamespaceSchemaLocation='http://[x' xsi:schemaLocation='urn:t http://[x'>1</r>");
+            (code, log) = Licensed.Run(dir, "-xsiloc:on", "-xsd:n.xsd", "bad.xml");
+            Assert.Equal(0, code);
+            Assert.Contains("invalid URI", log);
         }
 
         [Fact]
