@@ -553,7 +553,7 @@ namespace Saxon.Eej.ee.stream
             Sweep arg0Sweep = getStreamability(call.getArg(0), contextInfo, reasons).getSweep();
             if (arg0Sweep != Sweep.MOTIONLESS)
             {
-                reasons.Add("First argument of accumulator-after() is " + arg0Sweep);
+                reasons?.Add("First argument of accumulator-after() is " + arg0Sweep);
                 return Sweep.FREE_RANGING;
             }
             if (contextInfo.getContextItemPosture() == Posture.GROUNDED)
@@ -593,7 +593,7 @@ namespace Saxon.Eej.ee.stream
 
                 if (i != null && fsContainer != ExpressionTool.getFocusSettingContainer(i))
                 {
-                    reasons.Add("Call on accumulator-after() has different focus from containing instruction");
+                    reasons?.Add("Call on accumulator-after() has different focus from containing instruction");
                     return Sweep.FREE_RANGING;
                 }
             }
