@@ -48,6 +48,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void open(Terminator terminator) {
             base.open(terminator);
             done = false;
+            closed = false;
             // The pulled operand is read lazily on the first streamed item, so clearing the table
             // forces a fresh read after reopening.
             lookupTable = null;
