@@ -69,6 +69,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void open(Terminator terminator) {
             base.open(terminator);
             done = false;
+            closed = false;
         }
             
 
