@@ -68,6 +68,7 @@ namespace Saxon.Eej.ee.stream.adjunct
                 count = 0;
                 level = 0;
                 matchesSoFar = true;
+                closed = false;
             }
 
             public override void append(Item item) {
