@@ -67,6 +67,48 @@ namespace Tests
         }
 
         [Fact]
+        public void DecodeStringTakesTheByteOrderMarkAtTheOffset()
+        {
+            Base64BinaryValue bytes = new Base64BinaryValue(new byte[] { 0, 0, 0xFE, 0xFF, 0, 0x42 });
+            Assert.Equal("B", Call(Bin, "decode-string", bytes, new StringValue("utf-16"), new Int64Value(2)).head().getStringValue());
+        }
+
+        [Theory]
+        [InlineData("notation declaration")]
+        [InlineData("identity-constraint definition")]
+        public void SchemaLooksUpTheSingularKinds(string kind)
+        {
+            // No such component in the schema: an empty result, not an unknown-kind error.
+            Assert.Null(Call(Vendor, "schema", new StringValue(kind), new QNameValue("", "", "none")).head());
+        }
+
+        [Fact]
+        public void WriteBinaryAtOffsetZeroKeepsTheRestOfTheFile()
+        {
+            string path = Temp("b.bin");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
+            Call(File_, "write-binary", new StringValue(path), new Base64BinaryValue(new byte[] { 9 }), new Int64Value(0));
+            Assert.Equal(new byte[] { 9, 2, 3, 4 }, File.ReadAllBytes(path));
+        }
+
+        [Fact]
+        public void MovingADirectoryToANewPathTakesItAway()
+        {
+            string from = Temp("from"), to = Temp("to");
+            Directory.CreateDirectory(from);
+            File.WriteAllText(Path.Combine(from, "a.txt"), "a");
+            Call(File_, "move", new StringValue(from), new StringValue(to));
+            Assert.True(File.Exists(Path.Combine(to, "a.txt")));
+            Assert.False(Directory.Exists(from));
+        }
+
+        [Fact]
+        public void CopyingAMissingSourceIsNotFound()
+        {
+            Assert.Equal(File_ + "#not-found", Code(() => Call(File_, "copy", new StringValue(Temp("none.txt")), new StringValue(Temp("c.txt")))));
+        }
+
+        [Fact]
         public void AnUnknownEncodingIsReportedAsSuch()
         {
             StringValue unknown = new StringValue("no-such");
@@ -110,6 +152,16 @@ namespace Tests
             string path = Temp("w.xml");
             Call(config, File_, "write", new StringValue(path), Call(config, Vendor, "parse", new StringValue("<a><b/></a>")));
             Assert.Contains("<b/>", File.ReadAllText(path));
+        }
+
+        [Fact]
+        public void TheXQueryMethodWritesTextEndingInABrace()
+        {
+            EnterpriseConfiguration config = Config();
+            config.obtainDefaultSerializationProperties().setProperty("method", "Q{http://saxon.sf.net/}xquery");
+            string path = Temp("q.xq");
+            Call(config, File_, "write", new StringValue(path), Call(config, Vendor, "parse", new StringValue("<a>x{</a>")));
+            Assert.EndsWith("{</a>", File.ReadAllText(path));
         }
     }
 }

@@ -160,6 +160,10 @@ namespace Saxon.Eej.ee.optim
 
             patterns[key(Token.FUNCTION, Token.NAME, Token.RPAR)] = (tokens, env) =>
             {
+                if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE)
+                {
+                    return null;
+                }
 
                 var fName = verifyFunctionQName(tokens[0], env);
 
@@ -422,6 +426,10 @@ namespace Saxon.Eej.ee.optim
                 // test built below is for elements only, which is why attribute and namespace are
                 // excluded.
                 if (!AxisInfo.isForwards[axis] || axis == AxisInfo.ATTRIBUTE || axis == AxisInfo.NAMESPACE)
+                {
+                    return null;
+                }
+                if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE)
                 {
                     return null;
                 }

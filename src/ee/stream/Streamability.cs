@@ -169,7 +169,7 @@ namespace Saxon.Eej.ee.stream
             // Backwards-compatible code is rejected outright, before any operand is examined.
             if (target.getRetainedStaticContext().isBackwardsCompatibility())
             {
-                reasons.Add("Instructions with effective version='1.0' are not streamable");
+                reasons?.Add("Instructions with effective version='1.0' are not streamable");
                 return PostureAndSweep.ROAMING_AND_FREE_RANGING;
             }
             Operand consumer = null;
@@ -553,7 +553,7 @@ namespace Saxon.Eej.ee.stream
             Sweep arg0Sweep = getStreamability(call.getArg(0), contextInfo, reasons).getSweep();
             if (arg0Sweep != Sweep.MOTIONLESS)
             {
-                reasons.Add("First argument of accumulator-after() is " + arg0Sweep);
+                reasons?.Add("First argument of accumulator-after() is " + arg0Sweep);
                 return Sweep.FREE_RANGING;
             }
             if (contextInfo.getContextItemPosture() == Posture.GROUNDED)
@@ -593,7 +593,7 @@ namespace Saxon.Eej.ee.stream
 
                 if (i != null && fsContainer != ExpressionTool.getFocusSettingContainer(i))
                 {
-                    reasons.Add("Call on accumulator-after() has different focus from containing instruction");
+                    reasons?.Add("Call on accumulator-after() has different focus from containing instruction");
                     return Sweep.FREE_RANGING;
                 }
             }
@@ -634,7 +634,7 @@ namespace Saxon.Eej.ee.stream
             // With no earlier consumer, the call itself must read ahead to the end of the node.
             if (!foundConsumer)
             {
-                reasons.Add("A call to accumulator-after() is consuming when there are no preceding consuming instructions");
+                reasons?.Add("A call to accumulator-after() is consuming when there are no preceding consuming instructions");
                 return Sweep.CONSUMING;
             }
             return Sweep.MOTIONLESS;

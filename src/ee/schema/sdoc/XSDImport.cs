@@ -255,14 +255,19 @@ namespace Saxon.Eej.ee.schema.sdoc
                 }
             }
 
+            // Nothing is read when no location, resolver or built-in resource gave a source.
+            if (resolvedModule == null)
+            {
+                return;
+            }
+
             // Now read the schema document
             SchemaDocument doc = null;
             int errors;
             try
             {
                 var pipe = getSchemaNodeFactory().getPipelineConfiguration();
-                // resolvedModule may still be null here when no location, resolver or built-in
-                // resource gave a source.
+                // resolvedModule is not null here; the case with no source has returned above.
                 doc = SchemaReader.read(resolvedModule, compiler, pipe, null);
                 XSDSchema importedXSD = doc.getXSDSchema();
                 errors = doc.getXSDSchema().getErrorCount();
@@ -304,7 +309,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void processSchemaException(string schemaLocation, string nameSpace, SchemaException e)
         {
             Exception cause = e.getException();
-            if (XSDInclude.isFileNotFoundException(cause))
+            if (cause != null && XSDInclude.isFileNotFoundException(cause))
             {
                 warning("Imported schema document " + schemaLocation + " cannot be located: " +
                     cause.GetType().Name + " (" + cause.Message + ")");

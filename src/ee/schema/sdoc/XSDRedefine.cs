@@ -78,7 +78,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 }
 
                 // Check that we haven't already included this schema document a different way.
-                if (sc.getExistingSchemaDocument(sl, getXSDSchema().getTargetNamespace()) != null)
+                if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchema().getTargetNamespace()) != null)
                 {
                     error("Saxon can't handle redefinition of a schema document that has already been loaded by a different route");
                     return;
@@ -103,7 +103,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         /// is re-thrown to the caller.
         /// </summary>
         private void handleSchemaException(string schemaLocation, SchemaException e) {
-            if (XSDInclude.isFileNotFoundException(e.getException())) {
+            if (e.getException() != null && XSDInclude.isFileNotFoundException(e.getException())) {
                 warning("Failed to locate redefined schema document " + schemaLocation);
                 externalSchema = new SingleNamespaceSchema((EnterpriseConfiguration)getConfiguration(), "");
             } else {

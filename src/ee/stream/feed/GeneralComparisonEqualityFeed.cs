@@ -48,6 +48,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void open(Terminator terminator) {
             base.open(terminator);
             done = false;
+            closed = false;
             // The pulled operand is read lazily on the first streamed item, so clearing the table
             // forces a fresh read after reopening.
             lookupTable = null;
@@ -130,7 +131,11 @@ namespace Saxon.Eej.ee.stream.feed {
                         int t = keys.next();
                         ISet<AtomicMatchKey> lookup = lookupTable.get(t);
                         BuiltInAtomicType ut = (BuiltInAtomicType)BuiltInType.getSchemaType(t);
-                        lookup.Add(Converter.convert(untyped, ut, rules).getXPathMatchKey(collator, implicitTimezone));
+                        try {
+                            lookup.Add(Converter.convert(untyped, ut, rules).getXPathMatchKey(collator, implicitTimezone));
+                        } catch (XPathException) {
+                            // Not castable to this type: it cannot equal any value of that type.
+                        }
                     }
                 }
 
