@@ -39,8 +39,8 @@ namespace Saxon.Eej.ee.update
 		/// The position codes are compared only for equality; any value other than the two below is
 		/// handled as an insert into the target.
 		/// </summary>
-		private const int POSITION_BEFORE = 118;
-		private const int POSITION_AFTER = 119;
+		private const int POSITION_BEFORE = Token.BEFORE;
+		private const int POSITION_AFTER = Token.AFTER;
 		/// <summary>
 		/// Construction mode value that makes inserted attributes untypedAtomic and routes inserted
 		/// content through a SkipValidator.
