@@ -281,7 +281,7 @@ namespace Saxon.Eej.ee.update
 					}
 					NodeInfo att = (NodeInfo)nextChild;
 					SimpleType annotation;
-					int fp = 0;
+					int properties = 0;
 					// Stripping is used when asked for or when the new parent is untyped; in that
 					// case the ID and IDREF flags are left clear.
 					if (constructionMode == CONSTRUCTION_STRIP ||
@@ -293,10 +293,10 @@ namespace Saxon.Eej.ee.update
 						// when it is marked as one or when it is xml:id.
 						if (att.isId() || "id".Equals(att.getLocalPart()) &&
 								NamespaceConstant.XML.Equals(att.getURI())) {
-							fp |= OPTION_IS_ID;
+							properties |= OPTION_IS_ID;
 						}
 						if (att.isIdref()) {
-							fp |= OPTION_IS_IDREF;
+							properties |= OPTION_IS_IDREF;
 						}
 					}
 					try {
@@ -305,7 +305,7 @@ namespace Saxon.Eej.ee.update
 						// InsertAction below.
 						InsertAttributeAction iaa = new InsertAttributeAction(
 								(MutableNodeInfo)newParent, NameOfNode.makeName(att),
-								annotation, att.getStringValue(), fp, inheritNamespaces);
+								annotation, att.getStringValue(), properties, inheritNamespaces);
 						iaa.setOriginator(this);
 						((PendingUpdateListImpl)pul).add(iaa);
 					} catch (XPathException e) {
