@@ -1,5 +1,4 @@
 using System;
-using Limma = Saxon.Impl.Helpers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
