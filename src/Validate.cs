@@ -156,13 +156,13 @@ namespace Saxon.Eej
             // rejected with code 2 before a processor is built.
             if (configFileName != null) {
                 try {
-                    var lacg2 = Configuration.readConfiguration(new Saxon.Ejavax.xml.transform.stream.StreamSource(configFileName));
-                    if (!(lacg2 is EnterpriseConfiguration)) {
+                    var fileConfig = Configuration.readConfiguration(new Saxon.Ejavax.xml.transform.stream.StreamSource(configFileName));
+                    if (!(fileConfig is EnterpriseConfiguration)) {
                         return quit("Configuration produced from the configuration file is an instance of " +
-                                            lacg2.GetType()?.ToString() +
+                                            fileConfig.GetType()?.ToString() +
                                             " (not EnterpriseConfiguration): check the value of configuration/@edition", 2);
                     }
-                    config = (EnterpriseConfiguration) lacg2;
+                    config = (EnterpriseConfiguration) fileConfig;
                 } catch (XPathException err) {
                     return quit(err.Message, 2);
                 }
@@ -254,9 +254,9 @@ namespace Saxon.Eej
                     }
                 }
 
-                var vvvv2 = processor.getConfigurationProperty<string>(Saxon.Hej.lib.Feature<string>.XSD_VERSION);
+                var xsdVersion = processor.getConfigurationProperty<string>(Saxon.Hej.lib.Feature<string>.XSD_VERSION);
                 // Any value other than "1.1", including none, is treated as XSD 1.0.
-                xsdLanguageVersion = vvvv2 == "1.1" ? 11 : 10;
+                xsdLanguageVersion = xsdVersion == "1.1" ? 11 : 10;
 
                 // Positional arguments are appended after the -s files, so both sources are
                 // validated together.
