@@ -1191,11 +1191,11 @@ namespace Saxon.Eej.functions.extfn
                     int offset = (int)((NumericValue)arguments[1].head()).longValue();
                     int octets = 8;
                     checkIndex(value, offset, octets);
-                    double something = toDouble(value.getBinaryValue(), offset, octets, endianness(arguments, 2));
+                    double unpacked = toDouble(value.getBinaryValue(), offset, octets, endianness(arguments, 2));
                     // Any NaN bit pattern read back is normalised to the single NaN value.
-                    if (!double.IsNaN(something))
+                    if (!double.IsNaN(unpacked))
                     {
-                        return new DoubleValue(something);
+                        return new DoubleValue(unpacked);
                     }
                     return DoubleValue.NaN;
                 }
@@ -1214,10 +1214,10 @@ namespace Saxon.Eej.functions.extfn
                     int offset = (int)((NumericValue)arguments[1].head()).longValue();
                     int octets = 4;
                     checkIndex(value, offset, octets);
-                    float something = toFloat(value.getBinaryValue(), offset, octets, endianness(arguments, 2));
-                    if (!float.IsNaN(something))
+                    float unpacked = toFloat(value.getBinaryValue(), offset, octets, endianness(arguments, 2));
+                    if (!float.IsNaN(unpacked))
                     {
-                        return new FloatValue(something);
+                        return new FloatValue(unpacked);
                     }
                     return FloatValue.NaN;
                 }
