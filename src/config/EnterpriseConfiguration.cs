@@ -95,7 +95,7 @@ namespace Saxon.Eej.config
             multithreadingFactory = new MultithreadingFactory(this);
             internalSetBooleanProperty(FeatureCode.ALLOW_MULTITHREADING, "http://saxon.sf.net/feature/allow-multithreading", true);
             internalSetBooleanProperty(FeatureCode.GENERATE_BYTE_CODE, "http://saxon.sf.net/feature/generateByteCode", true);
-            setStaticQueryContextFactory(new Inner_StaticQueryContextFactory_8(this));
+            setStaticQueryContextFactory(new EEStaticQueryContextFactory(this));
             // The optimizer options are also copied into the default XSLT compiler info, so
             // stylesheets compiled later start with full Enterprise optimisation.
             optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
@@ -1775,11 +1775,11 @@ namespace Saxon.Eej.config
             return base.makeCompilerInfo();
         }
 
-        private class Inner_StaticQueryContextFactory_8 : StaticQueryContextFactory
+        private class EEStaticQueryContextFactory : StaticQueryContextFactory
         {
             private readonly EnterpriseConfiguration outerInstance;
 
-            public Inner_StaticQueryContextFactory_8(EnterpriseConfiguration outerInstance)
+            public EEStaticQueryContextFactory(EnterpriseConfiguration outerInstance)
             {
                 this.outerInstance = outerInstance;
             }

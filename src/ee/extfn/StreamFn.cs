@@ -18,14 +18,14 @@ namespace Saxon.Eej.ee.extfn
         {
             // The wrapped call switches the visitor into streaming mode before the normal
             // optimisation of its arguments.
-            return new Inner_SystemFunctionCall_1(this, this, arguments);
+            return new StreamFnCall(this, this, arguments);
         }
 
-        private class Inner_SystemFunctionCall_1 : SystemFunctionCall
+        private class StreamFnCall : SystemFunctionCall
         {
             private readonly StreamFn outerInstance;
 
-            public Inner_SystemFunctionCall_1(StreamFn outerInstance, StreamFn arg1, Expression[] arg2)
+            public StreamFnCall(StreamFn outerInstance, StreamFn arg1, Expression[] arg2)
                 : base(arg1, arg2)
             {
                 this.outerInstance = outerInstance;

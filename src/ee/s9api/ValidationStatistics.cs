@@ -35,15 +35,15 @@ namespace Saxon.Eej.ee.s9api
             // Created lazily and then reused, so every caller gets the same recipient.
             if (recipient == null)
             {
-                recipient = new Inner_ValidationStatisticsRecipient_1(this);
+                recipient = new StatisticsCollector(this);
             }
 
             return recipient;
         }
 
-        private class Inner_ValidationStatisticsRecipient_1 : ValidationStatisticsRecipient
+        private class StatisticsCollector : ValidationStatisticsRecipient
         {
-            public Inner_ValidationStatisticsRecipient_1(ValidationStatistics outerInstance)
+            public StatisticsCollector(ValidationStatistics outerInstance)
             {
                 this.outerInstance = outerInstance;
             }

@@ -266,7 +266,7 @@ public class StreamingAdjunct {
 	}
 
 	private static StreamingAdjunct adjunctForStreamInstr(StreamInstr stream) {
-		return new Inner_StreamingAdjunct_114(stream);
+		return new StreamInstrAdjunct(stream);
 	}
 
 	private Configuration config;
@@ -468,10 +468,10 @@ public class StreamingAdjunct {
 	/// Adjunct for a stream instruction: its result is always classed as grounded, taking only the
 	/// sweep of the href operand.
 	/// </summary>
-	private class Inner_StreamingAdjunct_114 : StreamingAdjunct {
+	private class StreamInstrAdjunct : StreamingAdjunct {
 		private readonly StreamInstr stream;
 
-		public Inner_StreamingAdjunct_114(StreamInstr stream) {
+		public StreamInstrAdjunct(StreamInstr stream) {
 			this.stream = stream;
 		}
 
