@@ -25,8 +25,8 @@ namespace Saxon.Eej.ee.extfn
         {
             private readonly StreamFn outerInstance;
 
-            public StreamFnCall(StreamFn outerInstance, StreamFn arg1, Expression[] arg2)
-                : base(arg1, arg2)
+            public StreamFnCall(StreamFn outerInstance, StreamFn target, Expression[] arguments)
+                : base(target, arguments)
             {
                 this.outerInstance = outerInstance;
             }

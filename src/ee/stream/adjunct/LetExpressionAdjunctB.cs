@@ -36,7 +36,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 
             private readonly XPathContext context;
 
-            public ItemFeedAnonymousInnerClass(LetExpressionAdjunctB outerInstance, Expression arg1, ItemFeed arg2, XPathContext arg3) : base(arg1, arg2, arg3)
+            public ItemFeedAnonymousInnerClass(LetExpressionAdjunctB outerInstance, Expression exp, ItemFeed result, XPathContext context) : base(exp, result, context)
             {
                 this.outerInstance = outerInstance;
                 this.context = getContext();
