@@ -259,8 +259,7 @@ namespace Saxon.Eej.ee.schema
          * @return the already-compiled document having this URI and targetNamespace, or null if not available
          */
         public XSDSchema getExistingSchemaDocument(/*@NotNull*/ String systemId, /*@NotNull*/ String targetNamespace) {
-            XSDSchema result = MapUtils.Get(documentsAlreadyRead, systemId + "##" + targetNamespace);
-            return result;
+            return MapUtils.Get(documentsAlreadyRead, systemId + "##" + targetNamespace);
         }
 
         /*@Nullable*/
@@ -531,8 +530,7 @@ namespace Saxon.Eej.ee.schema
             SchemaDocument doc = SchemaReader.read(root.asActiveSource(), this, pipe, null);
             // Passing a null location marks the document as inline. A namespace mismatch then
             // carries the XTSE0215 code.
-            String targetNamespace = processSchemaDocument(doc, null, expected);
-            return targetNamespace;
+            return processSchemaDocument(doc, null, expected);
         }
 
         /**

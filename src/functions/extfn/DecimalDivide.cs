@@ -46,10 +46,7 @@ namespace Saxon.Eej.functions.extfn
                 scale >= 0 ? scale : 0,
                 RoundingMode.ToZero);
 
-            BigDecimalValue result = new BigDecimalValue(
-                    quotient).round(scale);
-
-            return result;
+            return new BigDecimalValue(quotient).round(scale);
         }
     }        
 }

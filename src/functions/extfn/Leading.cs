@@ -26,8 +26,7 @@ namespace Saxon.Eej.functions.extfn
             {
                 // With a single argument, each item's atomized value is used as the condition: an
                 // item passes while its value has a true effective boolean value.
-                Function key = context.getConfiguration().makeSystemFunction("data", 1);
-                function = key;
+                function = context.getConfiguration().makeSystemFunction("data", 1);
             }
             else
             {

@@ -71,8 +71,7 @@ namespace Saxon.Eej.functions.extfn
                         }
                         else
                         {
-                            Sequence __tmp = BooleanValue.TRUE;
-                            b = __tmp;
+                            b = BooleanValue.TRUE;
                         }
                         if (((BooleanValue)b.head()).getBooleanValue())
                         {

@@ -54,10 +54,9 @@ namespace Saxon.Eej.functions.extfn
                 throw e;
             }
             GenericAtomicComparer comparer = new GenericAtomicComparer(coll, context);
-            BooleanValue result = BooleanValue.get(
+            return BooleanValue.get(
                                                   DeepEqual.deepEqual((arguments[0]).iterate(), (arguments[1]).iterate(),
                                                                       comparer, context, buildDeepEqualFlagsInt(flags)));
-            return result;
         }
 
         /// <summary>
