@@ -1,5 +1,4 @@
 using System;
-using Limma = Saxon.Impl.Helpers;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -39,8 +38,8 @@ namespace Saxon.Eej.ee.update
 		/// The position codes are compared only for equality; any value other than the two below is
 		/// handled as an insert into the target.
 		/// </summary>
-		private const int POSITION_BEFORE = 118;
-		private const int POSITION_AFTER = 119;
+		private const int POSITION_BEFORE = Token.BEFORE;
+		private const int POSITION_AFTER = Token.AFTER;
 		/// <summary>
 		/// Construction mode value that makes inserted attributes untypedAtomic and routes inserted
 		/// content through a SkipValidator.
@@ -281,7 +280,7 @@ namespace Saxon.Eej.ee.update
 					}
 					NodeInfo att = (NodeInfo)nextChild;
 					SimpleType annotation;
-					int fp = 0;
+					int properties = 0;
 					// Stripping is used when asked for or when the new parent is untyped; in that
 					// case the ID and IDREF flags are left clear.
 					if (constructionMode == CONSTRUCTION_STRIP ||
@@ -293,10 +292,10 @@ namespace Saxon.Eej.ee.update
 						// when it is marked as one or when it is xml:id.
 						if (att.isId() || "id".Equals(att.getLocalPart()) &&
 								NamespaceConstant.XML.Equals(att.getURI())) {
-							fp |= OPTION_IS_ID;
+							properties |= OPTION_IS_ID;
 						}
 						if (att.isIdref()) {
-							fp |= OPTION_IS_IDREF;
+							properties |= OPTION_IS_IDREF;
 						}
 					}
 					try {
@@ -305,7 +304,7 @@ namespace Saxon.Eej.ee.update
 						// InsertAction below.
 						InsertAttributeAction iaa = new InsertAttributeAction(
 								(MutableNodeInfo)newParent, NameOfNode.makeName(att),
-								annotation, att.getStringValue(), fp, inheritNamespaces);
+								annotation, att.getStringValue(), properties, inheritNamespaces);
 						iaa.setOriginator(this);
 						((PendingUpdateListImpl)pul).add(iaa);
 					} catch (XPathException e) {
