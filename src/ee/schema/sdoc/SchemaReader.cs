@@ -10,7 +10,7 @@ using Saxon.Hej.type;
 using Saxon.Hej.pattern;
 using Sender = Saxon.Hej.@event.Sender;
 using Stripper = Saxon.Hej.@event.Stripper;
-using Location = Saxon.Hej.expr.parser.Loc;
+using Loc = Saxon.Hej.expr.parser.Loc;
 using Configuration = Saxon.Hej.Configuration;
 using Type = Saxon.Hej.type.Type;
 using UnsupportedOperationException = Saxon.Ejava.lang.UnsupportedOperationException;
@@ -130,7 +130,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             {
                 SchemaException err = new SchemaException("Outermost element of schema document must be xs:schema");
                 // With no top element the error points at line 1.
-                Location loc = new Location(source.getSystemId(), topElement == null ? 1 : topElement.getLineNumber(), -1);
+                Loc loc = new Loc(source.getSystemId(), topElement == null ? 1 : topElement.getLineNumber(), -1);
                 err.setLocator(loc);
                 pipe.getErrorReporter().report(new XmlProcessingException(err));
                 throw err;
