@@ -26,7 +26,7 @@ using Saxon.Ejava.util;
 using Saxon.Ejava.util.function;
 using Saxon.Impl.DataModel;
 using Saxon.Impl.Helpers;
-using E = Saxon.Eej.config.EnterpriseConfiguration;
+using EnterpriseConfiguration = Saxon.Eej.config.EnterpriseConfiguration;
 
 namespace Saxon.Eej.ee.extfn
 {
@@ -169,7 +169,7 @@ namespace Saxon.Eej.ee.extfn
                 {
                     lib.addFunctionLibrary(XPath31FunctionSet.getInstance());
                     lib.addFunctionLibrary(XSLT30FunctionSet.getInstance());
-                    lib.addFunctionLibrary(new VendorFunctionSetEE((E)config));
+                    lib.addFunctionLibrary(new VendorFunctionSetEE((EnterpriseConfiguration)config));
                 }
                 else if (f is StylesheetFunctionLibrary || f is ExecutableFunctionLibrary)
                 {
