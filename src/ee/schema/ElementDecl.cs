@@ -8,7 +8,6 @@ using Saxon.Hej.type;
 using Saxon.Hej.om;
 using Saxon.Hej.expr;
 using Saxon.Hej.functions;
-using s=Saxon.Hej.pattern;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
@@ -602,7 +601,7 @@ namespace Saxon.Eej.ee.schema {
      *
      * @return a test (based on type annotations) to test conformance with the schema type
      */
-        public s.NodeTest makeSchemaNodeTest() {
+        public Saxon.Hej.pattern.NodeTest makeSchemaNodeTest() {
             return new SchemaElementTest(this);
         }
 
