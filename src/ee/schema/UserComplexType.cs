@@ -11,18 +11,12 @@ using G = Saxon.Hej.z;
 using H = Saxon.Hej.value;
 using I = Saxon.Hej.trans;
 using J = Saxon.Hej.type;
-using K = Saxon.Ejava.util.function;
 using L = Saxon.Hej.om;
-using M = Saxon.Ejava;
 using N = Saxon.Hej.pattern;
 using O = Saxon.Hej.lib;
-using P = Saxon.Hej.value;
 using Q = Saxon.Eej.config;
 using R = Saxon.Eej.ee.stream;
 using S = Saxon.Impl.Helpers;
-using T = Saxon.Hej.functions;
-using U = Saxon.Hej.trans;
-using V = Saxon.Hej.type;
 using W = Saxon.Ejavax.xml.transform;
 using Function = Saxon.Hej.om.Function;
 namespace Saxon.Eej.ee.schema {
@@ -55,7 +49,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   
   protected int block;                          // Value of the "block" attribute on the complexType definition
 
-  protected V.ComplexVariety variety;           // Values are EMPTY, ELEMENT_ONLY, SIMPLE, MIXED
+  protected J.ComplexVariety variety;           // Values are EMPTY, ELEMENT_ONLY, SIMPLE, MIXED
 
   private bool debug = false;
 
@@ -77,16 +71,16 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
   protected Wildcard openContentWildcard = null;
 
-  protected V.OpenContentVariety openContentMode = V.OpenContentVariety.ABSENT;
+  protected J.OpenContentVariety openContentMode = J.OpenContentVariety.ABSENT;
 
   protected bool openContentAppliesToEmpty = false;
 
   /*@NotNull*/
   /*@Nullable*/
-  protected System.Collections.Generic.IDictionary<L.StructuredQName, V.SchemaType> contextDeterminedTypesForElements = null;
+  protected System.Collections.Generic.IDictionary<L.StructuredQName, J.SchemaType> contextDeterminedTypesForElements = null;
   /*@NotNull*/
   /*@Nullable*/
-  protected System.Collections.Generic.IDictionary<L.StructuredQName, V.SimpleType> contextDeterminedTypesForAttributes = null;
+  protected System.Collections.Generic.IDictionary<L.StructuredQName, J.SimpleType> contextDeterminedTypesForAttributes = null;
 
   /// 
   /// Create a complex type
@@ -373,7 +367,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// true if the type has element-only content or mixed content
   public bool isComplexContent() {
     // EMPTY counts as complex content here: only SIMPLE returns false.
-    return !(variety == V.ComplexVariety.SIMPLE);
+    return !(variety == J.ComplexVariety.SIMPLE);
   }
 
   /// 
@@ -381,7 +375,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// true if the element has a simple type as its content.
   public bool isSimpleContent() {
-    return variety == V.ComplexVariety.SIMPLE;
+    return variety == J.ComplexVariety.SIMPLE;
   }
 
   /// 
@@ -545,7 +539,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// true if the type has an empty content model
   /// 
   public bool isEmptyContent() {
-    return variety == V.ComplexVariety.EMPTY;
+    return variety == J.ComplexVariety.EMPTY;
   }
 
   /// 
@@ -553,7 +547,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// true if the type allows both element and character children
   public bool isMixedContent() {
-    return variety == V.ComplexVariety.MIXED;
+    return variety == J.ComplexVariety.MIXED;
   }
   public override bool isSimpleType() {
     return false;
@@ -592,7 +586,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// Get the open content mode, one of "absent, "none", "interleave", or "suffix"
   /// 
   /// the open content mode
-  public V.OpenContentVariety getOpenContentMode() {
+  public J.OpenContentVariety getOpenContentMode() {
     return openContentMode;
   }
 
@@ -604,13 +598,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // ABSENT is reported as "absent" rather than null. Null only comes back for a value outside
     // the four listed.
     switch (openContentMode) {
-    case V.OpenContentVariety.ABSENT:
+    case J.OpenContentVariety.ABSENT:
 	return "absent";
-    case V.OpenContentVariety.NONE:
+    case J.OpenContentVariety.NONE:
 	return "none";
-    case V.OpenContentVariety.INTERLEAVE:
+    case J.OpenContentVariety.INTERLEAVE:
       return "interleave";
-    case V.OpenContentVariety.SUFFIX:
+    case J.OpenContentVariety.SUFFIX:
       return "suffix";
     default:
 	return null;
@@ -661,7 +655,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// ELEMENT_ONLY, EMPTY, MIXED, or SIMPLE according to the variety of the content model
   /// 
-  public void setVariety(/*@NotNull*/ V.ComplexVariety variety) {
+  public void setVariety(/*@NotNull*/ J.ComplexVariety variety) {
     this.variety = variety;
   }
 
@@ -696,11 +690,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The mode must be one of the three literals, matched case-sensitively. "absent" is not
     // accepted here, and any other value throws without changing the mode.
     if ("interleave".Equals(mode)) {
-      openContentMode = V.OpenContentVariety.INTERLEAVE;
+      openContentMode = J.OpenContentVariety.INTERLEAVE;
     } else if ("suffix".Equals(mode)) {
-      openContentMode = V.OpenContentVariety.SUFFIX;
+      openContentMode = J.OpenContentVariety.SUFFIX;
     } else if ("none".Equals(mode)) {
-      openContentMode = V.OpenContentVariety.NONE;
+      openContentMode = J.OpenContentVariety.NONE;
     } else {
       throw new A.IllegalArgumentException("Invalid value of open content mode - " + mode);
     }
@@ -795,23 +789,23 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The status is set to VALIDATING before references are followed. A recursive call reaching
     // this type through a cycle then skips the body and returns true instead of recursing without
     // end.
-    if (getFixupStatus() == V.SchemaValidationStatus.UNVALIDATED) {
-      setFixupStatus(V.SchemaValidationStatus.VALIDATING);
+    if (getFixupStatus() == J.SchemaValidationStatus.UNVALIDATED) {
+      setFixupStatus(J.SchemaValidationStatus.VALIDATING);
       // A failure in the local attributes or in the simple content reference marks the type
       // INVALID and stops.
       if (attributes != null && !attributes.fixup(compiler)) {
-	setFixupStatus(V.SchemaValidationStatus.INVALID);
+	setFixupStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
       if (simpleContentTypeRef != null) {
 	J.SchemaType type = (J.SchemaType) PreparedSchema.validateReference(simpleContentTypeRef, compiler, false);
 	if (type == null) {
-	  setFixupStatus(V.SchemaValidationStatus.INVALID);
+	  setFixupStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	if (type is UserSchemaComponent) {
 	  if (!((UserSchemaComponent)type).fixup(compiler)) {
-	    setFixupStatus(V.SchemaValidationStatus.INVALID);
+	    setFixupStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
@@ -819,7 +813,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (getBaseTypeReference() != null) {
 	J.SchemaType type = (J.SchemaType) PreparedSchema.validateReference(getBaseTypeReference(), compiler, true);
 	if (type == null) {
-	  setFixupStatus(V.SchemaValidationStatus.INVALID);
+	  setFixupStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	// The base type's fixup result is ignored; only a base reference that fails to resolve makes
@@ -834,7 +828,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     // Every path that gets past the checks above ends here, including calls made while the type is
     // already VALIDATING.
-    setFixupStatus(V.SchemaValidationStatus.VALIDATED);
+    setFixupStatus(J.SchemaValidationStatus.VALIDATED);
     return true;
   }
 
@@ -851,13 +845,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
     
     // A type whose fixup failed is never validated again.
-    if (getFixupStatus() == V.SchemaValidationStatus.INVALID) {
+    if (getFixupStatus() == J.SchemaValidationStatus.INVALID) {
       return false;
     }
     if (!isValidationNeeded()) {
       return true;
     }
-    setValidationStatus(V.SchemaValidationStatus.VALIDATING);
+    setValidationStatus(J.SchemaValidationStatus.VALIDATING);
 
     // The language version is recorded so that later queries and the extension rules can branch on
     // 1.0 versus 1.1.
@@ -866,7 +860,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (particle != null) {
       ok = particle.validate(compiler);
       if (!ok) {
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -876,7 +870,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // status is what gets checked.
       _ = PreparedSchema.validateReference(getBaseTypeReference(), compiler, true);
       if (!getBaseTypeReference().isResolved()) {
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -935,7 +929,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       compile(compiler);  // for early detection of many errors
     }
      
-    setValidationStatus(ok ? V.SchemaValidationStatus.VALIDATED : V.SchemaValidationStatus.INVALID);
+    setValidationStatus(ok ? J.SchemaValidationStatus.VALIDATED : J.SchemaValidationStatus.INVALID);
     return ok;
   }
   
@@ -943,8 +937,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // When no simple content type was given locally, it is taken from a simple base, or from a
     // complex base with simple content. Any other base is an error.
     if (simpleContentTypeRef == null) {
-      if (getValidationStatus() == V.SchemaValidationStatus.INVALID) {
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+      if (getValidationStatus() == J.SchemaValidationStatus.INVALID) {
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
       if (baseType.isSimpleType()) {
@@ -955,7 +949,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	string s = "The complex type " + getDescription();
 	s += " has simple content but its base type has complex content";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -968,8 +962,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (localContentType is Saxon.Eej.ee.schema.sdoc.SimpleTypeDefinition) {
       J.SchemaType t = compiler.getPreparedSchema().getSchemaType(localContentType.getStructuredQName());
       if (t != null) {
-	if (t.getValidationStatus() == V.SchemaValidationStatus.INVALID) {
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	if (t.getValidationStatus() == J.SchemaValidationStatus.INVALID) {
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	if (t.isSimpleType()) {
@@ -981,7 +975,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  string s = "The complex type " + getDescription();
 	  s += " has simple content that references a complex type";
 	  compiler.error(s, this);
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	}
       }
@@ -1011,22 +1005,22 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       string s = "It is not possible to extend type " + baseType.getDescription() +
 	" because that type has already been used for validating instance documents or for compiling queries or stylesheets";
       compiler.error(s, this);
-      setValidationStatus(V.SchemaValidationStatus.INVALID);
+      setValidationStatus(J.SchemaValidationStatus.INVALID);
       return false;
     }
     if (!baseType.allowsDerivation(J.SchemaType_Fields.DERIVATION_EXTENSION)) {
       string s = "The complex type " + getDescription() +
 	" is derived by extension, but the base type prohibits extension";
       compiler.error(s, this);
-      setValidationStatus(V.SchemaValidationStatus.INVALID);
+      setValidationStatus(J.SchemaValidationStatus.INVALID);
       return false;
     }
 
     // An extension that adds no elements to an empty base is itself empty. It is switched to EMPTY
     // here, before the complex-versus-simple checks that follow.
-    if (variety == V.ComplexVariety.ELEMENT_ONLY && isLocallyEmpty() && isEmptyContent(baseType)) {
+    if (variety == J.ComplexVariety.ELEMENT_ONLY && isLocallyEmpty() && isEmptyContent(baseType)) {
       // bug 2405 Extension with xs:all and xs:sequence or choice combines both if present  
-      variety = V.ComplexVariety.EMPTY;
+      variety = J.ComplexVariety.EMPTY;
       particle = null;
     }
 
@@ -1034,7 +1028,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       string s = "The type " + getDescription() + " has complex content so it cannot be based on the simple type "
 	+ baseType.getDescription();
       compiler.error(s, this);
-      setValidationStatus(V.SchemaValidationStatus.INVALID);
+      setValidationStatus(J.SchemaValidationStatus.INVALID);
       return false;
     }
 
@@ -1044,7 +1038,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (isAllParticle(particle) && !isEmptyContent(baseType)) { // Bug 2405 extension from empty type with all content does not raise an error any more
 	string s = "The type " + getDescription() + " is defined with xs:all so (in XSD 1.0) it cannot be derived by extension from a non-empty type";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
       if (!isLocallyEmpty() &&
@@ -1052,7 +1046,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  && isAllParticle(((UserComplexType)baseType).particle)) { 
 	string s = "In XSD 1.0, a type cannot be derived by extension from a type defined using xs:all unless the extension is empty";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     } else {
@@ -1074,7 +1068,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    // whereas 1.0 says we have derived a type defined using xs:sequence from a type defined using xs:all, which is an error.
 	    string s = "The type " + getDescription() + " defined with xs:all cannot be derived by extension from a base type that is defined using xs:all with mixed content but no element content. This is because the base type is treated as if the compositor were xs:sequence rather than xs:all";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	  // Both xs:all particles must have the same minOccurs, because the combined group takes a
@@ -1085,14 +1079,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    // see assertions/tBinary-062.
 	    string s = "The type " + getDescription() + " defined with xs:all cannot be derived by extension from a base type that is defined using xs:all because the two xs:all particles have different minOccurs values";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 
 	  // The combined xs:all particle is built and validated here so that conflicts between
 	  // inherited and local particles are reported.
 	  if (!makeExtendedParticle(compiler).validate(compiler)) {
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 
@@ -1100,7 +1094,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  if( !((UserComplexType)baseType).isEmptyContent()) {
 	    string s = "The type " + getDescription() + " is defined with xs:all so it cannot be derived by extension unless the base type is empty or is itself defined with xs:all";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
@@ -1111,7 +1105,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  && isAllParticle(((UserComplexType)baseType).particle)) {
 	string s = "A type cannot be derived by extension from a type defined using xs:all unless the extension is empty or the extension is itself defined using xs:all";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -1125,14 +1119,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // In 1.0, an empty complex-content extension of a simple-content base is treated as simple
       // content. The type is reset to UNVALIDATED and fully validated again under that variety.
       if (isLocallyEmpty() && compiler.getLanguageVersion()==10) { // bug 2405 mixing empty with xs:sequences may create an invalid type
-	setVariety(V.ComplexVariety.SIMPLE);
-	setValidationStatus(V.SchemaValidationStatus.UNVALIDATED);
+	setVariety(J.ComplexVariety.SIMPLE);
+	setValidationStatus(J.SchemaValidationStatus.UNVALIDATED);
 	return this.validate(compiler);
       } else {
 	string s = "The type " + getDescription() + " has complex content so it cannot be derived by extension from the complex type "
 	  + baseType.getDescription() + " which has simple content";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -1145,14 +1139,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (baseType is J.AnyType) {
 	string s = "The type " + getDescription() + " has simple content so it cannot be derived by extension from xs:anyType";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }      
       if (!((J.ComplexType)baseType).isSimpleContent()) {
 	string s = "The type " + getDescription() + " has simple content so it cannot be derived by extension from the type "
 	  + baseType.getDescription() + " which has complex content";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -1167,7 +1161,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if (!(baseType is J.AnyType) && !b.isMixedContent() && !b.isEmptyContent()) {
 	  string s = "The type " + getDescription() + " has mixed content, so its base type must have mixed or empty content";
 	  compiler.error(s, this);
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	} 
       } else if (particle != null) {
@@ -1175,12 +1169,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  // Not stated in the spec, but the W3C test suite expects it
 	  string s = "The type " + getDescription() + " has element-only content, so it cannot be derived by extension from a type with mixed content";
 	  compiler.error(s, this);
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  return false;  // test schHa45.xsd
 	}
       } else if (isLocallyEmpty() && baseType is J.ComplexType && b.isMixedContent()) {
 	// allow a definition of no content to override a definition of mixed content
-	setVariety(V.ComplexVariety.MIXED);
+	setVariety(J.ComplexVariety.MIXED);
       }
 
       if (baseType is UserComplexType) {
@@ -1190,21 +1184,21 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    openContentWildcard = ((UserComplexType)baseType).getOpenContentWildcard();
 	  } else {
 	    Wildcard baseOpenContentWildcard = ((UserComplexType)baseType).getOpenContentWildcard();
-	    bool baseInter = ((UserComplexType)baseType).getOpenContentMode() == V.OpenContentVariety.INTERLEAVE;
+	    bool baseInter = ((UserComplexType)baseType).getOpenContentMode() == J.OpenContentVariety.INTERLEAVE;
 	    if (baseOpenContentWildcard != null) {
 	      // If the base's open content is interleaved, the extension's open content must be
 	      // interleaved too.
 	      if (openContentWildcard != null && baseInter
-		  && openContentMode != V.OpenContentVariety.INTERLEAVE) {
+		  && openContentMode != J.OpenContentVariety.INTERLEAVE) {
 		string s = "Invalid extension. The type " + getDescription() + " has interleaved open content, but " +
 		  "its base type has suffix open content";
 		compiler.error(s, this);
-		setValidationStatus(V.SchemaValidationStatus.INVALID);
+		setValidationStatus(J.SchemaValidationStatus.INVALID);
 		return false;
 	      } else if (openContentWildcard == null ) {
 		  string s = "Invalid extension. The base type of type " + getDescription() + " allows open content, but this type does not";
 		  compiler.error(s, this);
-		  setValidationStatus(V.SchemaValidationStatus.INVALID);
+		  setValidationStatus(J.SchemaValidationStatus.INVALID);
 		  return false;
 	      }
 	      if (openContentWildcard != null) {
@@ -1225,7 +1219,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	Particle extendedParticle = makeExtendedParticle(compiler);
 	// A null extended particle, meaning no elements at all, counts as valid.
 	if (extendedParticle == null ? false : !extendedParticle.validate(compiler)) {
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  return false;
 	}
       }
@@ -1264,7 +1258,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 			+ " which was defined in the content model of the ancestor type " + bb.getDescription() + " with an incompatible type. "
 			+ e.Message;
 		      compiler.error(s, this);
-		      setValidationStatus(V.SchemaValidationStatus.INVALID);
+		      setValidationStatus(J.SchemaValidationStatus.INVALID);
 		      return false;
 		    }
 		  }
@@ -1302,7 +1296,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 			+ " which was defined in the content model of the ancestor type " + bb.getDescription() + " with an incompatible type. "
 			+ e.Message;
 		      compiler.error(s, this);
-		      setValidationStatus(V.SchemaValidationStatus.INVALID);
+		      setValidationStatus(J.SchemaValidationStatus.INVALID);
 		      return false;
 		    }
 		  }
@@ -1347,17 +1341,17 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (!baseType.allowsDerivation(J.SchemaType_Fields.DERIVATION_RESTRICTION)) {
       string s = "The complex type " + getDescription() + " is derived by restriction, but the base type prohibits restriction";
       compiler.error(s, this);
-      setValidationStatus(V.SchemaValidationStatus.INVALID);
+      setValidationStatus(J.SchemaValidationStatus.INVALID);
       return false;
     }
 
     // An empty model group turns element-only content into EMPTY unless open content applies to
     // empty content. In that case the content must stay element-only so the open content wildcard
     // still applies.
-    if (variety == V.ComplexVariety.ELEMENT_ONLY && (openContentWildcard==null || !openContentAppliesToEmpty) && isLocallyEmpty()) {
+    if (variety == J.ComplexVariety.ELEMENT_ONLY && (openContentWildcard==null || !openContentAppliesToEmpty) && isLocallyEmpty()) {
   	// A complexType restriction will override an element-only status with an empty-content status if the model group is
 	// empty and there is no open content that applies to empty content
-	variety = V.ComplexVariety.EMPTY;
+	variety = J.ComplexVariety.EMPTY;
 	particle = null;
     }
 
@@ -1368,7 +1362,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       s += " is defined as a restriction of the simple type ";
       s += baseType.getDescription();
       compiler.error(s, this);
-      setValidationStatus(V.SchemaValidationStatus.INVALID);
+      setValidationStatus(J.SchemaValidationStatus.INVALID);
       return false;
     }
 
@@ -1395,7 +1389,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    } else {
 	      string s = "The complex type " + getDescription() + " has simple content of a type that is not validly derived from that of the base type. " + reason;
 	      compiler.error(s, this);
-	      setValidationStatus(V.SchemaValidationStatus.INVALID);
+	      setValidationStatus(J.SchemaValidationStatus.INVALID);
 	      return false;
 	    }
 	  }
@@ -1408,14 +1402,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content so its base type, if complex, must have mixed content";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	  if (!((J.ComplexType)baseType).isEmptiable()) {
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content so its base type, if complex, must allow empty content";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	  J.SchemaType baseBaseType = getSimpleContentType().getBaseType();
@@ -1423,7 +1417,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content and its base type is a mixed complex type, so it must specify a simpleType";
 	    compiler.error(s, this);
-	    setValidationStatus(V.SchemaValidationStatus.INVALID);
+	    setValidationStatus(J.SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
@@ -1431,14 +1425,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	string s = "The complex type " + getDescription();
 	s += " has complex content, but is derived by restriction from a base type that has simple content";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
       if (isMixedContent() && !((J.ComplexType)baseType).isMixedContent()) {
 	string s = "The complex type " + getDescription();
 	s += " has mixed content so its base type must also have mixed content";
 	compiler.error(s, this);
-	setValidationStatus(V.SchemaValidationStatus.INVALID);
+	setValidationStatus(J.SchemaValidationStatus.INVALID);
 	return false;
       }
       if (particle != null) {
@@ -1449,11 +1443,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  // For a pointless group, collapse the unnecessary levels
 	  ModelGroup group = ((ModelGroupParticle) particle).getGroup();
 	  System.Collections.Generic.IList<Particle> children = group.getSimplifiedContentModel();
-	  if (variety == V.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
+	  if (variety == J.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
 	      !(group is ChoiceModelGroup) && (openContentWildcard==null || !openContentAppliesToEmpty)) {
 	    // maybe the <xs:choice> particle contained <xs:any minOccurs="0">, in which case we mustn't change it to EMPTY
 	    particle = null;  // the model is empty
-	    variety = V.ComplexVariety.EMPTY;
+	    variety = J.ComplexVariety.EMPTY;
  	  } else if (children.Count == 1 && !(group is AllModelGroup)) {
 	    particle = children[0]; 
 	  }
@@ -1536,7 +1530,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       return true;
     }
 
-    if (getValidationStatus() == V.SchemaValidationStatus.INVALID || baseType.getValidationStatus() == V.SchemaValidationStatus.INVALID) {
+    if (getValidationStatus() == J.SchemaValidationStatus.INVALID || baseType.getValidationStatus() == J.SchemaValidationStatus.INVALID) {
       return false;
     }
 
@@ -1596,7 +1590,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   
   public void compile(/*@NotNull*/ SchemaCompiler compiler) {
       // Compiling happens at most once, and never for a type marked INVALID.
-      if (compiled || getValidationStatus() == V.SchemaValidationStatus.INVALID) {
+      if (compiled || getValidationStatus() == J.SchemaValidationStatus.INVALID) {
       return;
     }
 
@@ -1628,7 +1622,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     } else if (makeExtendedParticle(compiler) == null) {
       // no child elements are permitted
       machine.getInitialState().setFinalState(true);
-      machine.setOpenContentWildcard(openContentWildcard, openContentMode == V.OpenContentVariety.INTERLEAVE);
+      machine.setOpenContentWildcard(openContentWildcard, openContentMode == J.OpenContentVariety.INTERLEAVE);
     } else {
       // perform the construction of the FSA lazily
       compiler.scheduleAutomaton(this);
@@ -1685,7 +1679,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
       // The open content wildcard is attached to the determinized machine, because the machine
       // built before determinizing is replaced.
-      machine.setOpenContentWildcard(openContentWildcard, openContentMode == V.OpenContentVariety.INTERLEAVE);
+      machine.setOpenContentWildcard(openContentWildcard, openContentMode == J.OpenContentVariety.INTERLEAVE);
 
     } catch (J.SchemaException error) {
       compiler.error("Error in complex type " + getDescription() + ": " + error.Message, this);
@@ -1714,7 +1708,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   
   public void cancelValidation() {
-    setValidationStatus(V.SchemaValidationStatus.UNVALIDATED);
+    setValidationStatus(J.SchemaValidationStatus.UNVALIDATED);
     compiled = false;
   }
 
@@ -1789,7 +1783,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  group.setLocator(this);
 	  extendedParticle = group;
 	  extendedParticle.setMinOccurs(particle.getMinOccurs());
-	  variety = variety==V.ComplexVariety.MIXED ? V.ComplexVariety.MIXED : V.ComplexVariety.ELEMENT_ONLY;
+	  variety = variety==J.ComplexVariety.MIXED ? J.ComplexVariety.MIXED : J.ComplexVariety.ELEMENT_ONLY;
 	}
 	return extendedParticle;
       } else if (baseType is UserComplexType) {
@@ -1809,8 +1803,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  System.Collections.Generic.IList<Particle> simplifiedContentModel = group.getSimplifiedContentModel();
 	  if (simplifiedContentModel.Count == 0) {
 	    extendedParticle = null;
-	    if (variety == V.ComplexVariety.ELEMENT_ONLY) {
-	      variety = V.ComplexVariety.EMPTY;
+	    if (variety == J.ComplexVariety.ELEMENT_ONLY) {
+	      variety = J.ComplexVariety.EMPTY;
 	    }
 	  } else if (simplifiedContentModel.Count == 1) {
 	    extendedParticle = simplifiedContentModel[0];
@@ -1839,7 +1833,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  extendedParticle = wild;
 	  return extendedParticle;
 	} else {
-	  setValidationStatus(V.SchemaValidationStatus.INVALID);
+	  setValidationStatus(J.SchemaValidationStatus.INVALID);
 	  string msg = "xs:anyType cannot be extended, because any non-empty extension creates an ambiguity";
 	  if (compiler == null) {
 	    throw new A.IllegalStateException(msg);
@@ -1874,11 +1868,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  System.Collections.Generic.IList<Particle> children = ((ModelGroupParticle)p).getGroup().getSimplifiedContentModel();
 	  // An empty non-choice pointless group becomes EMPTY unless open content applies to empty
 	  // content. An empty choice is kept because it may contain an optional wildcard.
-	  if (variety == V.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
+	  if (variety == J.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
 	      !(((ModelGroupParticle)p).getGroup() is ChoiceModelGroup) && (openContentWildcard == null || !openContentAppliesToEmpty)) {
 	    // maybe the <xs:choice> particle contained <xs:any minOccurs="0">, in which case we mustn't change it to EMPTY
 	    extendedParticle = null;
-	    variety = V.ComplexVariety.EMPTY;
+	    variety = J.ComplexVariety.EMPTY;
 	  } else if (children.Count == 1)  {
 	    extendedParticle = children[0];
 	  } else { 
@@ -1981,7 +1975,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  return result;
 	}
 	int t2 = ((UserComplexType)anExtensionType).getElementParticleCardinality(elementName, false);
-	result = P.Cardinality.union(result, t2);
+	result = H.Cardinality.union(result, t2);
       }
     }
     return result;
@@ -2368,8 +2362,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // Direct matches add their cardinality. Reaching "many" is final, so the method returns
       // early.
       if (fp == elementFingerprint) {
-	result = P.Cardinality.sum(result, childCard);
-	if (P.Cardinality.allowsMany(result)) {
+	result = H.Cardinality.sum(result, childCard);
+	if (H.Cardinality.allowsMany(result)) {
 	  return result;
 	}
       }
@@ -2384,7 +2378,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if (grandchildren.contains(elementFingerprint)) {
 	  // Matches nested under a child scale by that child's cardinality. For example, a child
 	  // allowed zero-or-one times that holds exactly one match contributes zero-or-one.
-	  result = P.Cardinality.sum(result, P.Cardinality.multiply(childCard, ((J.ComplexType)type).getDescendantElementCardinality(elementFingerprint)));
+	  result = H.Cardinality.sum(result, H.Cardinality.multiply(childCard, ((J.ComplexType)type).getDescendantElementCardinality(elementFingerprint)));
 	  if (result == B.StaticProperty.ALLOWS_ZERO_OR_MORE) {
 	    return result;
 	  }
@@ -2442,8 +2436,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  }
 	  // The interleave check applies only when the restricted type has local content.
 	  if (!isLocallyEmpty()) {
-	    bool baseInterleaved = ((UserComplexType)b).getOpenContentMode() == V.OpenContentVariety.INTERLEAVE;
-	    if (getOpenContentMode() == V.OpenContentVariety.INTERLEAVE && !baseInterleaved) {
+	    bool baseInterleaved = ((UserComplexType)b).getOpenContentMode() == J.OpenContentVariety.INTERLEAVE;
+	    if (getOpenContentMode() == J.OpenContentVariety.INTERLEAVE && !baseInterleaved) {
 	      return "Restricted type allows interleaved open content, but base type only allows suffixed open content";
 	    }
 	  }
@@ -2844,7 +2838,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	return L.EmptyAtomicSequence.getInstance(); // Bug 2582
       }
       // Mixed content atomizes to its string value as xs:untypedAtomic.
-      return P.StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
+      return H.StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
     } else if (isEmptyContent()) {
       return L.EmptyAtomicSequence.getInstance(); // Bug 2582
     } else {               // type has element-only content
@@ -2918,7 +2912,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// after first elaborating the base type.
   ///  
   public override void elaborate(/*@NotNull*/ SchemaCompiler compiler) {
-    if (getValidationStatus() != V.SchemaValidationStatus.VALIDATED) {
+    if (getValidationStatus() != J.SchemaValidationStatus.VALIDATED) {
       J.SchemaType baseType = getBaseType();
       if (baseType is UserComplexType) {
 	((UserComplexType)baseType).elaborate(compiler);
@@ -2941,7 +2935,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       makeContextDeterminedTypeMapForAttributes();
       makeContextDeterminedTypeMapForElements();
 
-      setValidationStatus(V.SchemaValidationStatus.VALIDATED);
+      setValidationStatus(J.SchemaValidationStatus.VALIDATED);
     }
   }
 
@@ -2989,13 +2983,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     serializer.emitAttribute("abstract", (isAbstract() ? "true" : "false"));
     string variety;
     switch (this.variety) {
-    case V.ComplexVariety.EMPTY:
+    case J.ComplexVariety.EMPTY:
       variety = "empty";
       break;
-    case V.ComplexVariety.MIXED:
+    case J.ComplexVariety.MIXED:
       variety = "mixed";
       break;
-    case V.ComplexVariety.SIMPLE:
+    case J.ComplexVariety.SIMPLE:
       variety = "simple";
       break;
     default:
@@ -3009,14 +3003,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     // Open content is written only in interleave or suffix mode with a wildcard present.
     if (!(openContentWildcard == null
-	  || openContentMode==V.OpenContentVariety.ABSENT
-	  || openContentMode==V.OpenContentVariety.NONE)) {
+	  || openContentMode==J.OpenContentVariety.ABSENT
+	  || openContentMode==J.OpenContentVariety.NONE)) {
 	string mode;
 	switch (openContentMode) {
-	case V.OpenContentVariety.INTERLEAVE:
+	case J.OpenContentVariety.INTERLEAVE:
 	  mode = "interleave";
 	  break;
-	case V.OpenContentVariety.SUFFIX:
+	case J.OpenContentVariety.SUFFIX:
 	  mode = "suffix";
 	  break;
 	default:
@@ -3076,36 +3070,36 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       switch (property) {
 
       case "class": 
-	return P.StringValue.bmp("Complex Type Definition");
+	return H.StringValue.bmp("Complex Type Definition");
 
       case "implementation":
-	return new P.ObjectValue<J.ComplexType>(type);
+	return new H.ObjectValue<J.ComplexType>(type);
 
       case "name": 
 	if (type.isAnonymousType()) {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	} else {
-	  return new P.StringValue(type.getName(), J.BuiltInAtomicType.NCNAME);
+	  return new H.StringValue(type.getName(), J.BuiltInAtomicType.NCNAME);
 	}
 
       case "target namespace":
 	if (type.isAnonymousType()) {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	} else {
-	  return new P.AnyURIValue(type.getTargetNamespace());
+	  return new H.AnyURIValue(type.getTargetNamespace());
 	}
         
       case "base type definition":
 	return type.getBaseType().getComponentAsFunction();
 
       case "final": {
-	System.Collections.Generic.IList<P.AtomicValue> proh = new System.Collections.Generic.List<P.AtomicValue>();
+	System.Collections.Generic.IList<H.AtomicValue> proh = new System.Collections.Generic.List<H.AtomicValue>();
 	int bits = type.getFinalProhibitions();
 	if ((bits & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
-	  proh.Add((P.AtomicValue)P.StringValue.bmp("restriction"));
+	  proh.Add((H.AtomicValue)H.StringValue.bmp("restriction"));
 	}
 	if ((bits & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
-	  proh.Add((P.AtomicValue)P.StringValue.bmp("extension"));
+	  proh.Add((H.AtomicValue)H.StringValue.bmp("extension"));
 	}
 	return new L.AtomicArray(proh);
       }
@@ -3114,19 +3108,19 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if (type is UserComplexType) {
 	  if (type.isAnonymousType()) {
 	    // Should anonymous types have a context?
-	    return P.EmptySequence.getInstance();
+	    return H.EmptySequence.getInstance();
 	  } else {
-	    return P.EmptySequence.getInstance();
+	    return H.EmptySequence.getInstance();
 	  }
 	} else {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	}
 
       case "derivation method":
-	return new P.StringValue(type.getDerivationMethod() == J.SchemaType_Fields.DERIVATION_RESTRICTION ? "restriction" : "extension");
+	return new H.StringValue(type.getDerivationMethod() == J.SchemaType_Fields.DERIVATION_RESTRICTION ? "restriction" : "extension");
 
       case "abstract":
-	return P.BooleanValue.@get(type.isAbstract());
+	return H.BooleanValue.@get(type.isAbstract());
 
       case "attribute uses": {
 	if(type is UserComplexType) {
@@ -3136,7 +3130,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  }
 	  return H.SequenceExtent.makeSequenceExtent(uses);
 	} else {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	}
       }
 
@@ -3144,7 +3138,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if(type is UserComplexType) {
 	  return ((UserComplexType)type).getAttributeGroup().getLocalAttributeWildcard().getComponentAsFunction();
 	} else {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	}
       }
 
@@ -3155,21 +3149,21 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	      string property2 = arguments2[0].head().getStringValue();
 	      switch (property2) {
 	      case "class":
-		return P.StringValue.bmp("Content Type");
+		return H.StringValue.bmp("Content Type");
 
 	      case "variety":
 		switch (type.getVariety()) {
 		case J.ComplexVariety.EMPTY:
-		  return P.StringValue.bmp("empty");
+		  return H.StringValue.bmp("empty");
 
 		case J.ComplexVariety.ELEMENT_ONLY:
-		  return P.StringValue.bmp("element-only");
+		  return H.StringValue.bmp("element-only");
 
 		case J.ComplexVariety.MIXED:
-		  return P.StringValue.bmp("mixed");
+		  return H.StringValue.bmp("mixed");
 
 		default:
-		  return P.StringValue.bmp("simple");
+		  return H.StringValue.bmp("simple");
 		}
 
 	      case "particle":
@@ -3178,7 +3172,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 		if (type.getVariety() == J.ComplexVariety.MIXED || type.getVariety() == J.ComplexVariety.ELEMENT_ONLY) {
 		  return ((UserComplexType)type).getParticle().getComponentAsFunction();
 		} else {
-		  return P.EmptySequence.getInstance();
+		  return H.EmptySequence.getInstance();
 		}
 
 	      case "open content":
@@ -3195,47 +3189,47 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
 							  switch (property3) {
 							  case "class":
-							    return P.StringValue.bmp("Open Content");
+							    return H.StringValue.bmp("Open Content");
 							  case "mode":
-							    return new P.StringValue(mode);
+							    return new H.StringValue(mode);
 
 							  case "wildcard":
 							    return ctype.getOpenContentWildcard().getComponentAsFunction();
 							  default:
-							    return P.EmptySequence.getInstance();
+							    return H.EmptySequence.getInstance();
 							  }
 							});
 		    return new F.CallableFunction(1, ocprop,
 							 J.SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
 		  } else {
-		    return P.EmptySequence.getInstance();
+		    return H.EmptySequence.getInstance();
 		  }
 		} else {
-		  return P.EmptySequence.getInstance();
+		  return H.EmptySequence.getInstance();
 		}
 
 	      case "simple type definition":
 		if (type.isSimpleContent()) {
 		  return type.getSimpleContentType().getComponentAsFunction();
 		} else {
-		  return P.EmptySequence.getInstance();
+		  return H.EmptySequence.getInstance();
 		}
 		
 	      default:
-		return P.EmptySequence.getInstance();
+		return H.EmptySequence.getInstance();
 	      }
 	    });
 	return new F.CallableFunction(1, contentType, J.SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
       }
 
       case "prohibited substitutions": {
-	System.Collections.Generic.IList<P.AtomicValue> proh = new System.Collections.Generic.List<P.AtomicValue>();
+	System.Collections.Generic.IList<H.AtomicValue> proh = new System.Collections.Generic.List<H.AtomicValue>();
 	int bits = type.getBlock();
 	if ((bits & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
-	  proh.Add((P.AtomicValue)P.StringValue.bmp("extension"));
+	  proh.Add((H.AtomicValue)H.StringValue.bmp("extension"));
 	}
 	if ((bits & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
-	  proh.Add((P.AtomicValue)P.StringValue.bmp("restriction"));
+	  proh.Add((H.AtomicValue)H.StringValue.bmp("restriction"));
 	}
 	return new L.AtomicArray(proh);
       }
@@ -3248,11 +3242,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  }
 	  return H.SequenceExtent.makeSequenceExtent(assertions);
 	} else {
-	  return P.EmptySequence.getInstance();
+	  return H.EmptySequence.getInstance();
 	}
 
       default:
-	return P.EmptySequence.getInstance();
+	return H.EmptySequence.getInstance();
       }
     };
 	  
