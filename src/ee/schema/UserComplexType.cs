@@ -1,23 +1,23 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using A = Saxon.Ejava.lang;
-using B = Saxon.Hej.expr;
-using C = Saxon.Eej.ee.schema.fsa;
-using D = Saxon.Hej.expr.instruct;
-using E = Saxon.Hej.expr.sort;
-using F = Saxon.Hej.functions;
-using G = Saxon.Hej.z;
-using H = Saxon.Hej.value;
-using I = Saxon.Hej.trans;
-using J = Saxon.Hej.type;
-using L = Saxon.Hej.om;
-using N = Saxon.Hej.pattern;
-using O = Saxon.Hej.lib;
-using Q = Saxon.Eej.config;
-using R = Saxon.Eej.ee.stream;
-using S = Saxon.Impl.Helpers;
-using W = Saxon.Ejavax.xml.transform;
+using Saxon.Ejava.lang;
+using Saxon.Hej.expr;
+using Saxon.Eej.ee.schema.fsa;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.sort;
+using Saxon.Hej.functions;
+using Saxon.Hej.z;
+using Saxon.Hej.value;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern;
+using Saxon.Hej.lib;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.stream;
+using Saxon.Impl.Helpers;
+using Saxon.Ejavax.xml.transform;
 using Function = Saxon.Hej.om.Function;
 namespace Saxon.Eej.ee.schema {
 
@@ -26,7 +26,7 @@ namespace Saxon.Eej.ee.schema {
 /// to an anonymous type defined within another type definition, or to a named type defined
 /// in the schema.
 ///
-public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchemaComponent
+public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaComponent
 {
 
   /*@NotNull*/
@@ -49,7 +49,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   
   protected int block;                          // Value of the "block" attribute on the complexType definition
 
-  protected J.ComplexVariety variety;           // Values are EMPTY, ELEMENT_ONLY, SIMPLE, MIXED
+  protected ComplexVariety variety;           // Values are EMPTY, ELEMENT_ONLY, SIMPLE, MIXED
 
   private bool debug = false;
 
@@ -62,7 +62,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   // The version of XSD (10 or 11) currently in use
 
   /*@Nullable*/
-  private C.FiniteStateMachine machine;             // A finite state machine adapted to validating instances
+  private FiniteStateMachine machine;             // A finite state machine adapted to validating instances
   // of this type. Constructed on demand.
 
   private bool compiled = false;                // true once the finite state machine has been constructed
@@ -71,16 +71,16 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
   protected Wildcard openContentWildcard = null;
 
-  protected J.OpenContentVariety openContentMode = J.OpenContentVariety.ABSENT;
+  protected OpenContentVariety openContentMode = OpenContentVariety.ABSENT;
 
   protected bool openContentAppliesToEmpty = false;
 
   /*@NotNull*/
   /*@Nullable*/
-  protected System.Collections.Generic.IDictionary<L.StructuredQName, J.SchemaType> contextDeterminedTypesForElements = null;
+  protected System.Collections.Generic.IDictionary<StructuredQName, SchemaType> contextDeterminedTypesForElements = null;
   /*@NotNull*/
   /*@Nullable*/
-  protected System.Collections.Generic.IDictionary<L.StructuredQName, J.SimpleType> contextDeterminedTypesForAttributes = null;
+  protected System.Collections.Generic.IDictionary<StructuredQName, SimpleType> contextDeterminedTypesForAttributes = null;
 
   /// 
   /// Create a complex type
@@ -88,12 +88,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// the configuration
   /// the location of the element representing the complex type in the XSD document
   /// 
-  public UserComplexType(/*@NotNull*/ Q.EnterpriseConfiguration config, /*@Nullable*/ W.SourceLocator locator) : base() {
+  public UserComplexType(/*@NotNull*/ EnterpriseConfiguration config, /*@Nullable*/ SourceLocator locator) : base() {
     setConfiguration(config);
     setLocator(locator);
     attributes = new AttributeGroupDecl(config);
     attributes.setLocator(locator);
-    machine = new C.FiniteStateMachine(this, false);
+    machine = new FiniteStateMachine(this, false);
   }
 
   /// 
@@ -101,7 +101,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// one of EMPTY, SIMPLE, MIXED, or ELEMENT_ONLY
   /*@NotNull*/
-  public J.ComplexVariety getVariety() {
+  public ComplexVariety getVariety() {
     return variety;
   }
 
@@ -136,7 +136,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// Set the finite state machine that validates instances of this type
   /// 
   /// the finite state machine
-  public void setFiniteStateMachine(C.FiniteStateMachine machine) {
+  public void setFiniteStateMachine(FiniteStateMachine machine) {
     this.machine = machine;
   }
 
@@ -191,7 +191,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /*@NotNull*/
   public AttributeGroupDecl getCombinedAttributeGroup() {
     if (extendedAttributes == null) {
-      throw new A.IllegalStateException("Extended attribute group for complex type " + getDescription() + " has not been computed");
+      throw new IllegalStateException("Extended attribute group for complex type " + getDescription() + " has not been computed");
     }
     return extendedAttributes;
   }
@@ -213,7 +213,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
     // Only derivation by extension and by restriction are distinguished here. Any method other
     // than extension takes the restriction branch.
-    if (getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION) {
+    if (getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION) {
       // we don't need to add up the attribute sets for derivation by restriction because it is mandatory to
       // repeat all inherited attributes in the XSD. So we only need to do this for derivation by extension.
 
@@ -225,7 +225,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       }
 
       
-      J.SchemaType baseType = getBaseType();
+      SchemaType baseType = getBaseType();
       // When the base is a simple type, nothing is inherited, so the combined group is the same
       // object as the local group. Uses added to either one later show up in both.
       if (baseType.isSimpleType()) {
@@ -289,14 +289,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	return false;
       }
 
-      J.SchemaType baseType = getBaseType();
+      SchemaType baseType = getBaseType();
 
       // Restriction builds a fresh group. A restriction may add back an attribute the base type
       // prohibited, so the base's uses cannot be copied over unchanged.
       extendedAttributes = new AttributeGroupDecl(getConfiguration());
       extendedAttributes.setLocator(this);
       // The construction of the attribute map keeps the previously defined prohibitions.
-      G.IntHashMap<AttributeUse> uses = new G.IntHashMap<AttributeUse>(20);
+      IntHashMap<AttributeUse> uses = new IntHashMap<AttributeUse>(20);
       if (baseType is UserComplexType) {
 	((UserComplexType)baseType).makeCombinedAttributeGroup(compiler);	
 	foreach (AttributeUse use in ((UserComplexType)baseType).getCombinedAttributeGroup().getAttributeUses() ) {
@@ -367,7 +367,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// true if the type has element-only content or mixed content
   public bool isComplexContent() {
     // EMPTY counts as complex content here: only SIMPLE returns false.
-    return !(variety == J.ComplexVariety.SIMPLE);
+    return !(variety == ComplexVariety.SIMPLE);
   }
 
   /// 
@@ -375,7 +375,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// true if the element has a simple type as its content.
   public bool isSimpleContent() {
-    return variety == J.ComplexVariety.SIMPLE;
+    return variety == ComplexVariety.SIMPLE;
   }
 
   /// 
@@ -405,9 +405,9 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       return allContent = true;
     }  
     // An extension that adds no particle of its own inherits the all-content status of its base.
-    if (particle == null && getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION) {
-	J.SchemaType baseType = getBaseType();
-	if (baseType is J.ComplexType && ((J.ComplexType)baseType).isAllContent()) {
+    if (particle == null && getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION) {
+	SchemaType baseType = getBaseType();
+	if (baseType is ComplexType && ((ComplexType)baseType).isAllContent()) {
 	  return allContent = true;
 	} else {
 	  return allContent = false;
@@ -438,26 +438,26 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  if (particles.MoveNext()) {
 	    p = particles.Current; 
 	  } else {
-	    throw new A.IllegalStateException("Empty group");
+	    throw new IllegalStateException("Empty group");
 	  }
 	  if (p is ModelGroupParticle) {
 	    // A particle that is its own first child would loop forever; this check breaks that cycle.
 	    if (p == @fixed) {
-	      throw new A.IllegalStateException("Circular group");
+	      throw new IllegalStateException("Circular group");
 	    }
 	    @fixed = (ModelGroupParticle)p;
 	    mg = @fixed.getGroup();
 	  } else {
-	    throw new A.IllegalStateException("Failure finding xs:all model group");
+	    throw new IllegalStateException("Failure finding xs:all model group");
 	  }	  
 	} while (!(mg is AllModelGroup));
 	return @fixed;
       } else {
 	return null;
       }
-    } else if (extendedParticle == null && getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION) {
-	J.SchemaType baseType = getBaseType();
-	if (baseType is J.ComplexType && ((J.ComplexType)baseType).isAllContent()) {
+    } else if (extendedParticle == null && getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION) {
+	SchemaType baseType = getBaseType();
+	if (baseType is ComplexType && ((ComplexType)baseType).isAllContent()) {
 	  return ((UserComplexType)baseType).getAllCompositor();
 	}
 	return null;
@@ -486,7 +486,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The reference is filled in lazily from the base type and then cached in the field. It stays
     // null for types that do not have simple content.
     if (simpleContentTypeRef == null && isSimpleContent()) {      // only after validation
-      J.SchemaType @base = getBaseType();
+      SchemaType @base = getBaseType();
       if (@base.isSimpleType()) {
 	// A simple base type is itself the simple content type.
 	simpleContentTypeRef = getBaseTypeReference();
@@ -501,12 +501,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// Get the simple content type of this complex type.
   /// 
   /// /*@Nullable*/ if this complex type has element-only or empty content
-  public  J.SimpleType getSimpleContentType() {
+  public  SimpleType getSimpleContentType() {
     TypeReference @ref = getSimpleContentTypeReference();
     if (@ref == null) {
       return null;
     } else {
-      J.SimpleType t = (J.SimpleType) @ref.getTarget();
+      SimpleType t = (SimpleType) @ref.getTarget();
       // A schema-document definition is replaced by its working type, so callers always get the
       // run-time simple type.
       if (t is Saxon.Eej.ee.schema.sdoc.SimpleTypeDefinition) {
@@ -539,7 +539,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// true if the type has an empty content model
   /// 
   public bool isEmptyContent() {
-    return variety == J.ComplexVariety.EMPTY;
+    return variety == ComplexVariety.EMPTY;
   }
 
   /// 
@@ -547,7 +547,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// true if the type allows both element and character children
   public bool isMixedContent() {
-    return variety == J.ComplexVariety.MIXED;
+    return variety == ComplexVariety.MIXED;
   }
   public override bool isSimpleType() {
     return false;
@@ -586,7 +586,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// Get the open content mode, one of "absent, "none", "interleave", or "suffix"
   /// 
   /// the open content mode
-  public J.OpenContentVariety getOpenContentMode() {
+  public OpenContentVariety getOpenContentMode() {
     return openContentMode;
   }
 
@@ -598,13 +598,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // ABSENT is reported as "absent" rather than null. Null only comes back for a value outside
     // the four listed.
     switch (openContentMode) {
-    case J.OpenContentVariety.ABSENT:
+    case OpenContentVariety.ABSENT:
 	return "absent";
-    case J.OpenContentVariety.NONE:
+    case OpenContentVariety.NONE:
 	return "none";
-    case J.OpenContentVariety.INTERLEAVE:
+    case OpenContentVariety.INTERLEAVE:
       return "interleave";
-    case J.OpenContentVariety.SUFFIX:
+    case OpenContentVariety.SUFFIX:
       return "suffix";
     default:
 	return null;
@@ -655,7 +655,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// ELEMENT_ONLY, EMPTY, MIXED, or SIMPLE according to the variety of the content model
   /// 
-  public void setVariety(/*@NotNull*/ J.ComplexVariety variety) {
+  public void setVariety(/*@NotNull*/ ComplexVariety variety) {
     this.variety = variety;
   }
 
@@ -690,13 +690,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The mode must be one of the three literals, matched case-sensitively. "absent" is not
     // accepted here, and any other value throws without changing the mode.
     if ("interleave".Equals(mode)) {
-      openContentMode = J.OpenContentVariety.INTERLEAVE;
+      openContentMode = OpenContentVariety.INTERLEAVE;
     } else if ("suffix".Equals(mode)) {
-      openContentMode = J.OpenContentVariety.SUFFIX;
+      openContentMode = OpenContentVariety.SUFFIX;
     } else if ("none".Equals(mode)) {
-      openContentMode = J.OpenContentVariety.NONE;
+      openContentMode = OpenContentVariety.NONE;
     } else {
-      throw new A.IllegalArgumentException("Invalid value of open content mode - " + mode);
+      throw new IllegalArgumentException("Invalid value of open content mode - " + mode);
     }
     // This is reached only after a valid mode has been set, although the wildcard itself was
     // stored before the mode check.
@@ -725,7 +725,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     return assertions;
   }
-  public System.Collections.Generic.ISet<Assertion> getAssertions(R.Sweep sweep) {
+  public System.Collections.Generic.ISet<Assertion> getAssertions(Sweep sweep) {
     if (assertions==null) { 
       return new System.Collections.Generic.HashSet<Assertion>();
     }
@@ -749,15 +749,15 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// error if a cycle is found
   /// 
-  public override void lookForCycles(/*@NotNull*/ System.Collections.Generic.Stack<J.SchemaComponent> references, /*@NotNull*/ SchemaCompiler compiler) {
+  public override void lookForCycles(/*@NotNull*/ System.Collections.Generic.Stack<SchemaComponent> references, /*@NotNull*/ SchemaCompiler compiler) {
         
     // The stack holds the chain of types being followed. Meeting this type again on the stack
     // means its base chain leads back to itself.
     foreach (var component in references) {
-      if (((J.SchemaType)component).isSameType(this)) {
+      if (((SchemaType)component).isSameType(this)) {
 	compiler.error("The definition of the complex type " + getDescription() + " is circular", this);
 	// The error is reported to the compiler and then also thrown, which stops the caller's walk.
-	throw new J.SchemaException("Circular definition found");
+	throw new SchemaException("Circular definition found");
       }
     }
     // Push and pop bracket the recursion so the stack only ever holds the current path. An
@@ -767,7 +767,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // failures are reported elsewhere.
     getBaseTypeReference().tryToResolve(compiler, false);
     if (getBaseTypeReference().isResolved()) {
-      J.SchemaType targetType = (J.SchemaType) getBaseTypeReference().getTarget();
+      SchemaType targetType = (SchemaType) getBaseTypeReference().getTarget();
       if (targetType is UserSchemaComponent) {
 	((UserSchemaComponent)targetType).lookForCycles(references, compiler);
       }
@@ -789,31 +789,31 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // The status is set to VALIDATING before references are followed. A recursive call reaching
     // this type through a cycle then skips the body and returns true instead of recursing without
     // end.
-    if (getFixupStatus() == J.SchemaValidationStatus.UNVALIDATED) {
-      setFixupStatus(J.SchemaValidationStatus.VALIDATING);
+    if (getFixupStatus() == SchemaValidationStatus.UNVALIDATED) {
+      setFixupStatus(SchemaValidationStatus.VALIDATING);
       // A failure in the local attributes or in the simple content reference marks the type
       // INVALID and stops.
       if (attributes != null && !attributes.fixup(compiler)) {
-	setFixupStatus(J.SchemaValidationStatus.INVALID);
+	setFixupStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
       if (simpleContentTypeRef != null) {
-	J.SchemaType type = (J.SchemaType) PreparedSchema.validateReference(simpleContentTypeRef, compiler, false);
+	SchemaType type = (SchemaType) PreparedSchema.validateReference(simpleContentTypeRef, compiler, false);
 	if (type == null) {
-	  setFixupStatus(J.SchemaValidationStatus.INVALID);
+	  setFixupStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	if (type is UserSchemaComponent) {
 	  if (!((UserSchemaComponent)type).fixup(compiler)) {
-	    setFixupStatus(J.SchemaValidationStatus.INVALID);
+	    setFixupStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
       }
       if (getBaseTypeReference() != null) {
-	J.SchemaType type = (J.SchemaType) PreparedSchema.validateReference(getBaseTypeReference(), compiler, true);
+	SchemaType type = (SchemaType) PreparedSchema.validateReference(getBaseTypeReference(), compiler, true);
 	if (type == null) {
-	  setFixupStatus(J.SchemaValidationStatus.INVALID);
+	  setFixupStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	// The base type's fixup result is ignored; only a base reference that fails to resolve makes
@@ -828,7 +828,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     // Every path that gets past the checks above ends here, including calls made while the type is
     // already VALIDATING.
-    setFixupStatus(J.SchemaValidationStatus.VALIDATED);
+    setFixupStatus(SchemaValidationStatus.VALIDATED);
     return true;
   }
 
@@ -845,13 +845,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
     
     // A type whose fixup failed is never validated again.
-    if (getFixupStatus() == J.SchemaValidationStatus.INVALID) {
+    if (getFixupStatus() == SchemaValidationStatus.INVALID) {
       return false;
     }
     if (!isValidationNeeded()) {
       return true;
     }
-    setValidationStatus(J.SchemaValidationStatus.VALIDATING);
+    setValidationStatus(SchemaValidationStatus.VALIDATING);
 
     // The language version is recorded so that later queries and the extension rules can branch on
     // 1.0 versus 1.1.
@@ -860,7 +860,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (particle != null) {
       ok = particle.validate(compiler);
       if (!ok) {
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -870,17 +870,17 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // status is what gets checked.
       _ = PreparedSchema.validateReference(getBaseTypeReference(), compiler, true);
       if (!getBaseTypeReference().isResolved()) {
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
     
 
-    J.SchemaType baseType = getBaseType();
+    SchemaType baseType = getBaseType();
     if (baseType is UserComplexType) {
       // The cycle check must come before the recursive validate of the base. Otherwise a circular
       // base chain would recurse without end.
-      lookForCycles(new System.Collections.Generic.Stack<J.SchemaComponent>(), compiler);
+      lookForCycles(new System.Collections.Generic.Stack<SchemaComponent>(), compiler);
       ok = ((UserComplexType)baseType).validate(compiler);
 
       // The base type's assertions are copied in, so this type enforces all inherited assertions.
@@ -911,11 +911,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
     // The extension and restriction checks run even when ok is already false, so their errors are
     // still reported. They are combined with &=.
-    if (getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION) {
+    if (getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION) {
       ok &= validateExtension(compiler, baseType);
     }
 
-    if (getDerivationMethod() == J.SchemaType_Fields.DERIVATION_RESTRICTION) {
+    if (getDerivationMethod() == SchemaType_Fields.DERIVATION_RESTRICTION) {
       ok &= validateRestriction(compiler, baseType);
     }
     
@@ -929,27 +929,27 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       compile(compiler);  // for early detection of many errors
     }
      
-    setValidationStatus(ok ? J.SchemaValidationStatus.VALIDATED : J.SchemaValidationStatus.INVALID);
+    setValidationStatus(ok ? SchemaValidationStatus.VALIDATED : SchemaValidationStatus.INVALID);
     return ok;
   }
   
-  private bool validateSimpleContent(SchemaCompiler compiler, J.SchemaType baseType) {
+  private bool validateSimpleContent(SchemaCompiler compiler, SchemaType baseType) {
     // When no simple content type was given locally, it is taken from a simple base, or from a
     // complex base with simple content. Any other base is an error.
     if (simpleContentTypeRef == null) {
-      if (getValidationStatus() == J.SchemaValidationStatus.INVALID) {
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+      if (getValidationStatus() == SchemaValidationStatus.INVALID) {
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
       if (baseType.isSimpleType()) {
 	simpleContentTypeRef = getBaseTypeReference();
-      } else if (baseType.isComplexType() && ((J.ComplexType)baseType).isSimpleContent()) {
+      } else if (baseType.isComplexType() && ((ComplexType)baseType).isSimpleContent()) {
 	simpleContentTypeRef = ((UserComplexType)baseType).getSimpleContentTypeReference();
       } else {
 	string s = "The complex type " + getDescription();
 	s += " has simple content but its base type has complex content";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -957,13 +957,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // Validation resolves the reference. For a schema-document definition, the version held in the
     // prepared schema is looked up by name, checked again, and installed as the reference's
     // target.
-    J.SimpleType localContentType = (J.SimpleType) PreparedSchema.validateReference(getSimpleContentTypeReference(), compiler, false);
+    SimpleType localContentType = (SimpleType) PreparedSchema.validateReference(getSimpleContentTypeReference(), compiler, false);
     // Bug 2411 when a simple type definition is referenced, the prepared schema's version of the type must be checked again
     if (localContentType is Saxon.Eej.ee.schema.sdoc.SimpleTypeDefinition) {
-      J.SchemaType t = compiler.getPreparedSchema().getSchemaType(localContentType.getStructuredQName());
+      SchemaType t = compiler.getPreparedSchema().getSchemaType(localContentType.getStructuredQName());
       if (t != null) {
-	if (t.getValidationStatus() == J.SchemaValidationStatus.INVALID) {
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	if (t.getValidationStatus() == SchemaValidationStatus.INVALID) {
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	}
 	if (t.isSimpleType()) {
@@ -975,7 +975,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  string s = "The complex type " + getDescription();
 	  s += " has simple content that references a complex type";
 	  compiler.error(s, this);
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	}
       }
@@ -988,7 +988,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     return true;
   }
 
-  private bool validateExtension(SchemaCompiler compiler, J.SchemaType baseType) {
+  private bool validateExtension(SchemaCompiler compiler, SchemaType baseType) {
     if (baseType is UserDefinedType) {
       // If the base already lists this type among its extensions, the type has been checked
       // before. Returning early also avoids registering it a second time below.
@@ -1005,22 +1005,22 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       string s = "It is not possible to extend type " + baseType.getDescription() +
 	" because that type has already been used for validating instance documents or for compiling queries or stylesheets";
       compiler.error(s, this);
-      setValidationStatus(J.SchemaValidationStatus.INVALID);
+      setValidationStatus(SchemaValidationStatus.INVALID);
       return false;
     }
-    if (!baseType.allowsDerivation(J.SchemaType_Fields.DERIVATION_EXTENSION)) {
+    if (!baseType.allowsDerivation(SchemaType_Fields.DERIVATION_EXTENSION)) {
       string s = "The complex type " + getDescription() +
 	" is derived by extension, but the base type prohibits extension";
       compiler.error(s, this);
-      setValidationStatus(J.SchemaValidationStatus.INVALID);
+      setValidationStatus(SchemaValidationStatus.INVALID);
       return false;
     }
 
     // An extension that adds no elements to an empty base is itself empty. It is switched to EMPTY
     // here, before the complex-versus-simple checks that follow.
-    if (variety == J.ComplexVariety.ELEMENT_ONLY && isLocallyEmpty() && isEmptyContent(baseType)) {
+    if (variety == ComplexVariety.ELEMENT_ONLY && isLocallyEmpty() && isEmptyContent(baseType)) {
       // bug 2405 Extension with xs:all and xs:sequence or choice combines both if present  
-      variety = J.ComplexVariety.EMPTY;
+      variety = ComplexVariety.EMPTY;
       particle = null;
     }
 
@@ -1028,7 +1028,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       string s = "The type " + getDescription() + " has complex content so it cannot be based on the simple type "
 	+ baseType.getDescription();
       compiler.error(s, this);
-      setValidationStatus(J.SchemaValidationStatus.INVALID);
+      setValidationStatus(SchemaValidationStatus.INVALID);
       return false;
     }
 
@@ -1038,7 +1038,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (isAllParticle(particle) && !isEmptyContent(baseType)) { // Bug 2405 extension from empty type with all content does not raise an error any more
 	string s = "The type " + getDescription() + " is defined with xs:all so (in XSD 1.0) it cannot be derived by extension from a non-empty type";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
       if (!isLocallyEmpty() &&
@@ -1046,7 +1046,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  && isAllParticle(((UserComplexType)baseType).particle)) { 
 	string s = "In XSD 1.0, a type cannot be derived by extension from a type defined using xs:all unless the extension is empty";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     } else {
@@ -1068,7 +1068,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    // whereas 1.0 says we have derived a type defined using xs:sequence from a type defined using xs:all, which is an error.
 	    string s = "The type " + getDescription() + " defined with xs:all cannot be derived by extension from a base type that is defined using xs:all with mixed content but no element content. This is because the base type is treated as if the compositor were xs:sequence rather than xs:all";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	  // Both xs:all particles must have the same minOccurs, because the combined group takes a
@@ -1079,14 +1079,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    // see assertions/tBinary-062.
 	    string s = "The type " + getDescription() + " defined with xs:all cannot be derived by extension from a base type that is defined using xs:all because the two xs:all particles have different minOccurs values";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 
 	  // The combined xs:all particle is built and validated here so that conflicts between
 	  // inherited and local particles are reported.
 	  if (!makeExtendedParticle(compiler).validate(compiler)) {
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 
@@ -1094,7 +1094,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  if( !((UserComplexType)baseType).isEmptyContent()) {
 	    string s = "The type " + getDescription() + " is defined with xs:all so it cannot be derived by extension unless the base type is empty or is itself defined with xs:all";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
@@ -1105,7 +1105,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  && isAllParticle(((UserComplexType)baseType).particle)) {
 	string s = "A type cannot be derived by extension from a type defined using xs:all unless the extension is empty or the extension is itself defined using xs:all";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -1119,14 +1119,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // In 1.0, an empty complex-content extension of a simple-content base is treated as simple
       // content. The type is reset to UNVALIDATED and fully validated again under that variety.
       if (isLocallyEmpty() && compiler.getLanguageVersion()==10) { // bug 2405 mixing empty with xs:sequences may create an invalid type
-	setVariety(J.ComplexVariety.SIMPLE);
-	setValidationStatus(J.SchemaValidationStatus.UNVALIDATED);
+	setVariety(ComplexVariety.SIMPLE);
+	setValidationStatus(SchemaValidationStatus.UNVALIDATED);
 	return this.validate(compiler);
       } else {
 	string s = "The type " + getDescription() + " has complex content so it cannot be derived by extension from the complex type "
 	  + baseType.getDescription() + " which has simple content";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
@@ -1136,45 +1136,45 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     // A simple-content extension needs a simple base or a complex base that itself has simple
     // content. xs:anyType is rejected by name.
     if (isSimpleContent() && !baseType.isSimpleType()) {
-    if (baseType is J.AnyType) {
+    if (baseType is AnyType) {
 	string s = "The type " + getDescription() + " has simple content so it cannot be derived by extension from xs:anyType";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }      
-      if (!((J.ComplexType)baseType).isSimpleContent()) {
+      if (!((ComplexType)baseType).isSimpleContent()) {
 	string s = "The type " + getDescription() + " has simple content so it cannot be derived by extension from the type "
 	  + baseType.getDescription() + " which has complex content";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
     }
 
     if (baseType.isComplexType()) {
-      J.ComplexType b = (J.ComplexType)baseType;
+      ComplexType b = (ComplexType)baseType;
     // If both the type itself and the {content type} of the {base type definition} are element-only then the {content type} 
     // of the CT itself must be "effectively equivalent" to a content type specifying an element-only content type, 
     // as defined by complex type restriction (2.2.5), in relation to the {content type} of the {base type definition}.
       if (isMixedContent()) {
 	// A mixed extension needs a base that is xs:anyType, mixed, or empty.
-	if (!(baseType is J.AnyType) && !b.isMixedContent() && !b.isEmptyContent()) {
+	if (!(baseType is AnyType) && !b.isMixedContent() && !b.isEmptyContent()) {
 	  string s = "The type " + getDescription() + " has mixed content, so its base type must have mixed or empty content";
 	  compiler.error(s, this);
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	} 
       } else if (particle != null) {
-	if (baseType is J.ComplexType && b.isMixedContent()) {
+	if (baseType is ComplexType && b.isMixedContent()) {
 	  // Not stated in the spec, but the W3C test suite expects it
 	  string s = "The type " + getDescription() + " has element-only content, so it cannot be derived by extension from a type with mixed content";
 	  compiler.error(s, this);
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  return false;  // test schHa45.xsd
 	}
-      } else if (isLocallyEmpty() && baseType is J.ComplexType && b.isMixedContent()) {
+      } else if (isLocallyEmpty() && baseType is ComplexType && b.isMixedContent()) {
 	// allow a definition of no content to override a definition of mixed content
-	setVariety(J.ComplexVariety.MIXED);
+	setVariety(ComplexVariety.MIXED);
       }
 
       if (baseType is UserComplexType) {
@@ -1184,21 +1184,21 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    openContentWildcard = ((UserComplexType)baseType).getOpenContentWildcard();
 	  } else {
 	    Wildcard baseOpenContentWildcard = ((UserComplexType)baseType).getOpenContentWildcard();
-	    bool baseInter = ((UserComplexType)baseType).getOpenContentMode() == J.OpenContentVariety.INTERLEAVE;
+	    bool baseInter = ((UserComplexType)baseType).getOpenContentMode() == OpenContentVariety.INTERLEAVE;
 	    if (baseOpenContentWildcard != null) {
 	      // If the base's open content is interleaved, the extension's open content must be
 	      // interleaved too.
 	      if (openContentWildcard != null && baseInter
-		  && openContentMode != J.OpenContentVariety.INTERLEAVE) {
+		  && openContentMode != OpenContentVariety.INTERLEAVE) {
 		string s = "Invalid extension. The type " + getDescription() + " has interleaved open content, but " +
 		  "its base type has suffix open content";
 		compiler.error(s, this);
-		setValidationStatus(J.SchemaValidationStatus.INVALID);
+		setValidationStatus(SchemaValidationStatus.INVALID);
 		return false;
 	      } else if (openContentWildcard == null ) {
 		  string s = "Invalid extension. The base type of type " + getDescription() + " allows open content, but this type does not";
 		  compiler.error(s, this);
-		  setValidationStatus(J.SchemaValidationStatus.INVALID);
+		  setValidationStatus(SchemaValidationStatus.INVALID);
 		  return false;
 	      }
 	      if (openContentWildcard != null) {
@@ -1219,7 +1219,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	Particle extendedParticle = makeExtendedParticle(compiler);
 	// A null extended particle, meaning no elements at all, counts as valid.
 	if (extendedParticle == null ? false : !extendedParticle.validate(compiler)) {
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  return false;
 	}
       }
@@ -1232,33 +1232,33 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
        * Derivation Valid (Extension) (3.2.6). */
       foreach (AttributeUse useU in attributes.getAttributeUses() ) {
 	  // Bug 2409 Checks, if attributes defined in ancestors with have been defined again with incompatible type
-	  L.StructuredQName nameU = useU.getTargetComponentName();
+	  StructuredQName nameU = useU.getTargetComponentName();
 	  if (baseType is UserComplexType) {
-	    J.SchemaType ancestor = baseType;
+	    SchemaType ancestor = baseType;
 	    // Each attribute is checked against every ancestor that was itself derived by restriction
 	    // from a user complex type. A type reintroduced here must derive from the type that
 	    // ancestor's base gave it.
 	    while (ancestor is UserComplexType) {
 	      int derivationMethod = ancestor.getDerivationMethod();
-	      J.SchemaType bb = ancestor.getBaseType();
-	      if (bb is UserComplexType && derivationMethod == J.SchemaType_Fields.DERIVATION_RESTRICTION) {
+	      SchemaType bb = ancestor.getBaseType();
+	      if (bb is UserComplexType && derivationMethod == SchemaType_Fields.DERIVATION_RESTRICTION) {
 		// The lookup reads the ancestor's base's combined group, which must already exist or the
 		// call throws.
 		AttributeUse useBU = ((UserComplexType)bb).getCombinedAttributeGroup().getAttributeUse(nameU);
 		if (useBU != null) {
-		  J.SchemaType typeBU = ((J.SimpleType)useBU.getAttributeDeclaration().getType());
+		  SchemaType typeBU = ((SimpleType)useBU.getAttributeDeclaration().getType());
 		  if (typeBU != null) {
-		    J.SchemaType typeU = (J.SimpleType)useU.getAttributeDeclaration().getType();
+		    SchemaType typeU = (SimpleType)useU.getAttributeDeclaration().getType();
 		    try  {
 		      // A derivation flag value of 0 means no derivation methods are blocked for this
 		      // check.
 		      typeU.checkTypeDerivationIsOK(typeBU, 0);
-		    } catch (J.SchemaException e) {
+		    } catch (SchemaException e) {
 		      string s = "The type " + getDescription() + " is derived by extension, and reintroduces attribute " + nameU.getStructuredQName().getEQName()
 			+ " which was defined in the content model of the ancestor type " + bb.getDescription() + " with an incompatible type. "
 			+ e.Message;
 		      compiler.error(s, this);
-		      setValidationStatus(J.SchemaValidationStatus.INVALID);
+		      setValidationStatus(SchemaValidationStatus.INVALID);
 		      return false;
 		    }
 		  }
@@ -1271,32 +1271,32 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (particle != null) {
 	  // Element children follow the same ancestor walk as attributes. An element reintroduced by
 	  // extension must have a type derived from the type it had in a restricting ancestor's base.
-	  G.IntHashSet elements = new G.IntHashSet(10);
+	  IntHashSet elements = new IntHashSet(10);
 	  particle.gatherAllPermittedElements(elements, true);
-	  G.IntIterator el = elements.iterator();
+	  IntIterator el = elements.iterator();
 	  while (el.hasNext()) {
 	    int elementName = el.next();
 	    // Bug  2409 Wrong treatment of inheritance by extension
 	    if (baseType is UserComplexType) {
-	      J.SchemaType ancestor = baseType;
+	      SchemaType ancestor = baseType;
 	      while (ancestor is UserComplexType) {
 		int derivationMethod = ancestor.getDerivationMethod();
-		J.SchemaType bb = ancestor.getBaseType(); // Base of the base
-		if (bb is UserComplexType && derivationMethod == J.SchemaType_Fields.DERIVATION_RESTRICTION) {
-		  J.SchemaType typeE = ((UserComplexType)bb).getElementParticleType(elementName, false);
+		SchemaType bb = ancestor.getBaseType(); // Base of the base
+		if (bb is UserComplexType && derivationMethod == SchemaType_Fields.DERIVATION_RESTRICTION) {
+		  SchemaType typeE = ((UserComplexType)bb).getElementParticleType(elementName, false);
 		  if (typeE != null) {
 		    // type E is the type defined in the content model of the ancestor (the base of the base).
 		    // the specification of the type defining the element must not lead to errors,
 		    // if defined in a subtype
-		    J.SchemaType typeT = particle.getElementParticleType(elementName);
+		    SchemaType typeT = particle.getElementParticleType(elementName);
 		    try {
 		      typeT.checkTypeDerivationIsOK(typeE, 0);
-		    } catch (J.SchemaException e) {
+		    } catch (SchemaException e) {
 		      string s = "The type " + getDescription() + " is derived by extension, and reintroduces element " + getNamePool().getClarkName(elementName)
 			+ " which was defined in the content model of the ancestor type " + bb.getDescription() + " with an incompatible type. "
 			+ e.Message;
 		      compiler.error(s, this);
-		      setValidationStatus(J.SchemaValidationStatus.INVALID);
+		      setValidationStatus(SchemaValidationStatus.INVALID);
 		      return false;
 		    }
 		  }
@@ -1309,7 +1309,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
 
     // register the complex type as derived in the superschema
-    J.SchemaType baseSchemaType = baseType;
+    SchemaType baseSchemaType = baseType;
     // The type is registered as an extension of every ancestor up the base chain. A
     // schema-document simple type is registered through its working type, and built-in simple
     // types are registered with the prepared schema. The loop stops at the first ancestor of any
@@ -1321,7 +1321,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	}
 	((UserDefinedType)baseSchemaType).registerExtensionType(this);
 	baseSchemaType = baseSchemaType.getBaseType();
-      } else if (baseSchemaType is J.SimpleType && ((J.SimpleType)baseSchemaType).isBuiltInType()) {
+      } else if (baseSchemaType is SimpleType && ((SimpleType)baseSchemaType).isBuiltInType()) {
 	compiler.getPreparedSchema().registerExtensionOfBuiltInType(baseSchemaType.getFingerprint(), this);
 	baseSchemaType = baseSchemaType.getBaseType();
       } else {
@@ -1332,26 +1332,26 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     return true;
   }
   
-  private bool validateRestriction(SchemaCompiler compiler, J.SchemaType baseType) {
+  private bool validateRestriction(SchemaCompiler compiler, SchemaType baseType) {
     // 1.0 specification, see bug 2407 {then the CT must be a valid restriction of the {content type} of the {base type definition}, 
     // as per complex type restriction (2.2.5) and in addition, the CT's attribute declarations must form a valid restriction of the attribute 
     // declarations in the complex ancestor, 
     // as per attribute derivation (restriction) (3.2.6), AttrDerivOKRes2.2;
     // (2.2.6.7) */
-    if (!baseType.allowsDerivation(J.SchemaType_Fields.DERIVATION_RESTRICTION)) {
+    if (!baseType.allowsDerivation(SchemaType_Fields.DERIVATION_RESTRICTION)) {
       string s = "The complex type " + getDescription() + " is derived by restriction, but the base type prohibits restriction";
       compiler.error(s, this);
-      setValidationStatus(J.SchemaValidationStatus.INVALID);
+      setValidationStatus(SchemaValidationStatus.INVALID);
       return false;
     }
 
     // An empty model group turns element-only content into EMPTY unless open content applies to
     // empty content. In that case the content must stay element-only so the open content wildcard
     // still applies.
-    if (variety == J.ComplexVariety.ELEMENT_ONLY && (openContentWildcard==null || !openContentAppliesToEmpty) && isLocallyEmpty()) {
+    if (variety == ComplexVariety.ELEMENT_ONLY && (openContentWildcard==null || !openContentAppliesToEmpty) && isLocallyEmpty()) {
   	// A complexType restriction will override an element-only status with an empty-content status if the model group is
 	// empty and there is no open content that applies to empty content
-	variety = J.ComplexVariety.EMPTY;
+	variety = ComplexVariety.EMPTY;
 	particle = null;
     }
 
@@ -1362,20 +1362,20 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       s += " is defined as a restriction of the simple type ";
       s += baseType.getDescription();
       compiler.error(s, this);
-      setValidationStatus(J.SchemaValidationStatus.INVALID);
+      setValidationStatus(SchemaValidationStatus.INVALID);
       return false;
     }
 
     if (baseType.isComplexType()) {
-      J.ComplexType b = (J.ComplexType)baseType;
+      ComplexType b = (ComplexType)baseType;
       bool extensionOfSimpleType = false;
       if (isSimpleContent()) {
 	// Simple content restricting simple content requires the content types to derive validly.
 	// Failing to find either type counts as an error.
 	if (b.isSimpleContent()) {
 	  {
-	    J.SimpleType thisSimpleBaseType = getSimpleContentType();
-	    J.SimpleType baseSimpleBaseType = b.getSimpleContentType();
+	    SimpleType thisSimpleBaseType = getSimpleContentType();
+	    SimpleType baseSimpleBaseType = b.getSimpleContentType();
 	    string reason;
 	    if (thisSimpleBaseType == null ||
 	        baseSimpleBaseType == null) {
@@ -1389,7 +1389,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    } else {
 	      string s = "The complex type " + getDescription() + " has simple content of a type that is not validly derived from that of the base type. " + reason;
 	      compiler.error(s, this);
-	      setValidationStatus(J.SchemaValidationStatus.INVALID);
+	      setValidationStatus(SchemaValidationStatus.INVALID);
 	      return false;
 	    }
 	  }
@@ -1402,22 +1402,22 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content so its base type, if complex, must have mixed content";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
-	  if (!((J.ComplexType)baseType).isEmptiable()) {
+	  if (!((ComplexType)baseType).isEmptiable()) {
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content so its base type, if complex, must allow empty content";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
-	  J.SchemaType baseBaseType = getSimpleContentType().getBaseType();
-	  if (baseBaseType == null || baseBaseType is J.AnySimpleType) {
+	  SchemaType baseBaseType = getSimpleContentType().getBaseType();
+	  if (baseBaseType == null || baseBaseType is AnySimpleType) {
 	    string s = "The complex type " + getDescription();
 	    s += " has simple content and its base type is a mixed complex type, so it must specify a simpleType";
 	    compiler.error(s, this);
-	    setValidationStatus(J.SchemaValidationStatus.INVALID);
+	    setValidationStatus(SchemaValidationStatus.INVALID);
 	    return false;
 	  }
 	}
@@ -1425,14 +1425,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	string s = "The complex type " + getDescription();
 	s += " has complex content, but is derived by restriction from a base type that has simple content";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
-      if (isMixedContent() && !((J.ComplexType)baseType).isMixedContent()) {
+      if (isMixedContent() && !((ComplexType)baseType).isMixedContent()) {
 	string s = "The complex type " + getDescription();
 	s += " has mixed content so its base type must also have mixed content";
 	compiler.error(s, this);
-	setValidationStatus(J.SchemaValidationStatus.INVALID);
+	setValidationStatus(SchemaValidationStatus.INVALID);
 	return false;
       }
       if (particle != null) {
@@ -1443,11 +1443,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  // For a pointless group, collapse the unnecessary levels
 	  ModelGroup group = ((ModelGroupParticle) particle).getGroup();
 	  System.Collections.Generic.IList<Particle> children = group.getSimplifiedContentModel();
-	  if (variety == J.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
+	  if (variety == ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
 	      !(group is ChoiceModelGroup) && (openContentWildcard==null || !openContentAppliesToEmpty)) {
 	    // maybe the <xs:choice> particle contained <xs:any minOccurs="0">, in which case we mustn't change it to EMPTY
 	    particle = null;  // the model is empty
-	    variety = J.ComplexVariety.EMPTY;
+	    variety = ComplexVariety.EMPTY;
  	  } else if (children.Count == 1 && !(group is AllModelGroup)) {
 	    particle = children[0]; 
 	  }
@@ -1500,8 +1500,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// the type to be checked
   /// true if the type is effectively emoty
-  private bool isEmptyContent(J.SchemaType type) {
-    return type is J.ComplexType && ((J.ComplexType)type).isEmptyContent();
+  private bool isEmptyContent(SchemaType type) {
+    return type is ComplexType && ((ComplexType)type).isEmptyContent();
   }
   
   /// 
@@ -1514,13 +1514,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// true if validation succeeds
   /// 
-  public bool isValidRestriction(J.SchemaType baseType, /*@NotNull*/ SchemaCompiler compiler) {
+  public bool isValidRestriction(SchemaType baseType, /*@NotNull*/ SchemaCompiler compiler) {
 
         
 
     // Every type is a valid restriction of xs:anyType, and that is the default base, so the checks
     // below are skipped for it.
-    if (baseType is J.AnyType) {
+    if (baseType is AnyType) {
       // Shortcut that avoids a lot of processing. This occurs all the time because the default base type
       // for all complex types is anyType
       return true;
@@ -1530,11 +1530,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       return true;
     }
 
-    if (getValidationStatus() == J.SchemaValidationStatus.INVALID || baseType.getValidationStatus() == J.SchemaValidationStatus.INVALID) {
+    if (getValidationStatus() == SchemaValidationStatus.INVALID || baseType.getValidationStatus() == SchemaValidationStatus.INVALID) {
       return false;
     }
 
-    J.ComplexType b = (J.ComplexType)baseType;
+    ComplexType b = (ComplexType)baseType;
 
     // Build a combined attribute group for both types even if there is no relation between the base
     // type and the "type" that is extended. See test error-attr 9
@@ -1590,12 +1590,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   
   public void compile(/*@NotNull*/ SchemaCompiler compiler) {
       // Compiling happens at most once, and never for a type marked INVALID.
-      if (compiled || getValidationStatus() == J.SchemaValidationStatus.INVALID) {
+      if (compiled || getValidationStatus() == SchemaValidationStatus.INVALID) {
       return;
     }
 
     if (debug) {
-      O.Logger logger = compiler.getConfiguration().getLogger();
+      Logger logger = compiler.getConfiguration().getLogger();
       logger.info("==== Compiling complex type " + getDescription());
       logger.info("  simple content: " + isSimpleContent());
       logger.info("  complex content: " + isComplexContent());
@@ -1622,7 +1622,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     } else if (makeExtendedParticle(compiler) == null) {
       // no child elements are permitted
       machine.getInitialState().setFinalState(true);
-      machine.setOpenContentWildcard(openContentWildcard, openContentMode == J.OpenContentVariety.INTERLEAVE);
+      machine.setOpenContentWildcard(openContentWildcard, openContentMode == OpenContentVariety.INTERLEAVE);
     } else {
       // perform the construction of the FSA lazily
       compiler.scheduleAutomaton(this);
@@ -1653,13 +1653,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     Particle dpart = extendedParticle;
     // The start state is final so that reaching the end of the particle accepts. compileParticle
     // builds the particle's states backwards from this state.
-    C.NonDeterminizedState start = new C.NonDeterminizedState(machine);
+    NonDeterminizedState start = new NonDeterminizedState(machine);
     start.setFinalState(true);
     try {
-      C.AutomatonState next = C.FiniteStateMachine.compileParticle(compiler, dpart, start, this, machine);
+      AutomatonState next = FiniteStateMachine.compileParticle(compiler, dpart, start, this, machine);
       machine.setInitialState(next);
       if (debug) {
-	O.Logger logger = compiler.getConfiguration().getLogger();
+	Logger logger = compiler.getConfiguration().getLogger();
 	logger.info("==== NFSA for complex type " + getDescription());
 	machine.display(logger);
       }
@@ -1669,19 +1669,19 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // schema
 
 
-      machine = C.FiniteStateMachine.determinize(compiler, machine);
+      machine = FiniteStateMachine.determinize(compiler, machine);
 
       if (debug) {
-	O.Logger logger = compiler.getConfiguration().getLogger();
+	Logger logger = compiler.getConfiguration().getLogger();
 	logger.info("==== DFSA for complex type " + getDescription());
 	machine.display(logger);
       }
 
       // The open content wildcard is attached to the determinized machine, because the machine
       // built before determinizing is replaced.
-      machine.setOpenContentWildcard(openContentWildcard, openContentMode == J.OpenContentVariety.INTERLEAVE);
+      machine.setOpenContentWildcard(openContentWildcard, openContentMode == OpenContentVariety.INTERLEAVE);
 
-    } catch (J.SchemaException error) {
+    } catch (SchemaException error) {
       compiler.error("Error in complex type " + getDescription() + ": " + error.Message, this);
       // The error is reported with this type's description and then thrown again to the caller.
       throw;
@@ -1708,7 +1708,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   
   public void cancelValidation() {
-    setValidationStatus(J.SchemaValidationStatus.UNVALIDATED);
+    setValidationStatus(SchemaValidationStatus.UNVALIDATED);
     compiled = false;
   }
 
@@ -1717,7 +1717,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// complex content. The initial state of the state machine can be obtained using getInitialState().
   /// 
   /// the FSA that defines the content model.
-  public C.FiniteStateMachine getFiniteStateMachine() {
+  public FiniteStateMachine getFiniteStateMachine() {
     return machine;
   }
 
@@ -1725,12 +1725,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// Get the initial state of the finite state machine used to validate this type.
   /// 
   /// the initial state of the finite state machine
-  public C.State getInitialState() {
-    C.AutomatonState defaultStart = machine.getInitialState();
+  public State getInitialState() {
+    AutomatonState defaultStart = machine.getInitialState();
     // States that use occurrence counters are wrapped with a counter starting at 0, so every
     // validation starts with its own count.
     if (defaultStart.requiresCounter()) {
-      return new C.CountingState(defaultStart, 0);
+      return new CountingState(defaultStart, 0);
     } else {
       return defaultStart;
     }
@@ -1751,12 +1751,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (compiler != null) {
       // A recursive call for a base type passes a null compiler and skips the cycle check; only
       // the outermost call makes it.
-      lookForCycles(new System.Collections.Generic.Stack<J.SchemaComponent>(), compiler);    
+      lookForCycles(new System.Collections.Generic.Stack<SchemaComponent>(), compiler);    
     }
 
-    if (getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION) {
-      J.ComplexType baseType = (J.ComplexType)getBaseType();
-      /*@NotNull*/ J.ComplexType b = baseType;
+    if (getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION) {
+      ComplexType baseType = (ComplexType)getBaseType();
+      /*@NotNull*/ ComplexType b = baseType;
       if (isAllContent() || b.isAllContent()) {
 	// Against an empty base, the local particle alone is the content. With a locally empty
 	// extension, the base's particle is used.
@@ -1783,7 +1783,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  group.setLocator(this);
 	  extendedParticle = group;
 	  extendedParticle.setMinOccurs(particle.getMinOccurs());
-	  variety = variety==J.ComplexVariety.MIXED ? J.ComplexVariety.MIXED : J.ComplexVariety.ELEMENT_ONLY;
+	  variety = variety==ComplexVariety.MIXED ? ComplexVariety.MIXED : ComplexVariety.ELEMENT_ONLY;
 	}
 	return extendedParticle;
       } else if (baseType is UserComplexType) {
@@ -1803,8 +1803,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  System.Collections.Generic.IList<Particle> simplifiedContentModel = group.getSimplifiedContentModel();
 	  if (simplifiedContentModel.Count == 0) {
 	    extendedParticle = null;
-	    if (variety == J.ComplexVariety.ELEMENT_ONLY) {
-	      variety = J.ComplexVariety.EMPTY;
+	    if (variety == ComplexVariety.ELEMENT_ONLY) {
+	      variety = ComplexVariety.EMPTY;
 	    }
 	  } else if (simplifiedContentModel.Count == 1) {
 	    extendedParticle = simplifiedContentModel[0];
@@ -1822,7 +1822,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  extendedParticle.markVulnerableSubParticles();
 	}
 	return extendedParticle;
-      } else if (baseType is J.AnyType) {
+      } else if (baseType is AnyType) {
 	if (isLocallyEmpty()) {
 	  // Extending xs:anyType with nothing gives any number of elements (maxOccurs -1 means
 	  // unbounded), each validated lax.
@@ -1833,10 +1833,10 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  extendedParticle = wild;
 	  return extendedParticle;
 	} else {
-	  setValidationStatus(J.SchemaValidationStatus.INVALID);
+	  setValidationStatus(SchemaValidationStatus.INVALID);
 	  string msg = "xs:anyType cannot be extended, because any non-empty extension creates an ambiguity";
 	  if (compiler == null) {
-	    throw new A.IllegalStateException(msg);
+	    throw new IllegalStateException(msg);
 	  } else {
 	    compiler.error(msg, this);
 	    // A non-empty extension of xs:anyType is reported and marked INVALID. With a compiler the
@@ -1847,7 +1847,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	}
 
       } else {
-	throw new A.IllegalStateException("Unknown implementation of ComplexType: " + (baseType == null ? "null" : baseType.GetType().ToString()));
+	throw new IllegalStateException("Unknown implementation of ComplexType: " + (baseType == null ? "null" : baseType.GetType().ToString()));
       }
     } else {
       if (particle == null) {
@@ -1868,11 +1868,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  System.Collections.Generic.IList<Particle> children = ((ModelGroupParticle)p).getGroup().getSimplifiedContentModel();
 	  // An empty non-choice pointless group becomes EMPTY unless open content applies to empty
 	  // content. An empty choice is kept because it may contain an optional wildcard.
-	  if (variety == J.ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
+	  if (variety == ComplexVariety.ELEMENT_ONLY && children.Count == 0 &&
 	      !(((ModelGroupParticle)p).getGroup() is ChoiceModelGroup) && (openContentWildcard == null || !openContentAppliesToEmpty)) {
 	    // maybe the <xs:choice> particle contained <xs:any minOccurs="0">, in which case we mustn't change it to EMPTY
 	    extendedParticle = null;
-	    variety = J.ComplexVariety.EMPTY;
+	    variety = ComplexVariety.EMPTY;
 	  } else if (children.Count == 1)  {
 	    extendedParticle = children[0];
 	  } else { 
@@ -1921,26 +1921,26 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @return the type as defined in the particle, possibly the anyType, or null if no particle
   /// in the content model matches the element name.
   /// 
-  public J.SchemaType getElementParticleType(int elementName, bool considerExtensions) {
+  public SchemaType getElementParticleType(int elementName, bool considerExtensions) {
     Particle _ref = getParticle();
-    J.SchemaType result = _ref == null ? null : _ref.getElementParticleType(elementName);
+    SchemaType result = _ref == null ? null : _ref.getElementParticleType(elementName);
     if (result != null) {
       return result;
     } else if (considerExtensions) {
       // The open content wildcard counts for extension lookups only, and then an element it
       // matches is typed xs:anyType.
       if (openContentWildcard != null && openContentWildcard.matches(elementName, true, getConfiguration(), this)) {
-	return J.AnyType.getInstance();
+	return AnyType.getInstance();
       }
       foreach (var anExtensionType in getExtensionTypes()) {
-	J.SchemaType t2 = ((UserComplexType)anExtensionType).getElementParticleType(elementName, false);
+	SchemaType t2 = ((UserComplexType)anExtensionType).getElementParticleType(elementName, false);
 	if (t2 != null) {
 	  // If extension types give different types for the same name, the answer falls back to
 	  // xs:anyType. The types are compared by reference.
 	  if (result == null) {
 	    result = t2;
 	  } else if (result != t2)  {
-	    return J.AnyType.getInstance();
+	    return AnyType.getInstance();
 	  }
 	}
       }
@@ -1960,22 +1960,22 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     int result;
     Particle _ref = getParticle();
     if (_ref == null){
-      result = B.StaticProperty.ALLOWS_ZERO;
+      result = StaticProperty.ALLOWS_ZERO;
     } else {
       result = _ref.getElementParticleCardinality(elementName);
     }
     // A name matched by open content may occur any number of times, whatever the particle says.
     if (openContentWildcard != null && openContentWildcard.matches(elementName, true, getConfiguration(), this)) {
-      return B.StaticProperty.ALLOWS_ZERO_OR_MORE;
+      return StaticProperty.ALLOWS_ZERO_OR_MORE;
     }
     if (considerExtensions) {
       foreach (var anExtensionType in getExtensionTypes()) {
 	// Once the union reaches zero-or-more it cannot widen any further, so the loop stops early.
-	if (result == B.StaticProperty.ALLOWS_ZERO_OR_MORE) {
+	if (result == StaticProperty.ALLOWS_ZERO_OR_MORE) {
 	  return result;
 	}
 	int t2 = ((UserComplexType)anExtensionType).getElementParticleCardinality(elementName, false);
-	result = H.Cardinality.union(result, t2);
+	result = Cardinality.union(result, t2);
       }
     }
     return result;
@@ -1991,22 +1991,22 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// wildcard, the type may be determined to be anySimpleType, but we may know more
   /// about it, for example, that the wildcard has namespace ##other
   /// 
-  /*@Nullable*/public J.SimpleType getAttributeUseType(/*@NotNull*/ L.StructuredQName attributeName) {
+  /*@Nullable*/public SimpleType getAttributeUseType(/*@NotNull*/ StructuredQName attributeName) {
     AttributeGroupDecl attributeGroup = getCombinedAttributeGroup();
     AttributeUse use = attributeGroup.getAttributeUse(attributeName);
     // A prohibited use is treated as if undeclared, so the lookup goes on to extension types and
     // the wildcard.
     if (use != null && !use.isProhibited()) {
-      return (J.SimpleType)((AttributeDecl)use.getTarget()).getType();
+      return (SimpleType)((AttributeDecl)use.getTarget()).getType();
     }
-    J.SimpleType type = null;
+    SimpleType type = null;
     foreach (var anExtensionType in getExtensionTypes()) {
-      J.SimpleType type2 = ((UserComplexType)anExtensionType).getAttributeUseType(attributeName);
+      SimpleType type2 = ((UserComplexType)anExtensionType).getAttributeUseType(attributeName);
       if (type2 != null) {
 	if (type == null) {
 	  type = type2;
 	} else if (type != type2) {
-	  return J.AnySimpleType.getInstance();
+	  return AnySimpleType.getInstance();
 	}
       }
     }
@@ -2023,20 +2023,20 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       // is none. Any other value is handled as lax and falls back to xs:anySimpleType.
       switch (wildcard.getProcessContents()) {
       case "skip":
-	return J.AnySimpleType.getInstance();
+	return AnySimpleType.getInstance();
       case "strict":
 	AttributeDecl decl0 = getConfiguration().getSuperSchema().getAttributeDecl(attributeName);
 	if (decl0 != null) {
-	  return (J.SimpleType)decl0.getType();
+	  return (SimpleType)decl0.getType();
 	} else {
 	  return null;
 	}
       default: // lax
 	AttributeDecl decl = getConfiguration().getSuperSchema().getAttributeDecl(attributeName);
 	if (decl != null) {
-	  return (J.SimpleType)decl.getType();
+	  return (SimpleType)decl.getType();
 	} else {
-	  return J.AnySimpleType.getInstance();
+	  return AnySimpleType.getInstance();
 	}
       }
     } else {
@@ -2050,7 +2050,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @return ALLOWS_ZERO if not declared, ALLOWS_ONE if required or optional, ALLOWS_ZERO_OR_ONE
   /// if allowed through a wildcard
   /// 
-  public int getAttributeUseCardinality(/*@NotNull*/ L.StructuredQName attributeName) {
+  public int getAttributeUseCardinality(/*@NotNull*/ StructuredQName attributeName) {
     AttributeGroupDecl attributeGroup = getCombinedAttributeGroup();
     AttributeUse use = attributeGroup.getAttributeUse(attributeName);
     if (use != null) {
@@ -2068,13 +2068,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     AttributeWildcard attributeWildcard = attributeGroup.getAttributeWildcard(null);
     if (attributeWildcard == null) {
-      return B.StaticProperty.ALLOWS_ZERO;
+      return StaticProperty.ALLOWS_ZERO;
     }
     if (attributeWildcard.getWildcard().matches(attributeName, false, getConfiguration(), null)) {
-      return B.StaticProperty.ALLOWS_ZERO_OR_ONE;
+      return StaticProperty.ALLOWS_ZERO_OR_ONE;
     }
     else {
-      return B.StaticProperty.ALLOWS_ZERO;
+      return StaticProperty.ALLOWS_ZERO;
     }
   }
 
@@ -2122,12 +2122,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       return;
     }
     // The map is created before gathering. A second call returns at once instead of rebuilding it.
-    contextDeterminedTypesForElements = new System.Collections.Generic.Dictionary<L.StructuredQName, J.SchemaType>();
+    contextDeterminedTypesForElements = new System.Collections.Generic.Dictionary<StructuredQName, SchemaType>();
     gatherContextDeterminedTypesForElements(contextDeterminedTypesForElements);
   }
 
-  private void gatherContextDeterminedTypesForElements(/*@NotNull*/ System.Collections.Generic.IDictionary<L.StructuredQName, J.SchemaType> map) {  
-    J.SchemaType baseType = getBaseType();
+  private void gatherContextDeterminedTypesForElements(/*@NotNull*/ System.Collections.Generic.IDictionary<StructuredQName, SchemaType> map) {  
+    SchemaType baseType = getBaseType();
     // Base types are gathered first, so a name this type also declares overwrites the base's
     // entry.
     if (baseType is UserComplexType) {
@@ -2136,14 +2136,14 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
     Particle _ref = getParticle();
     if (_ref != null) {
-      G.IntHashSet elements = new G.IntHashSet();
+      IntHashSet elements = new IntHashSet();
       _ref.gatherAllPermittedElements(elements, true);
-      G.IntIterator iter = elements.iterator();
+      IntIterator iter = elements.iterator();
       while (iter.hasNext()) {
 	int fingerprint = iter.next();
-	J.SchemaType type = getElementParticleType(fingerprint, false);
+	SchemaType type = getElementParticleType(fingerprint, false);
 	// The type comes from this type's own particle lookup, with extensions left out.
-	S.MapUtils.Put(map,getNamePool().getStructuredQName(fingerprint), type);
+	MapUtils.Put(map,getNamePool().getStructuredQName(fingerprint), type);
       } 
     } 
   } 
@@ -2155,13 +2155,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @return the type to be used in type annotations, or null if there is no context-determined
   /// type for this element name.
   /// 
-  public J.SchemaType getContextDeterminedTypeForElement(/*@NotNull*/ L.StructuredQName fp) {
+  public SchemaType getContextDeterminedTypeForElement(/*@NotNull*/ StructuredQName fp) {
     
     // The map is null until compile or elaborate has built it, so earlier calls get null.
     if (contextDeterminedTypesForElements == null) {
       return null;
     }
-    return S.MapUtils.Get(contextDeterminedTypesForElements,fp);
+    return MapUtils.Get(contextDeterminedTypesForElements,fp);
   } 
 
   /// 
@@ -2172,13 +2172,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     if (contextDeterminedTypesForAttributes != null) {
       return;
     }
-    contextDeterminedTypesForAttributes = new System.Collections.Generic.Dictionary<L.StructuredQName,J.SimpleType>();
+    contextDeterminedTypesForAttributes = new System.Collections.Generic.Dictionary<StructuredQName,SimpleType>();
     gatherContextDeterminedTypesForAttributes(contextDeterminedTypesForAttributes);
   }
  
 
-  private void gatherContextDeterminedTypesForAttributes(/*@NotNull*/ System.Collections.Generic.IDictionary<L.StructuredQName, J.SimpleType> map) {
-    J.SchemaType baseType = getBaseType();
+  private void gatherContextDeterminedTypesForAttributes(/*@NotNull*/ System.Collections.Generic.IDictionary<StructuredQName, SimpleType> map) {
+    SchemaType baseType = getBaseType();
     // Base attributes go in first, so local declarations overwrite them under the same name.
     // Prohibited local uses are skipped without removing an inherited entry.
     if (baseType is UserComplexType) {
@@ -2188,9 +2188,9 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (use.isProhibited()) {
 	continue;
       }
-      L.StructuredQName name = use.getTargetComponentName();
-      J.SimpleType type = getAttributeUseType(name);
-      S.MapUtils.Put(map, name, type);
+      StructuredQName name = use.getTargetComponentName();
+      SimpleType type = getAttributeUseType(name);
+      MapUtils.Put(map, name, type);
     }
   }
 
@@ -2200,11 +2200,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @param attribute the name of the attribute defined using xs:anyAttribute
   /// @return the type to be used in type annotations
   /// 
-  public J.SimpleType getContextDeterminedTypeForAttribute(/*@NotNull*/ L.StructuredQName fp) {
+  public SimpleType getContextDeterminedTypeForAttribute(/*@NotNull*/ StructuredQName fp) {
     if (contextDeterminedTypesForAttributes == null) {
       return null;
     }
-    return S.MapUtils.Get(contextDeterminedTypesForAttributes, fp);
+    return MapUtils.Get(contextDeterminedTypesForAttributes, fp);
   }
 
   /// 
@@ -2212,7 +2212,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @param children a set to which the qualified names of the children will be added
   /// @param ignoreWildcards if true, wildcards in the content model are not followed
   /// 
-  public void gatherAllPermittedChildren(/*@NotNull*/ G.IntHashSet children, bool ignoreWildcards) {
+  public void gatherAllPermittedChildren(/*@NotNull*/ IntHashSet children, bool ignoreWildcards) {
     Particle particle = getParticle();
     if (particle == null) {
       return;
@@ -2234,11 +2234,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   /// the set to which the names are to be added.
   /// 
-  public void gatherAllPermittedDescendants(/*@NotNull*/ G.IntHashSet descendants) {
+  public void gatherAllPermittedDescendants(/*@NotNull*/ IntHashSet descendants) {
     if (getParticle() == null) {
       return;
     }
-    G.IntHashSet children = new G.IntHashSet(16);
+    IntHashSet children = new IntHashSet(16);
     gatherAllPermittedChildren(children, false);
     // -1 in the set stands for "any element". Once it is present nothing more specific can be
     // said, so the walk stops.
@@ -2246,18 +2246,18 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       descendants.add(-1);
       return;
     }
-    G.IntIterator iter = children.iterator();
+    IntIterator iter = children.iterator();
     while (iter.hasNext()) {
       int fp = iter.next();
       // add returns false for names already seen, which ends recursion through recursive content
       // models.
       if (descendants.add(fp)) {
-	J.SchemaType type = getElementParticleType(fp, true);
+	SchemaType type = getElementParticleType(fp, true);
 	if (type == null) {
-	  throw new A.AssertionError("Child particle " + fp + " not found");
+	  throw new AssertionError("Child particle " + fp + " not found");
 	}
 	// A complex type that is not a UserComplexType may allow any content, so it is recorded as -1.
-	if (type is J.ComplexType) {
+	if (type is ComplexType) {
 	  if (type is UserComplexType) {
 	    ((UserComplexType)type).gatherAllPermittedDescendants(descendants);
 	  }
@@ -2277,19 +2277,19 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @return the type of the element if it was found, or null if it was not found. If the type is
   /// ambiguous, return anyType.
   /// 
-  public J.SchemaType getDescendantElementType(int elementName) {
-    System.Collections.Generic.ISet<J.SchemaType> parentsConsidered = new System.Collections.Generic.HashSet<J.SchemaType>();
-    System.Collections.Generic.ISet<J.SchemaType> foundTypes = new System.Collections.Generic.HashSet<J.SchemaType>();
+  public SchemaType getDescendantElementType(int elementName) {
+    System.Collections.Generic.ISet<SchemaType> parentsConsidered = new System.Collections.Generic.HashSet<SchemaType>();
+    System.Collections.Generic.ISet<SchemaType> foundTypes = new System.Collections.Generic.HashSet<SchemaType>();
     getDescendantElementTypes(elementName, parentsConsidered, foundTypes);
     if (foundTypes.Count == 0) {
       return null;
     } else if (foundTypes.Count == 1) {
-      System.Collections.Generic.IEnumerator<J.SchemaType> p = foundTypes.GetEnumerator();
+      System.Collections.Generic.IEnumerator<SchemaType> p = foundTypes.GetEnumerator();
       if (p.MoveNext()) {
 	return p.Current;
       }
     }
-    return J.AnyType.getInstance();
+    return AnyType.getInstance();
   }
 
   
@@ -2299,36 +2299,36 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @param parentsConsidered the set of parent types that have already been examined
   /// @param foundTypes the set of element types that have been found
   /// 
-  private void getDescendantElementTypes(int elementName, /*@NotNull*/ System.Collections.Generic.ISet<J.SchemaType> parentsConsidered, /*@NotNull*/ System.Collections.Generic.ISet<J.SchemaType> foundTypes) {
+  private void getDescendantElementTypes(int elementName, /*@NotNull*/ System.Collections.Generic.ISet<SchemaType> parentsConsidered, /*@NotNull*/ System.Collections.Generic.ISet<SchemaType> foundTypes) {
     if (getParticle() == null) {
       return;
     }
     // An xs:anyType result means nothing more specific can be found, so the search stops.
-    J.SchemaType t = getElementParticleType(elementName, true);
+    SchemaType t = getElementParticleType(elementName, true);
     if (t != null) {
       foundTypes.Add(t);
-      if (t == J.AnyType.getInstance()) {
+      if (t == AnyType.getInstance()) {
 	return;
       }
     }
 
-    G.IntHashSet children = new G.IntHashSet(16);
+    IntHashSet children = new IntHashSet(16);
     gatherAllPermittedChildren(children, false);
     if (children.contains(-1)) {
-      foundTypes.Add(J.AnyType.getInstance());
+      foundTypes.Add(AnyType.getInstance());
       return;
     }
-    G.IntIterator iter = children.iterator();
+    IntIterator iter = children.iterator();
     while (iter.hasNext()) {
       int fp = iter.next();
-      J.SchemaType type = getElementParticleType(fp, true);
+      SchemaType type = getElementParticleType(fp, true);
       if (type == null) {
-	throw new A.AssertionError("Child particle " + fp + " not found");
+	throw new AssertionError("Child particle " + fp + " not found");
       }
       // Each child type is explored only once, which keeps recursive content models from looping.
       if (!parentsConsidered.Contains(type)) {
 	parentsConsidered.Add(type);
-	if (type is J.ComplexType) {
+	if (type is ComplexType) {
 	  if (type is UserComplexType) {
 	    ((UserComplexType)type).getDescendantElementTypes(elementName, parentsConsidered, foundTypes);
 	  }
@@ -2348,38 +2348,38 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// at most one match; ALLOWS_ZERO_OR_MORE if there may be many matches
   /// 
   public int getDescendantElementCardinality(int elementFingerprint) {
-    int result = B.StaticProperty.ALLOWS_ZERO;
-    G.IntHashSet children = new G.IntHashSet();
+    int result = StaticProperty.ALLOWS_ZERO;
+    IntHashSet children = new IntHashSet();
     gatherAllPermittedChildren(children, false);
     if (children.contains(-1)) {
       // This element represents an "any" which matches everything
-      return B.StaticProperty.ALLOWS_ZERO_OR_MORE;
+      return StaticProperty.ALLOWS_ZERO_OR_MORE;
     }
-    G.IntIterator iter = children.iterator();
+    IntIterator iter = children.iterator();
     while (iter.hasNext()) {
       int fp = iter.next();
       int childCard = getElementParticleCardinality(fp, true);
       // Direct matches add their cardinality. Reaching "many" is final, so the method returns
       // early.
       if (fp == elementFingerprint) {
-	result = H.Cardinality.sum(result, childCard);
-	if (H.Cardinality.allowsMany(result)) {
+	result = Cardinality.sum(result, childCard);
+	if (Cardinality.allowsMany(result)) {
 	  return result;
 	}
       }
-      J.SchemaType type = getElementParticleType(fp, true);
+      SchemaType type = getElementParticleType(fp, true);
       if (type != null &&  type.isComplexType()) {
-	G.IntHashSet grandchildren = new G.IntHashSet();
-	((J.ComplexType)type).gatherAllPermittedDescendants(grandchildren);
+	IntHashSet grandchildren = new IntHashSet();
+	((ComplexType)type).gatherAllPermittedDescendants(grandchildren);
 	if (grandchildren.contains(-1)) {
 	  // This element represents an "any" which matches everything
-	  return B.StaticProperty.ALLOWS_ZERO_OR_MORE;
+	  return StaticProperty.ALLOWS_ZERO_OR_MORE;
 	}
 	if (grandchildren.contains(elementFingerprint)) {
 	  // Matches nested under a child scale by that child's cardinality. For example, a child
 	  // allowed zero-or-one times that holds exactly one match contributes zero-or-one.
-	  result = H.Cardinality.sum(result, H.Cardinality.multiply(childCard, ((J.ComplexType)type).getDescendantElementCardinality(elementFingerprint)));
-	  if (result == B.StaticProperty.ALLOWS_ZERO_OR_MORE) {
+	  result = Cardinality.sum(result, Cardinality.multiply(childCard, ((ComplexType)type).getDescendantElementCardinality(elementFingerprint)));
+	  if (result == StaticProperty.ALLOWS_ZERO_OR_MORE) {
 	    return result;
 	  }
 	}
@@ -2395,11 +2395,11 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @param base
   /// 
   /// 
-  public string isSubsumedBy(/*@NotNull*/ J.ComplexType @base, /*@NotNull*/ SchemaCompiler compiler) {
-    if (@base is J.AnyType) {
+  public string isSubsumedBy(/*@NotNull*/ ComplexType @base, /*@NotNull*/ SchemaCompiler compiler) {
+    if (@base is AnyType) {
       return null;
     }
-    if (@base is J.Untyped) {     
+    if (@base is Untyped) {     
       return "Untyped does not subsume any other type";
     }
     UserComplexType b = (UserComplexType)@base;
@@ -2436,8 +2436,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  }
 	  // The interleave check applies only when the restricted type has local content.
 	  if (!isLocallyEmpty()) {
-	    bool baseInterleaved = ((UserComplexType)b).getOpenContentMode() == J.OpenContentVariety.INTERLEAVE;
-	    if (getOpenContentMode() == J.OpenContentVariety.INTERLEAVE && !baseInterleaved) {
+	    bool baseInterleaved = ((UserComplexType)b).getOpenContentMode() == OpenContentVariety.INTERLEAVE;
+	    if (getOpenContentMode() == OpenContentVariety.INTERLEAVE && !baseInterleaved) {
 	      return "Restricted type allows interleaved open content, but base type only allows suffixed open content";
 	    }
 	  }
@@ -2478,8 +2478,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// 
   protected internal static string elementParticleMatches(/*@NotNull*/ ElementDecl @base, /*@NotNull*/ ElementDecl sub, /*@NotNull*/ SchemaCompiler compiler) {
 
-    J.SchemaType baseType = @base.getType();
-    J.SchemaType supType = sub.getType();
+    SchemaType baseType = @base.getType();
+    SchemaType supType = sub.getType();
 
     /* (2.1.5/2.2.5) {
        Thus let E1 be any particle in the {particles} of the {content type} of the CT and
@@ -2499,7 +2499,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	return "Element " + eName(@base) + " in base type has a fixed value, but element " + eName(sub) +
 	  " in derived type does not";
       } else if
-	(!E.SimpleTypeComparison.getInstance().equal(sub.getFixedValue(), @base.getFixedValue())) {
+	(!SimpleTypeComparison.getInstance().equal(sub.getFixedValue(), @base.getFixedValue())) {
 	return "Element " + eName(sub) + " in derived type has a different fixed value from element " + eName(@base) +
 	  " in base type";
       }
@@ -2507,13 +2507,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     bool tdok = true;
     string whyNot = null;
     if (supType.isSimpleType()) {
-      whyNot = UserSimpleType.isTypeDerivationOK((J.SimpleType)supType, baseType, 0);
+      whyNot = UserSimpleType.isTypeDerivationOK((SimpleType)supType, baseType, 0);
       tdok = (whyNot == null);
     } else {
       // For complex element types, the derived type must reach the base type by a chain made up
       // only of restriction steps.
       while (!baseType.isSameType(supType)) {
-	if (supType.getDerivationMethod() != J.SchemaType_Fields.DERIVATION_RESTRICTION) {
+	if (supType.getDerivationMethod() != SchemaType_Fields.DERIVATION_RESTRICTION) {
 	  tdok = false;
 	  break;
 	}
@@ -2531,7 +2531,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
 
     if (@base.getFixedValue() != null &&
-	!E.SimpleTypeComparison.getInstance().equal(@base.getFixedValue(), sub.getFixedValue())) {
+	!SimpleTypeComparison.getInstance().equal(@base.getFixedValue(), sub.getFixedValue())) {
       return "The fixed value of element " + eName(sub) + " in the base content model is not reflected" +
 	" in the corresponding element " + eName(sub) + " of the restricted content model";
     }
@@ -2593,7 +2593,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 
   private static string eName(/*@NotNull*/ ElementDecl e) {
         
-    return I.Err.wrap(e.getDisplayName(), 1);
+    return Err.wrap(e.getDisplayName(), 1);
   }
 
   /// 
@@ -2619,7 +2619,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
 
     Particle b = this.makeExtendedParticle(compiler);
-    Q.EnterpriseConfiguration config = getConfiguration();
+    EnterpriseConfiguration config = getConfiguration();
 
     if (b is ElementWildcard)
     {
@@ -2657,8 +2657,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// the kind of expression: element, attribute, or document node
   /// thrown in the case of a static type error
   /// 
-  public override void analyzeContentExpression(/*@NotNull*/ B.Expression expression, int kind) {
-    J.TypeHierarchy th = getConfiguration().getTypeHierarchy();
+  public override void analyzeContentExpression(/*@NotNull*/ Expression expression, int kind) {
+    TypeHierarchy th = getConfiguration().getTypeHierarchy();
 
     // Check mandatory attribute declarations
 
@@ -2667,8 +2667,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (use3.isRequired()) {
 	// If the expression can produce no attributes at all, a required attribute can never be
 	// created.
-	if (th.relationship(expression.getItemType(), N.NodeKindTest.ATTRIBUTE) == J.Affinity.DISJOINT) {
-	  I.XPathException err = new I.XPathException("Type " + getDescription() + " defines a mandatory attribute " +
+	if (th.relationship(expression.getItemType(), NodeKindTest.ATTRIBUTE) == Affinity.DISJOINT) {
+	  XPathException err = new XPathException("Type " + getDescription() + " defines a mandatory attribute " +
 					       use3.getTargetComponentName().getDisplayName() +
 					       ", but there is no instruction to create such an attribute");
 	  err.setLocation(expression.getLocation());
@@ -2676,28 +2676,28 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	  throw err;
 	} else {
 	  // Bug 2838; if the element has attribute, the attribute may be missing, if defined within a conditional expression
-	  if (expression is D.Block) {
-	    B.Operand[] children = ((D.Block)expression).getOperanda();
+	  if (expression is Block) {
+	    Operand[] children = ((Block)expression).getOperanda();
 	    bool ok = false;
 	    if (children != null) {
-	      foreach (B.Operand o4 in children) {
+	      foreach (Operand o4 in children) {
 		/*@NotNull*/ 
-		B.Expression child = o4.getChildExpression();
-		if (child is D.FixedAttribute) {
-		  if (((D.FixedAttribute)child).getAttributeFingerprint() != use3.getAttributeDeclaration().getFingerprint()) {
+		Expression child = o4.getChildExpression();
+		if (child is FixedAttribute) {
+		  if (((FixedAttribute)child).getAttributeFingerprint() != use3.getAttributeDeclaration().getFingerprint()) {
 		    continue; // skip for this use
 		  } else {
 		    ok = true;
 		    break;  // the required attribute is constructed here
 		  }
-		} else if (th.relationship(child.getItemType(), N.NodeKindTest.ATTRIBUTE) != J.Affinity.DISJOINT) {
+		} else if (th.relationship(child.getItemType(), NodeKindTest.ATTRIBUTE) != Affinity.DISJOINT) {
 		  ok = true;  // some child may construct the attribute
 		  break; 
 		}
 	      }
 	    }
 	    if (!ok) {
-	      I.XPathException err = new I.XPathException("Type " + getDescription() + " defines a mandatory attribute " +
+	      XPathException err = new XPathException("Type " + getDescription() + " defines a mandatory attribute " +
 						   use3.getTargetComponentName().getDisplayName() +
 						   ", but there is no instruction to create such an attribute");
 	      err.setLocation(expression.getLocation());
@@ -2710,12 +2710,12 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
 
 
-    if (expression is D.Block){	// a sequence of child instructions is represented as a Block	    
-      B.Operand[] children = ((D.Block)expression).getOperanda();
+    if (expression is Block){	// a sequence of child instructions is represented as a Block	    
+      Operand[] children = ((Block)expression).getOperanda();
       if (children == null) {
 	return;
       }
-      foreach (B.Operand o5 in children) {
+      foreach (Operand o5 in children) {
 	o5.getChildExpression().checkPermittedContents(this, false);
       }
 
@@ -2725,16 +2725,16 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       if (getFiniteStateMachine() != null// = has complex content 
       && !isAllContent()){
 
-	/*@Nullable*/C.State state = getInitialState();
+	/*@Nullable*/State state = getInitialState();
 	foreach (var child in children) {
-	  /*@NotNull*/ B.Expression e = child.getChildExpression();
-	  if (e is D.FixedElement) {
+	  /*@NotNull*/ Expression e = child.getChildExpression();
+	  if (e is FixedElement) {
 	    
-	    L.NodeName name = ((D.FixedElement)e).getFixedElementName();
-	    int fp = ((D.FixedElement)e).getFixedElementName().getFingerprint();
-	    C.Edge edge = state.getTransition(fp, this);
+	    NodeName name = ((FixedElement)e).getFixedElementName();
+	    int fp = ((FixedElement)e).getFixedElementName().getFingerprint();
+	    Edge edge = state.getTransition(fp, this);
 	    if (edge == null) {
-	      C.FiniteStateMachine fsm = getFiniteStateMachine();
+	      FiniteStateMachine fsm = getFiniteStateMachine();
 	      Wildcard open = fsm.getOpenContentWildcard();
 	      if (open != null
 		  && open.matches(name, true, getConfiguration(), this)) {
@@ -2744,7 +2744,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 		if (fsm.isOpenContentInterleaved()) {
 		  continue;  // no static failure, OK
 		} else if (state.isFinalState()) {
-		  state = C.SuffixState.getInstance();
+		  state = SuffixState.getInstance();
 		  continue;  // no static failure, still OK
 		}
 	      } else if (state.isFinalState()) {
@@ -2756,31 +2756,31 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	      
 	      string reason = state.listAllowedElements();
 	      string message;
-	      if (state is C.SuffixState) {				
-		message = "The content model does not allow element " + I.Err.wrap(name.getDisplayName(), I.Err.ELEMENT) +
+	      if (state is SuffixState) {				
+		message = "The content model does not allow element " + Err.wrap(name.getDisplayName(), Err.ELEMENT) +
 		  " to appear after an element that matches the suffix open content wildcard. ";
 	      } else {
-		message = "The content model does not allow element " + I.Err.wrap(name.getDisplayName(), I.Err.ELEMENT) +
+		message = "The content model does not allow element " + Err.wrap(name.getDisplayName(), Err.ELEMENT) +
 		  " to appear here" + (open == null ? "" : " (it does not match the open content wildcard)") +
 		  ". " + reason;
 	      }
-	      I.XPathException err = new I.XPathException(message);
+	      XPathException err = new XPathException(message);
 	      err.setErrorCode("XPTY0004");
 	      err.setLocation(e.getLocation());
 	      throw err;
 	    } else {
 	      try {
 		state = edge.makeTransition(state);
-	      } catch (J.ValidationException err) {
-		I.XPathException err2 = new I.XPathException(err.Message);
+	      } catch (ValidationException err) {
+		XPathException err2 = new XPathException(err.Message);
 		err2.setErrorCode("XPTY0004");
 		err2.setLocation(expression.getLocation());
 		throw err2;
 	      }
 	    }
 	  } else {
-	    J.ItemType t = e.getItemType();
-	    if (th.relationship(t, N.NodeKindTest.ELEMENT) != J.Affinity.DISJOINT) {
+	    ItemType t = e.getItemType();
+	    if (th.relationship(t, NodeKindTest.ELEMENT) != Affinity.DISJOINT) {
 	      // we can't do the checking statically, so leave it to run-time
 	      return;
 	    }
@@ -2791,13 +2791,13 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if (!state.isFinalState()) {
 	  int len = children.Length;
 	  if (len == 0) {
-	    I.XPathException err = new I.XPathException(
+	    XPathException err = new XPathException(
 							 "The generated content is empty: the schema requires at least one child element");
 	    err.setErrorCode("XPTY0004");
 	    err.setLocation(expression.getLocation());
 	    throw err;
 	  } else {
-	    I.XPathException err = new I.XPathException(
+	    XPathException err = new XPathException(
 							 "The generated content is incomplete: the schema requires further child elements");
 	    err.setErrorCode("XPTY0004");
 	    err.setLocation(children[len - 1].getChildExpression().getLocation());
@@ -2820,29 +2820,29 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// content and thus no simple value
   /// 
   /*@NotNull*/
-  public /*@Nullable*/override L.AtomicSequence atomize(/*@NotNull*/ L.NodeInfo node) {
+  public /*@Nullable*/override AtomicSequence atomize(/*@NotNull*/ NodeInfo node) {
         
     if (isSimpleContent()) {
       // A nilled element has an empty typed value.
       if (node.isNilled()) {
-	return L.EmptyAtomicSequence.getInstance(); // Bug 2582
+	return EmptyAtomicSequence.getInstance(); // Bug 2582
       }
       try {
 	return getSimpleContentType().atomize(node);
-      } catch (J.MissingComponentException) {
+      } catch (MissingComponentException) {
 	string msg = "Can't get typed value; node is annotated with an incomplete type definition";
-	throw new I.XPathException(msg);
+	throw new XPathException(msg);
       }
     } else if (isMixedContent()) {
       if (node.isNilled()) {
-	return L.EmptyAtomicSequence.getInstance(); // Bug 2582
+	return EmptyAtomicSequence.getInstance(); // Bug 2582
       }
       // Mixed content atomizes to its string value as xs:untypedAtomic.
-      return H.StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
+      return StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
     } else if (isEmptyContent()) {
-      return L.EmptyAtomicSequence.getInstance(); // Bug 2582
+      return EmptyAtomicSequence.getInstance(); // Bug 2582
     } else {               // type has element-only content
-      I.XPathException err = new I.XPathException("Cannot get the typed value of an element (" +
+      XPathException err = new XPathException("Cannot get the typed value of an element (" +
 						   node.getDisplayName() + ") with element-only content");
       err.setErrorCode("FOTY0012");
       err.setIsTypeError(true);
@@ -2863,45 +2863,45 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// if the types are not related by derivation, or if derivation is blocked
   /// 
   
-  public static void checkTypeDerivation(/*@NotNull*/ J.ComplexType derived, /*@NotNull*/ J.SchemaType @base, int block) {
+  public static void checkTypeDerivation(/*@NotNull*/ ComplexType derived, /*@NotNull*/ SchemaType @base, int block) {
     bool typesAreEqual = derived.isSameType(@base);
 
     // The derivation method bits are checked against the blocked bits. Identical types are never
     // blocked.
     if (!typesAreEqual && (derived.getDerivationMethod() & block) != 0) {
-      throw new J.SchemaException("Derivation of the requested type " + derived.getDescription() + " is blocked either by the base type " + @base.getDescription() + " or by the element declaration");
+      throw new SchemaException("Derivation of the requested type " + derived.getDescription() + " is blocked either by the base type " + @base.getDescription() + " or by the element declaration");
     }
 
     if (typesAreEqual) {
       return;        // trivial case, avoids complications with xs:anyType
     }
 
-    J.SchemaType derivedBaseType = derived.getBaseType();
+    SchemaType derivedBaseType = derived.getBaseType();
     if (derivedBaseType == null) {
       // A missing base type is treated as xs:anyType, so the walk ends with a "not derived" error
       // rather than a null error.
-      derivedBaseType = J.AnyType.getInstance();
+      derivedBaseType = AnyType.getInstance();
       // can't happen, but better fail to allow
     }
 
     if (@base.isSameType(derivedBaseType)) { // Equal types, therefore validity
       return;   // trivial, valid derivation
     }
-    if (derivedBaseType == J.AnyType.getInstance()) { // no more levels and still not equal
-      throw new J.SchemaException("The requested type " + derived.getDescription() + " is not derived from the declared type " + @base.getDescription());
+    if (derivedBaseType == AnyType.getInstance()) { // no more levels and still not equal
+      throw new SchemaException("The requested type " + derived.getDescription() + " is not derived from the declared type " + @base.getDescription());
     }
     if (derivedBaseType.isComplexType()) {
       try {
 	// The check recurses up the base chain. A failure further up is reported again in terms of the
 	// originally requested type.
-	checkTypeDerivation((J.ComplexType)derivedBaseType, @base, block);
-      } catch (J.SchemaException) {
-	throw new J.SchemaException("The requested type " + derived.getDescription() + " is not validly derived from the declared type " + @base.getDescription());
+	checkTypeDerivation((ComplexType)derivedBaseType, @base, block);
+      } catch (SchemaException) {
+	throw new SchemaException("The requested type " + derived.getDescription() + " is not validly derived from the declared type " + @base.getDescription());
       }
     } else {                 // simple type
-      /*@Nullable*/ string whyNotOK = UserSimpleType.isTypeDerivationOK((J.SimpleType)derivedBaseType, @base, block);
+      /*@Nullable*/ string whyNotOK = UserSimpleType.isTypeDerivationOK((SimpleType)derivedBaseType, @base, block);
       if (whyNotOK != null) {
-	throw new J.SchemaException("The requested type " + derived.getDescription() + " is not validly derived from the declared type " + @base.getDescription() + ". " + whyNotOK);
+	throw new SchemaException("The requested type " + derived.getDescription() + " is not validly derived from the declared type " + @base.getDescription() + ". " + whyNotOK);
       }
     }
   }
@@ -2912,8 +2912,8 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// after first elaborating the base type.
   ///  
   public override void elaborate(/*@NotNull*/ SchemaCompiler compiler) {
-    if (getValidationStatus() != J.SchemaValidationStatus.VALIDATED) {
-      J.SchemaType baseType = getBaseType();
+    if (getValidationStatus() != SchemaValidationStatus.VALIDATED) {
+      SchemaType baseType = getBaseType();
       if (baseType is UserComplexType) {
 	((UserComplexType)baseType).elaborate(compiler);
       }
@@ -2935,7 +2935,7 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
       makeContextDeterminedTypeMapForAttributes();
       makeContextDeterminedTypeMapForElements();
 
-      setValidationStatus(J.SchemaValidationStatus.VALIDATED);
+      setValidationStatus(SchemaValidationStatus.VALIDATED);
     }
   }
 
@@ -2961,35 +2961,35 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     serializer.emitAttribute("base", serializer.getTypeLink(getBaseType()));
     if (finalProhibitions != 0) {
       string bits = "";
-      if ((finalProhibitions & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
+      if ((finalProhibitions & SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
 	bits = (bits.Length==0 ? "" : " ") + "extension";
       }
-      if ((finalProhibitions & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
+      if ((finalProhibitions & SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
 	bits = bits + (bits.Length==0 ? "" : " ") + "restriction";
       }
       serializer.emitAttribute("final", bits);
     }
     if (block != 0) {
       string bits = "";
-      if ((block & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
+      if ((block & SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
 	bits = "extension";
       }
-      if ((block & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
+      if ((block & SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
 	bits = bits + (bits.Length == 0 ? "" : " ") + "restriction";
       }
       serializer.emitAttribute("block", bits);
     }
-    serializer.emitAttribute("derivationMethod", getDerivationMethod() == J.SchemaType_Fields.DERIVATION_EXTENSION ? "extension" : "restriction");
+    serializer.emitAttribute("derivationMethod", getDerivationMethod() == SchemaType_Fields.DERIVATION_EXTENSION ? "extension" : "restriction");
     serializer.emitAttribute("abstract", (isAbstract() ? "true" : "false"));
     string variety;
     switch (this.variety) {
-    case J.ComplexVariety.EMPTY:
+    case ComplexVariety.EMPTY:
       variety = "empty";
       break;
-    case J.ComplexVariety.MIXED:
+    case ComplexVariety.MIXED:
       variety = "mixed";
       break;
-    case J.ComplexVariety.SIMPLE:
+    case ComplexVariety.SIMPLE:
       variety = "simple";
       break;
     default:
@@ -2998,23 +2998,23 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
     }
     serializer.emitAttribute("variety", variety);
     if (isSimpleContent()) {
-      J.SimpleType simpleContentType = getSimpleContentType();
+      SimpleType simpleContentType = getSimpleContentType();
       serializer.emitAttribute("simpleType", serializer.getTypeLink(simpleContentType));
     }
     // Open content is written only in interleave or suffix mode with a wildcard present.
     if (!(openContentWildcard == null
-	  || openContentMode==J.OpenContentVariety.ABSENT
-	  || openContentMode==J.OpenContentVariety.NONE)) {
+	  || openContentMode==OpenContentVariety.ABSENT
+	  || openContentMode==OpenContentVariety.NONE)) {
 	string mode;
 	switch (openContentMode) {
-	case J.OpenContentVariety.INTERLEAVE:
+	case OpenContentVariety.INTERLEAVE:
 	  mode = "interleave";
 	  break;
-	case J.OpenContentVariety.SUFFIX:
+	case OpenContentVariety.SUFFIX:
 	  mode = "suffix";
 	  break;
 	default:
-	  throw new A.IllegalStateException("openContent mode must be suffix or interleave");
+	  throw new IllegalStateException("openContent mode must be suffix or interleave");
 	}
 
 	string wildcard = serializer.getId(openContentWildcard, false);
@@ -3062,75 +3062,75 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
   /// @param type The ComplexType
   /// @return a function conforming to the saxon:schema-component contract.
   /// 
-  public static Function getComponentAsFunction(/*@NotNull*/ J.ComplexType type) {
+  public static Function getComponentAsFunction(/*@NotNull*/ ComplexType type) {
 
     // The function answers property-name queries. Unknown names give the empty sequence.
-    B.CallableDelegate.Lambda effect = (context, arguments) => {
+    CallableDelegate.Lambda effect = (context, arguments) => {
       string property = arguments[0].head().getStringValue();      
       switch (property) {
 
       case "class": 
-	return H.StringValue.bmp("Complex Type Definition");
+	return StringValue.bmp("Complex Type Definition");
 
       case "implementation":
-	return new H.ObjectValue<J.ComplexType>(type);
+	return new ObjectValue<ComplexType>(type);
 
       case "name": 
 	if (type.isAnonymousType()) {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	} else {
-	  return new H.StringValue(type.getName(), J.BuiltInAtomicType.NCNAME);
+	  return new StringValue(type.getName(), BuiltInAtomicType.NCNAME);
 	}
 
       case "target namespace":
 	if (type.isAnonymousType()) {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	} else {
-	  return new H.AnyURIValue(type.getTargetNamespace());
+	  return new AnyURIValue(type.getTargetNamespace());
 	}
         
       case "base type definition":
 	return type.getBaseType().getComponentAsFunction();
 
       case "final": {
-	System.Collections.Generic.IList<H.AtomicValue> proh = new System.Collections.Generic.List<H.AtomicValue>();
+	System.Collections.Generic.IList<AtomicValue> proh = new System.Collections.Generic.List<AtomicValue>();
 	int bits = type.getFinalProhibitions();
-	if ((bits & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
-	  proh.Add((H.AtomicValue)H.StringValue.bmp("restriction"));
+	if ((bits & SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
+	  proh.Add((AtomicValue)StringValue.bmp("restriction"));
 	}
-	if ((bits & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
-	  proh.Add((H.AtomicValue)H.StringValue.bmp("extension"));
+	if ((bits & SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
+	  proh.Add((AtomicValue)StringValue.bmp("extension"));
 	}
-	return new L.AtomicArray(proh);
+	return new AtomicArray(proh);
       }
 
       case "context":
 	if (type is UserComplexType) {
 	  if (type.isAnonymousType()) {
 	    // Should anonymous types have a context?
-	    return H.EmptySequence.getInstance();
+	    return EmptySequence.getInstance();
 	  } else {
-	    return H.EmptySequence.getInstance();
+	    return EmptySequence.getInstance();
 	  }
 	} else {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	}
 
       case "derivation method":
-	return new H.StringValue(type.getDerivationMethod() == J.SchemaType_Fields.DERIVATION_RESTRICTION ? "restriction" : "extension");
+	return new StringValue(type.getDerivationMethod() == SchemaType_Fields.DERIVATION_RESTRICTION ? "restriction" : "extension");
 
       case "abstract":
-	return H.BooleanValue.@get(type.isAbstract());
+	return BooleanValue.@get(type.isAbstract());
 
       case "attribute uses": {
 	if(type is UserComplexType) {
-	  System.Collections.Generic.IList<L.Item> uses = new System.Collections.Generic.List<L.Item>();
+	  System.Collections.Generic.IList<Item> uses = new System.Collections.Generic.List<Item>();
 	  foreach (AttributeUse use in ((UserComplexType)type).getAttributeGroup().getLocalAttributes()) {
 	    uses.Add(use.getComponentAsFunction());
 	  }
-	  return H.SequenceExtent.makeSequenceExtent(uses);
+	  return SequenceExtent.makeSequenceExtent(uses);
 	} else {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	}
       }
 
@@ -3138,41 +3138,41 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 	if(type is UserComplexType) {
 	  return ((UserComplexType)type).getAttributeGroup().getLocalAttributeWildcard().getComponentAsFunction();
 	} else {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	}
       }
 
       case "content type": {
-	B.CallableDelegate contentType = new B.CallableDelegate(
+	CallableDelegate contentType = new CallableDelegate(
 	    (context2, arguments2) => 
 	    {
 	      string property2 = arguments2[0].head().getStringValue();
 	      switch (property2) {
 	      case "class":
-		return H.StringValue.bmp("Content Type");
+		return StringValue.bmp("Content Type");
 
 	      case "variety":
 		switch (type.getVariety()) {
-		case J.ComplexVariety.EMPTY:
-		  return H.StringValue.bmp("empty");
+		case ComplexVariety.EMPTY:
+		  return StringValue.bmp("empty");
 
-		case J.ComplexVariety.ELEMENT_ONLY:
-		  return H.StringValue.bmp("element-only");
+		case ComplexVariety.ELEMENT_ONLY:
+		  return StringValue.bmp("element-only");
 
-		case J.ComplexVariety.MIXED:
-		  return H.StringValue.bmp("mixed");
+		case ComplexVariety.MIXED:
+		  return StringValue.bmp("mixed");
 
 		default:
-		  return H.StringValue.bmp("simple");
+		  return StringValue.bmp("simple");
 		}
 
 	      case "particle":
 		// Only mixed and element-only types have a particle. The cast assumes the type is a
 		// UserComplexType.
-		if (type.getVariety() == J.ComplexVariety.MIXED || type.getVariety() == J.ComplexVariety.ELEMENT_ONLY) {
+		if (type.getVariety() == ComplexVariety.MIXED || type.getVariety() == ComplexVariety.ELEMENT_ONLY) {
 		  return ((UserComplexType)type).getParticle().getComponentAsFunction();
 		} else {
-		  return H.EmptySequence.getInstance();
+		  return EmptySequence.getInstance();
 		}
 
 	      case "open content":
@@ -3183,75 +3183,75 @@ public class UserComplexType : UserDefinedType, J.ComplexType, SerializableSchem
 		  string mode = ctype.getOpenContentModeString();
 		  if ("interleave".Equals(mode)
 		      || "suffix".Equals(mode)) {
-		    B.CallableDelegate ocprop = new B.CallableDelegate(
+		    CallableDelegate ocprop = new CallableDelegate(
 							(context3, arguments3) => {
 							  string property3 = arguments3[0].head().getStringValue();
 
 							  switch (property3) {
 							  case "class":
-							    return H.StringValue.bmp("Open Content");
+							    return StringValue.bmp("Open Content");
 							  case "mode":
-							    return new H.StringValue(mode);
+							    return new StringValue(mode);
 
 							  case "wildcard":
 							    return ctype.getOpenContentWildcard().getComponentAsFunction();
 							  default:
-							    return H.EmptySequence.getInstance();
+							    return EmptySequence.getInstance();
 							  }
 							});
-		    return new F.CallableFunction(1, ocprop,
-							 J.SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
+		    return new CallableFunction(1, ocprop,
+							 SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
 		  } else {
-		    return H.EmptySequence.getInstance();
+		    return EmptySequence.getInstance();
 		  }
 		} else {
-		  return H.EmptySequence.getInstance();
+		  return EmptySequence.getInstance();
 		}
 
 	      case "simple type definition":
 		if (type.isSimpleContent()) {
 		  return type.getSimpleContentType().getComponentAsFunction();
 		} else {
-		  return H.EmptySequence.getInstance();
+		  return EmptySequence.getInstance();
 		}
 		
 	      default:
-		return H.EmptySequence.getInstance();
+		return EmptySequence.getInstance();
 	      }
 	    });
-	return new F.CallableFunction(1, contentType, J.SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
+	return new CallableFunction(1, contentType, SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
       }
 
       case "prohibited substitutions": {
-	System.Collections.Generic.IList<H.AtomicValue> proh = new System.Collections.Generic.List<H.AtomicValue>();
+	System.Collections.Generic.IList<AtomicValue> proh = new System.Collections.Generic.List<AtomicValue>();
 	int bits = type.getBlock();
-	if ((bits & J.SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
-	  proh.Add((H.AtomicValue)H.StringValue.bmp("extension"));
+	if ((bits & SchemaType_Fields.DERIVATION_EXTENSION) != 0) {
+	  proh.Add((AtomicValue)StringValue.bmp("extension"));
 	}
-	if ((bits & J.SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
-	  proh.Add((H.AtomicValue)H.StringValue.bmp("restriction"));
+	if ((bits & SchemaType_Fields.DERIVATION_RESTRICTION) != 0) {
+	  proh.Add((AtomicValue)StringValue.bmp("restriction"));
 	}
-	return new L.AtomicArray(proh);
+	return new AtomicArray(proh);
       }
 
       case "assertions":
 	if (type is UserComplexType) {
-	  System.Collections.Generic.IList<L.Item> assertions = new System.Collections.Generic.List<L.Item>();
+	  System.Collections.Generic.IList<Item> assertions = new System.Collections.Generic.List<Item>();
 	  foreach (Assertion assertion in ((UserComplexType)type).getAssertions()) {
 	    assertions.Add(assertion.getComponentAsFunction());
 	  }
-	  return H.SequenceExtent.makeSequenceExtent(assertions);
+	  return SequenceExtent.makeSequenceExtent(assertions);
 	} else {
-	  return H.EmptySequence.getInstance();
+	  return EmptySequence.getInstance();
 	}
 
       default:
-	return H.EmptySequence.getInstance();
+	return EmptySequence.getInstance();
       }
     };
 	  
-    B.CallableDelegate managerFunction = new B.CallableDelegate(effect);
-    return new F.CallableFunction(1, managerFunction, J.SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
+    CallableDelegate managerFunction = new CallableDelegate(effect);
+    return new CallableFunction(1, managerFunction, SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
   }
 }
 }
