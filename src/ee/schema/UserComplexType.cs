@@ -1933,7 +1933,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	return AnyType.getInstance();
       }
       foreach (var anExtensionType in getExtensionTypes()) {
-	SchemaType t2 = ((UserComplexType)anExtensionType).getElementParticleType(elementName, false);
+	SchemaType t2 = anExtensionType.getElementParticleType(elementName, false);
 	if (t2 != null) {
 	  // If extension types give different types for the same name, the answer falls back to
 	  // xs:anyType. The types are compared by reference.
@@ -1974,7 +1974,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	if (result == StaticProperty.ALLOWS_ZERO_OR_MORE) {
 	  return result;
 	}
-	int t2 = ((UserComplexType)anExtensionType).getElementParticleCardinality(elementName, false);
+	int t2 = anExtensionType.getElementParticleCardinality(elementName, false);
 	result = Cardinality.union(result, t2);
       }
     }
@@ -2001,7 +2001,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     }
     SimpleType type = null;
     foreach (var anExtensionType in getExtensionTypes()) {
-      SimpleType type2 = ((UserComplexType)anExtensionType).getAttributeUseType(attributeName);
+      SimpleType type2 = anExtensionType.getAttributeUseType(attributeName);
       if (type2 != null) {
 	if (type == null) {
 	  type = type2;
@@ -2222,7 +2222,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // those types through xsi:type.
     if (extendedTypes != null) {
       foreach (UserComplexType extendedType in extendedTypes) {
-	((UserComplexType)extendedType).gatherAllPermittedChildren(children, ignoreWildcards);
+	extendedType.gatherAllPermittedChildren(children, ignoreWildcards);
       }
     }
   }
@@ -2436,13 +2436,13 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	  }
 	  // The interleave check applies only when the restricted type has local content.
 	  if (!isLocallyEmpty()) {
-	    bool baseInterleaved = ((UserComplexType)b).getOpenContentMode() == OpenContentVariety.INTERLEAVE;
+	    bool baseInterleaved = b.getOpenContentMode() == OpenContentVariety.INTERLEAVE;
 	    if (getOpenContentMode() == OpenContentVariety.INTERLEAVE && !baseInterleaved) {
 	      return "Restricted type allows interleaved open content, but base type only allows suffixed open content";
 	    }
 	  }
     }
-    return ((UserComplexType)b).subsumes(this, compiler);
+    return b.subsumes(this, compiler);
   }
 
   private string subsumes(/*@NotNull*/ UserComplexType sub, /*@NotNull*/ SchemaCompiler compiler) {
