@@ -260,7 +260,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	    // Both types have a wildcard, so the combined type accepts any attribute that either one
 	    // accepts.
 	    Wildcard w = Wildcard.makeUnion(localWildcard.getWildcard(), baseWildcard.getWildcard(), getNamePool());
-	    // Bug 2410 Attribute wildcard union when Wildcard is inexpressible as a pattern
+	    // Attribute wildcard union when Wildcard is inexpressible as a pattern
 	    AttributeWildcard union = w.isInexpressible() ? localWildcard : new AttributeWildcard(w);
 	    extendedAttributes.setAnyAttribute(union);
 	  } else {
@@ -894,7 +894,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // validateSimpleContent may fill in simpleContentTypeRef from the base type, so it must run
     // before any code reads the simple content type.
     if (ok && isSimpleContent()) {
-      // Bug 2411 checks, if simple content of base type was set with XSD1.0 when changed to XSD 1.1
+      // Checks, if simple content of base type was set with XSD1.0 when changed to XSD 1.1
       
       ok &= validateSimpleContent(compiler, baseType);
     }
@@ -958,7 +958,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // prepared schema is looked up by name, checked again, and installed as the reference's
     // target.
     SimpleType localContentType = (SimpleType) PreparedSchema.validateReference(getSimpleContentTypeReference(), compiler, false);
-    // Bug 2411 when a simple type definition is referenced, the prepared schema's version of the type must be checked again
+    // When a simple type definition is referenced, the prepared schema's version of the type must be checked again
     if (localContentType is Saxon.Eej.ee.schema.sdoc.SimpleTypeDefinition) {
       SchemaType t = compiler.getPreparedSchema().getSchemaType(localContentType.getStructuredQName());
       if (t != null) {
@@ -981,7 +981,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
       }
       // A user-defined simple content type is validated on its own, and that result becomes the
       // result of this check.
-      if (getSimpleContentType() is UserSimpleType)    { // Bug 2411 Validate simple Content, if declared as reference
+      if (getSimpleContentType() is UserSimpleType)    { // Validate simple Content, if declared as reference
 	return ((UserSimpleType)getSimpleContentType()).validate(compiler);
       }
     }
@@ -1019,7 +1019,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // An extension that adds no elements to an empty base is itself empty. It is switched to EMPTY
     // here, before the complex-versus-simple checks that follow.
     if (variety == ComplexVariety.ELEMENT_ONLY && isLocallyEmpty() && isEmptyContent(baseType)) {
-      // bug 2405 Extension with xs:all and xs:sequence or choice combines both if present  
+      // Extension with xs:all and xs:sequence or choice combines both if present  
       variety = ComplexVariety.EMPTY;
       particle = null;
     }
@@ -1035,7 +1035,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // XSD 1.0 forbids mixing xs:all with a non-empty base in either direction. An xs:all extension
     // of an empty base is allowed.
     if (compiler.getLanguageVersion()==10) {
-      if (isAllParticle(particle) && !isEmptyContent(baseType)) { // Bug 2405 extension from empty type with all content does not raise an error any more
+      if (isAllParticle(particle) && !isEmptyContent(baseType)) { // Extension from empty type with all content does not raise an error any more
 	string s = "The type " + getDescription() + " is defined with xs:all so (in XSD 1.0) it cannot be derived by extension from a non-empty type";
 	compiler.error(s, this);
 	setValidationStatus(SchemaValidationStatus.INVALID);
@@ -1057,7 +1057,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	  // with an empty xs:all, extended by an xs:all holding element c, is rejected in 1.1.
 	  if (((AllModelGroup)((ModelGroupParticle)((UserComplexType)baseType).particle).getGroup()).getSimplifiedContentModel().Count == 0
 	      &&
-              // bug 2406 Mixed extension of type with xs:all are not recognized  
+              // Fix for: Mixed extension of type with xs:all are not recognized  
 	      ((UserComplexType)baseType).isMixedContent()
 	      ) {
 	    // this is a rare case where the treatment of the base type when it uses xs:all differs in 1.0 and 1.1
@@ -1118,7 +1118,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     if (isComplexContent() && baseType is UserComplexType && ((UserComplexType)baseType).isSimpleContent()) {
       // In 1.0, an empty complex-content extension of a simple-content base is treated as simple
       // content. The type is reset to UNVALIDATED and fully validated again under that variety.
-      if (isLocallyEmpty() && compiler.getLanguageVersion()==10) { // bug 2405 mixing empty with xs:sequences may create an invalid type
+      if (isLocallyEmpty() && compiler.getLanguageVersion()==10) { // Mixing empty with xs:sequences may create an invalid type
 	setVariety(ComplexVariety.SIMPLE);
 	setValidationStatus(SchemaValidationStatus.UNVALIDATED);
 	return this.validate(compiler);
@@ -1231,7 +1231,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
        * BU's {attribute declaration} given the empty set as per 
        * Derivation Valid (Extension) (3.2.6). */
       foreach (AttributeUse useU in attributes.getAttributeUses() ) {
-	  // Bug 2409 Checks, if attributes defined in ancestors with have been defined again with incompatible type
+	  // Checks, if attributes defined in ancestors with have been defined again with incompatible type
 	  StructuredQName nameU = useU.getTargetComponentName();
 	  if (baseType is UserComplexType) {
 	    SchemaType ancestor = baseType;
@@ -1276,7 +1276,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	  IntIterator el = elements.iterator();
 	  while (el.hasNext()) {
 	    int elementName = el.next();
-	    // Bug  2409 Wrong treatment of inheritance by extension
+	    // Fix for: Wrong treatment of inheritance by extension
 	    if (baseType is UserComplexType) {
 	      SchemaType ancestor = baseType;
 	      while (ancestor is UserComplexType) {
@@ -1333,7 +1333,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
   }
   
   private bool validateRestriction(SchemaCompiler compiler, SchemaType baseType) {
-    // 1.0 specification, see bug 2407 {then the CT must be a valid restriction of the {content type} of the {base type definition}, 
+    // 1.0 specification {then the CT must be a valid restriction of the {content type} of the {base type definition}, 
     // as per complex type restriction (2.2.5) and in addition, the CT's attribute declarations must form a valid restriction of the attribute 
     // declarations in the complex ancestor, 
     // as per attribute derivation (restriction) (3.2.6), AttrDerivOKRes2.2;
@@ -1859,7 +1859,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	// child.
 	if (p is ModelGroupParticle && p.getMinOccurs() == 1 && p.getMaxOccurs() == 1) {
 	  ModelGroup parent = ((ModelGroupParticle)p).getGroup();
-	  if (parent.getSimplifiedContentModel().Count == 1 && !(parent is AllModelGroup)) { // Bug 2401 xs:sequence with xs:attribute xs:all with xs:attribute
+	  if (parent.getSimplifiedContentModel().Count == 1 && !(parent is AllModelGroup)) { // xs:sequence with xs:attribute xs:all with xs:attribute
 	    p = parent.getSimplifiedContentModel()[0];
 	  }
 	}
@@ -1876,7 +1876,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	  } else if (children.Count == 1)  {
 	    extendedParticle = children[0];
 	  } else { 
-	    // Bug 2780, Pointless particle are not simplified, wrong error in FSA
+	    // Pointless particle are not simplified, wrong error in FSA
 	    extendedParticle = p;
 	  }
 	} else {
@@ -2608,7 +2608,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     AllModelGroup asub = (AllModelGroup)(sub.getAllCompositor().getGroup());
 
     // If the all particle has a single child particle, then as a special case the rules can be relaxed:
-    // see bug 2865. See test supchoc045.  This is achieved by simply changing the sub particle.
+    // see test supchoc045.  This is achieved by simply changing the sub particle.
     if (asub.getNumberOfElementParticles() == 1) {
       new SequenceModelGroup().addParticle(asub.getSimplifiedContentModel()[0]);
       Particle temp = sub.getParticle();
@@ -2663,7 +2663,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     // Check mandatory attribute declarations
 
     foreach (AttributeUse use3 in  getAttributeGroup().getAttributeUses() ) {
-      // Bug 2838, xs:attributes are declared in extensions, not referenced
+      // xs:attributes are declared in extensions, not referenced
       if (use3.isRequired()) {
 	// If the expression can produce no attributes at all, a required attribute can never be
 	// created.
@@ -2675,7 +2675,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
 	  err.setIsStaticError(true);
 	  throw err;
 	} else {
-	  // Bug 2838; if the element has attribute, the attribute may be missing, if defined within a conditional expression
+	  // If the element has attribute, the attribute may be missing, if defined within a conditional expression
 	  if (expression is Block) {
 	    Operand[] children = ((Block)expression).getOperanda();
 	    bool ok = false;
@@ -2825,7 +2825,7 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
     if (isSimpleContent()) {
       // A nilled element has an empty typed value.
       if (node.isNilled()) {
-	return EmptyAtomicSequence.getInstance(); // Bug 2582
+	return EmptyAtomicSequence.getInstance();
       }
       try {
 	return getSimpleContentType().atomize(node);
@@ -2835,12 +2835,12 @@ public class UserComplexType : UserDefinedType, ComplexType, SerializableSchemaC
       }
     } else if (isMixedContent()) {
       if (node.isNilled()) {
-	return EmptyAtomicSequence.getInstance(); // Bug 2582
+	return EmptyAtomicSequence.getInstance();
       }
       // Mixed content atomizes to its string value as xs:untypedAtomic.
       return StringValue.makeUntypedAtomic(node.getUnicodeStringValue());
     } else if (isEmptyContent()) {
-      return EmptyAtomicSequence.getInstance(); // Bug 2582
+      return EmptyAtomicSequence.getInstance();
     } else {               // type has element-only content
       XPathException err = new XPathException("Cannot get the typed value of an element (" +
 						   node.getDisplayName() + ") with element-only content");
