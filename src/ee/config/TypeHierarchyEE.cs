@@ -10,7 +10,6 @@ using Saxon.Hej.expr.visit;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;
 using Saxon.Hej.serialize;
-using JavaWeakReference = System.WeakReference;
 using Saxon.Hej.trans;
 using Saxon.Hej.trans.rules;
 using Saxon.Hej.expr.instruct;

@@ -7,7 +7,6 @@ using Saxon.Hej.om;
 using Saxon.Hej.trace;
 using Saxon.Hej.value;
 using Saxon.Hej.tree.iter;
-using Genindexed = System.Collections.Generic.IEnumerable<Saxon.Hej.expr.Operand>;
 
 namespace Saxon.Eej.xsltextn.instruct
 {

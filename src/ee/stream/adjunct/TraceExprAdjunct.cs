@@ -27,8 +27,6 @@ using Saxon.Dotnet;
 
 
 
-using GenericLambda = System.Func<System.Collections.Generic.IDictionary<Saxon.Hej.om.StructuredQName, object>, object>;
-using Function = System.Func<Saxon.Hej.om.Sequence[], Saxon.Hej.om.Sequence>;
 using XmlProcessingException = Saxon.Hej.trans.XmlProcessingException;
 using UPTR = Saxon.Hej.expr.Container.UnrecognizedParameterTunnelling;
 using Saxon.Eej.ee.expr;
