@@ -28,7 +28,6 @@ using NodeName = Saxon.Hej.om.NodeName;
 using Receiver = Saxon.Hej.@event.Receiver;
 using SequenceNormalizerWithSpaceSeparator = Saxon.Hej.@event.SequenceNormalizerWithSpaceSeparator;
 using TransformerReceiver = Saxon.Hej.@event.TransformerReceiver;
-using UnicodeStringX = Saxon.Hej.str.UnicodeString;
 using Whitespace = Saxon.Hej.value.Whitespace;
 
 namespace Saxon.Eej.serialize
