@@ -11,7 +11,6 @@ using Saxon.Ejava.lang;
 using Saxon.Ejava.util;
 using Saxon.Impl.Helpers;
 using EventReceiver = Saxon.Hej.@event.Receiver;
-using Location = Saxon.Hej.om.Location;
 using Whitespace = Saxon.Hej.value.Whitespace;
 
 namespace Saxon.Eej.serialize

@@ -9,7 +9,6 @@ using Saxon.Hej.tree.iter;
 using Saxon.Hej.tree.jiter;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
-using SequenceType = Saxon.Hej.type.SequenceType;
 
 namespace Saxon.Eej.ee.validate
 {

@@ -9,7 +9,6 @@ using Saxon.Hej.query;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Impl.Helpers;
-using Sequence = Saxon.Hej.value.Sequence;
 
 namespace Saxon.Eej.xsltextn.style
 {

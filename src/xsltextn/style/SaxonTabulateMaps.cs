@@ -4,7 +4,6 @@ using Saxon.Hej.expr;
 using Saxon.Hej.style;
 using Saxon.Hej.om;
 using Saxon.Impl.Publican.Lib;
-using Sequence = Saxon.Hej.value.Sequence;
 
 namespace Saxon.Eej.xsltextn.style
 {

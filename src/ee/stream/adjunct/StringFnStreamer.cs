@@ -28,7 +28,6 @@ using Saxon.Dotnet;
 
 
 using XmlProcessingException = Saxon.Hej.trans.XmlProcessingException;
-using UPTR = Saxon.Hej.expr.Container.UnrecognizedParameterTunnelling;
 using Saxon.Eej.ee.expr;
 using Saxon.Eej.trans;
 using Saxon.Eej.ee.optim;
