@@ -484,7 +484,7 @@ namespace Saxon.Api
             } else {
                 // Each shape the resolver may return is compiled through the matching overload. An
                 // item that is not a node raises ArgumentException.
-                IResource resource = (IResource) resourceResolver.Invoke(request);
+                IResource resource = resourceResolver.Invoke(request);
                 if(resource is TextResource)
                 {
                     TextResource t = (TextResource)resource;
@@ -666,7 +666,7 @@ namespace Saxon.Api
                             var candidates = source.EnumerateAxis(XdmAxis.Descendant);
                             while (candidates.MoveNext())
                             {
-                                XdmNode candidate = (XdmNode)candidates.Current;
+                                XdmNode candidate = candidates.Current;
                                 if (candidate.NodeKind == XdmNodeKind.Element && candidate.NodeName.Uri == NamespaceConstant.XSLT)
                                 {
                                     if ((candidate.NodeName.LocalName == "stylesheet" || candidate.NodeName.LocalName == "transform") &&

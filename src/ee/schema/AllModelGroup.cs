@@ -444,9 +444,9 @@ namespace Saxon.Eej.ee.schema {
             IntHashMap<ElementParticle> uses = new IntHashMap<ElementParticle>(children.Count);
             // The counter arrays are sized by the slots from elaborate, so elaborate must have run
             // first. Wildcards and elements share one index space.
-            int[] matchCounters = new int[((AllModelGroup) this).getMinima().Length];       // indexed by counter No
-            int[] maxCounters = new int[((AllModelGroup) this).getMaxima().Length];         // indexed by counter No
-            ElementParticle[] particlesByCounter = new ElementParticle[((AllModelGroup) this).getMinima().Length];
+            int[] matchCounters = new int[getMinima().Length];       // indexed by counter No
+            int[] maxCounters = new int[getMaxima().Length];         // indexed by counter No
+            ElementParticle[] particlesByCounter = new ElementParticle[getMinima().Length];
             foreach (Particle p in children) {
                 if (p is ElementParticle) {
                     int fp = ((ElementParticle) p).getDeclaration().getFingerprint();

@@ -107,7 +107,7 @@ namespace Saxon.Eej.ee.schema
                 // already being handled along another reference path
                 return null;
             }
-            return ((AttributeGroupDecl)target).getAttributeWildcard(compiler, stack);
+            return target.getAttributeWildcard(compiler, stack);
         }
 
         ///<summary>

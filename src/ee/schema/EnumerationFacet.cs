@@ -88,7 +88,7 @@ namespace Saxon.Eej.ee.schema {
         public override void checkFacetRestriction(UserSimpleType type, SimpleType @base, SchemaCompiler compiler) {
             // The configuration's rules are copied before the notation set is attached, so the
             // shared rules stay unchanged.
-            ConversionRules rules = ((EnterpriseConfiguration)type.getConfiguration()).getConversionRules().copy();
+            ConversionRules rules = type.getConfiguration().getConversionRules().copy();
             rules.setNotationSet(compiler.getPreparedSchema());
             if (@base is UserAtomicType) {
                 // we do the full checking only for atomic values, because list and union facet values

@@ -151,11 +151,11 @@ namespace Saxon.Eej.ee.schema
             {
                 if (target == null)
                 {
-                    target = (IdentityConstraint)compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
+                    target = compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
                 }
                 if (target == null)
                 {
-                    target = (IdentityConstraint)getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
+                    target = getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
                 }
                 if (target == null)
                 {

@@ -92,10 +92,10 @@ namespace Saxon.Eej.ee.schema
         {
             if (!dangling)
             {
-                target = (IdentityConstraint)compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
+                target = compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
                 if (target == null)
                 {
-                    target = (IdentityConstraint)compiler.getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
+                    target = compiler.getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
                 }
                 if (target == null)
                 {

@@ -101,11 +101,11 @@ namespace Saxon.Eej.ee.schema
             {
                 if (target == null)
                 {
-                    target = (SchemaType)compiler.getPreparedSchema().getType(qName);
+                    target = compiler.getPreparedSchema().getType(qName);
                 }
                 if (target == null)
                 {
-                    target = (SchemaType)getConfiguration().getSuperSchema().getType(qName);
+                    target = getConfiguration().getSuperSchema().getType(qName);
                 }
 
                 if (target == null)

@@ -390,7 +390,7 @@ namespace Saxon.Eej.ee.schema
                     } 
                     else if (mtype is UserListType) 
                     {
-                        var itemType = (SimpleType)((UserListType)mtype).getItemType();
+                        var itemType = ((UserListType)mtype).getItemType();
                         if (itemType is SimpleTypeDefinition)
                         {
                             ((SimpleTypeDefinition)itemType).fixup(compiler);

@@ -115,7 +115,7 @@ namespace Saxon.Eej.ee.schema
 				throw new SchemaException("The " + getName() + " facet is not allowed on the unordered type " + @base.getDescription());
 			}
 
-			EnterpriseConfiguration config = (EnterpriseConfiguration)type.getConfiguration();
+			EnterpriseConfiguration config = type.getConfiguration();
 
 			// Make a local conversion of the defining value into the correct value domain for the base type. For
 			// example, if the base type is "integer", a minInclusive="2.0" facet is converted to an integer.

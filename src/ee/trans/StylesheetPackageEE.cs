@@ -321,7 +321,7 @@ namespace Saxon.Eej.ee.trans
             presenter.endElement();
             foreach (KeyValuePair<StructuredQName, Saxon.Ejava.util.Properties> o in namedOutputProperties)
             {
-                StructuredQName name = (StructuredQName) o.Key;
+                StructuredQName name = o.Key;
                 presenter.startElement("output");
                 presenter.emitAttribute("name", name);
                 exportOutputDefinition(o.Value, presenter);

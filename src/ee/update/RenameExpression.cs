@@ -297,7 +297,7 @@ namespace Saxon.Eej.ee.update {
             }
 
             try {
-                RenameAction action = new RenameAction((NodeInfo)node, nodeName, inheritNamespaces);
+                RenameAction action = new RenameAction(node, nodeName, inheritNamespaces);
                 action.setOriginator(this);
                 ((PendingUpdateListImpl)pul).add(action);
             }

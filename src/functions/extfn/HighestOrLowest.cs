@@ -82,7 +82,7 @@ namespace Saxon.Eej.functions.extfn
                         var cv = context.getConfiguration().getConversionRules().getStringToDoubleConverter();
                         try
                         {
-                            val = new DoubleValue(cv.stringToNumber(((AtomicValue)val).getUnicodeStringValue()));
+                            val = new DoubleValue(cv.stringToNumber(val.getUnicodeStringValue()));
                         }
                         catch (Saxon.Ejava.lang.NumberFormatException e)
                         {
@@ -93,10 +93,10 @@ namespace Saxon.Eej.functions.extfn
                     }
                     if (!val.isNaN())
                     {
-                        if (!(((AtomicValue)val).getPrimitiveType().isOrdered(false)))
+                        if (!(val.getPrimitiveType().isOrdered(false)))
                         {
                             XPathException err = new XPathException(
-                                    "Type " + ((AtomicValue)val).getPrimitiveType()?.ToString() + " is not an ordered type");
+                                    "Type " + val.getPrimitiveType()?.ToString() + " is not an ordered type");
                             err.setErrorCode("FORG0006");
                             err.setIsTypeError(true);
                             err.setXPathContext(context);

@@ -39,7 +39,7 @@ namespace Saxon.Impl.Overrides
                 else
                 {
                     // Integer
-                    exponent = (int)dval.ToString().Length - scalingFactor;
+                    exponent = dval.ToString().Length - scalingFactor;
                 }
                 // Scale into the mantissa before rounding, so that the fraction-size limits apply
                 // to the mantissa and not to the original value.

@@ -691,10 +691,9 @@ namespace Saxon.Eej.ee.schema.fsa
                 // Only non-determinized states are expected here, because lambda transitions exist
                 // only on them.
                 NonDeterminizedState t = (NonDeterminizedState)s;
-                NonDeterminizedState q = (NonDeterminizedState)t;
-                int stateNumber = q.stateNumber;
+                int stateNumber = t.stateNumber;
                 closureMask.add(stateNumber);
-                stateStack.Push(q);
+                stateStack.Push(t);
             }
 
             while (stateStack.Count != 0) {

@@ -106,7 +106,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 				}
 			}
 
-			EnterpriseConfiguration config = (EnterpriseConfiguration)getSchema().getConfiguration();
+			EnterpriseConfiguration config = getSchema().getConfiguration();
 			alternative = new TypeAlternative(config, xtest, test);
 			alternative.setLocator(this);
 			alternative.setNamespaceContext(makeNamespaceContext());

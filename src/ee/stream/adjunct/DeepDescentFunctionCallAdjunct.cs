@@ -174,7 +174,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 
             public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
             {
-                ((XPathContextMajor)localContext).setLocalVariable(0, (Item)node);
+                localContext.setLocalVariable(0, (Item)node);
                 // The inner watch is built once on first use and then given the new anchor for
                 // each selected node.
                 start();
