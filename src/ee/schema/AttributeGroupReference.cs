@@ -65,7 +65,7 @@ namespace Saxon.Eej.ee.schema
 
         public int getSymbolSpace()
         {
-            return 805;
+            return SymbolSpace.ATTRIBUTE_GROUP;
         }
 
         ///<summary>

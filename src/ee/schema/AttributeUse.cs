@@ -47,7 +47,7 @@ namespace Saxon.Eej.ee.schema {
             setConfiguration(config);
             // Fixed symbol-space code for attribute references, set once here so every instance
             // resolves in the same space.
-            symbolSpace = 802;
+            symbolSpace = SymbolSpace.ATTRIBUTE;
         }
 
         /**

@@ -28,7 +28,7 @@ namespace Saxon.Eej.ee.schema {
             setConfiguration(config);
             // Marks which symbol space the target name is resolved in, so the reference is looked
             // up among element declarations rather than other component kinds.
-            symbolSpace = 801;
+            symbolSpace = SymbolSpace.ELEMENT;
         }
         /// 
         /// Make another copy. Note that this doesn't actually create a copy of the ElementDecl;

@@ -121,7 +121,7 @@ namespace Saxon.Eej.ee.schema
         public int getSymbolSpace()
         {
             // The symbol space shared by all identity constraints; KeyRef returns the same value.
-            return 807;
+            return SymbolSpace.IDENTITY_CONSTRAINT;
         }
 
         /**

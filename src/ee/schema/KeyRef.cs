@@ -144,7 +144,7 @@ namespace Saxon.Eej.ee.schema
 
         public int getSymbolSpace()
         {
-            return 807;
+            return SymbolSpace.IDENTITY_CONSTRAINT;
         }
 
         public override bool fixup(SchemaCompiler compiler)

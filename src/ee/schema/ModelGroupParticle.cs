@@ -57,7 +57,7 @@ namespace Saxon.Eej.ee.schema
         {
             // The symbol space code reported for group references; it is also the space named in
             // missing component messages.
-            return 804;
+            return SymbolSpace.GROUP;
         }
 
         
