@@ -99,11 +99,11 @@ namespace Saxon.Eej.ee.schema
             // The numbers mirror those used for key, unique and keyref. A target of any other
             // class leaves expectedKind unchanged.
             if (target is Key) {
-                expectedKind = 599;
+                expectedKind = StandardNames.XS_KEY;
             } else if (target is Unique) {
-                expectedKind = 625;
+                expectedKind = StandardNames.XS_UNIQUE;
             } else if (target is KeyRef) {
-                expectedKind = 600;
+                expectedKind = StandardNames.XS_KEYREF;
             }
         }
 

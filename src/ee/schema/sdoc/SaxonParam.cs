@@ -30,8 +30,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             Configuration config = getConfiguration();
             NodeInfo parent = (NodeImpl)getParent();
 
-            // 581 is the fingerprint of xs:appinfo
-            if (parent == null || parent.getFingerprint() != 581)
+            if (parent == null || parent.getFingerprint() != StandardNames.XS_APPINFO)
             {
                 // The parent is cast to NodeImpl before the null test; error() reports the
                 // problem, and processing then goes on.

@@ -304,7 +304,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 					// substitute item reference, so callers of getWorkingType never receive null
 					// for a list that failed fixup.
 					UserListType workingType = makeListType();
-					workingType.setItemTypeReference(new TypeReference(575,
+					workingType.setItemTypeReference(new TypeReference(StandardNames.XS_ERROR,
 																	   getConfiguration(), this));
 					this.workingType = workingType;
 					setFixupStatus(SchemaValidationStatus.INVALID);
@@ -412,7 +412,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 					// The declared item reference is replaced only in the invalid case. Every
 					// failed check above therefore still yields a list working type, and the
 					// method returns false.
-					t.setItemTypeReference(new TypeReference(575, getConfiguration(), this));
+					t.setItemTypeReference(new TypeReference(StandardNames.XS_ERROR, getConfiguration(), this));
 					return false;
 				}
 				else
@@ -433,7 +433,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 					// A placeholder member is added so that the loop below and makeUnionType
 					// always have at least one member. The status is already INVALID, so the
 					// method still returns false.
-					members.Add(new TypeReference(575, getConfiguration(), this));
+					members.Add(new TypeReference(StandardNames.XS_ERROR, getConfiguration(), this));
 				}
 				foreach (TypeReference mem in members)
 				{

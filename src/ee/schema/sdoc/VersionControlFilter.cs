@@ -317,7 +317,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 			// fingerprint is excluded as well.
 			return fingerprint != -1 &&
 				   BuiltInType.getSchemaType(fingerprint) != null &&
-				   (isXSD11 || fingerprint != 575);
+				   (isXSD11 || fingerprint != StandardNames.XS_ERROR);
 		}
 	}
 }

@@ -32,9 +32,9 @@ namespace Saxon.Eej.ee.schema.sdoc
 
 			// define the xml-namespace types
 			IList<TypeReference> unionMembers = new List<TypeReference>(2);
-			unionMembers.Add(new TypeReference(555, config, null));
+			unionMembers.Add(new TypeReference(StandardNames.XS_LANGUAGE, config, null));
 			UserAtomicType ustype = new UserAtomicType(config);
-			ustype.setBaseTypeReference(new TypeReference(513, config, null));
+			ustype.setBaseTypeReference(new TypeReference(StandardNames.XS_STRING, config, null));
 			ustype.setTypeName(new StructuredQName("saxon", NamespaceConstant.SAXON, "zero-length-string"),
 							   config.getNamePool().allocateFingerprint(NamespaceConstant.SAXON, "zero-length-string"));
 			xmlSchemaDoc.addType(ustype);
@@ -66,7 +66,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 			// define the xml:space type
 
 			UserAtomicType xmlSpaceType = new UserAtomicType(config);
-			xmlSpaceType.setBaseTypeReference(new TypeReference(559, config, null));
+			xmlSpaceType.setBaseTypeReference(new TypeReference(StandardNames.XS_NCNAME, config, null));
 			xmlSpaceType.setTypeName(StandardNames.getStructuredQName(6), 6);
 			lf = new List<Facet>(1);
 			EnumerationFacet lff0 = new EnumerationFacet();
