@@ -74,7 +74,7 @@ namespace Saxon.Eej.ee.optim
                 markSubtreeIneligible(expr);
             } else if (!expr.isLiftable(forStreaming) || expr is Eej.ee.stream.StreamInstr) {
                 markAncestorsIneligible(expr);
-            } else if ((expr.getDependencies() & ~1024) != 0) {
+            } else if ((expr.getDependencies() & ~StaticProperty.DEPENDS_ON_RUNTIME_ENVIRONMENT) != 0) {
                 // if the expression has any other dependencies, we're not interested
                 // in extracting it as a global variable, but we may want to extract some subexpressions within it
                 MapUtils.Put(ineligibles, expr, "this");
@@ -168,8 +168,7 @@ namespace Saxon.Eej.ee.optim
                 // if the (sub-)expression has already been extracted, use the existing variable
                 GlobalVariableReference gvr0 = new GlobalVariableReference(gv);
                 SequenceType type = SequenceType.makeSequenceType(expr.getItemType(), expr.getCardinality());
-                // Bit 8388608 is added to the special properties of the reference.
-                gvr0.setStaticType(type, null, expr.getSpecialProperties() | 8388608);
+                gvr0.setStaticType(type, null, expr.getSpecialProperties() | StaticProperty.NO_NODES_NEWLY_CREATED);
                 gvr0.setRetainedStaticContext(visitor.getStaticContext().makeRetainedStaticContext());
                 return gvr0;
             }

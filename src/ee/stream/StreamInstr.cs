@@ -192,7 +192,7 @@ namespace Saxon.Eej.ee.stream
         public override bool mayCreateNewNodes()
         {
             // The body's special property flag decides whether new nodes may be created.
-            return !getBody().hasSpecialProperty(8388608);
+            return !getBody().hasSpecialProperty(StaticProperty.NO_NODES_NEWLY_CREATED);
         }
 
         public override int computeDependencies()

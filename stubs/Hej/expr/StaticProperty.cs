@@ -4,8 +4,7 @@ namespace Saxon.Hej.expr
 {
     /// <summary>
     /// Stand-in for the bit flags of an expression's static properties: dependencies (low bits),
-    /// cardinality (bits 13-15) and special properties (bits 16 and up). src/ also writes some of these
-    /// values as plain numbers (1024, 8388608), which these constants match.
+    /// cardinality (bits 13-15) and special properties (bits 16 and up).
     /// </summary>
     public static class StaticProperty
     {

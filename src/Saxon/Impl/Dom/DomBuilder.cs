@@ -269,7 +269,7 @@ namespace Saxon.Impl.Dom
         {
             // This always ends in UnsupportedOperationException, consistent with handlesAppend
             // returning false.
-            append(item, Loc.NONE, 524288);
+            append(item, Loc.NONE, ReceiverOption.ALL_NAMESPACES);
         }
 
         public bool handlesAppend()
