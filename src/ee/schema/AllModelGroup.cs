@@ -218,7 +218,7 @@ namespace Saxon.Eej.ee.schema {
                     // content is supplied by redefinition, it is allowed to refer to an <xs:group> element
                     // (which itself must contain an <xs:all>). In this case, there is no error, but in the expath
                     // content model, the group's all-group is supplied directly as a child of the parent
-                    // <xs:all> group (bug 3599543)
+                    // <xs:all> group.
                     ModelGroupParticle mgp = (ModelGroupParticle) p;
                     if (mgp.isResolved()) {
                         Boolean ok = false;

@@ -122,7 +122,6 @@ namespace Saxon.Eej.ee.schema
             // 1.1 are not reported here.
             if (compiler.getLanguageVersion() == 11)
             {
-                // bug 3667
                 return;
             }
 

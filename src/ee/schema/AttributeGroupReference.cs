@@ -171,7 +171,6 @@ namespace Saxon.Eej.ee.schema
         {
             if (compiler.getLanguageVersion() == 11)
             {
-                // bug 3667
                 return;
             }
 

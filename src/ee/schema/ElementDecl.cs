@@ -490,7 +490,7 @@ namespace Saxon.Eej.ee.schema {
         /// </summary>
         public override void lookForCycles(Stack<SchemaComponent> references, SchemaCompiler compiler) {
 
-            // bug 5291: the rule for detecting cycles in the schema requires elements to be checked, and this is the
+            // The rule for detecting cycles in the schema requires elements to be checked, and this is the
             // only place where this can be done because the substitution group owners are component names in the
             // SchemaDocument object, and the entire substitution group owners list is therefore resolved at fixup
             // time. It isn't possible for the validate() methods to track down the substitution group ownership
@@ -541,7 +541,7 @@ namespace Saxon.Eej.ee.schema {
             if (getFixupStatus() == SchemaValidationStatus.INITIAL) {
                 setFixupStatus(SchemaValidationStatus.VALIDATING);
 
-                // see bug 4237; if an element declaration is a substitution group member, we need to
+                // If an element declaration is a substitution group member, we need to
                 // ensure that the type of this element is validly derived from the type of the head element
                 if (substitutionGroupOwners != null) {
                     foreach (var name in substitutionGroupOwners) {
@@ -669,7 +669,6 @@ namespace Saxon.Eej.ee.schema {
                     if(sst is UserSimpleType) {
                         ok = ((UserSimpleType)sst).validate(compiler);
                     }
-                    // bug 4042
                     if(ok && compiler.getLanguageVersion()==Configuration.XSD10 && getValueConstraint()!=null
                        && sst.getBuiltInBaseType().getFingerprint()==StandardNames.XS_ID) {
                         compiler.error("An element of type xs:ID must have no fixed or default value", this);
@@ -703,7 +702,6 @@ namespace Saxon.Eej.ee.schema {
                             }
                         }
 
-                        // bug 4202
                         if(compiler.getLanguageVersion()==Configuration.XSD10 && !firstSGOwner) {
                             compiler.error("In XML Schema 1.0, an element can participate in one substitution group only", this);
                         }
@@ -711,7 +709,7 @@ namespace Saxon.Eej.ee.schema {
                     }
                 }
 
-                // Bug 4209: register key references itself, complex type, and the containing element declaration.
+                // Register key references itself, complex type, and the containing element declaration.
                 // Save the key ref for the second pass, at which point constraints will have been resolved.
                 foreach(IdentityConstraintReference constraintRef in constraintRefs) {
                     compiler.addPendingTypeCheck(constraintRef, st);

@@ -193,7 +193,6 @@ namespace Saxon.Eej.ee.update
             pul.apply(context, validationMode);
 
             // Evaluate the copyBindings variable to determine which copied nodes remain
-            // see bug 4806
             ISet<NodeInfo> copiedNodes = new HashSet<NodeInfo>();
             // Nodes bound by the copy clause; every updated tree root must be one of these.
             SequenceTool.supply(getCopyBindings().iterate(context),

@@ -91,7 +91,7 @@ namespace Saxon.Impl.Overrides
                         fsb.append('0');
                     } else
                     {
-                        //Bug 3708: a.floor.'.' should be a.floor for all a's
+                        // a.floor.'.' should be a.floor for all a's
                         fsb.setLength(fsb.length() - 1);
                     }
                 }

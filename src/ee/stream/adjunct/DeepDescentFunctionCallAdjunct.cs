@@ -98,8 +98,8 @@ namespace Saxon.Eej.ee.stream.adjunct
 
             // There's a problem here. If the argument has free-ranging posture then our inversion
             // won't allow for the invoked function to move to parent and sibling nodes.
-            // but it's hard to handle this check before a massive redesign of the streaming strategy, which
-            // is needed to fix bug #2050. For now, I'm introducing a hack here which isn't quite right
+            // but it's hard to handle this check before a massive redesign of the streaming strategy.
+            // For now, I'm introducing a hack here which isn't quite right
             // but will rule out some other cases that we currently don't support: use (transmission + consuming)
             // instead of free-ranging for the actual argument
 
