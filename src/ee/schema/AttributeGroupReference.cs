@@ -65,7 +65,7 @@ namespace Saxon.Eej.ee.schema
 
         public int getSymbolSpace()
         {
-            return 805;
+            return SymbolSpace.ATTRIBUTE_GROUP;
         }
 
         ///<summary>
@@ -107,7 +107,7 @@ namespace Saxon.Eej.ee.schema
                 // already being handled along another reference path
                 return null;
             }
-            return ((AttributeGroupDecl)target).getAttributeWildcard(compiler, stack);
+            return target.getAttributeWildcard(compiler, stack);
         }
 
         ///<summary>
@@ -171,7 +171,6 @@ namespace Saxon.Eej.ee.schema
         {
             if (compiler.getLanguageVersion() == 11)
             {
-                // bug 3667
                 return;
             }
 

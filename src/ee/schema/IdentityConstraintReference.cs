@@ -99,11 +99,11 @@ namespace Saxon.Eej.ee.schema
             // The numbers mirror those used for key, unique and keyref. A target of any other
             // class leaves expectedKind unchanged.
             if (target is Key) {
-                expectedKind = 599;
+                expectedKind = StandardNames.XS_KEY;
             } else if (target is Unique) {
-                expectedKind = 625;
+                expectedKind = StandardNames.XS_UNIQUE;
             } else if (target is KeyRef) {
-                expectedKind = 600;
+                expectedKind = StandardNames.XS_KEYREF;
             }
         }
 
@@ -121,7 +121,7 @@ namespace Saxon.Eej.ee.schema
         public int getSymbolSpace()
         {
             // The symbol space shared by all identity constraints; KeyRef returns the same value.
-            return 807;
+            return SymbolSpace.IDENTITY_CONSTRAINT;
         }
 
         /**
@@ -151,11 +151,11 @@ namespace Saxon.Eej.ee.schema
             {
                 if (target == null)
                 {
-                    target = (IdentityConstraint)compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
+                    target = compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
                 }
                 if (target == null)
                 {
-                    target = (IdentityConstraint)getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
+                    target = getConfiguration().getSuperSchema().getIdentityConstraint(getTargetComponentName());
                 }
                 if (target == null)
                 {

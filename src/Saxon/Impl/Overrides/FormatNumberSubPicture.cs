@@ -39,7 +39,7 @@ namespace Saxon.Impl.Overrides
                 else
                 {
                     // Integer
-                    exponent = (int)dval.ToString().Length - scalingFactor;
+                    exponent = dval.ToString().Length - scalingFactor;
                 }
                 // Scale into the mantissa before rounding, so that the fraction-size limits apply
                 // to the mantissa and not to the original value.
@@ -91,7 +91,7 @@ namespace Saxon.Impl.Overrides
                         fsb.append('0');
                     } else
                     {
-                        //Bug 3708: a.floor.'.' should be a.floor for all a's
+                        // a.floor.'.' should be a.floor for all a's
                         fsb.setLength(fsb.length() - 1);
                     }
                 }
