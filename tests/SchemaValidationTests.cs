@@ -107,6 +107,8 @@ namespace Tests
         [InlineData("<xs:complexType name='B'><xs:anyAttribute namespace='' processContents='skip'/></xs:complexType><xs:complexType name='D'><xs:complexContent>" +
             "<xs:extension base='B'><xs:anyAttribute namespace='' processContents='skip'/></xs:extension></xs:complexContent></xs:complexType><xs:element name='r' type='D'/>",
             "<r y='1'/>", "1.1", 1, "@y is not allowed")]
+        // A fixed value on an attribute with no type (xs:anySimpleType) accepts that value
+        [InlineData(R + "<xs:attribute name='a' fixed='x'/></xs:complexType></xs:element>", "<r a='x'/>", "1.1", 0, "")]
         public void ContentModelsAndLocalTypes(string declarations, string doc, string version, int code, string text)
         {
             string dir = Licensed.Folder("s.xsd", "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'>" + declarations + "</xs:schema>", "d.xml", doc);

@@ -2,14 +2,15 @@
 using System;
 using System.Collections.Generic;
 using Saxon.Hej.om;
+using Saxon.Hej.type;
 using Saxon.Hej.value;
 
 namespace Saxon.Hej.expr.sort
 {
     /// <summary>Stand-in for the comparison of typed values as XML Schema does it (for fixed and default
     /// values, enumerations and identity constraints): two sequences are equal when they have the same
-    /// length and each pair of items has the same primitive type and the same value (for dates and times, both with a
-    /// timezone or both without).</summary>
+    /// length and each pair of items has the same primitive type (xs:untypedAtomic counting as xs:string)
+    /// and the same value (for dates and times, both with a timezone or both without).</summary>
     public sealed class SimpleTypeComparison : IEqualityComparer<AtomicSequence>
     {
         private static readonly SimpleTypeComparison THE_INSTANCE = new SimpleTypeComparison();
@@ -28,6 +29,13 @@ namespace Saxon.Hej.expr.sort
             return v.getXPathMatchKey(CodepointCollator.getInstance(), 0);
         }
 
+        /// <summary>The primitive type a value compares as: xs:untypedAtomic (the value of
+        /// xs:anySimpleType) compares as xs:string, by its string value.</summary>
+        private static BuiltInAtomicType primitive(AtomicValue v)
+        {
+            return v.isUntypedAtomic() ? BuiltInAtomicType.STRING : v.getPrimitiveType();
+        }
+
         public bool equal(AtomicSequence a, AtomicSequence b)
         {
             List<AtomicValue> x = new List<AtomicValue>(a);
@@ -38,7 +46,7 @@ namespace Saxon.Hej.expr.sort
             }
             for (int i = 0; i < x.Count; i++)
             {
-                if (x[i].getPrimitiveType() != y[i].getPrimitiveType() || !key(x[i]).Equals(key(y[i]))
+                if (primitive(x[i]) != primitive(y[i]) || !key(x[i]).Equals(key(y[i]))
                     || x[i] is CalendarValue c && c.hasTimezone() != ((CalendarValue)y[i]).hasTimezone())
                 {
                     return false;
