@@ -45,9 +45,9 @@ namespace Saxon.Eej.ee.update
 		/// content through a SkipValidator.
 		/// </summary>
 		private const int CONSTRUCTION_STRIP = 4;
-		private const int OPTION_IS_ID = 2048;
-		private const int OPTION_IS_IDREF = 4096;
-		private const int OPTION_ALL_NAMESPACES = 524288;
+		private const int OPTION_IS_ID = ReceiverOption.IS_ID;
+		private const int OPTION_IS_IDREF = ReceiverOption.IS_IDREF;
+		private const int OPTION_ALL_NAMESPACES = ReceiverOption.ALL_NAMESPACES;
 
 		private readonly int position;
 		private readonly int constructionMode;
