@@ -16,14 +16,14 @@ namespace Saxon.Eej.ee.stream.adjunct
         public override Filter makeFilter(XPathContext context, ItemFeed @out) {
             Function function =
                     (Function) ((SystemFunctionCall) getExpression()).getArg(1).evaluateItem(context);
-            return new FilterAnonymousInnerClass(context, function);
+            return new ItemsFromFilter(context, function);
         }
 
-        private class FilterAnonymousInnerClass : Filter {
+        private class ItemsFromFilter : Filter {
             private XPathContext context;
             private Function function;
 
-            public FilterAnonymousInnerClass(XPathContext context, Function function)
+            public ItemsFromFilter(XPathContext context, Function function)
             {
                 this.context = context;
                 this.function = function;

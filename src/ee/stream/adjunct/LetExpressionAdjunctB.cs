@@ -28,15 +28,15 @@ namespace Saxon.Eej.ee.stream.adjunct
         }
 
         public override ItemFeed makeItemFeed(WatchManager watchManager, ItemFeed @out, XPathContext context) {
-            return new ItemFeedAnonymousInnerClass(this, getExpression(), @out, context);
+            return new LetBindingFeed(this, getExpression(), @out, context);
         }
 
-        private class ItemFeedAnonymousInnerClass : ItemFeed {
+        private class LetBindingFeed : ItemFeed {
             private readonly LetExpressionAdjunctB outerInstance;
 
             private readonly XPathContext context;
 
-            public ItemFeedAnonymousInnerClass(LetExpressionAdjunctB outerInstance, Expression exp, ItemFeed result, XPathContext context) : base(exp, result, context)
+            public LetBindingFeed(LetExpressionAdjunctB outerInstance, Expression exp, ItemFeed result, XPathContext context) : base(exp, result, context)
             {
                 this.outerInstance = outerInstance;
                 this.context = getContext();
