@@ -230,7 +230,7 @@ namespace Saxon.Impl.Helpers
                 int end = Math.Min(start + u2.Length, u1.Length);
                 if (comparer.Compare(u1.Substring(start, end - start), u2, options) == 0)
                 {
-                    return s1.substring(codePointIndex(u1, end));
+                    return stringValueFrom(u1, end).getUnicodeStringValue();
                 }
 
                 // Because of ignoreIdentical() there can be false positives.
@@ -253,14 +253,14 @@ namespace Saxon.Impl.Helpers
                     {
                         if (comparer.Compare(u1.Substring(start, end + range - start), u2, options) == 0)
                         {
-                            return s1.substring(codePointIndex(u1, end + range));
+                            return stringValueFrom(u1, end + range).getUnicodeStringValue();
                         }
                     }
                     if (!atStart)
                     {
                         if (comparer.Compare(u1.Substring(start, end - range - start), u2, options) == 0)
                         {
-                            return s1.substring(codePointIndex(u1, end - range));
+                            return stringValueFrom(u1, end - range).getUnicodeStringValue();
                         }
                     }
                 } while (!(atEnd && atStart));
@@ -272,19 +272,6 @@ namespace Saxon.Impl.Helpers
                 return new StringValue(s.Substring(from));
             }
 
-            private static int codePointIndex(String s, int index)
-            {
-                int n = 0;
-                for (int i = 0; i < index; i++)
-                {
-                    if (!char.IsLowSurrogate(s[i]))
-                    {
-                        n++;
-                    }
-                }
-                return n;
-            }
-
             public UnicodeString substringBefore(UnicodeString s1, UnicodeString s2)
             {
                 String u1 = s1.ToString();
@@ -294,9 +281,8 @@ namespace Saxon.Impl.Helpers
                 {
                     return EmptyUnicodeString.getInstance();
                 }
-                // The match index comes from the .NET string and is converted to a code-point index
-                // into s1.
-                return s1.substring(0, codePointIndex(u1, start));
+                // The match index comes from the .NET string, so the .NET string is sliced.
+                return StringView.of(u1.Substring(0, start));
             }
 
 

@@ -309,7 +309,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void processSchemaException(string schemaLocation, string nameSpace, SchemaException e)
         {
             Exception cause = e.getException();
-            if (cause != null && XSDInclude.isFileNotFoundException(cause))
+            if (XSDInclude.isFileNotFoundException(cause))
             {
                 warning("Imported schema document " + schemaLocation + " cannot be located: " +
                     cause.GetType().Name + " (" + cause.Message + ")");

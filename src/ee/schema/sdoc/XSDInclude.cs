@@ -116,7 +116,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void handleSchemaException(string schemaLocation, SchemaException e)
         {
             Exception cause = e.getException();
-            if (cause != null && isFileNotFoundException(cause))
+            if (isFileNotFoundException(cause))
             {
                 warning("Included schema document " + schemaLocation + " cannot be located: " +
                     cause.GetType().Name + " (" + cause.Message + ")");
@@ -134,7 +134,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         public static bool isFileNotFoundException(Exception cause)
         {
             // Unfortunate but perhaps unavoidable dependency on the wording of an XPathException error message
-            return cause.Message.StartsWith("Unable to retrieve");
+            return cause != null && cause.Message.StartsWith("Unable to retrieve");
         }
 
         /**

@@ -103,7 +103,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         /// is re-thrown to the caller.
         /// </summary>
         private void handleSchemaException(string schemaLocation, SchemaException e) {
-            if (e.getException() != null && XSDInclude.isFileNotFoundException(e.getException())) {
+            if (XSDInclude.isFileNotFoundException(e.getException())) {
                 warning("Failed to locate redefined schema document " + schemaLocation);
                 externalSchema = new SingleNamespaceSchema((EnterpriseConfiguration)getConfiguration(), "");
             } else {
