@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using Saxon.Eej.functions.extfn;
+using Saxon.Hej.expr;
+using Saxon.Hej.functions;
+using Saxon.Hej.ma.arrays;
 using Saxon.Hej.om;
+using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Singulink.Numerics;
 using Xunit;
@@ -46,6 +50,27 @@ namespace Tests
         {
             Sequence input = Integers(10, 20, 30, 40);
             Assert.Equal(new[] { "40", "10" }, Strings(new Slice().call(null, new Sequence[] { input, Integers(-1, 0, 5, 1) })));
+        }
+
+        [Fact]
+        public void GroupStartingBeginsAGroupAtTheFirstItemAndAtEachMatch()
+        {
+            Function odd = new CallableFunction(1, new CallableDelegate((context, arguments) =>
+                BooleanValue.get(((Int64Value)arguments[0].head()).longValue() % 2 == 1)), SpecificFunctionType.COMPONENT_FUNCTION_TYPE);
+            string GroupSizes(Sequence input)
+            {
+                List<string> sizes = new List<string>();
+                SequenceIterator iter = new GroupStarting().call(null, new Sequence[] { input, odd }).iterate();
+                Item array;
+                while ((array = iter.next()) != null)
+                {
+                    sizes.Add(((ArrayItem)array).arrayLength().ToString());
+                }
+                return string.Join(" ", sizes);
+            }
+            Assert.Equal("2 2", GroupSizes(Integers(1, 2, 3, 4)));
+            Assert.Equal("1 2", GroupSizes(Integers(2, 3, 4)));
+            Assert.Equal("", GroupSizes(EmptySequence.getInstance()));
         }
 
         [Fact]

@@ -21,13 +21,15 @@ namespace Tests
                     "<xs:keyref name='KR' refer='k:K'><xs:selector xpath='k:ref'/><xs:field xpath='@to'/></xs:keyref>" +
                     "<xs:unique name='U'><xs:selector xpath='.//k:item'/><xs:field xpath='k:n'/></xs:unique>"),
                 "valid.xml", "<r xmlns='urn:k'><item id='a'><n>x</n></item><item id='b'><n>y</n></item><ref to='b'/></r>",
-                "invalid.xml", "<r xmlns='urn:k'><item id='a'><n>x</n></item><item id='a'><n>x</n></item><ref to='z'/></r>");
+                "invalid.xml", "<r xmlns='urn:k'><item id='a'><n>x</n></item><item id='a'><n>x</n></item>\n<ref to='z'/></r>");
             Assert.Equal(0, Licensed.Run(dir, "-xsd:s.xsd", "-export:s.scm", "valid.xml").code);
             foreach (string schema in new[] { "-xsd:s.xsd", "-scmin:s.scm" })
             {
                 var (code, log) = Licensed.Run(dir, schema, "invalid.xml");
                 Assert.Equal(1, code);
                 Assert.Contains("for key {K}", log);
+                // The missing reference is reported where the reference is, not at the last key
+                Assert.Contains("on line 2", log);
                 Assert.Contains("keyRef {KR}", log);
                 Assert.Contains("unique constraint {U}", log);
             }

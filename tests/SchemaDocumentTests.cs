@@ -36,5 +36,17 @@ namespace Tests
             Assert.Contains(text, log);
             Assert.DoesNotContain("xception", log);
         }
+
+        [Fact]
+        public void EnumerationValuesMeetThePatternAsWritten()
+        {
+            string dir = Licensed.Folder("s.xsd", Xs + "><xs:element name='r'><xs:simpleType><xs:restriction base='xs:integer'>" +
+                "<xs:pattern value='0[0-9]'/><xs:enumeration value='01'/><xs:enumeration value='2'/></xs:restriction></xs:simpleType></xs:element></xs:schema>",
+                "d.xml", "<r>01</r>");
+            var (code, log) = Licensed.Run(dir, "-xsd:s.xsd", "d.xml");
+            Assert.Equal(0, code);
+            Assert.Contains("Enumeration value \"2\" is not a valid instance of the type: it contravenes the pattern facet", log);
+            Assert.DoesNotContain("\"1\"", log);
+        }
     }
 }

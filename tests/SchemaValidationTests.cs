@@ -58,6 +58,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ExportEndsTheDocumentItStarts()
+        {
+            var config = Licensed.Configuration();
+            var destination = new DocumentEndRecorder(config.makePipelineConfiguration());
+            config.exportComponents(destination);
+            Assert.True(destination.ended);
+        }
+
+        private sealed class DocumentEndRecorder : Saxon.Hej.@event.Sink
+        {
+            public bool ended;
+            public DocumentEndRecorder(Saxon.Hej.@event.PipelineConfiguration pipe) : base(pipe) { }
+            public override void endDocument() => ended = true;
+        }
+
+        [Fact]
         public void SubstitutionGroupListLengthAndLaxWildcard()
         {
             string dir = Licensed.Folder("s.xsd",

@@ -175,9 +175,9 @@ namespace Saxon.Eej.ee.schema {
                 cco.startContent();
                 inStartTag = false;
             }
-            // This goes straight to the receiver rather than through cco. It relies on
-            // startContent having already been sent when the tag was still open.
-            receiver.endElement();
+            // Goes through cco, so that its nesting level falls back and the document end
+            // reaches the destination.
+            cco.endElement();
         }
 
         /**

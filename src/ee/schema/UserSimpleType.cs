@@ -221,13 +221,13 @@ namespace Saxon.Eej.ee.schema
                         foreach (Facet patternOrEnum in facetList)
                         {
                             // Enumeration, assertion and whitespace facets are excluded. Pattern
-                            // facets are still tested here, so a value that breaks a pattern
-                            // produces a warning, not an error.
+                            // facets are still tested here, on the value as written, so a value
+                            // that breaks a pattern produces a warning, not an error.
                             if (!(patternOrEnum is EnumerationFacet ||
                                     patternOrEnum is EnumerationFacetSet ||
                                     patternOrEnum is AssertionFacet ||
                                     patternOrEnum is WhitespaceFacet) &&
-                                !patternOrEnum.testAtomicValue((AtomicValue)primitiveValue.head()))
+                                !patternOrEnum.testAtomicValue(patternOrEnum is PatternFacet ? new StringValue(applyWhitespaceNormalization(ef.getValue())) : av))
                             {
                                 UnicodeString actualValue = av.getUnicodeStringValue();
                                 string message = "Enumeration value " + Err.wrap(actualValue, Err.VALUE) +

@@ -19,10 +19,14 @@ namespace Saxon.Eej.ee.validate
     {
 
         /// <summary>
-        /// Only the most recent key location is kept, and every unresolved reference reported in
-        /// close uses it.
+        /// The location of the most recent key row.
         /// </summary>
         internal Location lastLocation;
+
+        /// <summary>
+        /// The location of the first referencing row for each value, where close reports it.
+        /// </summary>
+        private readonly Dictionary<ValueEntry, Location> referenceLocations = new Dictionary<ValueEntry, Location>();
 
         /**
      * Creates a new RefSelectorWatch corresponding to a selector Path associated with a key reference
@@ -49,6 +53,15 @@ namespace Saxon.Eej.ee.validate
             checkRow(keyValue, true, locationId);
             // The location may be null if no location information is available.
             lastLocation = locationId?.saveLocation();
+        }
+
+        protected internal override void checkRow(AtomicSequence[] currentRow, bool isTarget, Location locationId)
+        {
+            base.checkRow(currentRow, isTarget, locationId);
+            if (!isTarget)
+            {
+                referenceLocations.TryAdd(new ValueEntry(currentRow), locationId);
+            }
         }
 
         /**
@@ -78,7 +91,7 @@ namespace Saxon.Eej.ee.validate
                         ValidationFailure err = new ValidationFailure(message);
                         err.setConstraintReference(1, "cvc-identity-constraint", "4.3");
                         err.setErrorCode(getPipelineConfiguration().isXSLT() ? "XTTE1555" : "XQDY0027");
-                        reportValidationError(err, lastLocation);
+                        reportValidationError(err, referenceLocations[entry2]);
                         // The post-increment means 102 errors are reported before the loop stops.
                         if (cnt++ > 100)
                         {

@@ -28,7 +28,8 @@ namespace Saxon.Eej.functions.extfn
 
         /// <summary>
         /// Splits the input into arrays, each starting at an item for which the predicate is true.
-        /// For input 1,2,3,4 with the predicate "is odd", the groups are [] then [1,2] then [3,4].
+        /// The first item always starts a group: for input 1,2,3,4 with the predicate "is odd",
+        /// the groups are [1,2] then [3,4], and an empty input gives no groups.
         /// </summary>
         private class GroupStartingFunctionIterator : SequenceIterator, Saxon.Ejava.io.Closeable
         {
@@ -66,9 +67,9 @@ namespace Saxon.Eej.functions.extfn
                     Item nextItem;
                     while ((nextItem = baseIterator.next()) != null)
                     {
-                        // The first item is also tested, so a match on it ends an empty leading
-                        // group; an empty input still yields one empty array.
-                        if (ExpressionTool.effectiveBooleanValue(function.call(context, SequenceTool.fromItems(nextItem)).head()))
+                        // An item that matches ends the group in progress, unless that group is
+                        // still empty.
+                        if (group.Count != 0 && ExpressionTool.effectiveBooleanValue(function.call(context, SequenceTool.fromItems(nextItem)).head()))
                         {
                             pending = nextItem;
                             return makeSimpleArray(group);
@@ -83,11 +84,11 @@ namespace Saxon.Eej.functions.extfn
                 {
                     throw new UncheckedXPathException(e);
                 }
-                // End of input: the group in progress becomes the last group and no further groups
-                // are produced.
+                // End of input: the group in progress, if any, becomes the last group and no
+                // further groups are produced.
                 pending = null;
                 finished = true;
-                return makeSimpleArray(group);
+                return group.Count == 0 ? null : makeSimpleArray(group);
             }
 
             private SimpleArrayItem makeSimpleArray(IList<Item> group)
