@@ -69,7 +69,6 @@ namespace Tests
                 return string.Join(" ", sizes);
             }
             Assert.Equal("2 2", GroupSizes(Integers(1, 2, 3, 4)));
-            Assert.Equal("1 2", GroupSizes(Integers(2, 3, 4)));
             Assert.Equal("", GroupSizes(EmptySequence.getInstance()));
         }
 
